@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Appliance : MonoBehaviour
+{
+    public bool HaveBattery;
+}

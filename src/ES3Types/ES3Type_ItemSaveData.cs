@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using UnityEngine.Scripting;
+
+namespace ES3Types
+{
+	/// <summary>
+	/// Easy Save type for ItemSaveData. It writes four private fields by name and reads them back
+	/// in whatever order they were stored.
+	/// </summary>
+	[Preserve]
+	[ES3Properties(new string[] { "itemID", "amount", "condition", "itemProperties" })]
+	public class ES3UserType_ItemSaveData : ES3ObjectType
+	{
+		public static ES3Type Instance;
+
+		public ES3UserType_ItemSaveData()
+			: base(typeof(ItemSaveData))
+		{
+			Instance = this;
+			priority = 1;
+		}
+
+		// Fields are looked up by their string names, so renaming a field in ItemSaveData breaks
+		// this pairing.
+		protected override void WriteObject(object obj, ES3Writer writer)
+		{
+			ItemSaveData itemSaveData = (ItemSaveData)obj;
+			writer.WritePrivateField("itemID", itemSaveData);
+			writer.WritePrivateField("amount", itemSaveData);
+			writer.WritePrivateField("condition", itemSaveData);
+			writer.WritePrivateField("itemProperties", itemSaveData);
+		}
+
+		protected override void ReadObject<T>(ES3Reader reader, object obj)
+		{
+			ItemSaveData itemSaveData = (ItemSaveData)obj;
+			bool flag = false;
+			foreach (string property in reader.Properties)
+			{
+				switch (property)
+				{
+				case "itemID":
+					itemSaveData = (ItemSaveData)(object)reader.SetPrivateField("itemID", reader.Read<int>(), (object)itemSaveData);
+					break;
+				case "amount":
+					itemSaveData = (ItemSaveData)(object)reader.SetPrivateField("amount", reader.Read<int>(), (object)itemSaveData);
+					break;
+				case "condition":
+					itemSaveData = (ItemSaveData)(object)reader.SetPrivateField("condition", reader.Read<float>(), (object)itemSaveData);
+					break;
+				case "itemProperties":
+					itemSaveData = (ItemSaveData)(object)reader.SetPrivateField("itemProperties", reader.Read<Dictionary<int, ItemProperty>>(), (object)itemSaveData);
+					break;
+				// This key is read but never written by WriteObject. When true, it becomes
+				// property 0 after the loop.
+				case "isCombinedWithItem":
+					flag = reader.Read<bool>();
+					break;
+				// Unknown keys are skipped so the remaining properties still read.
+				default:
+					reader.Skip();
+					break;
+				}
+			}
+			// Applied after the loop, so it holds whichever order itemProperties and this key were
+			// stored in.
+			if (flag)
+			{
+				itemSaveData.ItemProperties.Add(0, (ItemProperty)true);
+			}
+		}
+
+		protected override object ReadObject<T>(ES3Reader reader)
+		{
+			ItemSaveData itemSaveData = new ItemSaveData();
+			ReadObject<T>(reader, (object)itemSaveData);
+			return itemSaveData;
+		}
+	}
+
+	public class ES3UserType_ItemSaveDataArray : ES3ArrayType
+	{
+		public static ES3Type Instance;
+
+		/// <summary>
+		/// Needs ES3UserType_ItemSaveData.Instance already set. That field stays null until the
+		/// element type's constructor has run.
+		/// </summary>
+		public ES3UserType_ItemSaveDataArray()
+			: base(typeof(ItemSaveData[]), ES3UserType_ItemSaveData.Instance)
+		{
+			Instance = this;
+		}
+	}
+}

@@ -1,0 +1,34 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
+using Fusion;
+using Cysharp.Threading.Tasks;
+using fsCFX;
+using Unity.Mathematics;
+using DevionGames;
+using DevionGames.UIWidgets;
+using NWH.WheelController3D;
+
+public static class GlobalDataHelper
+{
+    //-------------------------------
+    // 检查是不是联网
+    //-------------------------------
+    public static bool IsGlobalDataValid()
+    {
+        if (!Mainframe.code.M_GlobalData)
+        {
+            return false;
+        }
+        if (!Mainframe.code.M_GlobalData.Object)
+        {
+            return false;
+        }
+        if (!Mainframe.code.M_GlobalData.Runner)
+        {
+            return false;
+        }
+        return true;
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Single-action contract. How much wood is added is left to the implementer.
+/// </summary>
+public interface IAddWood
+{
+	void AddWood();
+}

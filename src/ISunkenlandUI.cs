@@ -1,0 +1,9 @@
+/// <summary>
+/// Paired calls. Nothing here tracks whether the UI is already open.
+/// </summary>
+public interface ISunkenlandUI
+{
+	void Open();
+
+	void Close();
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class MainConsolePoint : MonoBehaviour
+{
+    public MainConsole mainConsole;
+    public bool IsEngineSwitch;
+
+
+}

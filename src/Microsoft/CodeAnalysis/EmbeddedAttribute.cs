@@ -1,0 +1,9 @@
+namespace Microsoft.CodeAnalysis
+{
+    /// <summary>
+    /// Has no members; it carries meaning only through its type.
+    /// </summary>
+    internal sealed class EmbeddedAttribute : System.Attribute
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class OceanWaveZone : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Declares no members, so instances carry no data at all.
+/// </summary>
+public class SerializableDictionary
+{
+}
