@@ -2,7 +2,6 @@ using UnityEngine;
 using NWH.DWP2.WaterObjects;
 using UnityEngine.VFX;
 using Fusion;
-using FrameSynthesis;
 using System.Linq;
 using UnityEngine.Localization;
 using Cysharp.Threading.Tasks;
@@ -156,7 +155,7 @@ public class AirFillingStation : NetworkBehaviour
 
                 if (Global.code.Player.playerStorage.AddItem(
                         item: item,
-                        audio: true, placeprefab: false))
+                        showHint: true, placeInEmptySlot: false))
                 {
                     Global.code.uiInventory.Refresh();
                 }

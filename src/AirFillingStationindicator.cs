@@ -2,7 +2,6 @@ using Fusion.Addons.DynamicCulling;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using static MelenitasDev.SoundsGood.AudioManager;
 
 public class AirFillingStationindicator : InteractionIndicator
 {

@@ -25,6 +25,7 @@ public partial class Animal : NetworkBehaviour, IDamageable
     public AudioClip sndSkinning;
 	public Transform target;
     float dist;
+    Vector3 originalPos;
     [Networked(OnChanged = nameof(OnIsDeadChanged))] public bool IsDead { get; set; }
     [Networked(OnChanged = nameof(AngleChanged))] public float Angle { get; set; }
     [Networked(OnChanged = nameof(HitChanged))] public bool Hit { get; set; }
@@ -177,7 +178,7 @@ public partial class Animal : NetworkBehaviour, IDamageable
                     newObject = Utility.Instantiate(newObject);
                     newObject.GetComponent<Item>().Amount = amount;
                     newObject.position = transform.position;
-                    newObject = Global.code.Player.playerStorage.AddItem(newObject);
+                    Global.code.Player.playerStorage.AddItem(newObject);
                 }
             }
         }

@@ -7,6 +7,8 @@ public partial class AreaNavBaker : MonoBehaviour
     public NavMeshSurface Surface;
     [SerializeField] private float updateRate;
     [SerializeField] private NavMeshData navMeshData;
+    [SerializeField] private Vector3 navMeshSize;
+    [SerializeField] private Vector3 center;
     List<NavMeshBuildSource> Sources;
     NavMeshDataInstance m_NavMeshDataInstance;
     public BuildingHolder M_BuildingHolder;

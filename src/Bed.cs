@@ -5,7 +5,6 @@ using UnityEngine;
 
 public partial class Bed : NetworkBehaviour
 {
-    [SerializeField]
     private DoorIndicator _indicator =>
         interaction.InteractionIndicator != null
             ? interaction.InteractionIndicator as DoorIndicator
@@ -40,6 +39,11 @@ public partial class Bed : NetworkBehaviour
         if (WorldScene.code.Beds.Contains(this)) WorldScene.code.Beds.Remove(this);
 
         Mainframe.code.M_GlobalData.ChangeTime -= OnTimeChanged;
+    }
+
+    static void BuilderChanged(Changed<Bed> changed)
+    {
+        changed.Behaviour.interaction.RefreshDisplay();
     }
 
     private void OnTimeChanged()

@@ -24,7 +24,7 @@ public class BioFuelLab : NetworkBehaviour, IAddWood
     public Transform IngredientPlane;
     
 
-    [SerializeField] BioFuelLabIndicator _indicator => interaction.InteractionIndicator as BioFuelLabIndicator;
+    BioFuelLabIndicator _indicator => interaction.InteractionIndicator as BioFuelLabIndicator;
     [Space(25f)]
     [Header("其他")]
     WireComponent M_WireComponent;

@@ -34,4 +34,30 @@ public partial class BioFuelLabIndicator : InteractionIndicator
             FreshOilBarrel(OilBarrel);
         }
     }
+
+    void FreshbBioFuelLab(BioFuelLab bioFuelLab)
+    {
+        TakingGroup.SetActive(false);
+        if (!bioFuelLab.Object || !bioFuelLab.Object.IsValid)
+            return;
+
+        AddIngredientGroup.SetActive(bioFuelLab.IngredientAmount < bioFuelLab.IngredientCapacity);
+        SetStringVariable(localizedStringEventAddIngredient, "amount", $"{bioFuelLab.IngredientAmount}/{bioFuelLab.IngredientCapacity}");
+        SetStringVariable(localizedStringEventAddWood, "amount", $"{bioFuelLab.WoodAmount}/{bioFuelLab.woodCapacity}");
+    }
+
+    void FreshOilBarrel(OilBarrel oilBarrel)
+    {
+        AddIngredientGroup.SetActive(false);
+        var bioFuelLab = oilBarrel.M_BioFuelLab;
+        if (!bioFuelLab || !bioFuelLab.Object || !bioFuelLab.Object.IsValid)
+        {
+            TakingGroup.SetActive(false);
+            return;
+        }
+
+        // RPC_TakeFuel accepts any amount above zero.
+        TakingGroup.SetActive(bioFuelLab.FuelAmount > 0);
+        SetStringVariable(localizedStringEventTakeFuel, "amount", $"{bioFuelLab.FuelAmount}/{bioFuelLab.fuelCapacity}");
+    }
 }

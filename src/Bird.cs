@@ -41,7 +41,7 @@ public sealed class Bird : MonoBehaviour, IDamageable
                     newObject = Utility.Instantiate(newObject);
                     newObject.GetComponent<Item>().Amount = amount;
                     newObject.position = transform.position;
-                    newObject = Global.code.Player.playerStorage.AddItem(newObject);
+                    Global.code.Player.playerStorage.AddItem(newObject);
                 }
             }
         }

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using UnityEngine.AI;
-using NWH.DWP2.WaterData;
 using Fusion;
 public partial class Boar : NetworkBehaviour, IDamageable
 {
@@ -32,6 +31,8 @@ public partial class Boar : NetworkBehaviour, IDamageable
     public AudioClip[] sndIdles;
     public AudioClip sndSkinning;
     private float dist;
+    private Vector3 originalPos;
+    private Vector3 targetPoint;
     public float oriDis;
 
     private Transform myTransform;

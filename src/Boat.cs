@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Fusion;
 using NWH.DWP2.WaterObjects;
-using PrefabEasyBuildSystem;
 using UnityEngine;
 
 public sealed partial class Boat : NetworkBehaviour
@@ -101,6 +100,11 @@ public sealed partial class Boat : NetworkBehaviour
 
 	[Networked]
 	public float Booster { get; set; }
+
+	[Networked]
+	public Vector3 StayPos { get; set; }
+
+	private Quaternion rockerOri, steeringWheelOri;
 
 	[HideInInspector]
 	public Rigidbody Rigid;

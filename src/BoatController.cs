@@ -15,6 +15,7 @@ public partial class BoatController : MonoBehaviour
     [SerializeField] public List<Engine> engines = new List<Engine>();
     [SerializeField] public List<Transform> Rafts = new List<Transform>();
     public LocalNavMeshBuilder M_LocalNavMeshBuilder;
+    private Vector3 tempEngineForce;
 
     private void Awake()  
     {  

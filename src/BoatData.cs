@@ -4,6 +4,9 @@ public sealed partial class BoatData
 {
     
     public int BuildingID;
+    public Vector3 Position;
+    public Quaternion Rotation;
+    public Vector3 StayPos;
     public bool HaveTank;
     public float FuelAmount;
     public bool HaveStorage;

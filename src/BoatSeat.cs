@@ -1,6 +1,4 @@
-using final_character_controller;
 using Fusion;
-using Mainframe.code;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -29,7 +27,7 @@ public class BoatSeat : NetworkBehaviour
             PassengerID = (PlayerRef)(-99);
             LeftID = (PlayerRef)(-99);
         }
-        if (GlobalNetworkingHelper.IsServerAndInGameSession)
+        if (Mainframe.code.GlobalNetworkingHelper.IsServerAndInGameSession)
         {
             InvokeRepeating("ResetSeat", 1f, 3f);
         }

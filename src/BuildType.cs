@@ -1,5 +1,5 @@
 /// <summary>
-/// Implicit values 0-9 by position. B_Boat is 9, and inserting a member above renumbers it.
+/// Implicit values 0-10 by position. B_Boat is 9, and inserting a member above renumbers it.
 /// </summary>
 public enum BuildType
 {
@@ -12,5 +12,6 @@ public enum BuildType
 	O_Defence,
 	O_Decoration,
 	O_ShipUtilities,
-	B_Boat
+	B_Boat,
+	O_Table
 }

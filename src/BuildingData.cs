@@ -6,6 +6,8 @@ public partial class BuildingData
     public int HolderID;
     public int PiecePrefabId;//Prefab的id(物体指标信息，如Durability es.)
     public float Durability;
+    public UnityEngine.Vector3 WorldPos;
+    public UnityEngine.Quaternion WorldRotation;
     
     /*锚定占有：Storage Sockets'Occupy*/
     public Dictionary<string,List<int>>

@@ -29,6 +29,7 @@ public partial class Buoy : NetworkBehaviour
     BuoyData m_BuoyData = new BuoyData();
 
     bool StartControlPos;
+    [HideInInspector] public Vector3 stayPos;
 
     public override void Spawned()
     {
@@ -265,6 +266,7 @@ public partial class BuoyData
     public int BuildingID;
     public int FlagColor;
     public System.Guid BuilderID;
+    public Vector3 stayPos;
 
     public void SetBuoyData(int _BuildingID, Buoy buoy)
     {

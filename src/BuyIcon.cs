@@ -1,4 +1,3 @@
-using Game.SimpleLocalization.Scripts;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -4,6 +4,8 @@ public partial class CameraSpringUtility
 {
     private float _frequence;
     private float _damp;
+    private Vector3 _dampValues;
+    public Vector3 Values;
     public CameraSpringUtility(float frequence,float damp) 
     {
         _frequence = frequence;

@@ -1,8 +1,5 @@
 using Fusion;
-using Localization;
-using RMPro;
 using System.Collections.Generic;
-using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Localization;

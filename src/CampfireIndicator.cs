@@ -39,6 +39,19 @@ public partial class CampfireIndicator : InteractionIndicator
         }
     }
 
+    void FreshCampfire(Campfire campfire)
+    {
+        CampfireGroup.SetActive(true);
+        FoodTableGroup.SetActive(false);
+
+        if (!campfire.Object || !campfire.Object.IsValid)
+            return;
+
+        // The cooking menu is offered only while nothing is cooking.
+        OpenCraftingGroup.SetActive(!campfire.IsCooking);
+        SetStringVariable(localizedStringFuel, "amount", $"{campfire.Fuel}/{campfire.MaxFuel}");
+    }
+
     void FreshFoodTable(FoodTable foodTable)
     {
         CampfireGroup.SetActive(false);

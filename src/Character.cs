@@ -77,6 +77,10 @@ public sealed partial class Character : NetworkBehaviour, IDamageable
 
     private float stunInaccuracy;
 
+    [HideInInspector]
+    public Vector3 originalPosition;
+    Vector3 originalPos, previousTargetPosition, facingDir, curCoverPose;
+
     int nomoveHash = 0;
 
     [HideInInspector]

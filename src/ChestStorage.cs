@@ -72,7 +72,7 @@ public sealed class ChestStorage : NetworkBehaviour, IInteractable
     public Storage Storage { get => _storage; }
 
     [Networked, Capacity(30)]
-    public NetworkArray<ItemSaveDataNetworkStruct> ItemsNetworkStructArray => default;
+    public NetworkArray<ItemSaveDataNetworkStruct> ItemsNetworkStructArray { get; set; }
 
     [HideInInspector]
     public Interaction interaction;

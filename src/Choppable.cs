@@ -126,6 +126,10 @@ public sealed partial class Choppable : NetworkBehaviour, IInteractionIndicator
             _fJigglingSimple.StartJiggle();
     }
 
+    static void CurrentChoppingPlayerChanged(Changed<Choppable> changed)
+    {
+    }
+
     [PreserveAttribute]
     public static void ChopAmountChanged(Changed<Choppable> changed)
     {

@@ -97,12 +97,21 @@ public sealed partial class Collectable : NetworkBehaviour
 
     [Networked(OnChanged = nameof(OnCanPickUpChanged))]
     public bool CanPickUp { get; set; }
+
+    static void OnCanPickUpChanged(Changed<Collectable> changed)
+    {
+        if (!changed.Behaviour.CanPickUp && changed.Behaviour.TryGetComponent(out Interaction interaction))
+        {
+            interaction.enabled = false;
+        }
+    }
 }
 
 [System.Serializable]
 public partial class CollectableData
 {
     public string ItemName;
+    public Vector3 Pos;
 
     public CollectableData(string _ItemName, Vector3 _Pos)
     {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using Fusion;
 using Fusion.Addons.Physics;
-using FFree;
-using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Scripting;
 using Random = UnityEngine.Random;

@@ -227,8 +227,8 @@ public class DecomposeTable : NetworkBehaviour
 	{
 		if ((bool)storage.Items[0])
 		{
-			Global.code.Player.playerStorage.AddItem(storage.Items[0], displayMessage: false);
-			storage.RemoveItemAtIndex(0, displayMessage: false);
+			Global.code.Player.playerStorage.AddItem(storage.Items[0], showHint: false);
+			storage.RemoveItemAtIndex(0, destroyItem: false);
 		}
 	}
 

@@ -8,6 +8,7 @@ public sealed partial class DiscardedItem : NetworkBehaviour,IAfterSpawned, IInt
     // 销毁时间
     public int DestroyTime;
     float _timer;
+    [Networked] public ItemSaveDataNetworkStruct ItemDataNetworkStruct { get; set; }
 
     void Awake()
     {

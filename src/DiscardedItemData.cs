@@ -5,6 +5,7 @@ using UnityEngine;
 public partial class DiscardedItemData
 {
     public ItemSaveData itemSaveData = new ItemSaveData();
+    public Vector3 Pos;
     /// <summary>
     /// Parameterless constructor for serialization.
     /// </summary>

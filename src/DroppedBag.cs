@@ -214,7 +214,7 @@ public sealed class DroppedBag : NetworkBehaviour
             if (bag.PlayerName.Value != Global.code.Player.CharacterName) return;
         }
 
-        bag.flag = Global.code.uiCombat.AddMarker(Color.white, markerType:bag.M_MarkerType, playerName:bag.PlayerName.Value);
+        bag.flag = Global.code.uiCombat.AddMarker(Color.white, buoyType:bag.M_MarkerType, playerName:bag.PlayerName.Value);
     }
 }
 
@@ -224,6 +224,7 @@ public partial class DroppedBagData
 {
     public bool IsDeathBag;
     public string playerName;
+    public Vector3 Pos;
     public List<ItemSaveData> items = new List<ItemSaveData>();
 
 

@@ -394,6 +394,7 @@ public partial class ElectricGeneratorData
     public bool isOn;
     public bool isSwitchOn;
     public List<int> Wires;
+    public List<Vector3[]> WiresPoints;
     public List<DubbleInt> WiresstartIndexs;
 
     public void SetElectricGeneratorData(int buildingID, ElectricGenerator electricGenerator)

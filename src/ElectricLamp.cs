@@ -18,7 +18,7 @@ public class ElectricLamp : NetworkBehaviour
 	/// Throws if the interaction's indicator is not a LightIndicator, since the cast yields null
 	/// and process is then read from it.
 	/// </summary>
-	[SerializeField] private LightIndicator _indicator => interaction.InteractionIndicator as LightIndicator;
+	private LightIndicator _indicator => interaction.InteractionIndicator as LightIndicator;
 	[SerializeField]
 	private GameObject lampLightSource;
 

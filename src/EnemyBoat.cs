@@ -14,6 +14,7 @@ public partial class EnemyBoat : MonoBehaviour
     public GameObject navmeshLinkGroup;
 
     private float angle;
+    private Vector3 destination;
     public float turningAngelThreshold = 40;
     public float enginePower = 1000;
     public float steeringForce = 500;

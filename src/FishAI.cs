@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Fusion;
 using System.Collections.Generic;
 using UnityEngine;
@@ -82,6 +81,9 @@ public partial class FishAI : NetworkBehaviour, IDamageable
     private bool canBite;
 
     private int gargeValue;
+
+    private Vector3 BirthPlace, TargetPoint;
+    private Vector3 tempAimPos, tempAimPos1, tempAimPos2, tempAimPos3, tempAimPos4;
 
     float _DieSpeed; //死亡刚开始的速度
 
@@ -781,6 +783,8 @@ public partial class Wolf : MonoBehaviour, IDamageable
 
     //Animator 组件，控制动画
     private Animator mCreatureAnimator = null;
+
+    private Vector3 mHomePosition;
 
     //初始化各种组件
     void Awake()

@@ -5,7 +5,6 @@ using Fusion;
 using ES3Internal;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using Mainframe.code;
 
 /// <summary>
 /// Server-only spawner that keeps up to Amount fish alive while any player dummy is within range,
@@ -48,7 +47,7 @@ public class FishSpawner : MonoBehaviour
 
     private void InitThis()
     {
-        if (GlobalNetworkingHelper.IsServerAndInGameSession)
+        if (Mainframe.code.GlobalNetworkingHelper.IsServerAndInGameSession)
         {
             WorldScene.code.FishSpawners.Add(this);
             InvokeRepeating("CountTime", 1, 1);
@@ -112,7 +111,7 @@ public class FishSpawner : MonoBehaviour
     {
         for (int i = 0; i < count; i++)
         {
-            var Fi = GlobalNetworkingHelper.InstantiatedNetworkRunner.Spawn(FishPrefa.GetComponent<NetworkObject>()).transform;
+            var Fi = Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner.Spawn(FishPrefa.GetComponent<NetworkObject>()).transform;
 
             Fi.eulerAngles = new Vector3(0, Random.Range(-180, 180), 0);
 
@@ -150,7 +149,7 @@ public class FishSpawner : MonoBehaviour
         {
             if (tempitems[i] && tempitems[i].TryGetComponent(out NetworkObject networkObject))
             {
-                GlobalNetworkingHelper.InstantiatedNetworkRunner.Despawn(networkObject);
+                Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner.Despawn(networkObject);
             }
         }
 

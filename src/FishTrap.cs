@@ -1,8 +1,6 @@
 using Fusion;
 using NWH.DWP2.WaterObjects;
 using System.Collections.Generic;
-using ToolBundleRuntime;
-using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
@@ -45,6 +43,7 @@ public partial class FishTrap : NetworkBehaviour,IInteractable
 
     NetworkObject BuoyEntity;
     bool StartControlPos;
+    [HideInInspector] public Vector3 stayPos;
 
     NWH.DWP2.WaterObjects.WaterObject waterObject;
 
@@ -226,6 +225,7 @@ public partial class FishTrapData
     public int BuildingID;
     public int FishCaughtAmount;
     public int ColorIndex;
+    public Vector3 stayPos;
 
     public void SetFishTrapData(int _BuildingID,FishTrap fishTrap)
     {

@@ -23,6 +23,7 @@ public partial class FishingRod : MonoBehaviour
     private Transform OriParent;
     private float Timer;
     private bool CanFishHook;
+    private Vector3 HookOriPos, HookOriRotation;
     void Awake()
     {
         M_Hook = Hook.GetComponent<Hook>();

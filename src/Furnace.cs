@@ -252,6 +252,11 @@ public class Furnace : NetworkBehaviour, IInteractable, IAddWood, IItemSelectabl
         }
     }
 
+    private static void OnHasItemToTakeChanged(Changed<Furnace> changed)
+    {
+        changed.Behaviour.interaction.RefreshDisplay();
+    }
+
     private static void OnItemOnPlateChanged(Changed<Furnace> changed)
     {
         changed.Behaviour.ChangeModel(changed.Behaviour.ItemOnPlate);

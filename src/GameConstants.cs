@@ -1,5 +1,4 @@
 using UnityEngine;
-using VikingCrewTools.UI;
 public class GameConstants
 {
     public const int FRAME_COUNT = 10;//渲染帧数10帧

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.SceneManagement;
-using VikingCrewTools;
-using VikingCrewTools.UI;
 using Random = UnityEngine.Random;
 
 [System.Serializable]
@@ -36,6 +34,7 @@ public partial class GameLogics : MonoBehaviour
     public bool boatsGenerated;
     public bool enemiesGenerated;
     public bool enemyAttacked;
+    Vector3 previousPos;
 
     // ---- Siege（袭击）----
     public int nextSiegeDay;    // Day of the next invasion.

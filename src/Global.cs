@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DialogueSystem;
-using NWH.DWP2.WaterData;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.InputSystem.UI;

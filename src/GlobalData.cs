@@ -3,11 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;
-using DevelopTools;
 using Fusion;
 using Fusion.Sockets;
-using ValsaZa;
-using NWH.Common.SceneProcessing;
 using UnityEngine;
 
 public sealed partial class GlobalData : NetworkBehaviour
@@ -84,6 +81,15 @@ public sealed partial class GlobalData : NetworkBehaviour
     }
 
     public int SleepTime = 0;
+
+    [Networked] public bool CanSleep { get; set; }
+    [Networked] public bool FirstSleep { get; set; }
+    [Networked] public int GlobalDay { get; set; }
+    [Networked] public int GlobalHour { get; set; }
+    [Networked] public int GlobalMinute { get; set; }
+    [Networked] public int GlobalSecond { get; set; }
+    [Networked] public int SleepCoolingTime { get; set; }
+    [Networked] public int MaxSleepCoolingTime { get; set; }
 
     public List<PlayerDummy> ReadyToSleepPeople = new List<PlayerDummy>();
 
@@ -706,7 +712,7 @@ public sealed partial class GlobalData : NetworkBehaviour
     }
 
     [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
-    public void RPC_GenerateDroppedBag(ItemSaveDataNetworkStruct[] items, Vector3 pos, bool isDeathBox,
+    public void RPC_GenerateDroppedBag(ItemSaveDataNetworkStruct[] items, Vector3 pos, bool isDeathBox = false,
         string bagName = "")
     {
         BrideBexLogger.Log(this, "RPC_GenerateDroppedBag " + bagName);

@@ -1,14 +1,8 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using Fusion;
 using Cysharp.Threading.Tasks;
-using fsCFX;
-using Unity.Mathematics;
-using DevionGames;
-using DevionGames.UIWidgets;
-using NWH.WheelController3D;
 
 public static class GlobalDataHelper
 {

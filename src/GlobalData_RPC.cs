@@ -2,9 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DevelopTools;
 using Fusion;
-using ValsaZa;
 using UnityEngine;
 
 public sealed partial class GlobalData : NetworkBehaviour

@@ -80,7 +80,7 @@ public class Grenade : MonoBehaviour
         }
         if (explotionFxGround)
         {
-            Transform go =  PoolingManager.instance.Get(explotionFxGround.gameObject, transform.position, 10);
+            Transform go =  PoolingManager.instance.Get(explotionFxGround.gameObject, transform.position, 10).transform;
             if (go.TryGetComponent<Fire>(out Fire fire))
             {
                 fire.HasDamage = HasDamage;

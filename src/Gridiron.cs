@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Fusion;
 using System.Collections.Generic;
 using UnityEngine;
@@ -144,7 +143,7 @@ public class Gridiron : NetworkBehaviour
         ProductionTimer = MaxProductionTimer;
     }
 
-    public void AddRawFood(int foodId)
+    public void AddRawFood(int foodId = 0)
     {
         if (m_Indicator == null)
         {

@@ -145,6 +145,14 @@ public partial class GridironIndicator : InteractionIndicator
     }
 
 
+    public void RreshWoodAmount()
+    {
+        if (!gridiron || !gridiron.Object || !gridiron.Object.IsValid)
+            return;
+
+        SetStringVariable(localizedStringEventAddWood, "amount", $"{gridiron.Fuel}/{gridiron.MaxFuel}");
+    }
+
     /// <summary>
     /// Moves the food selection by one, wrapping at both ends, then scrolls and clicks the new
     /// button.

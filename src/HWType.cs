@@ -6,5 +6,9 @@ public enum HWType
 	Artillery,
 	HMG,
 	GiantCrossbow,
-	SearchLight
+	SearchLight,
+	FAAGun,
+	HMGWood,
+	HMGMetal,
+	Mortar
 }

@@ -6,11 +6,6 @@ using UnityEngine.Scripting;
 using Fusion;
 using Cysharp.Threading.Tasks;
 using UnityEngine.Audio;
-using fsCFX;
-using Unity.Mathematics;
-using DevionGames;
-using DevionGames.UIWidgets;
-using NWH.WheelController3D;
 public partial class HeavyWeaponController : NetworkBehaviour
 {
     public string Name;
@@ -21,7 +16,7 @@ public partial class HeavyWeaponController : NetworkBehaviour
 
     [Networked(OnChanged = nameof(IsShootChanged))] bool IsShoot{ get; set; }
 
-    [Networked] PlayerRef ControlledId{ get; set; }
+    [Networked] public PlayerRef ControlledId{ get; set; }
 
     public Transform PlayerLocator;
     InputManager InputComponent;
@@ -55,7 +50,7 @@ public partial class HeavyWeaponController : NetworkBehaviour
     public Item HMGBullet; //消耗的弹药
     public AudioClip EmptySound;
     [Networked(OnChanged = nameof(OverHeatChanged))] 
-    float Heat{ get; set; }
+    public float Heat{ get; set; }
     [Networked(OnChanged = nameof(OverHeatChanged))] 
     bool OverHeat{ get; set; }
     public float MaxHeat;
@@ -81,6 +76,7 @@ public partial class HeavyWeaponController : NetworkBehaviour
     public float smoothSpeed = .35f;
     float rotationX = 0f;
     float rotationY = 0f;
+    Quaternion originalRotation, xQuaternion, yQuaternion;
     private float inputY;
     float horizontalDelta;
     private float playerMovedTime;
@@ -500,6 +496,7 @@ public partial class HeavyWeaponController : NetworkBehaviour
 public partial class HeavyWeaponControllerData
 {
     public int BuildingID;
+    public Quaternion Quaternion;
     public void SetHeavyWeaponControllerData(int buildingID, HeavyWeaponController heavyWeaponController)
     {
         Quaternion = heavyWeaponController.GunBarrel.rotation;

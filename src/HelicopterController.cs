@@ -1,5 +1,4 @@
 using Crest;
-using DevionGames.UIWidgets;
 using Fusion;
 using System;
 using System.Collections.Generic;
@@ -32,6 +31,8 @@ public sealed partial class HelicopterController : NetworkBehaviour
     public HeliRotorController SubRotorController;
     public Transform LeftPedal;
     public Transform RightPedal;
+    public Vector3 RLLeftPedalAimPos, RLRightPedalAimPos, RRLeftPedalAimPos, RRRightPedalAimPos;
+    private Vector3 LeftPedalOriPos, RightPedalOriPos;
     public Transform Rocker;
     public float RockerSensitivity;
     public float RockerResetRate;

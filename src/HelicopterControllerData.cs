@@ -4,6 +4,8 @@ public sealed partial class HelicopterControllerData
 {
     public int BuildingID;
     public float fuelAmount;
+    public Vector3 Pos;
+    public Quaternion Rotation;
     public bool HaveStorage;
     public StorageSaveData StorageSaveData;
 

@@ -15,6 +15,7 @@ public partial class Hinged_Doors : MonoBehaviour
 
     public bool Locked;
     public bool open;
+    Quaternion targetRotation;
 
 
     /// <summary>

@@ -19,7 +19,7 @@ public interface ICombineWithItem
 
     public bool IsCombinedWithItem
     {
-        get => ThisItem && ThisItem.itemProperties.ContainsKey((uint)CombineWithItemItemPropertyKey.IsCombinedWithItem);
+        get => ThisItem && ThisItem.itemProperties.ContainsKey((int)CombineWithItemItemPropertyKey.IsCombinedWithItem);
         set
         {
             if (!ThisItem)
@@ -34,7 +34,7 @@ public interface ICombineWithItem
             }
             else
             {
-                ThisItem.itemProperties.TryAdd((uint)CombineWithItemItemPropertyKey.IsCombinedWithItem, true);
+                ThisItem.itemProperties.TryAdd((int)CombineWithItemItemPropertyKey.IsCombinedWithItem, true);
             }
         }
     }
@@ -141,6 +141,6 @@ public interface ICombineWithItem
     public void OnItemCreated()
     {
         //Get ItemProperty from Property Dictionary
-        ThisItem.itemProperties.TryGetValue((uint)CombineWithItemItemPropertyKey.IsCombinedWithItem, out var itemCanBeCombinedWith);
+        ThisItem.itemProperties.TryGetValue((int)CombineWithItemItemPropertyKey.IsCombinedWithItem, out var itemCanBeCombinedWith);
     }
 }

@@ -191,6 +191,13 @@ public sealed partial class InteractableIndicatorFurnace : InteractionIndicator
         }
     }
 
+    public void RefreshFurnaceWoodAmount()
+    {
+        // The add-fuel prompt shows only while the furnace has room for more wood.
+        addFuelGroupRoot.SetActive(FurnaceWoodAmount < FurnaceWoodCapacity);
+        tmpAddFuel.text = $"{FurnaceWoodAmount}/{FurnaceWoodCapacity}";
+    }
+
     public override void Refresh(Interaction interaction)
     {
         base.Refresh(interaction);

@@ -27,6 +27,18 @@ public abstract class InteractionIndicator : MonoBehaviour
     {
         RefreshKeyCode();
     }
+    /// <summary>
+    /// Sets a Smart-string variable of a prompt; a prompt without that variable is left as it is.
+    /// </summary>
+    protected static void SetStringVariable(UnityEngine.Localization.Components.LocalizeStringEvent stringEvent, string name, string value)
+    {
+        if (stringEvent && stringEvent.StringReference.TryGetValue(name, out var variable) &&
+            variable is UnityEngine.Localization.SmartFormat.PersistentVariables.StringVariable stringVariable)
+        {
+            stringVariable.Value = value;
+        }
+    }
+
     private void RefreshKeyCode()
     {
         for (int i = 0; i < InteractTxts.Count; i++)

@@ -1,6 +1,5 @@
 using Fusion;
 using TMPro;
-using TuskTemplate.Architect;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
-using PolyAndCode.UI;
 using System;
 using System.Linq;
 using UnityEngine.UI;
 using TMPro;
-using DG.Tweening;
 using Random = System.Random;
 using Fusion;
 using UnityEngine.SceneManagement;

@@ -102,6 +102,7 @@ public sealed partial class ItemSpawner : MonoBehaviour
     public bool generated;
     private bool turnOnPhysics;
     private Transform myTransform;
+    private Vector3 spawnPos;
 
     [ES3NonSerializable]
     [SerializeField] private ItemSpawnerAmountChangeEventChannel itemSpawnerAmountChangeEventChannel;
@@ -340,7 +341,7 @@ public sealed partial class ItemSpawner : MonoBehaviour
             }
             else // non networked
             {
-                target = target.Instantiate(null);
+                target = Utility.Instantiate(target, null);
                 if (alignNormal)
                 {
                     target.up = GetNormal(spawnPos);

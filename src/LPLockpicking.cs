@@ -1,5 +1,4 @@
 using UnityEngine;
-using BrideBexUtility;
 
 /// <summary>
 /// Lock-picking minigame: the pointer's horizontal position sets the pick angle in 0..180, and

@@ -34,6 +34,7 @@ public partial class LocalAnimal : MonoBehaviour, IDamageable
 
     public Transform target;
     private float dist;
+    private Vector3 originalPos;
     private Interaction interaction;
 
     public float Health;

@@ -121,6 +121,7 @@ public partial class LocalSpawner : MonoBehaviour //attach in root in empty obje
         }
     }
     int layerMask = 1024;
+    Vector3 spawnPos;
     void CS()
     {
         closestPlayerDummy = Utility.GetNearestObject(WorldScene.code.allPlayerDummies.items, myTransform);

@@ -350,7 +350,7 @@ public sealed class Mainframe : MonoBehaviour
     }
 
     // Notification
-    public UINotification ShowNotification(string title, string content, bool useAutoSizePrefab)
+    public UINotification ShowNotification(string title, string content, bool useAutoSizePrefab = false)
     {
         BrideBexLogger.Log(this,"ShowNotification: "+title+" "+content);
         // Notifications are parented to the main canvas. The auto-size prefab is chosen by the

@@ -38,7 +38,7 @@ public class MaterialStorage : NetworkBehaviour
 
     private int availableAmount;
 
-    [SerializeField] private DoorIndicator _indicator => interaction.InteractionIndicator as DoorIndicator;
+    private DoorIndicator _indicator => interaction.InteractionIndicator as DoorIndicator;
     
     public List<GameObject> Materials = new List<GameObject>();
 

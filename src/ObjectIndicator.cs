@@ -12,6 +12,7 @@ public sealed partial class ObjectIndicator : MonoBehaviour
     private Dictionary<KeyCode, List<Text>> HoldKeysDic = new Dictionary<KeyCode, List<Text>>();
 
     [Header("持续按住的按钮表现")] public Color HoldColor;
+    public Vector3 HoldScale;
 
     [Header("通用（其它）互动组")] public GameObject interactionGroup;
     [SerializeField] private Text interactionKeyText;

@@ -44,6 +44,9 @@ public partial class Piranha : NetworkBehaviour, IDamageable
 
     private int gargeValue;
 
+    private Vector3 BirthPlace, TargetPoint;
+    private Vector3 tempAimPos, tempAimPos1, tempAimPos2, tempAimPos3, tempAimPos4;
+
     private float _DieSpeed;
 
     private float RealSwimSpeed; // 鱼当前的游泳速度

@@ -6,7 +6,6 @@ using UnityEngine.Serialization;
 using UnityEngine.Scripting;
 
 using UnityEngine.AI;
-using BrideBexLibrary.Runtime;
 
 
 
@@ -16,7 +15,7 @@ using BrideBexLibrary.Runtime;
 /// </summary>
 public sealed class Planter : NetworkBehaviour, IInteractable, IItemSelectable
 {
-    [SerializeField] private PlanterIndicator _indicator => interaction.InteractionIndicator as PlanterIndicator;
+    private PlanterIndicator _indicator => interaction.InteractionIndicator as PlanterIndicator;
     [SerializeField] private Interaction interaction;
 
     [SerializeField] private GameObject plantModelRoot;

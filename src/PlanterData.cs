@@ -1,6 +1,5 @@
 using UnityEngine;
 using Fusion;
-using BrideBexLibrary.Runtime;
 
 
 public class PlanterData

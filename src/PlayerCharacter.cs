@@ -3166,7 +3166,7 @@ public sealed class PlayerCharacter : MonoBehaviour
     /// example, asking for 5 with 3 in the bag takes 3 and then 2 from the quick slots. It returns
     /// true only when the full amount was taken. A partial amount still removes what was found.
     /// </summary>
-    public bool ConsumeItem(int itemId, int amount)
+    public bool ConsumeItem(int itemId, int amount = 1)
     {
         bool isConsumeSuccess = false;
 
@@ -3342,8 +3342,8 @@ public sealed class PlayerCharacter : MonoBehaviour
     /// through the armour path below. Nothing is applied while dead or while the game menu's
     /// invincible flag is on.
     /// </summary>
-    public void AddHealth(float point, int HitPart, Vector3 damageSource, bool canBleed, bool showBiteFx,
-        bool IsMeleeWeapon)
+    public void AddHealth(float point, int HitPart, Vector3 damageSource, bool canBleed, bool showBiteFx = false,
+        bool IsMeleeWeapon = false)
     {
         if (IsDead)
         {

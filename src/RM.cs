@@ -326,7 +326,7 @@ public class RM : MonoBehaviour
         return null;
     }
 
-    public void PlayOneShot(AudioClip clip, float pitch)
+    public void PlayOneShot(AudioClip clip, float pitch = 1)
     {
         // Sounds are muted until the world exists and its map time is past 2, which keeps them
         // from playing while the scene loads.

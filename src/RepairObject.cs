@@ -12,7 +12,7 @@ public class RepairObject : NetworkBehaviour
     public List<Item> NeedItems = new List<Item>();
     
     // 对接 任务系统
-    [Networked(OnChanged = nameof(OnIsFixedChanged))] bool IsFixed { get; set; }
+    [Networked(OnChanged = nameof(OnIsFixedChanged))] public bool IsFixed { get; set; }
     QuestProgressCondition Condition;
 
 

@@ -1,6 +1,9 @@
+using System.Collections.Generic;
+
 /// <summary>
-/// Declares no members, so instances carry no data at all.
+/// A dictionary that can be a serialized field (InputManager's key icons).
 /// </summary>
-public class SerializableDictionary
+[System.Serializable]
+public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>
 {
 }

@@ -1,4 +1,3 @@
-using Settings;
 using UnityEngine;
 using Fusion;
 using UnityEngine.Scripting;
@@ -17,8 +16,11 @@ public partial class Siren : NetworkBehaviour
     public WireComponent M_WireComponent;
 
     [SerializeField] private Interaction interaction;
-    [SerializeField] private DoorIndicator _indicator => interaction.InteractionIndicator as DoorIndicator;
+    private DoorIndicator _indicator => interaction.InteractionIndicator as DoorIndicator;
 
+
+    [Networked] public bool IsReady { get; set; }
+    [Networked(OnChanged = nameof(OnIsWorkingChanged))] public bool IsWorking { get; set; }
 
     [DefaultForProperty(nameof(IsReady), 0, 1)]
     [SerializeField] private bool _IsReady;

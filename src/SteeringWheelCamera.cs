@@ -53,6 +53,7 @@ public partial class SteeringWheelCamera : MonoBehaviour
 	 bool CanChangeDir;
 	 bool FouceTarget;
 	 float FouceTimer;
+	 Quaternion originalRotation, xQuaternion, yQuaternion;
 
 	void Start(){
 		FouceTarget = true;

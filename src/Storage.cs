@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Fusion;
-using MalbersAnimations.Utilities;
 using UnityEngine;
 using Random = UnityEngine.Random;
 #if UNITY_EDITOR

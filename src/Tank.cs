@@ -3,10 +3,11 @@ using Fusion;
 
 public partial class Tank : NetworkBehaviour
 {
-    [SerializeField] private TankIndicator _indicator => interaction.InteractionIndicator as TankIndicator;
+    private TankIndicator _indicator => interaction.InteractionIndicator as TankIndicator;
 
     public float WorkRange;
     public float MaxFualAmount;
+    [Networked(OnChanged = nameof(FuelAmountChanged))] public float FuelAmount { get; set; }
 
     /// <summary>
     /// Cleared while an add request is in flight and set again when the authority replies, so each

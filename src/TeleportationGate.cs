@@ -8,6 +8,8 @@ public partial class TeleportationGate : MonoBehaviour
     public List<GameObject> ToggleGroup = new List<GameObject>();
     
     public Transform Target;
+    public Vector3 TargetPos;
+    public Vector3 Forward;
     
     public bool GoInside;
 

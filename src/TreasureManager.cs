@@ -34,5 +34,7 @@ public partial class TreasureLocationInfo
 
     public string Id => id;
 
+    [SerializeField]
+    private Vector3 position;
     public Vector3 Position => position;
 }

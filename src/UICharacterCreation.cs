@@ -1,12 +1,7 @@
 using System;
-using DarkTonic.MasterAudio;
-using Mainframe.code;
-using NWH.VehiclePhysics;
-using AldaliaUnityPackage;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using BrideBex;
 
 /// <summary>
 /// The character creation UI menu.

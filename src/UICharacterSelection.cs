@@ -1,11 +1,8 @@
-using DarkTonic.MasterAudio;
-using Mainframe.code;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandardAssets.Utility;
-using BrideBex;
 
 /// <summary>
 /// Lists saved characters and gates play, host, join and delete on whether one is selected.

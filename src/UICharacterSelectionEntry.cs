@@ -1,10 +1,6 @@
-using DarkTonic.MasterAudio;
-using Mainframe.code;
-using NWH.VehiclePhysics;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using BrideBex;
 using Image = UnityEngine.UI.Image;
 
 /// <summary>

@@ -601,7 +601,7 @@ public sealed class UICombat : MonoBehaviour
     /// Shows the tooltip after a delay of duration seconds. HideTooltip cancels a pending show, and
     /// so does a later HideTooltip call before it fires.
     /// </summary>
-    public void AddTooltip(string txt, float duration)
+    public void AddTooltip(string txt, float duration = 0.5f)
     {
         toolTipText = txt;
         Invoke("ShowTooltip", duration);
@@ -665,7 +665,7 @@ public sealed class UICombat : MonoBehaviour
     /// Shows the blueprint hint for 5 seconds. The item wins over the piece when both are given. If
     /// both are null, the text and icon keep their previous values.
     /// </summary>
-    public void AddBlueprintHint(Item blueprint, BuildingPiece buildingPiece)
+    public void AddBlueprintHint(Item blueprint, BuildingPiece buildingPiece = null)
     {
         blueprintHintPanel.SetActive(true);
         if (blueprint)
@@ -1492,7 +1492,7 @@ public sealed class UICombat : MonoBehaviour
     /// The toggle and battery buttons are set even when the panel is being closed. Exactly one of
     /// install or remove is visible, depending on hasBattery.
     /// </summary>
-    public void ToggleElectricObjPenal(bool open, bool hasBattery, bool needToogle)
+    public void ToggleElectricObjPenal(bool open, bool hasBattery, bool needToogle = false)
     {
         if (open)
         {
@@ -1675,7 +1675,7 @@ public sealed class UICombat : MonoBehaviour
         {
             tempTransform = Utility.Instantiate(FishnetSeed, BuoyRoot);
         }
-        else if (buoyType == MarkerType.RegularSeed || buoyType == MarkerType.Flag)
+        else if (buoyType == MarkerType.Buoy || buoyType == MarkerType.Flag)
         {
             tempTransform = Utility.Instantiate(BuoySeed, BuoyRoot);
         }

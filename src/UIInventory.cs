@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DG.Tweening;
 using Fusion;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -662,7 +661,7 @@ public sealed class UIInventory : MonoBehaviour
 				_currentOperatingChestStorage.RemoveItemAtIndex(i);
 				// stackOnly is true here. Whether items that cannot stack are kept depends on
 				// AddItem.
-				Global.code.Player.playerStorage.AddItem(item, stackOnly: true);
+				Global.code.Player.playerStorage.AddItem(item, placeInEmptySlot: false);
 			}
 		}
 		// Refresh runs before Close, so the slots show the new state before the screen hides.
@@ -811,7 +810,7 @@ public sealed class UIInventory : MonoBehaviour
 		}
 		// The new stack size is taken from the item's craftAmount, not from the prefab's Amount.
 		component2.Amount = component2.craftAmount;
-		Global.code.Player.playerStorage.AddItem(component2, stackOnly: true);
+		Global.code.Player.playerStorage.AddItem(component2, placeInEmptySlot: false);
 		Global.code.uiCombat.RemoveWishlistByName(obj.gameObject);
 		Global.code.uiInventory.Refresh();
 		RM.code.PlayOneShot(RM.code.sndCraftedItem);
@@ -874,11 +873,11 @@ public sealed class UIInventory : MonoBehaviour
 		{
 			// stackOnly is false so the new stack takes its own slot and does not merge back into
 			// the source stack.
-			_itemToSplit.StorageBelongTo.AddItem(item, stackOnly: false, transfer: true);
+			_itemToSplit.StorageBelongTo.AddItem(item, placeInEmptySlot: true);
 		}
 		else
 		{
-			Global.code.Player.playerStorage.AddItem(item, stackOnly: false, transfer: true);
+			Global.code.Player.playerStorage.AddItem(item, placeInEmptySlot: true);
 		}
 		ResetSplitItem();
 		Refresh();

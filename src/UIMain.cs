@@ -17,6 +17,15 @@ public class UIMain : MonoBehaviour
         gameObject.SetActive(true);
     }
 
+    public enum TabType { bookmark }
+
+    // Selects the tab button named after the tab type.
+    public void Open(TabType tabType)
+    {
+        buttonGroup.ClickButtonByName(tabType.ToString());
+        gameObject.SetActive(true);
+    }
+
     public void Close()
     {
         gameObject.SetActive(false);

@@ -18,6 +18,7 @@ public sealed partial class UIMap : MonoBehaviour, ISunkenlandUI, IScrollHandler
     /// may be zero.
     /// </summary>
     [SerializeField] private Vector2 worldSize;
+    [SerializeField] private Vector3 worldSouthWestCorner;
 
     [Header("Map")]
     [SerializeField] private UIMapIcon pfUIMapIcon;
@@ -426,6 +427,7 @@ public sealed partial class UIMapIconData
     [SerializeField] private string iconName;
     public string IconName => iconName;
 
+    [SerializeField] private Vector3 worldPosition;
     public Vector3 WorldPosition => worldPosition;
 
     [SerializeField] private Sprite icon;

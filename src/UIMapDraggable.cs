@@ -9,6 +9,7 @@ public partial class UIMapDraggable : MonoBehaviour, IBeginDragHandler, IDragHan
 
     [SerializeField] private UIMapLocationInfoIndicator pfUIMapLocationInfoIndicator;
     private UIMapLocationInfoIndicator _uiMapLocationInfoIndicator;
+    private Vector3 _mouseStartPosition, _mapStartPosition;
 
     private void Start()
     {

@@ -14,7 +14,7 @@ public sealed class UIMapIcon : MonoBehaviour
     /// <summary>
     /// Null arguments leave the current sprite tint, text color or position as they are.
     /// </summary>
-    public void Init(Sprite icon, string iconText, Vector2? anchoredPosition = null, Color? iconColor = null,
+    public void Init(Sprite icon, string iconText = "", Vector2? anchoredPosition = null, Color? iconColor = null,
         Color? textColor = null)
     {
         imgIcon.sprite = icon;

@@ -1,11 +1,7 @@
-using AldaliaUnityPackage.SaveAndLoad;
-using Mainframe.code;
-using AldaliaUnityPackage;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
-using BrideBex;
 
 /// <summary>
 /// Let the player select a save file to load.

@@ -11,7 +11,7 @@ public class WaterBucket : MonoBehaviour
     private float waterValue;
 
     [SerializeField] private Interaction Interaction;
-    [SerializeField] private WaterDistrillerIndicator M_Indicator => Interaction.InteractionIndicator as WaterDistrillerIndicator;
+    private WaterDistrillerIndicator M_Indicator => Interaction.InteractionIndicator as WaterDistrillerIndicator;
     public float MaxFreshWater = 10;
 
     

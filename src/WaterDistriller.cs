@@ -1,5 +1,4 @@
 using Fusion;
-using NaughtyAttributes;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Rendering;
@@ -39,7 +38,7 @@ public class WaterDistriller : NetworkBehaviour
 
     public bool IsAdvanced;
 
-    [SerializeField] private WaterDistrillerIndicator M_Indicator => Interaction.InteractionIndicator as WaterDistrillerIndicator;
+    private WaterDistrillerIndicator M_Indicator => Interaction.InteractionIndicator as WaterDistrillerIndicator;
 
     [SerializeField] private Interaction Interaction;
 

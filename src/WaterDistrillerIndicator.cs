@@ -39,4 +39,51 @@ public partial class WaterDistrillerIndicator : InteractionIndicator
             FreshWaterExtractor(extractor);
         }
     }
+
+    void FreshWaterDistriller(WaterDistriller distriller)
+    {
+        TakingGroup.SetActive(false);
+        // An advanced distiller is filled by its extractor, so only a basic one takes sea water by hand.
+        AddSeaWaterGroup.SetActive(!distriller.IsAdvanced);
+        AddSeaWaterObject.SetActive(!distriller.IsAdvanced);
+        AddWoodObject.SetActive(true);
+
+        if (!distriller.Object || !distriller.Object.IsValid)
+            return;
+
+        SetStringVariable(localizedStringEventAddSeaWater, "amount", $"{distriller.SeawaterAmount}/{distriller.MaxSeaWater}");
+        SetStringVariable(localizedStringEventAddWood, "amount", $"{distriller.Fuel}/{distriller.MaxFuel}");
+    }
+
+    void FreshWaterBucket(WaterBucket bucket)
+    {
+        AddSeaWaterGroup.SetActive(false);
+        AddWoodObject.SetActive(false);
+
+        var distriller = bucket.M_WaterDistriller;
+        if (!distriller || !distriller.Object || !distriller.Object.IsValid)
+        {
+            TakingGroup.SetActive(false);
+            return;
+        }
+
+        TakingGroup.SetActive(distriller.WaterAmount > 0);
+        var amount = $"{distriller.WaterAmount}/{bucket.MaxFreshWater}";
+        SetStringVariable(localizedStringEventTakeWater, "amount", amount);
+        SetStringVariable(localizedStringEventDrink, "amount", amount);
+    }
+
+    void FreshWaterExtractor(WaterExtractor extractor)
+    {
+        TakingGroup.SetActive(false);
+        AddWoodObject.SetActive(false);
+        AddSeaWaterGroup.SetActive(true);
+        AddSeaWaterObject.SetActive(true);
+
+        var distriller = extractor.M_WaterDistriller;
+        if (!distriller || !distriller.Object || !distriller.Object.IsValid)
+            return;
+
+        SetStringVariable(localizedStringEventAddSeaWater, "amount", $"{distriller.SeawaterAmount}/{distriller.MaxSeaWater}");
+    }
 }

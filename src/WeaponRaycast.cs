@@ -15,6 +15,7 @@ public sealed partial class WeaponRaycast : MonoBehaviour
     public float staminaCost = 10;
     public Transform projectile;
     public Transform bowString;
+    [HideInInspector] public Vector3 bowStringOriginalPos;
     public GameObject arrowModel;
     public GameObject shellPrefab;
     public GameObject muzzleFlash;

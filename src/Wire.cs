@@ -23,6 +23,8 @@ public partial class Wire : MonoBehaviour
     public int StartIndex;
     public int EndIndex;
     public List<Vector3> Points = new List<Vector3>();
+    private Vector3[] path;
+    public Vector3[] WirePoints;
     void Awake()
     {
         lineRenderer = GetComponent<LineRenderer>();

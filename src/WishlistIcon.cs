@@ -138,7 +138,7 @@ public class WishlistIcon : MonoBehaviour
             else if (wishlistItem.craftable.TryGetComponent(out Item item))
             {
                 // Handcraft items go through the inventory and need no workstation.
-                if (wishlistItem.craftable.neededWorkstationType == WorkstationType.handcraft)
+                if (wishlistItem.craftable.neededWorkstationType == WorkstationType.none)
                 {
                     Global.code.uiInventory.Craft(item.transform);
                 }

@@ -7,7 +7,6 @@ using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
 using UnityEngine;
 using UnityEngine.Scripting;
-using static GameBehaviourAPI.EnumNameHelper;
 
 #if ENABLE_LOGS
 using Debug = BrideBexLogger;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Crest;
 using UnityEngine.AI;
 using Random = UnityEngine.Random;
-using AIGroup;
 
 public sealed class WorldScene : MonoBehaviour
 {

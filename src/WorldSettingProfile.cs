@@ -177,46 +177,22 @@ public struct WorldSettingProfileNetworkStruct : INetworkStruct
     public SurvivalDifficulty SurvivalDifficulty { get; set; }
 
     [Networked]
-    public bool IsFriendlyFireEnabled
-    {
-        get => default;
-        set { }
-    }
+    public bool IsFriendlyFireEnabled { get; set; }
 
     [Networked]
-    public bool IsResearchShared
-    {
-        get => default;
-        set { }
-    }
+    public bool IsResearchShared { get; set; }
 
     [Networked]
-    public bool IsMapShared
-    {
-        get => default;
-        set { }
-    }
+    public bool IsMapShared { get; set; }
 
     [Networked]
-    public bool IsFlagShared
-    {
-        get => default;
-        set { }
-    }
+    public bool IsFlagShared { get; set; }
 
     [Networked]
-    public bool IsSpawnPointShared
-    {
-        get => default;
-        set { }
-    }
+    public bool IsSpawnPointShared { get; set; }
 
     [Networked]
-    public bool IsUsingRandomSpawnPoints
-    {
-        get => default;
-        set { }
-    }
+    public bool IsUsingRandomSpawnPoints { get; set; }
 
     public int RespawnTime { get; set; }
     

@@ -54,7 +54,7 @@ namespace Ballistics
 	        prefabInstance.gameObject.SetActive(false);
         }
 
-        public PoolingObject Get(GameObject prefab, Vector3 position, float lifeTime)
+        public PoolingObject Get(GameObject prefab, Vector3 position, float lifeTime = 2f)
         {
 	        Queue<PoolingObject> objectPool;
 

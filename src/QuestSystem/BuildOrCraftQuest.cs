@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Localization;
-using TheForest.Utils;
 using UnityEngine.Events;
-using Mainframe.code;
 
 namespace QuestSystem
 {

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Localization;
-using TheForest.Utils;
 using UnityEngine.Events;
-using Mainframe.code;
 
 namespace QuestSystem
 {

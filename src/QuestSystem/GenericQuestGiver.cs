@@ -1,13 +1,10 @@
 using UnityEngine;
-using Menu;
 using System;
 using System.Linq;
 using System.Collections.Generic;
 using DialogueSystem;
-using TheForest.Utils;
 using UnityEngine.Serialization;
 using UnityEngine.Localization;
-using Mainframe.code;
 
 namespace QuestSystem
 {

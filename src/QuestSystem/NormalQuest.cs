@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.Localization;
-using TheForest.Utils;
 using UnityEngine.Events;
-using Mainframe.code;
 
 namespace QuestSystem
 {

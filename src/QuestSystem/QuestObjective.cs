@@ -49,6 +49,7 @@ namespace QuestSystem
         public abstract string DisplayName { get; }
         public abstract string Description { get; }
         public Quest Quest { get; set; }
+        public abstract Vector3? Position { get; set; }
 
         #endregion
 

@@ -3,7 +3,7 @@ using Photon.Chat;
 using TMPro;
 using UnityEngine;
 
-public sealed class UIPhotonChat : MonoBehaviour
+public sealed class UIInGameTextChat : MonoBehaviour
 {
     [SerializeField] private TextMeshProUGUI tmpMessages;
     [SerializeField] private GameObject chatHistoryDisplay;
@@ -38,6 +38,8 @@ public sealed class UIPhotonChat : MonoBehaviour
         {
             return;
         }
+
+        Global.code.inGameTextChatSystem.SendMessage_RPC(Global.code.Player.CharacterName, inputLine);
     }
 
     public void OnChatStateChange(ChatState state)
@@ -67,6 +69,16 @@ public sealed class UIPhotonChat : MonoBehaviour
         }
 
         tmpMessages.text = sb.ToString();
+    }
+
+    /// <summary>
+    /// Adds the line to the chat history and shows it briefly over the HUD.
+    /// </summary>
+    public void AddChatMessageAndShow((string sender, string message) chatMessage)
+    {
+        var color = chatMessage.sender == Global.code.Player.CharacterName ? colorSelf : colorOther;
+        tmpMessages.text += $"<color=#{ColorUtility.ToHtmlStringRGB(color)}>{chatMessage.sender}</color>: {chatMessage.message}\n";
+        SpawnChatMessage(chatMessage.sender, chatMessage.message);
     }
 
     public void SpawnChatMessage(string sender, string message)

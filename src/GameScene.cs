@@ -1,0 +1,8 @@
+/// <summary>
+/// Scene names as loaded by name: the value's ToString is the scene name.
+/// </summary>
+public enum GameScene
+{
+    Menu,
+    World
+}

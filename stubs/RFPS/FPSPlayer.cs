@@ -1,0 +1,94 @@
+// Stand-in for the Realistic FPS Prefab kit's player classes (FPSPlayer, FPSRigidBodyWalker, MouseLook) with the members the game added (static code, SwimmerMove, stopOnTheBuilding, SetDirction/ResetDirtion...). Plain: holds state, no movement. Not the real kit.
+using UnityEngine;
+
+public class FPSPlayer : MonoBehaviour
+{
+    public static FPSPlayer code;
+
+    public Transform myTransform;
+    public Transform footLocator;
+    public FPSRigidBodyWalker FPSWalkerComponent;
+    public MouseLook MouseLookComponent;
+    public GameObject seaWaterModel;
+    public bool SwimmerMove;
+    public bool zoomed;
+    public bool dead;
+
+    void Awake()
+    {
+        code = this;
+        myTransform = transform;
+        if (footLocator == null) footLocator = transform;
+        if (FPSWalkerComponent == null) FPSWalkerComponent = GetComponent<FPSRigidBodyWalker>();
+        if (MouseLookComponent == null) MouseLookComponent = GetComponentInChildren<MouseLook>();
+    }
+
+    public void Die()
+    {
+        dead = true;
+        zoomed = false;
+        SwimmerMove = false;
+        if (FPSWalkerComponent) FPSWalkerComponent.enabled = false;
+        if (MouseLookComponent) MouseLookComponent.enabled = false;
+    }
+
+    public void Revive()
+    {
+        dead = false;
+        if (FPSWalkerComponent) FPSWalkerComponent.enabled = true;
+        if (MouseLookComponent) MouseLookComponent.enabled = true;
+    }
+}
+
+public class FPSRigidBodyWalker : MonoBehaviour
+{
+    public static FPSRigidBodyWalker code;
+
+    public float walkSpeed = 4f, sprintSpeed = 6f, jumpSpeed = 1f, swimSpeed = 3f;
+    public float eyeHeight = 1.6f;
+    public bool isUnderWater, isInWater, isFloating, isSwimming;
+    public bool crouched, climbing, sprintActive;
+    public bool isGrounded = true;
+    public bool stopOnTheBuilding;
+    public Vector3 SwimmerShowFoece;
+    public CharacterController characterController;
+
+    void Awake()
+    {
+        code = this;
+        if (characterController == null) characterController = GetComponent<CharacterController>();
+    }
+
+    // Water state from the height against the sea surface (y = 0): feet in water, or eyes under it.
+    void Update()
+    {
+        var y = transform.position.y;
+        isInWater = y < 0f;
+        isUnderWater = y + eyeHeight < 0f;
+        isSwimming = isInWater && y + eyeHeight * 0.5f < 0f;
+        isFloating = isSwimming && !isUnderWater;
+        isGrounded = !isSwimming;
+        if (!isSwimming) SwimmerShowFoece = Vector3.zero;
+        else if (FPSPlayer.code && FPSPlayer.code.SwimmerMove) SwimmerShowFoece = transform.forward * swimSpeed;
+    }
+}
+
+public class MouseLook : MonoBehaviour
+{
+    public Quaternion lookBase = Quaternion.identity;
+    public bool directionSet;
+
+    // Takes the camera's current facing as the base of looking (used when the player takes a seat or vehicle).
+    public void SetDirction()
+    {
+        lookBase = transform.rotation;
+        directionSet = true;
+    }
+
+    // Back to free looking from the body.
+    public void ResetDirtion()
+    {
+        lookBase = Quaternion.identity;
+        directionSet = false;
+    }
+}

@@ -1,0 +1,129 @@
+// Stand-in for UnityEngine (Unity engine): physics queries. Nothing is simulated, so queries find no hits. Not the real engine.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+
+    public struct RaycastHit
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Collider collider { get; set; }
+        public Transform transform => collider != null ? collider.transform : null;
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+    }
+
+    public struct PhysicsScene
+    {
+        public bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
+            int layerMask = Physics.DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => Physics.Raycast(origin, direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+        public void Simulate(float step) { }
+    }
+
+    public static class Physics
+    {
+        public const int IgnoreRaycastLayer = 4;
+        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+        public const int AllLayers = ~0;
+
+        static readonly HashSet<(Collider, Collider)> ignoredPairs = new HashSet<(Collider, Collider)>();
+        static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
+
+        static Physics()
+        {
+            EngineHost.Resetting += () => { ignoredPairs.Clear(); ignoredLayers.Clear(); gravity = new Vector3(0f, -9.81f, 0f); };
+        }
+
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public static bool autoSyncTransforms { get; set; }
+        public static bool queriesHitTriggers { get; set; } = true;
+        public static PhysicsScene defaultPhysicsScene => default;
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        { hitInfo = default; return false; }
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => Raycast(origin, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask, queryTriggerInteraction);
+
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        { hitInfo = default; return false; }
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
+
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        { hitInfo = default; return false; }
+
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => new RaycastHit[0];
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => new RaycastHit[0];
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => new RaycastHit[0];
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
+            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => new Collider[0];
+        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers,
+            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
+        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers,
+            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => new Collider[0];
+        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
+
+        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
+        {
+            if (ignore) ignoredPairs.Add((collider1, collider2)); else ignoredPairs.Remove((collider1, collider2));
+        }
+        public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
+            => ignoredPairs.Contains((collider1, collider2)) || ignoredPairs.Contains((collider2, collider1));
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            var key = layer1 < layer2 ? (layer1, layer2) : (layer2, layer1);
+            if (ignore) ignoredLayers.Add(key); else ignoredLayers.Remove(key);
+        }
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
+            => ignoredLayers.Contains(layer1 < layer2 ? (layer1, layer2) : (layer2, layer1));
+
+        public static void SyncTransforms() { }
+        public static void Simulate(float step) { }
+    }
+
+    public struct ContactPoint
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public Collider thisCollider { get; set; }
+        public Collider otherCollider { get; set; }
+        public float separation { get; set; }
+    }
+
+    public class Collision
+    {
+        public Collider collider { get; set; }
+        public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
+        public Vector3 relativeVelocity { get; set; }
+        public Vector3 impulse { get; set; }
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public Transform transform => collider != null ? collider.transform : null;
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public int contactCount => contacts.Length;
+        public ContactPoint GetContact(int index) => contacts[index];
+    }
+}
