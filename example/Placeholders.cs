@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -14,6 +15,9 @@ public static class Placeholders
 
     // Objects created while filling an asset holder (such as RM) are prefabs: outside the scene, never active.
     static bool s_assets;
+    static readonly System.Collections.Generic.Dictionary<Type, ScriptableObject> s_sharedAssets = new();
+
+    public static void Reset() => s_sharedAssets.Clear();
     static string[] s_also;
 
     public static T Fill<T>(T target, int depth = 3, bool assets = false, params string[] also)
@@ -36,6 +40,14 @@ public static class Placeholders
                     continue;
                 }
                 var current = field.GetValue(target);
+                if (current is Array { Length: 0 } && IsArt(field.FieldType.GetElementType()))
+                {
+                    // A list of sounds or pictures picked from at random: one blank one.
+                    var one = Array.CreateInstance(field.FieldType.GetElementType(), 1);
+                    one.SetValue(Create(field.FieldType.GetElementType(), field.Name, target as Component, depth), 0);
+                    field.SetValue(target, one);
+                    continue;
+                }
                 if (current != null)
                 {
                     if (depth > -8 && current.GetType().IsClass && current.GetType().IsSerializable && !(current is string) && !(current is IEnumerable) && !(current is UnityEngine.Object))
@@ -64,8 +76,15 @@ public static class Placeholders
 
     static object Create(Type type, string name, Component owner, int depth)
     {
+        if (type.IsAbstract && typeof(Component).IsAssignableFrom(type))
+        {
+            // A field typed by a base class holds one of its kinds: the one the field names, else the basic one.
+            var kinds = type.Assembly.GetTypes().Where(t => type.IsAssignableFrom(t) && !t.IsAbstract).ToList();
+            type = kinds.FirstOrDefault(t => name.Contains(t.Name.Replace("Indicator", ""), StringComparison.OrdinalIgnoreCase))
+                ?? kinds.FirstOrDefault(t => t.Name.EndsWith("Basic")) ?? type;
+        }
         bool named = Array.IndexOf(s_also, type.Name) >= 0;
-        if (depth <= -8 || type.IsAbstract || type.IsInterface || !named && IsSingleton(type))
+        if (depth <= -8 || type.IsAbstract || type.IsInterface || !named && typeof(Component).IsAssignableFrom(type) && IsSingleton(type))
         {
             return null;
         }
@@ -80,12 +99,17 @@ public static class Placeholders
         }
         if (typeof(Component).IsAssignableFrom(type))
         {
-            if (!s_assets && (owner == null || !named && !IsUi(type) && !IsUi(owner.GetType())))
+            if (!s_assets && !IsPrefab(name) && (owner == null || !named && !IsUi(type) && !IsUi(owner.GetType())))
             {
                 return null;
             }
-            // A screen's own widgets live in the scene; the other objects it holds are prefabs it instantiates.
-            var go = IsPrefab(name) || !named && !IsUi(type) ? EngineHost.CreatePrefab(name) : Child(owner, name);
+            // A screen's own widgets and engine parts live in the scene; the game's world objects it holds are given
+            // to it at run time (left empty); prefabs (pf..., ...Prefab) are assets.
+            if (!s_assets && !named && !IsUi(type) && type.Assembly != typeof(MonoBehaviour).Assembly && !IsPrefab(name))
+            {
+                return null;
+            }
+            var go = IsPrefab(name) ? EngineHost.CreatePrefab(name) : Child(owner, name, IsUi(type));
             var component = go.GetComponent(type) ?? go.AddComponent(type);
             if (component is UnityEngine.UI.Slider slider)
             {
@@ -93,14 +117,21 @@ public static class Placeholders
                 slider.minValue = float.MinValue;
                 slider.maxValue = float.MaxValue;
             }
-            FillFields(component, depth - 1);
+            foreach (var part in go.GetComponents<MonoBehaviour>())
+            {
+                FillFields(part, depth - 1);
+            }
             return component;
         }
         if (typeof(ScriptableObject).IsAssignableFrom(type))
         {
-            var asset = ScriptableObject.CreateInstance(type);
-            asset.name = name;
-            FillFields(asset, depth - 1);
+            // One asset of each kind, shared by every scene that refers to it.
+            if (!s_sharedAssets.TryGetValue(type, out var asset))
+            {
+                asset = s_sharedAssets[type] = ScriptableObject.CreateInstance(type);
+                asset.name = name;
+                FillFields(asset, depth - 1);
+            }
             return asset;
         }
         if (typeof(UnityEngine.Object).IsAssignableFrom(type) && type.Assembly == typeof(MonoBehaviour).Assembly && type.GetConstructor(Type.EmptyTypes) != null)
@@ -113,14 +144,35 @@ public static class Placeholders
         return null;
     }
 
+    // UI widgets and screens: the engine's and TextMeshPro's, the game's UI classes, and the game's components that hold widgets.
     static bool IsUi(Type type)
     {
-        return type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro" || type == typeof(Canvas) || type.Name.StartsWith("UI");
+        if (type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro" || type == typeof(Canvas) || type == typeof(RectTransform) || type.Name.StartsWith("UI"))
+        {
+            return true;
+        }
+        for (var t = type; t != null && t.Assembly != typeof(MonoBehaviour).Assembly; t = t.BaseType)
+        {
+            foreach (var f in t.GetFields(Fields))
+            {
+                var held = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : f.FieldType;
+                if (held.Namespace == "UnityEngine.UI" || held.Namespace == "TMPro")
+                {
+                    return true;
+                }
+            }
+        }
+        return false;
     }
 
-    static GameObject Child(Component owner, string name)
+    static bool IsArt(Type type)
     {
-        var go = new GameObject(name);
+        return type == typeof(AudioClip) || type == typeof(Sprite) || type == typeof(Material) || type == typeof(Texture2D);
+    }
+
+    static GameObject Child(Component owner, string name, bool ui = false)
+    {
+        var go = ui ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
         if (owner != null)
         {
             go.transform.SetParent(owner.transform, false);

@@ -41,6 +41,16 @@ public static class Scenes
         var mainframe = Root("Mainframe");
         EngineHost.SetField(mainframe, "worldSceneName", World);
         Placeholders.Fill(mainframe, 3, false, "SaveManager", "NetworkRunnerCallbackManager", "NetworkManager", "GlobalNetworkingHelper", "SaveGlobalData");
+        // The runner prefab carries the voice client, as the game's runner prefab does.
+        var helper = (Component)mainframe.GetType().GetProperty("GlobalNetworkingHelper").GetValue(mainframe);
+        var runnerPrefab = (Component)helper.GetType().GetProperty("RunnerPrefab").GetValue(helper);
+        var voice = runnerPrefab.gameObject.AddComponent<Photon.Voice.Fusion.FusionVoiceClient>();
+        voice.PrimaryRecorder = runnerPrefab.gameObject.AddComponent<Photon.Voice.Unity.Recorder>();
+        // Screens that the game opens itself are hidden in the scene.
+        foreach (var screen in new[] { "uiCheat", "uiRunnerShutDown", "uiReconnect", "uiJoinServer", "uiSaveFileSelection", "uiWorldModification" })
+        {
+            ((Component)mainframe.GetType().GetField(screen, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mainframe)).gameObject.SetActive(false);
+        }
         BuildShared();
         var display = Root("MenuCharacterModelDisplay");
         EngineHost.SetField(display, "cam", new GameObject("Main Camera").AddComponent<Camera>().transform);
@@ -78,9 +88,27 @@ public static class Scenes
     static void BuildShared()
     {
         var rm = Root("RM");
+        EngineHost.SetField(rm, "aud", rm.gameObject.AddComponent<AudioSource>());
         EngineHost.SetField(rm, "hairColors", new[] { Color.black, new Color(0.45f, 0.3f, 0.2f), Color.yellow });
         Placeholders.Fill(rm, assets: true);
-        Placeholders.Fill(Root("InputManager"));
+        var input = Root("InputManager");
+        input.gameObject.AddComponent<UnityEngine.InputSystem.PlayerInput>();
+        EngineHost.SetField(input, "keyActions", DefaultKeys.Split(", ").Select(KeyAction).ToArray());
+        Placeholders.Fill(input);
+    }
+
+    // The default key bindings that the input manager holds in the scene.
+    const string DefaultKeys = "MoveForward W, MoveBackward S, MoveLeft A, MoveRight D, Jump Space, Crouch LeftControl, Sprint LeftShift, "
+        + "Fire Mouse0, Aim Mouse1, Reload R, SwitchFireMode V, Light L, Interact F, InteractSecondary C, QuickSlot1 Alpha1, QuickSlot2 Alpha2, "
+        + "QuickSlot3 Alpha3, QuickSlot4 Alpha4, QuickSlot5 Alpha5, QuickSlot6 Alpha6, QuickSlot7 Alpha7, QuickSlot8 Alpha8, InventoryMenu Tab, "
+        + "BuildingMenu B, QuestMenu J, EntryMenu K, MapMenu M, CheatMenu F9, VoiceChatPushToTalk T, ShowMouse LeftAlt, BoatBoost LeftShift, "
+        + "BoatSailControl Q, BoatSailRotateLeft Z, BoatSailRotateRight X, BuildingSelectNextItem E, BuildingSelectPreviousItem Q";
+
+    static KeyAction KeyAction(string binding)
+    {
+        var parts = binding.Split(' ');
+        var key = Enum.Parse<KeyCode>(parts[1]);
+        return new KeyAction { keyName = parts[0], keyCode = key, defaultKeyCode = key };
     }
 
     // The world: the game's root objects, the local player's rig, the sea and the camera.
@@ -88,14 +116,32 @@ public static class Scenes
     {
         BuildShared();
         var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-        camera.AddComponent<Camera>();
+        camera.AddComponent<BleedBehavior>();
+        var rpgCamera = camera.AddComponent(Game.GetType("RPGCamera"));
+        EngineHost.SetField(rpgCamera, "cam", camera.AddComponent<Camera>());
+        camera.AddComponent<AudioListener>();
+        Placeholders.Fill(rpgCamera, 1, false, "Blur", "FrostEffect", "CameraFilterPack_AAA_WaterDropPro", "CameraControl");
         var ocean = new GameObject("Ocean").AddComponent<Crest.OceanRenderer>();
 
         var player = Root("PlayerCharacter");
-        player.gameObject.AddComponent<FPSPlayer>();
-        player.gameObject.AddComponent<FPSRigidBodyWalker>();
-        player.gameObject.AddComponent(Game.GetType("PlayerWeapons"));
-        Placeholders.Fill(player, 2, false, "Storage", "PlayerSkill");
+        player.tag = "Player";
+        player.gameObject.AddComponent<FPSPlayer>().MouseLookComponent = camera.AddComponent<MouseLook>();
+        player.gameObject.AddComponent<FPSRigidBodyWalker>().characterController = player.gameObject.AddComponent<CharacterController>();
+        Placeholders.Fill(player.gameObject.AddComponent(Game.GetType("PlayerWeapons")), 2, false, "HeadLight", "Light");
+        player.gameObject.AddComponent<UltimateSurvival.PlayerEventHandler>();
+        EngineHost.SetField(player, "MyBuildController", Placeholders.Fill(player.gameObject.AddComponent(Game.GetType("BuildController"))));
+        Placeholders.Fill(player, 2, false, "Storage", "AudioSource", "Animation", "PostProcessVolume");
+        // The bag's and the quick slots' sizes, as the player prefab sets them.
+        EngineHost.SetField(player.GetType().GetField("playerStorage").GetValue(player), "maxItemsAmount", 15);
+        EngineHost.SetField(player.GetType().GetField("quickSlotStorage").GetValue(player), "maxItemsAmount", 8);
+        var skills = Array.CreateInstance(Game.GetType("PlayerSkill+PlayerSkillEntry"), Enum.GetValues(Game.GetType("PlayerSkillType")).Length);
+        for (int i = 0; i < skills.Length; i++)
+        {
+            var entry = Activator.CreateInstance(skills.GetType().GetElementType());
+            entry.GetType().GetField("skillType").SetValue(entry, Enum.GetValues(Game.GetType("PlayerSkillType")).GetValue(i));
+            skills.SetValue(entry, i);
+        }
+        EngineHost.SetField(player.gameObject.AddComponent(Game.GetType("PlayerSkill")), "skills", skills);
 
         var globalData = EngineHost.CreatePrefab("GlobalData", typeof(Fusion.NetworkObject), Game.GetType("GlobalData"));
         var globalDataComponent = Placeholders.Fill(globalData.GetComponent(Game.GetType("GlobalData")), 1, true);
@@ -105,8 +151,27 @@ public static class Scenes
         var global = Root("Global");
         EngineHost.SetField(global, "player", player);
         EngineHost.SetField(global, "globalDataPrefab", globalDataComponent);
-        Placeholders.Fill(global, 3, false, "PlayerSaveDataManager", "AutoSaveManager", "EventChannelManager", "QuestItemManager",
+        var saves = new GameObject("PlayerSaveDataManager").AddComponent(Game.GetType("PlayerSaveDataManager"));
+        saves.transform.SetParent(global.transform, false);
+        foreach (var (field, asset) in new[] { ("playerDefaultStatus", "Default Status"), ("playerDefaultEquipments", "Default Equipments"),
+            ("playerDefaultInventory", "Default Inventory"), ("playerDefaultQuickSlots", "Default Quick Slots") })
+        {
+            EngineHost.SetField(saves, field, Resources.LoadAll("Player/" + asset, typeof(ScriptableObject))[0]);
+        }
+        EngineHost.SetField(global, "playerSaveDataManager", saves);
+        Placeholders.Fill(global, 5, false, "PlayerSaveDataManager", "AutoSaveManager", "EventChannelManager", "QuestItemManager",
             "InGameTextChatSystem", "VoiceChatManager", "BulletHandler");
+
+        // Panels that the game opens are hidden in the scene: the conversation, the lock picking, the new blueprint.
+        var dialogue = (Component)global.GetType().GetField("uiDialogue").GetValue(global);
+        ((GameObject)dialogue.GetType().GetField("panel", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(dialogue)).SetActive(false);
+        foreach (Component panel in (Array)global.GetType().GetProperty("LockObjects").GetValue(global))
+        {
+            panel.gameObject.SetActive(false);
+        }
+        ((Component)global.GetType().GetProperty("UIServerConsole").GetValue(global)).gameObject.SetActive(false);
+        var combat = (Component)global.GetType().GetField("uiCombat").GetValue(global);
+        ((GameObject)combat.GetType().GetField("NewBlueprintPanel").GetValue(combat)).SetActive(false);
 
         var world = Root("WorldScene");
         EngineHost.SetField(world, "oceanRenderer", ocean);

@@ -1011,7 +1011,7 @@ public sealed partial class Boat : NetworkBehaviour
 		StayPos = boatData.StayPos;
 		if (boatData.HaveTank)
 		{
-			M_Tank.AddFuel(boatData.FuelAmount, false);
+			M_Tank.FuelAmount = boatData.FuelAmount;
 		}
 		if (boatData.HaveStorage)
 		{

@@ -119,11 +119,9 @@ public sealed class DroppedBag : NetworkBehaviour
         BagStorageCapacity = items.Length;
         _chestStorage.Init(items.Length);
         _chestStorage.Storage.SyncWithItemNetworkStructArray(items);
-        // The cached save data is taken before PlayerName is set, so it keeps the name held at
-        // that moment.
+        PlayerName = playerName;
         _cachedDroppedBagData.SetDroppedBagData(this, transform.position, _chestStorage.Storage);
         _chestStorage.SyncItemSaveDataArrayWithStorage();
-        PlayerName = playerName;
         Mainframe.code.M_GlobalData.AllDroppedBags.AddIfNotContains(_cachedDroppedBagData);
     }
 

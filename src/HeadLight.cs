@@ -48,8 +48,7 @@ public sealed class HeadLight : MonoBehaviour
 		}
 
 		/// <summary>
-		/// Drain is per frame, not per second, because the rate is not multiplied by deltaTime. A
-		/// drain that would reach zero empties the battery and turns the lamp off.
+		/// A drain that would reach zero empties the battery and turns the lamp off.
 		/// </summary>
 		private void ConsumeBatteryPower()
 		{
@@ -61,13 +60,13 @@ public sealed class HeadLight : MonoBehaviour
 						return;
 				}
 
-				if (_headLightItemInInventory.Condition - batteryPowerConsumptionPerSecond <= 0) {
+				if (_headLightItemInInventory.Condition - batteryPowerConsumptionPerSecond * Time.deltaTime <= 0) {
 						_headLightItemInInventory.Condition = 0.0f;
 						_lightEnabled = false;
 						_working = false;
 				} else {
 						if (_working) {
-								_headLightItemInInventory.Condition -= batteryPowerConsumptionPerSecond;
+								_headLightItemInInventory.Condition -= batteryPowerConsumptionPerSecond * Time.deltaTime;
 						}
 				}
 		}

@@ -417,8 +417,7 @@ public sealed class Item : MonoBehaviour
 
     /// <summary>
     /// Price is the unit price for the level multiplied by Amount and divided by craftAmount. For
-    /// example, twenty with Amount 3 and craftAmount 2 gives 30. A price level not listed here is
-    /// priced at 0.
+    /// example, twenty with Amount 3 and craftAmount 2 gives 30.
     /// </summary>
     public float GetPrice()
     {
@@ -459,6 +458,9 @@ public sealed class Item : MonoBehaviour
                 break;
             case PriceLevel.twohundred:
                 p = 200;
+                break;
+            case PriceLevel.threehundred:
+                p = 300;
                 break;
         }
         p *= Amount;

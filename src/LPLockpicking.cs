@@ -158,6 +158,9 @@ public sealed class LPLockpicking : MonoBehaviour
                 return;
             }
 
+            // Holding the left button (or the right trigger) turns the cylinder.
+            _isRotating = InputManager.IsHoldingMouseLeft();
+
             // The pick only follows the pointer while the player is not turning, so the limit
             // stays fixed during a turn.
             if (!_isRotating && lockpickRoot && cylinder)

@@ -305,7 +305,7 @@ public partial class LocalSpawner : MonoBehaviour //attach in root in empty obje
         }
         else//if not - just take y position
         {
-            if (Physics.Raycast(point, Vector3.down, out var touch, 1200f, layerMask)) //real work is here
+            if (Physics.Raycast(point, Vector3.down, out var touch, 1200f, 1 << layerMask)) //real work is here
             {
                 point = touch.point;
             }

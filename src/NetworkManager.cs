@@ -88,8 +88,8 @@ public sealed class NetworkManager : MonoBehaviour
 
         void OpenUIRunnerShutDown()
         {
-            Mainframe.code.UIRunnerShutDown.Init(shutdownReason);
             Mainframe.code.UIRunnerShutDown.Open();
+            Mainframe.code.UIRunnerShutDown.Init(shutdownReason);
         }
     }
 }

@@ -738,6 +738,7 @@ public sealed class PlayerCharacter : MonoBehaviour
         ColdArmor = 0;
 
         StaminaRecoveryRate = 1.1f;
+        HealthRecoveryRate = 0;
 
         MeleeAttackPoint = 0;
 
@@ -2377,6 +2378,10 @@ public sealed class PlayerCharacter : MonoBehaviour
             if (interactionRoot.TryGetComponent<IInteractable>(out var iInteractable))
             {
                 iInteractable.Interact();
+            }
+            else if (interactionRoot.TryGetComponent<Campfire>(out var campfire))
+            {
+                Global.code.uiMakeFood.Open(campfire);
             }
             else
             {

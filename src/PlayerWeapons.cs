@@ -18,6 +18,7 @@ public class PlayerWeapons : MonoBehaviour
     {
         code = this;
         if (!HeadLight) HeadLight = GetComponentInChildren<HeadLight>(true);
+        HolsterCurrentWeapon();
     }
 
     public void SelectWeaponByPrefab(Transform weaponPrefab)
@@ -34,9 +35,17 @@ public class PlayerWeapons : MonoBehaviour
         CurrentWeaponBehaviorComponent = behavior;
     }
 
+    WeaponBehavior _hands;
+
+    // As in the kit, holstering selects the empty hands (weapon 0): there is always a current weapon.
     public void HolsterCurrentWeapon()
     {
-        if (CurrentWeaponBehaviorComponent) Destroy(CurrentWeaponBehaviorComponent.gameObject);
-        CurrentWeaponBehaviorComponent = null;
+        if (CurrentWeaponBehaviorComponent && CurrentWeaponBehaviorComponent != _hands) Destroy(CurrentWeaponBehaviorComponent.gameObject);
+        if (!_hands)
+        {
+            _hands = new GameObject("Unarmed").AddComponent<WeaponBehavior>();
+            _hands.transform.SetParent(transform, false);
+        }
+        CurrentWeaponBehaviorComponent = _hands;
     }
 }

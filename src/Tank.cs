@@ -26,7 +26,7 @@ public partial class Tank : NetworkBehaviour
         CanAddFuel = true;
     }
 
-    public void AddFuel(float fuelAmount = 0, bool showHint = true)
+    public void AddFuel(float fuelAmount = 1, bool showHint = true)
     {
         if (CanAddFuel == false) return; // 在CanAddFuel为false时，禁止添加燃料
 

@@ -31,6 +31,7 @@ public class UIMakeFood : MonoBehaviour
         }
         for (int i = 0; i < _campfire.M_CookBooks.Count; i++)
         {
+            Utility.Instantiate(CookBookSeed, CookBookRoot).GetComponent<CookFoodIcon>().Initiate(_campfire.M_CookBooks[i]);
         }
 
         this.gameObject.SetActive(true);

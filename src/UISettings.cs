@@ -286,6 +286,7 @@ public sealed class UISettings : MonoBehaviour
         selectorAimDownSight.SelectorChangedEvent.AddListener(OnSelectorAimDownSightChanged);
         toggleEnableNetworkStatusDisplay.onValueChanged.AddListener(OnToggleEnableNetworkStatusDisplayValueChanged);
         toggleEnableTutorial.onValueChanged.AddListener(OnToggleEnableTutorialValueChanged);
+        toggleIsAutoSaveEnabled.onValueChanged.AddListener(OnToggleIsAutoSaveEnabledValueChanged);
         RefreshLanguageDropdown();
         dropdownLanguage.onValueChanged.AddListener(OnDropdownLanguageValueChanged);
         sliderMouseSensitivity.onValueChanged.AddListener(OnSliderSensitivityValueChanged);
@@ -324,6 +325,7 @@ public sealed class UISettings : MonoBehaviour
         selectorAimDownSight.ChangeDisplayedOption((int)Mainframe.code.SettingManager.AimDownSightMode);
         toggleEnableNetworkStatusDisplay.isOn = Mainframe.code.SettingManager.EnableNetworkStatusDisplay;
         toggleEnableTutorial.isOn = Mainframe.code.SettingManager.EnableTutorial;
+        toggleIsAutoSaveEnabled.isOn = Mainframe.code.SettingManager.IsAutoSaveEnabled;
 
         RefreshLanguageDropdown();
         sliderMouseSensitivity.value = Mainframe.code.SettingManager.MouseSensitivity;

@@ -75,8 +75,8 @@ public class UIWorkstation : MonoBehaviour
 
     public void Open(Workstation workstation)
     {
-        M_Workstation = workstation;
         Global.code.CloseAllUI(false);
+        M_Workstation = workstation;
         Global.code.uiCombat.SimplifyWishlist(true);
         ChangeShowList(workstation.Level);
         for (int i = 0; i < LevelBtns.Count; i++)

@@ -459,12 +459,12 @@ public sealed class UIWorldSelection : MonoBehaviour
     {
         // Unity's bool conversion is false for a null or destroyed entry.
         bool canInteract = CurrentWorldEntry;
-        if (!IsSinglePlayer)
+        if (IsSinglePlayer)
         {
             btnStartGame.interactable = canInteract;
             return;
         }
-        //single player
+        //host
         canInteract &= IsServerPasswordValid(serverPasswordInputField.text);
         btnStartGame.interactable = canInteract;
     }

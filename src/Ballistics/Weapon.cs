@@ -25,8 +25,9 @@ namespace Ballistics
             var origin = bulletSpawnPoint ? bulletSpawnPoint.position : transform.position;
             var velocity = direction.normalized * bulletInfo.muzzleSpeed;
             var range = bulletInfo.muzzleSpeed * bulletInfo.lifetime;
+            // Living body parts are trigger colliders (Character and PlayerDummy set them so), so bullets meet triggers.
             if (!Physics.Raycast(origin, direction.normalized, out RaycastHit hit, range, bulletInfo.hitMask,
-                    QueryTriggerInteraction.Ignore))
+                    QueryTriggerInteraction.Collide))
                 return;
 
             var ballisticObject = hit.collider.GetComponent<BallisticObject>();

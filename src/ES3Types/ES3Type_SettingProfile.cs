@@ -11,6 +11,8 @@ namespace ES3Types
 	[ES3Properties(new string[]
 	{
 		"enableCameraShake",
+		"enableNetworkStatusDisplay",
+		"enableTutorial",
 		"aimDownSightMode",
 		"audioSetting",
 		"mouseInputSetting",
@@ -38,6 +40,8 @@ namespace ES3Types
 		{
 			SettingProfile settingProfile = (SettingProfile)obj;
 			writer.WriteProperty("enableCameraShake", settingProfile.enableCameraShake, ES3Type_bool.Instance);
+			writer.WriteProperty("enableNetworkStatusDisplay", settingProfile.enableNetworkStatusDisplay, ES3Type_bool.Instance);
+			writer.WriteProperty("enableTutorial", settingProfile.enableTutorial, ES3Type_bool.Instance);
 			writer.WriteProperty("aimDownSightMode", settingProfile.aimDownSightMode, ES3TypeMgr.GetOrCreateES3Type(typeof(AimDownSightMode), true));
 			writer.WriteProperty("audioSetting", settingProfile.audioSetting, ES3TypeMgr.GetOrCreateES3Type(typeof(AudioSetting), true));
 			writer.WriteProperty("mouseInputSetting", settingProfile.mouseInputSetting, ES3TypeMgr.GetOrCreateES3Type(typeof(MouseInputSetting), true));
@@ -60,6 +64,12 @@ namespace ES3Types
 				{
 				case "enableCameraShake":
 					settingProfile.enableCameraShake = reader.Read<bool>(ES3Type_bool.Instance);
+					break;
+				case "enableNetworkStatusDisplay":
+					settingProfile.enableNetworkStatusDisplay = reader.Read<bool>(ES3Type_bool.Instance);
+					break;
+				case "enableTutorial":
+					settingProfile.enableTutorial = reader.Read<bool>(ES3Type_bool.Instance);
 					break;
 				case "aimDownSightMode":
 					settingProfile.aimDownSightMode = reader.Read<AimDownSightMode>();

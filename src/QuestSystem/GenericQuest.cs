@@ -8,5 +8,7 @@ namespace QuestSystem
     /// </summary>
     public abstract class GenericQuest : Quest
     {
+        // The manager tells quests apart by ID, so each generated quest gets its own.
+        public void AssignID(string questID) => id = questID;
     }
 }

@@ -72,6 +72,7 @@ namespace QuestSystem
                 return;
             Debug.Log($"QuestGenerationAvailable!");
             CurrentNotGivenQuest = GenerateQuestFromRandomTemplates();
+            LastQuestGenerationTime = Time.time;
         }
 
         /// <summary>
@@ -103,7 +104,7 @@ namespace QuestSystem
             Debug.Log($"Gave Quest {CurrentNotGivenQuest.DisplayName}");
 
             questManager.AddNewQuestAndPropagate(CurrentNotGivenQuest);
-            _currentGivenQuest = CurrentNotGivenQuest;
+            _currentGivenQuest = questManager.AllQuests.LastOrDefault(q => q.Equals(CurrentNotGivenQuest));
             CurrentNotGivenQuest = null;
         }
 

@@ -23,6 +23,7 @@ namespace QuestSystem
             var quest = CreateInstance<GenericQuestDelivery>();
             quest.name = $"{QuestTemplateID} {questGiverName}: " +
                          string.Join(", ", supplies.Select(s => $"{s.amount} x {s.item.DisplayName}"));
+            quest.AssignID($"{QuestTemplateID}-{System.Guid.NewGuid():N}");
             quest.status = QuestStatus.NotGiven;
             quest.questObjectives = new List<QuestObjective>();
             return quest;

@@ -102,7 +102,12 @@ namespace Fusion
             if (GameMode == GameMode.AutoHostOrClient)
                 GameMode = FindSession(args.SessionName, CurrentRegion) != null ? GameMode.Client : GameMode.Host;
             if (GameMode == GameMode.Client)
-                return Task.FromResult(JoinAsClient(args));
+            {
+                // A join completes on a later frame, as a connection to a host does.
+                var joined = new TaskCompletionSource<StartGameResult>();
+                EngineHost.Post(() => joined.TrySetResult(JoinAsClient(args)));
+                return joined.Task;
+            }
             return StartAsServer(args);
         }
 

@@ -22,7 +22,7 @@ public static class PlayAudioAtPos
 
     // Named form used by CampfireDisplay (volume:, minVolume:, minDis:, maxDis:).
     public static AudioSource PlayClipAt(AudioClip clip, Vector3 pos, float volume, float minVolume, float minDis, float maxDis)
-        => PlayClipAt(clip, pos, Mathf.Max(volume, minVolume), 1f, minDis, maxDis);
+        => PlayClipAt(clip, pos, Mathf.Max(volume, minVolume), 1f, minDis, maxDis, 2f);
 
     // Named form used by Gridiron (volumScale:, minDistance:, maxDistance:, rolloffScale:).
     public static AudioSource PlayClipAt(AudioClip clip, Vector3 pos, double volumScale, double minDistance, double maxDistance, double rolloffScale)

@@ -25,8 +25,20 @@ namespace Cysharp.Threading.Tasks
             return new UniTask(tcs.Task);
         }
 
-        // Runs on a worker thread; the awaiting code resumes on the context it awaited from (the engine's main thread).
-        public static UniTask RunOnThreadPool(Action action) => new UniTask(Task.Run(action));
+        // Runs the work at once on the calling (main) thread: the engine stand-in is single-threaded, so work handed
+        // to the thread pool must not run beside the frame loop. The awaiting code goes on as after a finished task.
+        public static UniTask RunOnThreadPool(Action action)
+        {
+            try
+            {
+                action();
+                return new UniTask(Task.CompletedTask);
+            }
+            catch (Exception e)
+            {
+                return new UniTask(Task.FromException(e));
+            }
+        }
 
         public void Forget()
         {

@@ -82,6 +82,27 @@ namespace QuestSystem.UI
 
         private void RefreshQuestLabels()
         {
+            RefreshQuestLabels(inProgressQuestLabelRoot, pfInProgressQuestLabel, _inProgressQuestLabels, questManager.InProgressQuests);
+            RefreshQuestLabels(endedQuestLabelRoot, pfEndedQuestLabel, _endedQuestLabels, questManager.EndedQuests);
+
+            // A quest that moved to the other list takes its selection with it.
+            if (_selectedInProgressQuestLabelIndex >= _inProgressQuestLabels.Count)
+                _selectedInProgressQuestLabelIndex = null;
+            if (_selectedEndedQuestLabelIndex >= _endedQuestLabels.Count)
+                _selectedEndedQuestLabelIndex = null;
+        }
+
+        private void RefreshQuestLabels(Transform root, UIQuestLabel pfLabel, List<UIQuestLabel> labels, List<Quest> quests)
+        {
+            root.DestroyAllChildren();
+            labels.Clear();
+            foreach (var quest in quests)
+            {
+                var label = Instantiate(pfLabel, root);
+                label.Init(quest);
+                label.OnLabelClicked += OnLabelClicked;
+                labels.Add(label);
+            }
         }
 
         private void RefreshQuestDisplay()

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity engine): physics queries. Nothing is simulated, so queries find no hits. Not the real engine.
+// Stand-in for UnityEngine (Unity engine): physics queries. Nothing is simulated; a ray hits only the bounds of active box and sphere colliders, a box overlap meets collider bounds. Not the real engine.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -46,7 +46,52 @@ namespace UnityEngine
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        { hitInfo = default; return false; }
+        {
+            hitInfo = default;
+            var dir = direction.normalized;
+            if (dir == Vector3.zero) return false;
+            bool triggers = queryTriggerInteraction == QueryTriggerInteraction.Collide ||
+                            (queryTriggerInteraction == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            float best = maxDistance;
+            bool found = false;
+            foreach (var c in Object.FindObjectsOfType<Collider>())
+            {
+                if (!c.enabled || (c.isTrigger && !triggers) || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+                if (c is not BoxCollider && c is not SphereCollider) continue;
+                // As in the engine, a ray that starts inside a shape does not hit it.
+                if (c.bounds.Contains(origin) || !EntersBox(c.bounds, origin, dir, out float d, out Vector3 normal) || d > best) continue;
+                best = d;
+                found = true;
+                hitInfo = new RaycastHit { point = origin + dir * d, normal = normal, distance = d, collider = c };
+            }
+            return found;
+        }
+
+        // Box and sphere colliders are hit where the ray enters their world bounds (the slab test).
+        static bool EntersBox(Bounds b, Vector3 origin, Vector3 dir, out float distance, out Vector3 normal)
+        {
+            distance = 0f;
+            normal = -dir;
+            float near = 0f, far = float.PositiveInfinity;
+            for (int axis = 0; axis < 3; axis++)
+            {
+                float o = origin[axis], d = dir[axis], lo = b.min[axis], hi = b.max[axis];
+                if (Mathf.Abs(d) < 1e-8f) { if (o < lo || o > hi) return false; continue; }
+                float t1 = (lo - o) / d, t2 = (hi - o) / d;
+                if (t1 > t2) (t1, t2) = (t2, t1);
+                if (t1 > near)
+                {
+                    near = t1;
+                    var n = Vector3.zero;
+                    n[axis] = d > 0 ? -1f : 1f;
+                    normal = n;
+                }
+                far = Mathf.Min(far, t2);
+                if (near > far) return false;
+            }
+            distance = near;
+            return true;
+        }
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Raycast(origin, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
@@ -81,8 +126,19 @@ namespace UnityEngine
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => new Collider[0];
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
+        // Active colliders whose world bounds meet the box (the box's rotation is not modelled).
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => new Collider[0];
+            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        {
+            bool triggers = queryTriggerInteraction == QueryTriggerInteraction.Collide ||
+                            (queryTriggerInteraction == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            var box = new Bounds(center, halfExtents * 2f);
+            var found = new List<Collider>();
+            foreach (var c in Object.FindObjectsOfType<Collider>())
+                if (c.enabled && (triggers || !c.isTrigger) && (layerMask & (1 << c.gameObject.layer)) != 0 && box.Intersects(c.bounds))
+                    found.Add(c);
+            return found.ToArray();
+        }
         public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
 

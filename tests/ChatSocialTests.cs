@@ -1,0 +1,260 @@
+using System.Linq;
+using Photon.Voice.Unity;
+using Steamworks;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+// Talking to other players: text chat, voice chat transmit rules, Steam invites; and the language switch.
+public class ChatSocialTests
+{
+    static T Field<T>(object target, string name)
+    {
+        for (var t = target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(target);
+        }
+        throw new System.MissingFieldException(name);
+    }
+
+    [Theory]
+    [InlineData("hello all", true)]
+    [InlineData("   ", false)]
+    public void EnterOpensTheChatAndEnterAgainSendsTheLineToEveryone(string typed, bool sent)
+    {
+        QuestTests.EnterWorld();
+        var chat = Global.code.uiCombat.UIInGameTextChat;
+        var history = Field<TextMeshProUGUI>(chat, "tmpMessages");
+        var shownRoot = Field<Transform>(chat, "chatMessageDisplayRoot");
+        var before = history.text;
+        var shownBefore = shownRoot.childCount;
+
+        // What the chat key (Enter) calls: open the input, type, then Enter again.
+        chat.ToggleChatInput();
+        Assert.True(chat.IsChatInputActive);
+        Field<TMP_InputField>(chat, "inputFieldChat").text = typed;
+        chat.ToggleChatInput();
+
+        Assert.False(chat.IsChatInputActive);
+        Assert.Equal(sent, history.text.Length > before.Length);
+        if (!sent) return;
+        Assert.EndsWith("Ava</color>: hello all\n", history.text);
+        Assert.Equal(shownBefore + 1, shownRoot.childCount);
+        Player.Run(5.5f);
+        Assert.Equal(0, shownRoot.childCount);
+    }
+
+    [Theory]
+    [InlineData(false, false, false, false)]
+    [InlineData(true, false, false, true)]
+    [InlineData(true, true, false, false)]
+    [InlineData(true, true, true, true)]
+    public void TheMicrophoneTransmitsAsTheVoiceSettingsAndPushToTalkKeySay(bool voiceOn, bool pushToTalk, bool keyHeld, bool transmits)
+    {
+        QuestTests.EnterWorld();
+        var voice = Global.code.VoiceChatManager.FusionVoiceClient;
+        var settings = Mainframe.code.SettingManager;
+        settings.EnableVoiceChat = voiceOn;
+        settings.EnableVoiceChatPushToTalk = pushToTalk;
+
+        Input.HostSetKey(InputManager.Instance.VoiceChatPushToTalkKeyAction.keyCode, keyHeld);
+        Player.Run(0.1f);
+
+        Assert.Equal(transmits, voice.PrimaryRecorder.TransmitEnabled);
+    }
+
+    [Fact]
+    public void TurningVoiceChatOnJoinsTheSessionsVoiceRoomUnderTheCharactersName()
+    {
+        QuestTests.EnterWorld();
+        var settings = Mainframe.code.SettingManager;
+        var client = Global.code.VoiceChatManager.FusionVoiceClient.Client;
+        settings.EnableVoiceChat = false;
+        Assert.False(client.IsConnected);
+
+        settings.EnableVoiceChat = true;
+
+        Assert.Equal("Ava", client.NickName);
+        Assert.Equal(Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner.SessionInfo.Name, client.CurrentRoom.Name);
+    }
+
+    [Fact]
+    public void InvitingAnOnlineFriendSendsThemTheSessionToJoin()
+    {
+        QuestTests.EnterWorld();
+        SteamManager.Initialized = true;
+        SteamUser.SteamID = new CSteamID(7);
+        SteamFriends.Friends.Add(new SteamFriend { Id = new CSteamID(11), Name = "Bo", State = EPersonaState.k_EPersonaStateOnline, MediumAvatar = 5 });
+        SteamFriends.Friends.Add(new SteamFriend { Id = new CSteamID(12), Name = "Cy", State = EPersonaState.k_EPersonaStateOffline });
+        // A 1x2 avatar as Steam gives it, top row first: red over blue.
+        SteamUtils.Images[5] = (1, 2, new byte[] { 255, 0, 0, 255, 0, 0, 255, 255 });
+
+        Global.code.UIInviteSteamFriend.Open();
+        Player.Run(0.1f);
+
+        var entry = Assert.Single(Field<Transform>(Global.code.UIInviteSteamFriend, "friendsListRoot").GetComponentsInChildren<UISteamFriendEntry>());
+        Assert.Equal("Bo", Field<TextMeshProUGUI>(entry, "tmpFriendName").text);
+        var avatar = (Texture2D)Field<UnityEngine.UI.RawImage>(entry, "imgAvatar").texture;
+        Assert.Equal((Color.red, Color.blue), (avatar.GetPixel(0, 1), avatar.GetPixel(0, 0)));
+        Field<UnityEngine.UI.Button>(entry, "btnInviteToGame").onClick.Invoke();
+
+        var session = Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner.SessionInfo;
+        var invite = Assert.Single(SteamFriends.SentInvites);
+        Assert.Equal(new CSteamID(11), invite.friend);
+        Assert.Equal($"-steamInviteUserToGame 7 {session.Name} {session.Region} {Application.version}", invite.connect);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void AcceptingAFriendsInviteJoinsTheirSessionOnlyFromTheSameVersion(bool sameVersion)
+    {
+        Fixtures.NewSaveFolder();
+        Player.Boot(System.IO.TextWriter.Null);
+        Fixtures.Run(Fixtures.NewCharacter);
+        SteamManager.Initialized = true;
+        SteamFriends.Friends.Add(new SteamFriend { Id = new CSteamID(11), Name = "Bo", State = EPersonaState.k_EPersonaStateOnline });
+        new GameObject("SteamCallbacks").AddComponent<SteamCallbacksProcessor>();
+        var version = sameVersion ? Application.version : "0.0.1";
+
+        Callback<GameRichPresenceJoinRequested_t>.Raise(new GameRichPresenceJoinRequested_t
+            { m_steamIDFriend = new CSteamID(11), m_rgchConnect = $"-steamInviteUserToGame 11 Isle eu {version}" });
+
+        var entry = Assert.Single(Object.FindObjectsOfType<SteamFriendInvitationEntry>());
+        Assert.Equal("Bo", Field<TextMeshProUGUI>(entry, "tmpUserName").text);
+        Field<UnityEngine.UI.Button>(entry, "btnAccept").onClick.Invoke();
+
+        Assert.Equal(sameVersion, Mainframe.code.uiLoadingScreen.gameObject.activeSelf);
+        Assert.Equal(!sameVersion, (bool)Field<UINotification>(entry, "_uiNotification"));
+        Player.Run(0.5f);
+        // The entry goes once the join has started; a refused one stays for the user to reject.
+        Assert.Equal(sameVersion, !entry);
+    }
+
+    [Fact]
+    public void PickingALanguageInTheSettingsSwitchesTheGameToIt()
+    {
+        Fixtures.NewSaveFolder();
+        Player.Boot(System.IO.TextWriter.Null);
+        Fixtures.Run("click btnContinue", "wait 0.5");
+        var settings = Mainframe.code.uiSettings;
+        settings.Open(true);
+        var dropdown = Field<TMP_Dropdown>(settings, "dropdownLanguage");
+        Assert.Equal(2, dropdown.options.Count);
+        Assert.Equal(0, dropdown.value);
+
+        dropdown.value = 1;
+        Player.Run(0.1f);
+
+        Assert.Equal("zh-Hans", UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocale.Identifier.Code);
+        Assert.Equal("zh-Hans", Mainframe.code.SettingManager.LocaleCode);
+        settings.Close();
+        settings.Open(true);
+        Player.Run(0.1f);
+        Assert.Equal(1, dropdown.value);
+    }
+
+    [Fact]
+    public void AGuideTabShowsItsOwnPageEvenPastChildrenThatAreNoTabs()
+    {
+        var panel = new GameObject("UIGuidePanel");
+        panel.SetActive(false);
+        var labels = new GameObject("Labels").transform;
+        var pages = new GameObject("Pages").transform;
+        labels.SetParent(panel.transform, false);
+        pages.SetParent(panel.transform, false);
+        var tabs = new System.Collections.Generic.List<UIBuildingLabel>();
+        foreach (var name in new[] { "Basics", "Divider", "Boats" })
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(labels, false);
+            if (name == "Divider") continue;
+            var tab = child.AddComponent<UIBuildingLabel>();
+            Placeholders.Fill(tab, 1, false, "Button", "GameObject");
+            tabs.Add(tab);
+        }
+        for (var i = 0; i < 2; i++) new GameObject("Page" + i).transform.SetParent(pages, false);
+        EngineHost.SetField(panel.AddComponent<UIGuidePanel>(), "labelRoot", labels);
+        EngineHost.SetField(panel.GetComponent<UIGuidePanel>(), "contentRoot", pages);
+        panel.SetActive(true);
+
+        Field<UnityEngine.UI.Button>(tabs[1], "btnLabel").onClick.Invoke();
+
+        Assert.False(pages.GetChild(0).gameObject.activeSelf);
+        Assert.True(pages.GetChild(1).gameObject.activeSelf);
+        Assert.True(Field<GameObject>(tabs[1], "selectionIndicator").activeSelf);
+        Assert.False(Field<GameObject>(tabs[0], "selectionIndicator").activeSelf);
+    }
+
+    [Theory]
+    [InlineData(10f, "Player", true)]
+    [InlineData(60f, "Player", false)]
+    [InlineData(10f, "D", false)]
+    public void MusicTurnsToCombatWhileALivingCharacterIsNear(float distance, string tag, bool combat)
+    {
+        QuestTests.EnterWorld();
+        var music = new GameObject("Music");
+        music.SetActive(false);
+        var player = music.AddComponent<MusicPlayer>();
+        player.audioSourcePeaceful = music.AddComponent<AudioSource>();
+        player.audioSourceCombat = music.AddComponent<AudioSource>();
+        music.SetActive(true);
+        var raider = new GameObject("Raider") { tag = tag };
+        raider.transform.position = FPSPlayer.code.myTransform.position + Vector3.right * distance;
+        WorldScene.code.allCharacters.AddItem(raider.transform);
+
+        Player.Run(10f);
+
+        Assert.Equal(combat, player.isInCombat);
+        Assert.Equal(combat, player.audioSourceCombat.volume > 0.9f);
+        Assert.Equal(combat, player.audioSourcePeaceful.volume < 0.1f);
+    }
+
+    [Theory]
+    [InlineData(0f, 20f)]
+    [InlineData(50f, 50f)]
+    public void ARandomSoundPlaysOneOfItsClipsWhereItStands(float maxDistanceOverride, float heardUpTo)
+    {
+        QuestTests.EnterWorld();
+        var sound = new GameObject("Splash").AddComponent<RandomSound>();
+        sound.transform.position = new Vector3(3, 0, 4);
+        sound.audioClip = new[] { new AudioClip { name = "a" }, new AudioClip { name = "b" } };
+        sound.maxDistanceOverride = maxDistanceOverride;
+
+        sound.Do();
+
+        var played = Assert.Single(Object.FindObjectsOfType<AudioSource>(), s => s.name == "One shot audio");
+        Assert.Contains(played.clip, sound.audioClip);
+        Assert.Equal(sound.transform.position, played.transform.position);
+        Assert.Equal(heardUpTo, played.maxDistance);
+    }
+
+    [Fact]
+    public void AnOptionStepperStopsAtBothEndsAndReportsEachStep()
+    {
+        var root = new GameObject("selectorGraphicPreset");
+        root.SetActive(false);
+        var selector = root.AddComponent<LocalizeSelector>();
+        EngineHost.SetField(selector, "options", new[] { new UnityEngine.Localization.LocalizedString(), new UnityEngine.Localization.LocalizedString(), new UnityEngine.Localization.LocalizedString() });
+        var next = new GameObject("btnNext").AddComponent<UnityEngine.UI.Button>();
+        var previous = new GameObject("btnPrevious").AddComponent<UnityEngine.UI.Button>();
+        EngineHost.SetField(selector, "btnNext", next);
+        EngineHost.SetField(selector, "btnPrevious", previous);
+        EngineHost.SetField(selector, "tmpOption", new GameObject("tmpOption", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+        var reported = new System.Collections.Generic.List<int>();
+        selector.SelectorChangedEvent.AddListener(reported.Add);
+        root.SetActive(true);
+        EngineHost.Step();
+        Assert.False(previous.interactable);
+
+        next.onClick.Invoke();
+        next.onClick.Invoke();
+
+        Assert.Equal(new[] { 1, 2 }, reported);
+        Assert.False(next.interactable);
+        previous.onClick.Invoke();
+        Assert.Equal(1, selector.CurrentOptionIndex);
+        Assert.True(next.interactable && previous.interactable);
+    }
+}

@@ -1,0 +1,349 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Fusion;
+using UnityEngine;
+using UnityEngine.AI;
+using Xunit;
+
+// Wildlife: networked animals, sea creatures, offline animals, spawners and birds.
+public class CreaturesTests
+{
+    static Transform PlayerBody => Global.code.Player.playerDummy.transform;
+
+    static Transform LootItem(string name)
+    {
+        var item = EngineHost.CreatePrefab(name, typeof(Item)).GetComponent<Item>();
+        item.ItemID = 9001;
+        item.stackAmount = 50;
+        return item.transform;
+    }
+
+    static T SpawnCreature<T>(Vector3 at, params Type[] extra) where T : NetworkBehaviour
+    {
+        var types = new List<Type> { typeof(NetworkObject), typeof(Animator), typeof(NavMeshAgent), typeof(Interaction), typeof(Ballistics.BallisticObject) };
+        types.AddRange(extra);
+        types.Add(typeof(T));
+        var prefab = EngineHost.CreatePrefab(typeof(T).Name, types.ToArray());
+        Stage.Impact(prefab);
+        var c = prefab.GetComponent<T>();
+        EngineHost.SetField(c, "sndAttacks", new AudioClip[0]);
+        EngineHost.SetField(c, "sndSteps", new AudioClip[0]);
+        EngineHost.SetField(c, "sndIdles", new AudioClip[0]);
+        return Stage.Runner.Spawn(prefab, at).GetComponent<T>();
+    }
+
+    [Fact]
+    public void AnimalChargesBitesDiesAndIsLooted()
+    {
+        Stage.EnterWorldAlive();
+        var wolf = SpawnCreature<Animal>(PlayerBody.position + new Vector3(0, 0, 8));
+        wolf.aggressive = true;
+        wolf.attackDistance = 3;
+        wolf.PossibleLoots.Add(new PossibleItem { item = LootItem("Meat"), minCount = 2, maxCount = 2, probability = 1 });
+        var health = Global.code.Player.Health;
+
+        EngineHost.Run(4);
+        Assert.True(Vector3.Distance(wolf.transform.position, PlayerBody.position) < 3);
+        wolf.DealDamage();
+        Assert.True(Global.code.Player.Health < health);
+
+        wolf.TakeDamage(new DamageInfo(150, PlayerBody));
+        EngineHost.Run(0.1f);
+        Assert.True(wolf.IsDead);
+        Assert.True(wolf.GetComponent<Interaction>().enabled);
+
+        wolf.Interact();
+        EngineHost.Run(0.1f);
+        Assert.Equal(2, Global.code.Player.playerStorage.GetItemAmountByID(9001));
+        Assert.False(wolf);
+    }
+
+    // The bite lands only on a player inside attackDistance and attackAngle of the animal's facing.
+    [Theory]
+    [InlineData(0f, 2f, true)]
+    [InlineData(0f, -2f, false)]
+    [InlineData(0f, 6f, false)]
+    [InlineData(1.5f, 1.5f, false)]
+    public void AnimalBiteReachesOnlyAPlayerInFrontAndClose(float x, float z, bool hurt)
+    {
+        Stage.EnterWorldAlive();
+        var wolf = SpawnCreature<Animal>(PlayerBody.position - new Vector3(x, 0, z));
+        wolf.attackDistance = 3;
+        wolf.attackAngle = 30;
+        wolf.target = PlayerBody;
+        wolf.transform.rotation = Quaternion.identity;
+        var health = Global.code.Player.Health;
+
+        wolf.DealDamage();
+
+        Assert.Equal(hurt, Global.code.Player.Health < health);
+    }
+
+    [Fact]
+    public void BoarChargesAtFullSpeedBitesAndDiesLootable()
+    {
+        Stage.EnterWorldAlive();
+        var boar = SpawnCreature<Boar>(PlayerBody.position + new Vector3(0, 0, 8), typeof(Outline));
+        boar.aggressive = true;
+        boar.NomalSpeed = 1;
+        boar.ChaseOrAtackSpeed = 6;
+        boar.RotationSpeed = 10;
+        boar.attackEffectDistance = 3;
+        boar.damage = 10;
+        boar.AttackPoint = boar.transform;
+
+        EngineHost.Run(1.2f);
+        Assert.Equal(AnimalState.AttackPlayer, boar.CurState);
+        Assert.Equal(6, boar.GetComponent<NavMeshAgent>().speed);
+        boar.transform.SetPositionAndRotation(PlayerBody.position + new Vector3(0, 0, 1.5f), Quaternion.LookRotation(Vector3.back));
+        var health = Global.code.Player.Health;
+        boar.DealDamage();
+        Assert.True(Global.code.Player.Health < health);
+
+        boar.TakeDamage(new DamageInfo(150, PlayerBody));
+        EngineHost.Run(0.1f);
+        Assert.True(boar.GetComponent<Interaction>().enabled);
+        Assert.True(boar.GetComponent<Outline>().enabled);
+        Assert.False(boar.GetComponent<NavMeshAgent>().enabled);
+    }
+
+    static LocalSpawner PlaceSpawner(Vector3 offset, int amount, int locators, bool ground)
+    {
+        var go = new GameObject("Shell Spawner");
+        go.SetActive(false);
+        go.transform.position = PlayerBody.position + offset;
+        for (int i = 0; i < locators; i++)
+            new GameObject("Spot " + i).transform.SetParent(go.transform, false);
+        var spawner = go.AddComponent<LocalSpawner>();
+        spawner.PossibleItems = new[] { LootItem("Shell") };
+        spawner.maxAmount = amount;
+        spawner.isGroundSpawner = ground;
+        spawner.generatedItems = new List<Transform>();
+        go.SetActive(true);
+        return spawner;
+    }
+
+    [Fact]
+    public void SpawnerFillsItsSpotsWhileThePlayerIsNearAndClearsThemWhenFar()
+    {
+        Stage.EnterWorldAlive();
+        var spawner = PlaceSpawner(new Vector3(0, 0, 40), 2, 3, false);
+
+        EngineHost.Run(2);
+
+        Assert.Contains(spawner, WorldScene.code.AllLocalSpawners);
+        Assert.Equal(2, spawner.generatedItems.Count);
+        Assert.All(spawner.generatedItems, t => Assert.Contains(spawner.locators, l => l.position == t.position));
+        spawner.transform.position = PlayerBody.position + new Vector3(0, 0, 400);
+        EngineHost.Run(6);
+        Assert.DoesNotContain(spawner.generatedItems, t => t);
+    }
+
+    // Without spots, a ground spawner drops its items onto the terrain below random points.
+    [Fact]
+    public void GroundSpawnerSnapsItemsOntoTheTerrain()
+    {
+        Stage.EnterWorldAlive();
+        var terrain = new GameObject("Terrain", typeof(BoxCollider)) { layer = LayerMask.NameToLayer("Terrain") };
+        terrain.transform.position = PlayerBody.position + new Vector3(0, 4.5f, 0);
+        terrain.GetComponent<BoxCollider>().size = new Vector3(1000, 1, 1000);
+        var spawner = PlaceSpawner(new Vector3(0, 0, 40), 3, 0, true);
+
+        EngineHost.Run(2);
+
+        Assert.Equal(3, spawner.generatedItems.Count);
+        Assert.All(spawner.generatedItems, t => Assert.Equal(PlayerBody.position.y + 5, t.position.y, 3));
+    }
+
+    static BoxCollider Zone(float size)
+    {
+        var zone = new GameObject("Zone", typeof(BoxCollider)).GetComponent<BoxCollider>();
+        zone.isTrigger = true;
+        zone.transform.position = PlayerBody.position;
+        zone.size = Vector3.one * size;
+        return zone;
+    }
+
+    static FishAI SpawnShark(bool aggressive)
+    {
+        var prefab = EngineHost.CreatePrefab("Shark", typeof(NetworkObject), typeof(Animator), typeof(NetworkTransform),
+            typeof(Interaction), typeof(Ballistics.BallisticObject), typeof(FishAI));
+        Stage.Impact(prefab);
+        var fish = prefab.GetComponent<FishAI>();
+        fish.OriginAggressive = aggressive;
+        fish.ZoneOfAction = Zone(80);
+        fish.ZoneOfAttacking = Zone(40);
+        fish.NomalSwimSpeed = 3;
+        fish.AttackSwimSpeed = fish.EscapeSwimSpeed = 8;
+        fish.NomalRotationSpeed = fish.AttackRotationSpeed = fish.EscapeRotationSpeed = 6;
+        fish.Accelerate = 4;
+        fish.GargeBiteDis = 2;
+        fish.AttackDis = 1.5f;
+        fish.MaxPatrolTime = 10;
+        fish.damage = 20;
+        fish.AttackPoint = prefab.transform;
+        return Stage.Runner.Spawn(prefab, PlayerBody.position + new Vector3(0, 1, 12)).GetComponent<FishAI>();
+    }
+
+    [Fact]
+    public void SharkHuntsTheSwimmerBitesAndOnceShotDeadIsLooted()
+    {
+        Stage.EnterWorldAlive();
+        var shark = SpawnShark(aggressive: true);
+        shark.PossibleLoots.Add(new PossibleItem { item = LootItem("Shark Meat"), minCount = 3, maxCount = 3 });
+        var health = Global.code.Player.Health;
+
+        EngineHost.Run(6);
+        Assert.Equal(PlayerBody, shark.TargetToAttack);
+        Assert.Equal(AnimalState.AttackPlayer, shark.CurState);
+        Assert.True(Vector3.Distance(shark.transform.position, PlayerBody.position + Vector3.up) < 2);
+        shark.Bite();
+        EngineHost.Step();
+        Assert.True(Global.code.Player.Health < health);
+
+        shark.TakeDamage(new DamageInfo(150, Global.code.Player.transform));
+        EngineHost.Run(0.1f);
+        Assert.True(shark.IsDead);
+        Assert.DoesNotContain(WorldScene.code.fishes.items, t => t == shark.transform);
+        shark.Interact();
+        EngineHost.Run(0.1f);
+        Assert.Equal(3, Global.code.Player.playerStorage.GetItemAmountByID(9001));
+        Assert.False(shark);
+    }
+
+    [Fact]
+    public void ShyFishShotByThePlayerFleesFromThem()
+    {
+        Stage.EnterWorldAlive();
+        var fish = SpawnShark(aggressive: false);
+        EngineHost.Run(1);
+
+        fish.TakeDamage(new DamageInfo(10, Global.code.Player.transform));
+
+        Assert.Equal(PlayerBody, fish.TargetToHide);
+        Assert.Equal(AnimalState.Escape, fish.CurState);
+        Assert.Equal(90, fish.Health);
+    }
+}
+
+// Setup shared by the combat, creature and garrison tests: the world the user enters, plus what the scene would carry.
+static class Stage
+{
+    public static NetworkRunner Runner => Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner;
+
+    // The scene's default player status is blank (health 0) and its sound lists empty, so the new player
+    // starts dead and a hit finds no hurt sound (nor RM's AudioSource, the camera's AudioListener, the loot hint's parts, the dummy's ragdoll): the tests revive the player and give each list one blank clip.
+    public static void EnterWorldAlive()
+    {
+        Fixtures.EnterWorld();
+        FillClips(RM.code);
+        if (!RM.code.aud) RM.code.aud = RM.code.gameObject.AddComponent<AudioSource>();
+        if (!RPGCamera.code.cam.GetComponent<AudioListener>()) RPGCamera.code.cam.gameObject.AddComponent<AudioListener>();
+        FillClips(Global.code.Player);
+        var ui = Global.code.uiCombat;
+        if (!ui.rollHintTextPrefab.Find("Count"))
+        {
+            var hint = EngineHost.CreatePrefab("RollHint", typeof(CanvasGroup), typeof(RollHintEffect)).transform;
+            foreach (var (name, type) in new[] { ("Count", typeof(UnityEngine.UI.Text)), ("Icon", typeof(UnityEngine.UI.RawImage)), ("Name", typeof(UnityEngine.UI.Text)) })
+                EngineHost.CreatePrefab(name, type).transform.SetParent(hint, false);
+            ui.rollHintTextPrefab = hint;
+        }
+        var dummy = Global.code.Player.playerDummy;
+        if (dummy.bones.Length == 0)
+        {
+            // The dummy's ragdoll: one trigger bone that takes hits for it.
+            var spine = BodyPart(dummy.transform, DamageableBodyPartType.Body, dummy.body.position - dummy.transform.position).gameObject;
+            spine.AddComponent<Rigidbody>();
+            spine.GetComponent<Collider>().isTrigger = true;
+            Impact(spine);
+            dummy.bones = new[] { spine.transform };
+        }
+        var p = Global.code.Player;
+        p.Health = p.TargetHealth = p.MaxHealth;
+        p.IsDead = false;
+        p.tag = "Player";
+        Global.code.uiDeath.gameObject.SetActive(false);
+        // Panels the world scene leaves open would hold the game in menu mode (no fire, no moves).
+        Mainframe.code.UICheat.gameObject.SetActive(false);
+        Mainframe.code.UIRunnerShutDown.gameObject.SetActive(false);
+        Global.code.UIServerConsole.gameObject.SetActive(false);
+        if (Global.code.uiDialogue.IsActive)
+            ((GameObject)typeof(Global).Assembly.GetType("DialogueSystem.UIDialogue")?.GetField("panel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue(Global.code.uiDialogue))?.SetActive(false);
+        // The user confirms any notice shown on entry (at present "Load Player Error").
+        foreach (var note in UnityEngine.Object.FindObjectsOfType<UINotification>())
+            note.GetComponentInChildren<UnityEngine.UI.Button>(true).onClick.Invoke();
+        EngineHost.Run(0.1f);
+    }
+
+    static GameObject Child(Transform parent, string name, params Type[] types)
+    {
+        var go = EngineHost.CreatePrefab(name, types);
+        go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    // A hit zone: a box collider whose DamageableBodyPart forwards damage to its owner.
+    public static DamageableBodyPart BodyPart(Transform owner, DamageableBodyPartType type, Vector3 local, float size = 0.6f)
+    {
+        var go = Child(owner, type + " zone", typeof(BoxCollider), typeof(DamageableBodyPart));
+        go.transform.localPosition = local;
+        go.GetComponent<BoxCollider>().size = Vector3.one * size;
+        var part = go.GetComponent<DamageableBodyPart>();
+        part.crashtype = type;
+        part.mainObj = owner.gameObject;
+        return part;
+    }
+
+    // An enemy soldier prefab as the game's would be built: loot chest, buoyancy, grip, eye and a ranged weapon.
+    public static Character SoldierPrefab(float damage = 10, WeaponType weaponType = WeaponType.Rifle)
+    {
+        var root = EngineHost.CreatePrefab("Soldier", typeof(NetworkObject), typeof(Animator), typeof(NavMeshAgent), typeof(NetworkTransform), typeof(Character));
+        var c = root.GetComponent<Character>();
+        c.lootInteraction = Child(root.transform, "Loot", typeof(Storage), typeof(Chest), typeof(Interaction));
+        c.buoyancy = Child(root.transform, "Buoyancy");
+        c.rGrip = Child(root.transform, "RightHand").transform;
+        c.eye = Child(root.transform, "Eye").transform;
+        c.eye.localPosition = new Vector3(0, 1.6f, 0);
+        c.maxHealth = 100;
+        c.damage = damage;
+        c.sndBanditBattlecry = c.sndBanditHit = c.sndBanditDie = new AudioClip[0];
+        c.weapon = Gun(weaponType);
+        var spine = BodyPart(root.transform, DamageableBodyPartType.Body, new Vector3(0, 1, 0)).gameObject;
+        spine.AddComponent<Rigidbody>();
+        Impact(spine);
+        c.bones.Add(spine.transform);
+        return c;
+    }
+
+    public static WeaponRaycast Gun(WeaponType weaponType = WeaponType.Rifle)
+    {
+        var gun = EngineHost.CreatePrefab("Rifle", typeof(Ballistics.Weapon), typeof(WeaponRaycast));
+        var w = gun.GetComponent<Ballistics.Weapon>();
+        w.bulletInfo = ScriptableObject.CreateInstance<Ballistics.BulletInfo>();
+        w.bulletSpawnPoint = Child(gun.transform, "Muzzle").transform;
+        var wr = gun.GetComponent<WeaponRaycast>();
+        wr.weaponType = weaponType;
+        wr.magSize = 30;
+        wr.firingSounds = new AudioClip[0];
+        return wr;
+    }
+
+    // A surface's ballistic material with a blank impact effect.
+    public static Ballistics.BallisticObject Impact(GameObject go)
+    {
+        var fx = EngineHost.CreatePrefab("HitFx", typeof(Ballistics.ImpactObject));
+        var mat = ScriptableObject.CreateInstance<Ballistics.BallisticMaterial>();
+        mat.impactObject = fx.GetComponent<Ballistics.ImpactObject>();
+        var b = go.GetComponent<Ballistics.BallisticObject>() ?? go.AddComponent<Ballistics.BallisticObject>();
+        b.ballisticMaterial = mat;
+        return b;
+    }
+
+    public static void FillClips(object o)
+    {
+        foreach (var f in o.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+            if (f.FieldType == typeof(AudioClip[]) && (f.GetValue(o) is not AudioClip[] a || a.Length == 0))
+                f.SetValue(o, new[] { new AudioClip() });
+    }
+}

@@ -1,0 +1,179 @@
+using System.Collections.Generic;
+using System.Linq;
+using DialogueSystem;
+using QuestSystem;
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+// Talking to an NPC: the interaction starts the dialogue, clicks move through its lines, node actions raise
+// dialogue states that scene listeners react to, and node conditions pick the branch.
+public class DialogueTests
+{
+    static DialogueManager Dialogues => Global.code.DialogueManager;
+
+    static void EnterWorld() => QuestTests.EnterWorld();
+
+    static T Node<T>(string name, params string[] children) where T : DialogueNode
+    {
+        var node = ScriptableObject.CreateInstance<T>();
+        node.name = name;
+        node.Children.AddRange(children);
+        return node;
+    }
+
+    static DialogueNodeBasic Line(string name, bool byPlayer = false, Condition.Condition condition = null,
+        NodeAction action = null, params string[] children)
+    {
+        var line = Node<DialogueNodeBasic>(name, children);
+        EngineHost.SetField(line, "isPlayerSpeaking", byPlayer);
+        if (condition != null) EngineHost.SetField(line, "condition", condition);
+        if (action != null) EngineHost.SetField(line, "actions", new List<NodeAction> { action });
+        return line;
+    }
+
+    static Dialogue NewDialogue(params DialogueNode[] nodes)
+    {
+        var dialogue = ScriptableObject.CreateInstance<Dialogue>();
+        EngineHost.SetField(dialogue, "nodes", nodes.ToList());
+        return dialogue;
+    }
+
+    // An NPC the player can talk to, as its prefab holds the dialogue.
+    static DialogueInteractable Npc(Dialogue dialogue)
+    {
+        var prefab = EngineHost.CreatePrefab("Npc", typeof(DialogueInteractable), typeof(Interaction));
+        prefab.GetComponent<Interaction>().root = prefab.transform;
+        EngineHost.SetField(prefab.GetComponent<DialogueInteractable>(), "dialogue", dialogue);
+        EngineHost.SetField(prefab.GetComponent<DialogueInteractable>(), "dialogueManager", Dialogues);
+        return Object.Instantiate(prefab).GetComponent<DialogueInteractable>();
+    }
+
+    static void Click()
+    {
+        Input.HostPress(KeyCode.Mouse0);
+        EngineHost.Step(Player.FrameTime);
+    }
+
+    [Fact]
+    public void TalkingToAnNpcHidesTheHudWhileTheLinesRunAndShowsItAfter()
+    {
+        EnterWorld();
+        var greeting = Line("greeting", children: "answer");
+        var answer = Line("answer", byPlayer: true);
+        var npc = Npc(NewDialogue(Node<DialogueNodeStart>("start", "greeting"), greeting, answer));
+
+        // F on the focused NPC.
+        Global.code.Player.FocusedInteraction = npc.GetComponent<Interaction>();
+        Global.code.Player.GetInteractionResult();
+        Player.Run(0.1f);
+
+        Assert.Same(greeting, Dialogues.CurrentNode);
+        Assert.False(Global.code.uiCombat.gameObject.activeSelf);
+        Assert.True(Global.code.uiDialogue.IsActive);
+
+        Click();
+        Assert.Same(answer, Dialogues.CurrentNode);
+        Assert.Equal("Ava", Field<TMPro.TextMeshProUGUI>(Global.code.uiDialogue, "tmpSpeakerName").text);
+        Click();
+
+        Assert.False(Dialogues.IsInDialogue);
+        Assert.False(Global.code.uiDialogue.IsActive);
+        Assert.True(Global.code.uiCombat.gameObject.activeSelf);
+    }
+
+    static T Field<T>(object target, string name) =>
+        (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+
+    [Theory]
+    [InlineData(false, 1, 0)]
+    [InlineData(true, 0, 1)]
+    public void ALineActionRaisesItsStateForTheSceneListeners(bool byPlayer, int whenShown, int whenLeft)
+    {
+        EnterWorld();
+        var offer = ScriptableObject.CreateInstance<DialogueState>();
+        offer.name = "OfferQuest";
+        EngineHost.SetField(Field<DialogueStateMachine>(Dialogues, "dialogueStateMachine"), "states", new List<DialogueState> { offer });
+        var raised = 0;
+        // A scene object reacting to the state (its UnityEvent would hand out a quest, open a door...).
+        var listener = new GameObject("QuestBoardListener");
+        listener.SetActive(false);
+        var entry = new DialogueStateListenerEntry { state = offer, unityEvent = new UnityEvent() };
+        entry.unityEvent.AddListener(() => raised++);
+        EngineHost.SetField(listener.AddComponent<DialogueStateListener>(), "channel", Field<DialogueEventChannel>(Dialogues, "dialogueEventChannel"));
+        EngineHost.SetField(listener.GetComponent<DialogueStateListener>(), "entries", new[] { entry });
+        listener.SetActive(true);
+        var action = new NodeAction { actionName = "OfferQuest", isPlayerAction = byPlayer };
+        var npc = Npc(NewDialogue(Node<DialogueNodeStart>("start", "line"), Line("line", action: action)));
+
+        npc.Interact();
+        Assert.Equal(whenShown, raised);
+
+        Click();
+        Assert.Equal(whenShown + whenLeft, raised);
+        Assert.Same(offer, Field<DialogueStateMachine>(Dialogues, "dialogueStateMachine").CurrentState);
+    }
+
+    [Theory]
+    [InlineData(false, "ask")]
+    [InlineData(true, "thanks")]
+    public void TheNpcAnswersWithTheFirstLineWhoseConditionHolds(bool questDone, string expected)
+    {
+        EnterWorld();
+        var quest = QuestTests.NewQuest<NormalQuest>("q.talk");
+        Mainframe.code.QuestManager.AddNewQuest(quest);
+        if (questDone) Mainframe.code.QuestManager.CompleteQuest(Mainframe.code.QuestManager.AllQuests[0]);
+        var done = new Condition.Condition();
+        EngineHost.SetField(done, "predicate", "QuestCompleted");
+        EngineHost.SetField(done, "parameters", new[] { "q.talk" });
+        var npc = Npc(NewDialogue(Node<DialogueNodeStart>("start", "thanks", "ask"), Line("thanks", condition: done), Line("ask")));
+
+        npc.Interact();
+
+        Assert.Equal(expected, Dialogues.CurrentNode.name);
+    }
+
+    [Fact]
+    public void TalkingAgainMidConversationKeepsTheLineAndEscapeEndsIt()
+    {
+        EnterWorld();
+        var npc = Npc(NewDialogue(Node<DialogueNodeStart>("start", "one"), Line("one", children: "two"), Line("two")));
+        npc.Interact();
+        Click();
+
+        npc.Interact();
+        Assert.Equal("two", Dialogues.CurrentNode.name);
+
+        Input.HostPress(KeyCode.Escape);
+        EngineHost.Step(Player.FrameTime);
+
+        Assert.False(Dialogues.IsInDialogue);
+        Assert.True(Global.code.uiCombat.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AnNpcCallsOutToThePlayerComingNearOnceUntilItsCooldownEnds()
+    {
+        EnterWorld();
+        var npcObject = new GameObject("Trader", typeof(Animator));
+        npcObject.SetActive(false);
+        var npc = npcObject.AddComponent<NPC>();
+        (npc.idleAnimIndex, npc.noticeVoice) = (1, new[] { new AudioClip { name = "hello", length = 300 } });
+        var home = FPSPlayer.code.transform.position + Vector3.forward * 3;
+        npcObject.transform.position = home;
+        npcObject.SetActive(true);
+        int Calls() => Object.FindObjectsOfType<AudioSource>().Count(s => s.clip == npc.noticeVoice[0]);
+
+        Player.Run(2.5f);
+        Assert.Equal(1, Calls());
+        Player.Run(3f);
+        Assert.Equal(1, Calls());
+
+        // The player walks off and comes back before the cooldown is over: no second call.
+        npcObject.transform.position = home + Vector3.forward * 20;
+        Player.Run(2f);
+        npcObject.transform.position = home;
+        Player.Run(2f);
+        Assert.Equal(1, Calls());
+    }
+}

@@ -1,0 +1,337 @@
+using System;
+using System.Linq;
+using Fusion;
+using UnityEngine;
+using Xunit;
+
+// Shared by this helper's test files: builds a station prefab, spawns it in front of the player and presses keys.
+public static class StationRig
+{
+    public static NetworkRunner Runner => Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner;
+    public static KeyCode F => InputManager.Instance.InteractKeyAction.keyCode;
+    public static KeyCode C => InputManager.Instance.InteractSecondaryKeyAction.keyCode;
+
+    public static void Enter()
+    {
+        Fixtures.EnterWorld();
+        // Screens the scene leaves open hold the game in menu mode (no interaction keys): close them, as at play start.
+        foreach (var (owner, names) in new (object, string)[] {
+            (Global.code, "uiMain uiTrading uiBuy uiBuilding uiTreasurePanel uiInventory uiBlueprints uiFaction uiIDataBank uiDeath uiGameMenu uiDevConsole uiMap uiWorkstation uiRadio uiMakeFood UIInviteSteamFriend UIServerConsole"),
+            (Mainframe.code, "uiSettings UICheat UIRunnerShutDown"), (Global.code.uiCombat, "NewBlueprintPanel") })
+            foreach (var name in names.Split(' '))
+                Member(owner, name)?.gameObject.SetActive(false);
+        foreach (var panel in Global.code.LockObjects) panel.gameObject.SetActive(false);
+        // A new character can enter the world dead (health never filled): bring it to life as a respawn would.
+        var player = Global.code.Player;
+        if (player.CompareTag("D"))
+        {
+            player.TargetHealth = player.Health = player.MaxHealth;
+            player.tag = "Player";
+            player.IsDead = false;
+        }
+        // The player's rig and camera as vehicles and UI expect them: a mouse-look child, an audio listener.
+        var rig = FPSPlayer.code;
+        if (!RPGCamera.code.cam.GetComponent<AudioListener>()) RPGCamera.code.cam.gameObject.AddComponent<AudioListener>();
+        if (!rig.MouseLookComponent) rig.MouseLookComponent = Child(rig.gameObject, "MouseLook", typeof(MouseLook)).GetComponent<MouseLook>();
+        // The wire prefab draws with its own line renderer.
+        if (!(RM.code.WirePrefab && RM.code.WirePrefab.GetComponent<LineRenderer>()))
+        {
+            var wire = EngineHost.CreatePrefab("Wire", typeof(LineRenderer), typeof(Wire)).GetComponent<Wire>();
+            wire.NodeModel = EngineHost.CreatePrefab("Node");
+            wire.GetComponent<LineRenderer>().sharedMaterial = new Material((Shader)null);
+            wire.M_layerMask = ~0;
+            RM.code.WirePrefab = wire;
+        }
+        if (!RM.code.aud) RM.code.aud = RM.code.gameObject.AddComponent<AudioSource>();
+        // Sound lists the scene leaves empty get one blank clip, as the player's prefab holds its sounds.
+        foreach (var f in typeof(PlayerCharacter).GetFields().Where(f => f.FieldType == typeof(AudioClip[])))
+            if (!(f.GetValue(player) is AudioClip[] clips) || clips.Length == 0) f.SetValue(player, new[] { new AudioClip() });
+        EngineHost.Run(0.1f);
+    }
+
+    static Component Member(object owner, string name)
+    {
+        const System.Reflection.BindingFlags all = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+        var t = owner.GetType();
+        return (t.GetField(name, all)?.GetValue(owner) ?? t.GetProperty(name, all)?.GetValue(owner)) as Component;
+    }
+
+    // A placeholder prompt of the station's own kind, as its prefab holds it.
+    public static InteractionIndicator Indicator<T>() where T : InteractionIndicator =>
+        Placeholders.Fill(EngineHost.CreatePrefab(typeof(T).Name, typeof(T)).GetComponent<T>(), 2, true);
+
+    // A station prefab: NetworkObject, the given behaviours and an Interaction rooted at itself.
+    public static GameObject Prefab<TIndicator>(string name, params Type[] types) where TIndicator : InteractionIndicator
+    {
+        var go = EngineHost.CreatePrefab(name, new[] { typeof(NetworkObject) }.Concat(types).Append(typeof(Interaction)).ToArray());
+        EngineHost.SetField(go.GetComponent<Interaction>(), "root", go.transform);
+        EngineHost.SetField(go.GetComponent<Interaction>(), "InteractionTime", 0f);
+        EngineHost.SetField(go.GetComponent<Interaction>(), "pfInteractionIndicator", Indicator<TIndicator>());
+        return go;
+    }
+
+    public static GameObject Child(GameObject parent, string name, params Type[] types)
+    {
+        var go = new GameObject(name, types);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    // Spawned 1.5 m in front of the view camera, where the player's focus picks it up.
+    public static T Spawn<T>(GameObject prefab) where T : Component
+    {
+        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
+        var obj = Runner.Spawn(prefab.GetComponent<NetworkObject>(), cam.position + cam.forward * 1.5f, Quaternion.identity);
+        EngineHost.Step();
+        return Aim(obj.GetComponent<T>());
+    }
+
+    static Component s_aimed;
+
+    // Turns the player's focus to this object: it moves in front of the camera, the one focused before moves behind.
+    public static T Aim<T>(T target) where T : Component
+    {
+        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
+        if (s_aimed && s_aimed.transform != target.transform) s_aimed.transform.position = cam.position - cam.forward * 2f;
+        target.transform.position = cam.position + cam.forward * 1.5f;
+        s_aimed = target;
+        EngineHost.Run(0.05f);
+        return target;
+    }
+
+    // A wire component with one free connect point.
+    public static WireComponent Wired(GameObject prefab, float consumption = 0)
+    {
+        var wc = prefab.GetComponent<WireComponent>() ?? prefab.AddComponent<WireComponent>();
+        wc.ConnectPoints.Add(Child(prefab, "Null").transform);
+        wc.Consumption = consumption;
+        EngineHost.SetField(wc, "interaction", prefab.GetComponent<Interaction>());
+        return wc;
+    }
+
+    // Joins two spawned wire components as the wire tool's left click does.
+    public static void Connect(Component from, Component to)
+    {
+        Mainframe.code.M_GlobalData.WireConnect(from.GetComponent<NetworkObject>().Id, to.GetComponent<NetworkObject>().Id,
+            new[] { from.transform.position, to.transform.position }, 0, 0);
+        EngineHost.Step();
+    }
+
+    public static void Press(KeyCode key, int frames = 3)
+    {
+        Input.HostPress(key);
+        EngineHost.Run(frames / 60f);
+    }
+
+    // Gives the player `count` of an item kind from RM, stamped with `id` so kinds stay apart.
+    public static Item Give(Item kind, int id, int count = 1)
+    {
+        kind.ItemID = id;
+        if (count > 0)
+        {
+            var copy = Utility.Instantiate(kind);
+            copy.Amount = count;
+            Global.code.Player.playerStorage.AddItem(copy);
+        }
+        return kind;
+    }
+
+    public static int Count(Item kind) => Global.code.Player.GetItemAmountByID(kind.ItemID);
+}
+
+public class ElectricityTests
+{
+    public static ElectricGenerator Generator()
+    {
+        var prefab = StationRig.Prefab<GeneratorIndicator>("Generator", typeof(ElectricGenerator), typeof(WireComponent));
+        var gen = prefab.GetComponent<ElectricGenerator>();
+        EngineHost.SetField(gen, "generatorOnIndicator", StationRig.Child(prefab, "On"));
+        EngineHost.SetField(gen, "EngineAudio", prefab.AddComponent<AudioSource>());
+        gen.M_Interaction = prefab.GetComponent<Interaction>();
+        StationRig.Wired(prefab);
+        return StationRig.Spawn<ElectricGenerator>(prefab);
+    }
+
+    static ElectricLamp Lamp(QuestProgressCondition quest = null)
+    {
+        var prefab = StationRig.Prefab<NullIIndicator>("Lamp", typeof(ElectricLamp), typeof(WireComponent));
+        var lamp = prefab.GetComponent<ElectricLamp>();
+        lamp.M_Precondition = quest;
+        EngineHost.SetField(lamp, "lampLightSource", StationRig.Child(prefab, "Light"));
+        EngineHost.SetField(lamp, "interaction", prefab.GetComponent<Interaction>());
+        StationRig.Wired(prefab, 2);
+        return StationRig.Spawn<ElectricLamp>(prefab);
+    }
+
+    // A running generator wired to a lamp, both spawned; the generator holds `fuel` bottles' worth.
+    public static (ElectricGenerator, ElectricLamp) PoweredLamp(int fuel)
+    {
+        var gen = Generator();
+        var lamp = Lamp();
+        StationRig.Connect(gen, lamp);
+        StationRig.Give(RM.code.bottleOfFuel, 9001, fuel);
+        StationRig.Aim(gen);
+        for (int i = 0; i < fuel; i++) StationRig.Press(StationRig.C);
+        StationRig.Press(StationRig.F);
+        return (gen, lamp);
+    }
+
+    [Fact]
+    public void GeneratorPowersAWiredLampAndBurnsFuelForItsLoad()
+    {
+        StationRig.Enter();
+        var (gen, lamp) = PoweredLamp(5);
+        Assert.Equal(0, StationRig.Count(RM.code.bottleOfFuel));
+        Assert.True(gen.isOn);
+
+        EngineHost.Run(10.5f);
+
+        Assert.True(lamp.isOn);
+        Assert.True(lamp.transform.Find("Light").gameObject.activeSelf);
+        Assert.Equal(2f, gen.Supply);
+        Assert.Equal(3f, gen.Fuel);
+    }
+
+    [Fact]
+    public void LampSwitchTurnsALitLampOffAndAnUnpoweredLampStaysDark()
+    {
+        StationRig.Enter();
+        var (_, lamp) = PoweredLamp(5);
+        EngineHost.Run(1.5f);
+        Assert.True(lamp.isOn);
+
+        StationRig.Aim(lamp);
+        StationRig.Press(StationRig.F);
+        EngineHost.Run(1.5f);
+        Assert.False(lamp.isSwitchOn);
+        Assert.False(lamp.isOn);
+
+        var dark = Lamp();
+        StationRig.Press(StationRig.F);
+        StationRig.Press(StationRig.F);
+        EngineHost.Run(1.5f);
+        Assert.True(dark.isSwitchOn);
+        Assert.False(dark.isOn);
+    }
+
+    [Fact]
+    public void GeneratorWithoutFuelWillNotStartAndStopsWhenItRunsDry()
+    {
+        StationRig.Enter();
+        var gen = Generator();
+        StationRig.Press(StationRig.F);
+        Assert.False(gen.isSwitchOn);
+
+        var (running, lamp) = PoweredLamp(1);
+        EngineHost.Run(10.5f);
+        Assert.Equal(0f, running.Fuel);
+        Assert.False(running.isOn);
+        EngineHost.Run(1.5f);
+        Assert.False(lamp.isOn);
+    }
+
+    [Fact]
+    public void ArmedSirenSoundsOnlyWhilePowered()
+    {
+        StationRig.Enter();
+        var prefab = StationRig.Prefab<NullIIndicator>("Siren", typeof(Siren));
+        var siren = prefab.GetComponent<Siren>();
+        siren.WarningLamp = StationRig.Child(prefab, "WarningLamp", typeof(Animation), typeof(Light)).GetComponent<Animation>();
+        siren.Bar = StationRig.Child(prefab, "Bar", typeof(Animation)).GetComponent<Animation>();
+        siren.PointLight = StationRig.Child(prefab, "PointLight", typeof(Light)).GetComponent<Light>();
+        siren.WarningAudioSource = prefab.AddComponent<AudioSource>();
+        EngineHost.SetField(siren, "interaction", prefab.GetComponent<Interaction>());
+        StationRig.Wired(prefab, 1);
+        siren = StationRig.Spawn<Siren>(prefab);
+        var gen = Generator();
+        StationRig.Connect(gen, siren);
+
+        StationRig.Aim(siren);
+        StationRig.Press(StationRig.F);
+        EngineHost.Run(1.5f);
+        Assert.True(siren.IsReady);
+        Assert.False(siren.IsWorking);
+
+        StationRig.Give(RM.code.bottleOfFuel, 9001, 1);
+        StationRig.Aim(gen);
+        StationRig.Press(StationRig.C);
+        StationRig.Press(StationRig.F);
+        EngineHost.Run(1.5f);
+        Assert.True(siren.IsWorking);
+        Assert.True(siren.PointLight.enabled);
+
+        StationRig.Aim(siren);
+        StationRig.Press(StationRig.F);
+        EngineHost.Run(0.1f);
+        Assert.False(siren.IsWorking);
+        Assert.False(siren.PointLight.enabled);
+    }
+
+    [Fact]
+    public void WireToolNeedsRubberCancelsOnRightClickAndConnectsOnLeftClickAtTheGenerator()
+    {
+        StationRig.Enter();
+        var gen = Generator();
+        var body = StationRig.Child(gen.gameObject, "Body", typeof(BoxCollider), typeof(DamageableBodyPart));
+        body.GetComponent<DamageableBodyPart>().mainObj = gen.gameObject;
+        var lamp = Lamp();
+        var wires = lamp.GetComponent<WireComponent>();
+
+        StationRig.Press(StationRig.C);
+        Assert.Null(Global.code.Player.CurWire);
+
+        var rubber = StationRig.Give(RM.code.Rubber, 9002, 1);
+        StationRig.Aim(lamp);
+        StationRig.Press(StationRig.C);
+        Assert.Same(wires, Global.code.Player.CurWire);
+        Assert.True(Global.code.uiCombat.WirePenal.activeSelf);
+        var preview = wires.CurWire;
+        StationRig.Press(KeyCode.Mouse1);
+        Assert.Null(Global.code.Player.CurWire);
+        Assert.False(preview);
+        Assert.Equal(1, StationRig.Count(rubber));
+
+        StationRig.Press(StationRig.C);
+        StationRig.Aim(gen);
+        StationRig.Press(KeyCode.Mouse0);
+        Assert.Null(Global.code.Player.CurWire);
+        Assert.Same(gen.GetComponent<WireComponent>(), Assert.Single(wires.connections));
+        Assert.Equal(2f, gen.MaxSupply);
+        Assert.Equal(0, StationRig.Count(rubber));
+    }
+
+    [Fact]
+    public void SecondaryKeyOnAWiredLampCutsItsWireAndTheGeneratorDropsItsLoad()
+    {
+        StationRig.Enter();
+        var (gen, lamp) = PoweredLamp(5);
+        EngineHost.Run(1.5f);
+        Assert.Equal(2f, gen.MaxSupply);
+
+        StationRig.Aim(lamp);
+        StationRig.Press(StationRig.C);
+        EngineHost.Run(1.5f);
+
+        Assert.Empty(lamp.GetComponent<WireComponent>().connections);
+        Assert.Empty(gen.GetComponent<WireComponent>().connections);
+        Assert.Equal(0f, gen.MaxSupply);
+        Assert.False(lamp.isOn);
+        Assert.Equal("Null", lamp.GetComponent<WireComponent>().ConnectPoints[0].name);
+    }
+
+    [Fact]
+    public void QuestLampLightsWithItsQuestStepAndIgnoresTheSwitch()
+    {
+        StationRig.Enter();
+        var quest = StationRig.Spawn<QuestProgressCondition>(StationRig.Prefab<NullIIndicator>("Quest", typeof(QuestProgressCondition)));
+        var lamp = Lamp(quest);
+        StationRig.Press(StationRig.F);
+        EngineHost.Run(1.5f);
+        Assert.True(lamp.isSwitchOn);
+        Assert.False(lamp.isOn);
+
+        quest.IsOK = true;
+        EngineHost.Run(1.5f);
+        Assert.True(lamp.isOn);
+    }
+}

@@ -1,0 +1,171 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static StationBench;
+
+// Farming (planter and seeds) and fishing (rod and hook, fish trap, fish spawner).
+public class FarmingFishingTests
+{
+    static Planter Planter()
+    {
+        var prefab = Prefab("Planter", typeof(PlanterIndicator), typeof(Planter));
+        var planter = prefab.GetComponent<Planter>();
+        planter.plantableItems = new() { ItemOf("Potato Seed").GetComponent<Seed>() };
+        planter.itemProduceDuration = 3;
+        var models = Child(prefab, "PlantModels");
+        Child(models, "Potato");
+        Child(models, "Tomato");
+        EngineHost.SetField(planter, "plantModelRoot", models);
+        EngineHost.SetField(planter, "seedPlantedIndicator", Child(prefab, "Planted"));
+        var indicator = IndicatorOf(prefab);
+        var row = EngineHost.CreatePrefab("SeedRow", typeof(InteractionIndicatorHorizontalScrollViewContentItem));
+        EngineHost.SetField(indicator, "pfInteractionIndicatorHorizontalScrollViewContentItem",
+            Placeholders.Fill(row.GetComponent<InteractionIndicatorHorizontalScrollViewContentItem>(), 2, true));
+        Give("Potato Seed", 1);
+        return Spawn<Planter>(prefab);
+    }
+
+    // F plants the selected seed (its crop's model shows, growing); when ripe F harvests the crop.
+    [Fact]
+    public void PlanterGrowsTheSeedIntoItsCrop()
+    {
+        EnterWorld();
+        var planter = Planter();
+        var models = Get<GameObject>(planter, "plantModelRoot");
+
+        Key(KeyCode.F);
+        Assert.Equal(ItemOf("Potato Seed").ItemID, planter.SeedPlanted);
+        Assert.Equal(0, Count("Potato Seed"));
+        Assert.True(models.transform.Find("Potato").gameObject.activeSelf);
+        Assert.False(models.transform.Find("Tomato").gameObject.activeSelf);
+        Wait(1.5f);
+        Assert.InRange(models.transform.Find("Potato").localScale.x, 0.2f, 0.5f);
+
+        Wait(2);
+        Assert.True(planter.HasItemToTake);
+        Key(KeyCode.F);
+        Assert.Equal(2, Count("Potato"));
+        Assert.Equal(0, planter.SeedPlanted);
+        Assert.False(models.activeSelf);
+    }
+
+    // Every try interval the trap may catch a fish (here always) up to its capacity, held where it was placed;
+    // F empties it into the bag.
+    [Fact]
+    public void FishTrapCatchesUpToItsCapacityAndGivesTheFish()
+    {
+        EnterWorld();
+        var prefab = Prefab("FishTrap", typeof(FishNetIndicator), typeof(FishTrap));
+        var trap = prefab.GetComponent<FishTrap>();
+        trap.Fishes = new() { ItemOf("Raw Fish").transform };
+        trap.fishCapacity = 2;
+        EngineHost.SetField(trap, "tryCatchFishInterval", 2f);
+        EngineHost.SetField(trap, "catchFishChance", 1f);
+        trap = Spawn<FishTrap>(prefab);
+        var placed = trap.transform.position;
+
+        Wait(2.5f);
+        Assert.Equal(1, trap.FishCaughtAmount);
+        trap.transform.position += new Vector3(3, 0, 3);
+        Wait(5);
+        Assert.Equal(2, trap.FishCaughtAmount);
+        Assert.Equal(placed.x, trap.transform.position.x, 3);
+        Assert.Equal(placed.z, trap.transform.position.z, 3);
+
+        Key(KeyCode.F);
+        Assert.Equal(2, Count("Raw Fish"));
+        Assert.Equal(0, trap.FishCaughtAmount);
+    }
+
+    static FishSpawner Spawner(int max, int regrow)
+    {
+        var fish = EngineHost.CreatePrefab("Fish", typeof(Fusion.NetworkObject));
+        var go = EngineHost.CreatePrefab("FishSpawner", typeof(BoxCollider), typeof(FishSpawner));
+        var spawner = go.GetComponent<FishSpawner>();
+        spawner.FishPrefa = fish.transform;
+        spawner.generatedItems = new CommonArray();
+        spawner.generatedItemsGroup = Child(go, "Fishes");
+        EngineHost.SetField(spawner, "maxAmount", max);
+        EngineHost.SetField(spawner, "regenerationInterval", regrow);
+        spawner.range = 50;
+        return Object.Instantiate(go).GetComponent<FishSpawner>();
+    }
+
+    // The server's spawner fills its zone with fish while a player is within range, and regrows one per interval
+    // after a catch.
+    [Fact]
+    public void FishSpawnerStocksItsZoneNearPlayersAndRegrows()
+    {
+        EnterWorld();
+        var spawner = Spawner(3, 4);
+        Wait(6);
+        Assert.Equal(3, spawner.generatedItems.items.Count);
+        Assert.True(spawner.generatedItemsGroup.activeSelf);
+        Assert.All(spawner.generatedItems.items, f => Assert.Equal(spawner.generatedItemsGroup.transform, f.parent));
+
+        // A fish is caught: the spawner counts one less until the regrowth tick.
+        var caught = spawner.generatedItems.items[0];
+        spawner.generatedItems.RemoveItem(caught);
+        spawner.Amount--;
+        Wait(5.5f);
+        Assert.Equal(3, spawner.Amount);
+        Assert.Equal(3, spawner.generatedItems.items.Count);
+    }
+
+    // The spawner stays empty and hidden while no player is within range.
+    [Fact]
+    public void FishSpawnerFarFromPlayersSpawnsNothing()
+    {
+        EnterWorld();
+        var spawner = Spawner(3, 600);
+        spawner.transform.position = new Vector3(500, 0, 500);
+        Wait(6);
+        Assert.Empty(spawner.generatedItems.items);
+        Assert.False(spawner.generatedItemsGroup.activeSelf);
+    }
+
+    static FishingRod Rod()
+    {
+        var go = EngineHost.CreatePrefab("FishingRod", typeof(FishingRod), typeof(WeaponBehavior), typeof(Animator));
+        var rod = go.GetComponent<FishingRod>();
+        rod.MyControl = go.GetComponent<WeaponBehavior>();
+        rod.MyControl.WeaponAnimatorComponent = go.GetComponent<Animator>();
+        rod.FishLine = Child(go, "FishLine", typeof(LineRenderer)).GetComponent<LineRenderer>();
+        rod.ShootPos = Child(go, "ShootPos").transform;
+        rod.StayPoint = Child(go, "StayPoint").transform;
+        rod.HookSound = go.AddComponent<AudioSource>();
+        var hook = Child(go, "Hook", typeof(Rigidbody), typeof(Hook));
+        hook.GetComponent<Hook>().M_FishingRod = rod;
+        rod.Hook = hook.transform;
+        rod.Loots = new() { ItemOf("Raw Fish").transform };
+        rod = Object.Instantiate(go).GetComponent<FishingRod>();
+        rod.transform.position = FPSPlayer.code.transform.position;
+        return rod;
+    }
+
+    // The fire button casts (the held weapon calls ThrowHook); after the bite time the fish panel opens; pulling
+    // (ResetHook) while the indicator is on the target lands a fish; pulling off target loses it.
+    [Theory]
+    [InlineData(0, 1)]
+    [InlineData(-60, 0)]
+    public void RodLandsAFishOnlyWhenPulledOnTarget(float offTarget, int fish)
+    {
+        EnterWorld();
+        var rod = Rod();
+        rod.ThrowHook();
+        Wait(1);
+        Assert.True(rod.IsFishing);
+        Assert.Same(rod, Me.CurFishingRod);
+        Wait(rod.hookTime);
+        var combat = Global.code.uiCombat;
+        Assert.True(combat.FishPenal.activeSelf);
+
+        combat.FishIndicator.localPosition = combat.FishTarget.localPosition + new Vector3(0, offTarget, 0);
+        rod.ResetHook();
+        Assert.False(combat.FishPenal.activeSelf);
+        Assert.Equal(fish, Count("Raw Fish"));
+        Wait(1);
+        Assert.False(rod.IsFishing);
+        Assert.Equal(rod.transform, rod.Hook.parent);
+    }
+}

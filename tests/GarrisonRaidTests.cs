@@ -1,0 +1,252 @@
+using System.Linq;
+using Fusion;
+using UnityEngine;
+using Xunit;
+
+// Enemy garrisons, factions and locations; raids on the player's base.
+public class GarrisonRaidTests
+{
+    static Transform PlayerBody => Global.code.Player.playerDummy.transform;
+
+    // A garrison at the offset from the player with the given number of spawn points.
+    static Army SpawnArmy(Vector3 offset, int maxUnits, int spawnPoints, EnemyGarrisonDifficulty difficulty = EnemyGarrisonDifficulty.Mid)
+    {
+        Mainframe.code.WorldManager.CurrentWorldSettingProfile.enemyGarrisonDifficulty = difficulty;
+        var prefab = EngineHost.CreatePrefab("Garrison", typeof(NetworkObject), typeof(Army));
+        var army = prefab.GetComponent<Army>();
+        army.maxUnitsAmount = maxUnits;
+        army.PossibleCharacters = new[] { Stage.SoldierPrefab().transform };
+        for (int i = 0; i < spawnPoints; i++)
+        {
+            var point = EngineHost.CreatePrefab("Spawn " + i, typeof(UnitSpawnPoint));
+            point.transform.SetParent(prefab.transform, false);
+            point.transform.localPosition = new Vector3(i * 2, 0, 0);
+        }
+        return Stage.Runner.Spawn(prefab, PlayerBody.position + offset).GetComponent<Army>();
+    }
+
+    [Theory]
+    [InlineData(EnemyGarrisonDifficulty.None, 0)]
+    [InlineData(EnemyGarrisonDifficulty.Low, 7)]
+    [InlineData(EnemyGarrisonDifficulty.Mid, 10)]
+    [InlineData(EnemyGarrisonDifficulty.High, 15)]
+    public void GarrisonStrengthFollowsTheWorldsGarrisonDifficulty(EnemyGarrisonDifficulty difficulty, int expected)
+    {
+        Stage.EnterWorldAlive();
+
+        var army = SpawnArmy(new Vector3(0, 0, 500), 10, 1, difficulty);
+        EngineHost.Run(0.1f);
+
+        Assert.Equal(expected, army.maxUnitsAmount);
+        Assert.Equal(expected, army.unitsAmount);
+        Assert.Contains(army, WorldScene.code.ArmySpawners);
+    }
+
+    [Fact]
+    public void GarrisonFillsItsSpawnPointsWhenThePlayerApproachesAndClearsWhenTheyLeave()
+    {
+        Stage.EnterWorldAlive();
+        var army = SpawnArmy(new Vector3(0, 0, 100), 3, 3);
+
+        EngineHost.Run(14);
+
+        var units = army.generatedCharacters.items.Select(t => t.GetComponent<Character>()).ToList();
+        Assert.Equal(3, units.Count);
+        Assert.All(units, c => Assert.Same(army, c.Army));
+        Assert.Equal(3, units.Select(c => c.unitSpawnPoint).Distinct().Count());
+        Assert.All(units, c => Assert.Equal(c.unitSpawnPoint.transform.position, c.originalPosition));
+        Assert.Equal(3, army.Power);
+
+        army.transform.position = PlayerBody.position + new Vector3(0, 0, 300);
+        EngineHost.Run(6);
+        Assert.DoesNotContain(army.generatedCharacters.items, t => t);
+    }
+
+    [Fact]
+    public void GarrisonUnitThatDiesLowersTheArmysStrength()
+    {
+        Stage.EnterWorldAlive();
+        var army = SpawnArmy(new Vector3(0, 0, 100), 3, 3);
+        EngineHost.Run(14);
+        var unit = army.generatedCharacters.items[0].GetComponent<Character>();
+
+        unit.Die();
+
+        Assert.Equal(2, army.unitsAmount);
+        Assert.Equal(2, army.Power);
+        Assert.DoesNotContain(army.generatedCharacters.items, t => t == unit.transform);
+    }
+
+    // A location joins its faction with its garrisons at start, and the player discovers it on walking into range.
+    [Fact]
+    public void LocationJoinsItsFactionAndIsDiscoveredWhenThePlayerComesNear()
+    {
+        Stage.EnterWorldAlive();
+        var faction = AddFaction(FactionType.Marauders);
+        var location = PlaceLocation("Harbor", FactionType.Marauders, new Vector3(0, 0, 300));
+        var garrison = location.ArmySpawners[0];
+        EngineHost.Run(0.5f);
+
+        Assert.Same(faction, location.CurFaction);
+        Assert.Contains(location, faction.Locations);
+        Assert.Contains(garrison, faction.Armys);
+        Assert.DoesNotContain("Harbor", Global.code.Player.DiscoveredLocations);
+
+        location.transform.position = Global.code.Player.transform.position + new Vector3(0, 0, 50);
+        EngineHost.Run(1.5f);
+        Assert.Contains("Harbor", Global.code.Player.DiscoveredLocations);
+    }
+
+    static Location PlaceLocation(string name, FactionType faction, Vector3 offset)
+    {
+        var site = new GameObject(name);
+        site.SetActive(false);
+        site.transform.position = PlayerBody.position + offset;
+        var location = site.AddComponent<Location>();
+        location.locationName = name;
+        location.MyFactionType = faction;
+        location.mapLocator = site.transform;
+        location.discoveryRange = 100;
+        new GameObject("Garrison").AddComponent<Army>().transform.SetParent(site.transform, false);
+        site.SetActive(true);
+        WorldScene.code.locationsList.Add(location);
+        return location;
+    }
+
+    static Faction AddFaction(FactionType id, bool hidden = false)
+    {
+        var faction = new GameObject(id.ToString()).AddComponent<Faction>();
+        faction.FactionID = id;
+        faction.hidden = hidden;
+        WorldScene.code.Factions.Add(faction);
+        return faction;
+    }
+
+    [Fact]
+    public void FactionPanelListsTheVisibleFactionsWithTheirStrengthAndTerritories()
+    {
+        Stage.EnterWorldAlive();
+        AddFaction(FactionType.Marauders);
+        AddFaction(FactionType.Krakens, hidden: true);
+        var harbor = PlaceLocation("Harbor", FactionType.Marauders, new Vector3(0, 0, 3000));
+        PlaceLocation("Mill", FactionType.Marauders, new Vector3(0, 0, -3000));
+        EngineHost.Run(0.5f);
+        harbor.ArmySpawners[0].Power = 4;
+        var ui = Global.code.uiFaction;
+        var icon = EngineHost.CreatePrefab("FactionIcon", typeof(FactionIcon)).GetComponent<FactionIcon>();
+        icon.icon = new GameObject("Icon").AddComponent<UnityEngine.UI.Image>();
+        icon.txtName = new GameObject("Name").AddComponent<UnityEngine.UI.Text>();
+        icon.txtDescription = new GameObject("Description").AddComponent<UnityEngine.UI.Text>();
+        icon.txtStrength = new GameObject("Strength").AddComponent<UnityEngine.UI.Text>();
+        icon.txtTerritories = new GameObject("Territories").AddComponent<UnityEngine.UI.Text>();
+        ui.factionIcon = icon.transform;
+
+        ui.Open();
+
+        var shown = ui.iconGroup.GetComponentsInChildren<FactionIcon>();
+        Assert.True(ui.gameObject.activeSelf);
+        var only = Assert.Single(shown);
+        Assert.Equal("4", only.txtStrength.text);
+        Assert.Equal("2", only.txtTerritories.text);
+    }
+
+    // Once a game day a location shares five new units among its garrisons, in order, up to each one's cap.
+    [Fact]
+    public void LocationRefillsItsGarrisonsWithFiveUnitsADay()
+    {
+        Stage.EnterWorldAlive();
+        Mainframe.code.WorldManager.CurrentWorldSettingProfile.enemyGarrisonDifficulty = EnemyGarrisonDifficulty.Mid;
+        var location = PlaceLocation("Harbor", FactionType.Marauders, new Vector3(0, 0, 3000));
+        var second = new GameObject("Garrison 2").AddComponent<Army>();
+        second.transform.SetParent(location.transform, false);
+        foreach (var a in location.GetComponentsInChildren<Army>()) a.maxUnitsAmount = 4;
+        EngineHost.Run(0.1f);
+        var armies = location.GetComponentsInChildren<Army>();
+        void Weaken() { foreach (var a in armies) { a.unitsAmount = 1; a.CanChangeUnitsAmount = true; } }
+        typeof(Location).GetField("_armySpawners", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(location, armies.ToList());
+        Weaken();
+
+        EngineHost.Run(6);
+        Assert.Equal(new[] { 4, 3 }, armies.Select(a => a.unitsAmount));
+        Weaken();
+        EngineHost.Run(6);
+        Assert.Equal(new[] { 1, 1 }, armies.Select(a => a.unitsAmount));
+        EnviroSkyMgr.instance.SetDays(EnviroSkyMgr.instance.GetCurrentDay() + 1);
+        EngineHost.Run(6);
+        Assert.Equal(new[] { 4, 3 }, armies.Select(a => a.unitsAmount));
+    }
+
+    // A player's base with sand around it (layer 14) and the raid director, on the given day and hour.
+    static GameLogics RaidStage(int day, int hour, float baseDistance = 5)
+    {
+        Stage.EnterWorldAlive();
+        var sand = new GameObject("Sand", typeof(BoxCollider)) { layer = 14 };
+        sand.transform.position = new Vector3(0, -0.5f, 0);
+        sand.GetComponent<BoxCollider>().size = new Vector3(4000, 1, 4000);
+        var wall = new GameObject("Wall").AddComponent<BuildingPiece>();
+        wall.transform.position = Global.code.Player.transform.position + new Vector3(baseDistance, 0, 0);
+        Global.code.PlayerBuildings.Add(wall);
+        Global.code.TargetablePlayerBuildings.Add(wall);
+        EnviroSkyMgr.instance.SetDays(day);
+        EnviroSkyMgr.instance.SetTimeOfDay(hour);
+        Mainframe.code.WorldManager.CurrentWorldSettingProfile.enemyRaidDifficulty = EnemyRaidDifficulty.Mid;
+        var logics = new GameObject("GameLogics").AddComponent<GameLogics>();
+        logics.waves = new[] { new Wave(new[] { Stage.SoldierPrefab().transform }, 3) { endDay = 30 } };
+        EngineHost.Run(1);
+        return logics;
+    }
+
+    static void Call(GameLogics logics, string method) =>
+        typeof(GameLogics).GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(logics, null);
+
+    [Fact]
+    public void SiegeLandsRaidersOnSandAwayFromPlayersHeadingForTheBase()
+    {
+        var logics = RaidStage(3, 20);
+        var home = Global.code.PlayerBuildings[0].transform.position;
+
+        logics.CommenceSiege();
+
+        var raiders = logics.generatedEnemies.items.Select(t => t.GetComponent<Character>()).ToList();
+        Assert.Equal(3, raiders.Count);
+        Assert.All(raiders, r => Assert.True(Vector3.Distance(r.transform.position, PlayerBody.position) > 50));
+        Assert.All(raiders, r => Assert.True(Vector3.Distance(r.GetComponent<UnityEngine.AI.NavMeshAgent>().destination, home) < 60));
+    }
+
+    // The minute check raids only from day 2, between 06:00 and midnight, and while a player is near their base.
+    [Theory]
+    [InlineData(1, 20, 5f, false)]
+    [InlineData(3, 3, 5f, false)]
+    [InlineData(3, 20, 100f, false)]
+    [InlineData(3, 20, 5f, true)]
+    public void MinuteCheckRaidsOnlyByDayTimeAndPresenceAtHome(int day, int hour, float baseDistance, bool raid)
+    {
+        var logics = RaidStage(day, hour, baseDistance);
+        WorldScene.code.MapTime = 100;
+
+        for (int minute = 0; minute < 120 && logics.generatedEnemies.items.Count == 0; minute++)
+            Call(logics, "CS60");
+
+        Assert.Equal(raid, logics.generatedEnemies.items.Count > 0);
+        Assert.Equal(raid, logics.enemyAttacked);
+    }
+
+    [Fact]
+    public void ClearingARaidRaisesThePlayersDifficultyBalancer()
+    {
+        var logics = RaidStage(3, 20);
+        WorldScene.code.MapTime = 100;
+        logics.nextSiegeDay = 99;
+        logics.CommenceSiege();
+        var balancer = Global.code.Player.DifficultyBalancer;
+
+        Call(logics, "CS60");
+        Assert.Equal(balancer, Global.code.Player.DifficultyBalancer);
+        foreach (var raider in logics.generatedEnemies.items.ToList())
+            raider.GetComponent<Character>().Die();
+        Call(logics, "CS60");
+
+        Assert.Equal(balancer + 1, Global.code.Player.DifficultyBalancer);
+        Assert.Empty(logics.generatedEnemies.items);
+    }
+}

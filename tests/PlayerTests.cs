@@ -1,0 +1,782 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The player's core jobs: focus and pick up, the bag (storage), using, wearing, surviving, dying and sleeping.
+public class PlayerTests
+{
+    const int Plank = 2002, CannedFood = 5101, Jacket = 5102, Backpack = 5103, Bandage = 5104, Watch = 5105;
+
+    static PlayerCharacter Enter()
+    {
+        Fixtures.EnterWorld();
+        var player = Global.code.Player;
+        // The sounds the game picks from at random (the scene's placeholders are empty lists).
+        RM.code.sndHitPlayer = new[] { new AudioClip() };
+        player.sndGenericPickup = new[] { new AudioClip() };
+        return player;
+    }
+
+    // The bags the world drops (a dead player's, or what no longer fits): networked chests holding the items, and the
+    // map marker a death bag gets (a picture with the owner's name under it).
+    static void UseBagPrefabs()
+    {
+        GameObject Bag(string name, MarkerType marker)
+        {
+            var prefab = EngineHost.CreatePrefab(name, typeof(Fusion.NetworkObject), typeof(Rigidbody), typeof(BoxCollider), typeof(Storage), typeof(ChestStorage), typeof(DroppedBag));
+            prefab.GetComponent<DroppedBag>().M_MarkerType = marker;
+            return prefab;
+        }
+        Mainframe.code.M_GlobalData.DeathBox = Bag("DeathBox", MarkerType.DeathBox).GetComponent<Fusion.NetworkObject>();
+        Mainframe.code.M_GlobalData.StorageBox = Bag("StorageBox", MarkerType.Storage).GetComponent<Fusion.NetworkObject>();
+        var seed = EngineHost.CreatePrefab("DeathBoxSeed", typeof(UnityEngine.UI.Image));
+        Scenes.Child<UnityEngine.UI.Text>(seed.transform, "PlayerName");
+        Global.code.uiCombat.DeathBoxSeed = seed.transform;
+    }
+
+    // The key prompt an interaction shows when nothing more particular is given.
+    static void UseDefaultIndicator()
+    {
+        if (!RM.code.DefaultInteractionIndicator)
+        {
+            var prefab = EngineHost.CreatePrefab("DefaultInteractionIndicator", typeof(InteractionIndicatorBasic));
+            EngineHost.SetField(RM.code, "defaultInteractionIndicator", Placeholders.Fill(prefab.GetComponent<InteractionIndicatorBasic>(), 2, true));
+        }
+    }
+
+    // What the world spawns for a dropped item: a networked body that can be taken back.
+    static void UseDiscardedItemPrefab()
+    {
+        UseDefaultIndicator();
+        var prefab = EngineHost.CreatePrefab("DiscardedItem", typeof(Fusion.NetworkObject), typeof(Rigidbody), typeof(BoxCollider), typeof(DiscardedItem), typeof(Interaction));
+        EngineHost.SetField(Mainframe.code.M_GlobalData, "pfDiscardedItem", prefab.GetComponent<DiscardedItem>());
+    }
+
+    static Item NewItem(int id, int amount = 1)
+    {
+        var item = Utility.Instantiate(RM.code.ItemDictionary[id]);
+        item.Amount = amount;
+        // Its picture (the data's art is blank).
+        item.icon = new Texture2D(1, 1);
+        return item;
+    }
+
+    static int StackOf(int id) => RM.code.ItemDictionary[id].stackAmount;
+
+    static Storage Bag => Global.code.Player.playerStorage;
+
+    // A world item lying where the player looks, as the level places one (an Item with an Interaction).
+    static Item LayInView(int id, int amount, float distance = 1.5f)
+    {
+        UseDefaultIndicator();
+        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
+        var item = NewItem(id, amount);
+        item.transform.position = cam.position + cam.forward * distance;
+        item.gameObject.AddComponent<Interaction>();
+        return item;
+    }
+
+    // ---- focus, interact, pick up ----
+
+    [Fact]
+    public void LookingAtAWorldItemFocusesIt()
+    {
+        var player = Enter();
+        var plank = LayInView(Plank, 3);
+
+        Player.Run(0.2f);
+
+        Assert.Same(plank.GetComponent<Interaction>(), player.FocusedInteraction);
+        Assert.True(plank.GetComponent<Interaction>().InteractionIndicator.gameObject.activeSelf);
+    }
+
+    [Theory]
+    [InlineData(-1.5f)]
+    [InlineData(5f)]
+    public void AnItemBehindThePlayerOrOutOfReachIsNotFocused(float distanceAhead)
+    {
+        var player = Enter();
+        LayInView(Plank, 3, distanceAhead);
+
+        Player.Run(0.2f);
+
+        Assert.Null(player.FocusedInteraction);
+    }
+
+    [Fact]
+    public void HoldingFOnAFocusedPlankPutsItInTheBagAndTakesItFromTheWorld()
+    {
+        Enter();
+        var plank = LayInView(Plank, 3);
+        Player.Run(0.2f);
+
+        Fixtures.Run("hold F 0.3");
+
+        Assert.Equal(3, Bag.GetItemAmountByID(Plank));
+        Assert.False(plank);
+    }
+
+    [Theory]
+    // food already in the last slot (the rest hold jackets), food picked up → food in the bag, food dropped
+    [InlineData(0, 2, 0, 2)]
+    [InlineData(4, 3, 5, 2)]
+    public void WithAFullBagWhatDoesNotFitFallsBackIntoTheWorld(int held, int picked, int inBag, int dropped)
+    {
+        Enter();
+        for (var i = 0; i < Bag.MaxItemsAmount; i++)
+        {
+            Bag.AddItemToIndex(held > 0 && i == Bag.MaxItemsAmount - 1 ? NewItem(CannedFood, held) : NewItem(Jacket), i);
+        }
+        UseDiscardedItemPrefab();
+        LayInView(CannedFood, picked);
+        Player.Run(0.2f);
+
+        Fixtures.Run("hold F 0.3");
+
+        Assert.Equal(inBag, Bag.GetItemAmountByID(CannedFood));
+        var thrown = Assert.Single(Mainframe.code.M_GlobalData.AllDiscardedItems);
+        Assert.Equal(CannedFood, thrown.ItemDataNetworkStruct.ItemID);
+        Assert.Equal(dropped, thrown.ItemDataNetworkStruct.Amount);
+    }
+
+    [Fact]
+    public void TakingADroppedItemBringsItBackIntoTheBag()
+    {
+        Enter();
+        UseDiscardedItemPrefab();
+        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
+        Mainframe.code.M_GlobalData.SpawnDiscardedItem(NewItem(CannedFood, 2), cam.position + cam.forward * 1.5f);
+        Player.Run(0.2f);
+        var dropped = Assert.Single(Mainframe.code.M_GlobalData.AllDiscardedItems);
+        Assert.Same(dropped.GetComponent<Interaction>(), Global.code.Player.FocusedInteraction);
+
+        Fixtures.Run("hold F 0.3");
+
+        Assert.Equal(2, Bag.GetItemAmountByID(CannedFood));
+        Assert.Empty(Mainframe.code.M_GlobalData.AllDiscardedItems);
+        Assert.False(dropped);
+    }
+
+    // ---- storage core ----
+
+    [Theory]
+    // amount already in slot 0, amount added → amounts per slot afterwards
+    [InlineData(4, 1, new[] { 5 })]
+    [InlineData(4, 3, new[] { 5, 2 })]
+    [InlineData(5, 5, new[] { 5, 5 })]
+    [InlineData(0, 12, new[] { 5, 5, 2 })]
+    public void AddItemFillsTheOpenStackThenEmptySlots(int before, int added, int[] expected)
+    {
+        Enter();
+        Assert.Equal(5, StackOf(CannedFood));
+        if (before > 0)
+        {
+            Bag.AddItem(NewItem(CannedFood, before));
+        }
+
+        Bag.AddItem(NewItem(CannedFood, added));
+
+        Assert.Equal(expected, Bag.Items.Where(i => i).Select(i => i.Amount).ToArray());
+    }
+
+    [Fact]
+    public void AddItemWithPlaceInEmptySlotLeavesTheOpenStackAlone()
+    {
+        Enter();
+        Bag.AddItem(NewItem(Plank, 3));
+
+        Bag.AddItem(NewItem(Plank, 2), placeInEmptySlot: true);
+
+        Assert.Equal(new[] { 3, 2 }, Bag.Items.Where(i => i).Select(i => i.Amount).ToArray());
+    }
+
+    [Theory]
+    // stacks in the bag, amount asked for → amount taken, amount left
+    [InlineData(new[] { 5, 3 }, 6, 6, 2)]
+    [InlineData(new[] { 2 }, 4, 2, 0)]
+    public void ConsumeItemTakesFromTheStacksInTurnAndFreesEmptiedSlots(int[] stacks, int asked, int taken, int left)
+    {
+        Enter();
+        for (var i = 0; i < stacks.Length; i++)
+        {
+            Bag.AddItemToIndex(NewItem(CannedFood, stacks[i]), i);
+        }
+
+        Assert.Equal(taken, Bag.ConsumeItem(CannedFood, asked));
+
+        Assert.Equal(left, Bag.GetItemAmountByID(CannedFood));
+        Assert.Null(Bag.GetItemAtIndex(0));
+    }
+
+    [Fact]
+    public void SortMergesPartStacksAndOrdersTheSlots()
+    {
+        Enter();
+        Bag.AddItemToIndex(NewItem(CannedFood, 2), 3);
+        Bag.AddItemToIndex(NewItem(Plank, 1), 5);
+        Bag.AddItemToIndex(NewItem(CannedFood, 2), 7);
+        Global.code.uiInventory.Open();
+
+        Player.Click("UIInventory.ButtonSort");
+
+        var held = Bag.Items.Where(i => i).ToList();
+        Assert.Equal(2, held.Count);
+        Assert.Equal(4, Bag.GetItemAmountByID(CannedFood));
+        Assert.Equal(new[] { 0, 1 }, held.Select(i => i.SlotIndex).ToArray());
+        Assert.All(held, i => Assert.Same(Bag, i.StorageBelongTo));
+    }
+
+    [Fact]
+    public void TheBagAndTheWornJacketComeBackFromThePlayersSaveFile()
+    {
+        var player = Enter();
+        Bag.AddItemToIndex(NewItem(Plank, 7), 2);
+        var food = NewItem(CannedFood, 3);
+        food.Condition = 40;
+        Bag.AddItemToIndex(food, 4);
+        player.TryEquipItem(NewItem(Jacket), PlayerEquipmentSlotType.Clothes);
+
+        Mainframe.code.SaveManager.SavePlayer();
+        Bag.RemoveAndDestroyAllItems(true);
+        player.UnequipItemSlot(PlayerEquipmentSlotType.Clothes);
+        Assert.True(Mainframe.code.SaveManager.TryLoadPlayerData(out var saved));
+        Global.code.PlayerSaveDataManager.ApplyPlayerEquipments(saved.playerEquipmentData);
+        Global.code.PlayerSaveDataManager.ApplyPlayerInventory(saved.inventoryStorageSaveData);
+
+        Assert.Equal(Plank, Bag.GetItemAtIndex(2).ItemID);
+        Assert.Equal(7, Bag.GetItemAtIndex(2).Amount);
+        Assert.Equal(3, Bag.GetItemAtIndex(4).Amount);
+        Assert.Equal(40, Bag.GetItemAtIndex(4).Condition);
+        Assert.Null(Bag.GetItemAtIndex(0));
+        Assert.Equal(Jacket, player.clothes.ItemID);
+        Assert.Equal(4, player.DefenceBody);
+    }
+
+    [Fact]
+    public void AQuestItemIsSwallowedAndAnnounced()
+    {
+        Enter();
+        QuestItem announced = null;
+        Global.code.EventChannelManager.ObtainQuestItemEventChannel.OnObtainQuestItem += q => announced = q;
+        var item = NewItem(Plank, 1);
+        var quest = item.gameObject.AddComponent<QuestItem>();
+
+        Assert.True(Bag.AddItem(item));
+
+        Assert.True(Bag.IsEmpty());
+        Assert.Same(quest, announced);
+    }
+
+    // ---- inventory screen ----
+
+    // The screen's pool of bag slots and its clothes slot (what it is for), as the scene holds them under the screen
+    // (and as the screen gathered them when it woke).
+    static UIEquipmentSlot BuildInventorySlots()
+    {
+        var inventory = Global.code.uiInventory;
+        var root = (Transform)Field(inventory, "backpackSlotsGroupRoot");
+        var slots = (System.Collections.Generic.List<UIInventoryStorageSlot>)Field(inventory, "_backpackSlots");
+        for (var i = 0; i < 20; i++)
+        {
+            slots.Add(Placeholders.Fill(Scenes.Child<UIInventoryStorageSlot>(root, "Slot" + i), 2));
+        }
+        var clothes = (UIEquipmentSlot)Field(inventory, "clothesSlot");
+        clothes.transform.SetParent((Transform)Field(inventory, "equipmentSlotsGroupRoot"), false);
+        EngineHost.SetField(clothes, "equipmentSlotType", EquipmentSlotType.Clothes);
+        EngineHost.SetField(clothes, "playerEquipmentSlotType", PlayerEquipmentSlotType.Clothes);
+        ((System.Collections.Generic.List<UIEquipmentSlot>)Field(inventory, "_equipmentSlots")).Add(clothes);
+        return clothes;
+    }
+
+    static object Field(object target, string name)
+    {
+        for (var t = target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            if (f != null)
+            {
+                return f.GetValue(target);
+            }
+        }
+        return null;
+    }
+
+    static UIInventoryStorageSlot BagSlot(int index) =>
+        ((Transform)Field(Global.code.uiInventory, "backpackSlotsGroupRoot")).GetChild(index).GetComponent<UIInventoryStorageSlot>();
+
+    static string AmountShown(int index) => ((TMPro.TextMeshProUGUI)Field(BagSlot(index), "tmpAmount")).text;
+
+    // What the event system does for a drag from one slot to a drop target.
+    static void Drag(UIItemSlot from, UnityEngine.EventSystems.IDropHandler to)
+    {
+        var pointer = new UnityEngine.EventSystems.PointerEventData(null) { pointerDrag = from.gameObject };
+        from.OnBeginDrag(pointer);
+        to.OnDrop(pointer);
+        from.OnEndDrag(pointer);
+        Player.Run(0.1f);
+    }
+
+    [Fact]
+    public void TabOpensTheInventoryShowingTheBag()
+    {
+        Enter();
+        BuildInventorySlots();
+        Bag.AddItemToIndex(NewItem(Plank, 7), 2);
+
+        Fixtures.Run("key Tab");
+        Player.Run(0.1f);
+
+        Assert.True(Global.code.uiInventory.gameObject.activeSelf);
+        Assert.True(Global.code.OnGUI);
+        Assert.Equal("x7", AmountShown(2));
+        Assert.Same(Bag.GetItemAtIndex(2), BagSlot(2).Item);
+        Assert.Null(BagSlot(0).Item);
+        Assert.False(BagSlot(Bag.MaxItemsAmount).gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void DraggingAStackToAnEmptySlotMovesIt()
+    {
+        Enter();
+        BuildInventorySlots();
+        var planks = NewItem(Plank, 7);
+        Bag.AddItemToIndex(planks, 0);
+        Global.code.uiInventory.Open();
+
+        Drag(BagSlot(0), BagSlot(4));
+
+        Assert.Null(Bag.GetItemAtIndex(0));
+        Assert.Same(planks, Bag.GetItemAtIndex(4));
+        Assert.Equal(4, planks.SlotIndex);
+        Assert.Equal("x7", AmountShown(4));
+    }
+
+    [Fact]
+    public void DraggingOntoTheSameKindTopsUpTheStackAndKeepsTheRest()
+    {
+        Enter();
+        BuildInventorySlots();
+        Bag.AddItemToIndex(NewItem(CannedFood, 4), 0);
+        Bag.AddItemToIndex(NewItem(CannedFood, 3), 1);
+        Global.code.uiInventory.Open();
+
+        Drag(BagSlot(0), BagSlot(1));
+
+        Assert.Equal(2, Bag.GetItemAtIndex(0).Amount);
+        Assert.Equal(5, Bag.GetItemAtIndex(1).Amount);
+    }
+
+    [Fact]
+    public void DraggingOntoAnotherKindSwapsTheSlots()
+    {
+        Enter();
+        BuildInventorySlots();
+        var planks = NewItem(Plank, 7);
+        var food = NewItem(CannedFood, 2);
+        Bag.AddItemToIndex(planks, 0);
+        Bag.AddItemToIndex(food, 1);
+        Global.code.uiInventory.Open();
+
+        Drag(BagSlot(0), BagSlot(1));
+
+        Assert.Same(food, Bag.GetItemAtIndex(0));
+        Assert.Same(planks, Bag.GetItemAtIndex(1));
+        Assert.Equal(0, food.SlotIndex);
+    }
+
+    [Fact]
+    public void DroppingOnTheDiscardZoneThrowsTheItemIntoTheWorld()
+    {
+        Enter();
+        BuildInventorySlots();
+        UseDiscardedItemPrefab();
+        Bag.AddItemToIndex(NewItem(Plank, 7), 0);
+        Global.code.uiInventory.Open();
+        var discard = ((GameObject)Field(Global.code.uiInventory, "discardZone")).GetComponent<UIInventoryDiscardItem>()
+            ?? ((GameObject)Field(Global.code.uiInventory, "discardZone")).AddComponent<UIInventoryDiscardItem>();
+
+        Drag(BagSlot(0), discard);
+
+        Assert.True(Bag.IsEmpty());
+        var dropped = Assert.Single(Mainframe.code.M_GlobalData.AllDiscardedItems);
+        Assert.Equal(7, dropped.ItemDataNetworkStruct.Amount);
+    }
+
+    [Fact]
+    public void SplittingAStackPutsThePartInAnEmptySlot()
+    {
+        Enter();
+        BuildInventorySlots();
+        Bag.AddItemToIndex(NewItem(Plank, 10), 0);
+        Bag.AddItemToIndex(NewItem(Jacket), 1);
+        var inventory = Global.code.uiInventory;
+        inventory.Open();
+
+        var splitArea = (GameObject)Field(inventory, "ShowSplitPenalBtn");
+
+        Drag(BagSlot(0), splitArea.GetComponent<UIInventorySplitItem>() ?? splitArea.AddComponent<UIInventorySplitItem>());
+        ((UnityEngine.UI.Slider)Field(inventory, "SplitSlider")).value = 3;
+        Player.Click("UIInventory.SplitBtn");
+
+        Assert.Equal(7, Bag.GetItemAtIndex(0).Amount);
+        Assert.Equal(3, Bag.GetItemAtIndex(2).Amount);
+        Assert.Equal(Plank, Bag.GetItemAtIndex(2).ItemID);
+    }
+
+    [Fact]
+    public void DraggingAJacketOntoTheClothesSlotWearsIt()
+    {
+        var player = Enter();
+        var clothesSlot = BuildInventorySlots();
+        var jacket = NewItem(Jacket);
+        Bag.AddItemToIndex(jacket, 0);
+        Global.code.uiInventory.Open();
+
+        Drag(BagSlot(0), clothesSlot);
+
+        Assert.Same(jacket, player.clothes);
+        Assert.Null(Bag.GetItemAtIndex(0));
+        Assert.Equal(4, player.DefenceBody);
+    }
+
+    [Fact]
+    public void DraggingTheWornJacketToAnEmptyBagSlotTakesItOff()
+    {
+        var player = Enter();
+        var clothesSlot = BuildInventorySlots();
+        var jacket = NewItem(Jacket);
+        player.TryEquipItem(jacket, PlayerEquipmentSlotType.Clothes);
+        Global.code.uiInventory.Open();
+
+        Drag(clothesSlot, BagSlot(3));
+
+        Assert.Null(player.clothes);
+        Assert.Same(jacket, Bag.GetItemAtIndex(3));
+        Assert.Equal(0, player.DefenceBody);
+    }
+
+    // ---- use, wear ----
+
+    [Fact]
+    public void RightClickingFoodInTheBagEatsOne()
+    {
+        var player = Enter();
+        BuildInventorySlots();
+        player.Hunger = 20;
+        player.Thirst = 50;
+        Bag.AddItemToIndex(NewItem(CannedFood, 2), 0);
+        Global.code.uiInventory.Open();
+
+        BagSlot(0).OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Right });
+        Player.Run(0.1f);
+
+        Assert.Equal(50, player.Hunger, 1);
+        Assert.Equal(60, player.Thirst, 1);
+        Assert.Equal(1, Bag.GetItemAmountByID(CannedFood));
+        Assert.Equal("x1", AmountShown(0));
+    }
+
+    [Fact]
+    public void PressingAQuickSlotKeyUsesWhatLiesInThatSlot()
+    {
+        var player = Enter();
+        player.Hunger = 20;
+        player.quickSlotStorage.AddItemToIndex(NewItem(CannedFood, 2), 2);
+
+        Fixtures.Run("key Alpha3");
+
+        Assert.Equal(50, player.Hunger, 1);
+        Assert.Equal(1, player.quickSlotStorage.GetItemAtIndex(2).Amount);
+    }
+
+    [Fact]
+    public void EatingTheLastOneEmptiesTheSlot()
+    {
+        var player = Enter();
+        player.Hunger = 20;
+        var food = NewItem(CannedFood, 1);
+        Bag.AddItem(food);
+
+        player.UseItem(food);
+        Player.Run(0.1f);
+
+        Assert.True(Bag.IsEmpty());
+    }
+
+    [Theory]
+    [InlineData(0f, 1, 0f)]
+    [InlineData(30f, 0, 10f)]
+    public void ABandageIsOnlyUsedUpOnABleedingPlayer(float bleeding, int left, float stillBleeding)
+    {
+        var player = Enter();
+        player.Bleeding = bleeding;
+        var bandage = NewItem(Bandage, 1);
+        Bag.AddItem(bandage);
+
+        player.UseItem(bandage);
+        Player.Run(0.1f);
+
+        Assert.Equal(left, Bag.GetItemAmountByID(Bandage));
+        Assert.Equal(stillBleeding, player.Bleeding, 0);
+    }
+
+    [Fact]
+    public void AFoodBuffRaisesHealthRegenerationOnlyWhileItLasts()
+    {
+        var player = Enter();
+        // The hint line a buff shows: a picture with the buff's name.
+        var hint = EngineHost.CreatePrefab("BuffHint", typeof(UnityEngine.UI.Image));
+        Scenes.Child<UnityEngine.UI.Text>(hint.transform, "Text");
+        EngineHost.SetField(Global.code.uiCombat, "buffHint", hint.transform);
+        var stew = NewItem(CannedFood, 1);
+        stew.GetComponent<Food>().Buff = new Buff
+        {
+            Countdown = 3, localizedItemName = new UnityEngine.Localization.LocalizedString("Buffs", "Warm"), AdditionalHealthRecoveryRate = 0.5f,
+        };
+        Bag.AddItem(stew);
+
+        player.UseItem(stew);
+        Player.Run(2.5f);
+        Assert.Equal(0.5f, player.HealthRecoveryRate, 2);
+        Player.Run(2);
+
+        Assert.Empty(player.Buffs);
+        Assert.Equal(0, player.HealthRecoveryRate, 2);
+    }
+
+    [Fact]
+    public void WearingAJacketAddsBodyDefenceAndWarmth()
+    {
+        var player = Enter();
+        var jacket = NewItem(Jacket);
+
+        Assert.True(player.TryEquipItem(jacket, PlayerEquipmentSlotType.Clothes));
+
+        Assert.Same(jacket, player.clothes);
+        Assert.Equal(4, player.DefenceBody);
+        Assert.Equal(10, player.ColdArmor);
+        Assert.Same(player.transform, jacket.transform.parent);
+    }
+
+    [Fact]
+    public void AWornOutJacketProtectsByItsCondition()
+    {
+        var player = Enter();
+        var jacket = NewItem(Jacket);
+        jacket.Condition = 50;
+
+        player.TryEquipItem(jacket, PlayerEquipmentSlotType.Clothes);
+
+        Assert.Equal(2, player.DefenceBody, 2);
+    }
+
+    [Fact]
+    public void ASecondWatchOfTheSameKindIsRefusedInTheOtherMiscSlots()
+    {
+        var player = Enter();
+        Assert.True(player.TryEquipItem(NewItem(Watch), PlayerEquipmentSlotType.Misc1));
+        var walk = FPSRigidBodyWalker.code.walkSpeed;
+
+        Assert.False(player.TryEquipItem(NewItem(Watch), PlayerEquipmentSlotType.Misc3));
+
+        Assert.Null(player.misc3);
+        Assert.Equal(walk, FPSRigidBodyWalker.code.walkSpeed);
+    }
+
+    [Fact]
+    public void ABackpackAddsBagSlotsAndTakingItOffDropsWhatNoLongerFits()
+    {
+        var player = Enter();
+        Assert.Equal(15, Bag.MaxItemsAmount);
+        UseBagPrefabs();
+        player.TryEquipItem(NewItem(Backpack), PlayerEquipmentSlotType.Backpack);
+        Assert.Equal(20, Bag.MaxItemsAmount);
+        Bag.AddItemToIndex(NewItem(Plank, 5), 17);
+
+        player.UnequipItemSlot(PlayerEquipmentSlotType.Backpack);
+
+        Assert.Equal(15, Bag.MaxItemsAmount);
+        Assert.Equal(0, Bag.GetItemAmountByID(Plank));
+        var dropped = Assert.Single(Object.FindObjectsOfType<DroppedBag>());
+        Assert.Equal(5, dropped.GetComponent<Storage>().GetItemAmountByID(Plank));
+    }
+
+    // ---- survival, damage, death ----
+
+    [Theory]
+    [InlineData(SurvivalDifficulty.Easy, 0.04f)]
+    [InlineData(SurvivalDifficulty.Normal, 0.07f)]
+    [InlineData(SurvivalDifficulty.Hard, 0.13f)]
+    public void HungerAndThirstDrainByTheWorldsSurvivalDifficulty(SurvivalDifficulty difficulty, float perSecond)
+    {
+        var player = Enter();
+        Mainframe.code.WorldManager.CurrentWorldSettingProfile.survivalDifficulty = difficulty;
+        player.CalculatePlayerStats();
+        player.Hunger = player.Thirst = 80;
+
+        Player.Run(10);
+
+        Assert.Equal(80 - 10 * perSecond, player.Hunger, 1);
+        Assert.Equal(80 - 10 * perSecond, player.Thirst, 1);
+        Assert.Equal(player.Hunger, Mainframe.code.SaveManager.PlayerSaveData.playerStatusData.hunger);
+    }
+
+    [Theory]
+    [InlineData(12, false, false, 100f)]
+    [InlineData(22, false, false, 30f)]
+    [InlineData(22, true, false, 40f)]
+    [InlineData(12, false, true, 70f)]
+    public void TheBodyWarmsTowardsTheHoursWarmthPlusClothingLessWetness(int hour, bool jacket, bool inTheSea, float target)
+    {
+        var player = Enter();
+        if (!inTheSea)
+        {
+            // Up on dry land, two metres above the sea (the scene's view sits at sea level).
+            Crest.OceanRenderer.Instance.ViewCamera.transform.position += Vector3.up * 2;
+            player.Wet = 0;
+        }
+        if (jacket)
+        {
+            player.TryEquipItem(NewItem(Jacket), PlayerEquipmentSlotType.Clothes);
+        }
+        EnviroSkyMgr.instance.SetTimeOfDay(hour);
+
+        Player.Run(0.1f);
+
+        Assert.Equal(target, player.TargetBodyTemperature, 0);
+    }
+
+    [Theory]
+    [InlineData(0f, 100f, 0.4f)]
+    [InlineData(0f, 0f, 0.8f)]
+    public void StarvingAndThirstingCostHealthEachSecond(float hunger, float thirst, float perSecond)
+    {
+        var player = Enter();
+        player.Hunger = hunger;
+        player.Thirst = thirst;
+        var before = player.Health;
+
+        Player.Run(10);
+
+        Assert.Equal(before - 10 * perSecond, player.Health, 0);
+    }
+
+    [Fact]
+    public void AHitLowersHealthThroughBodyArmour()
+    {
+        var player = Enter();
+        player.TryEquipItem(NewItem(Jacket), PlayerEquipmentSlotType.Clothes);
+        var before = player.Health;
+
+        player.AddHealth(-20, 1, FPSPlayer.code.transform.position + Vector3.forward, false);
+
+        Assert.Equal(before - 16, player.Health, 1);
+    }
+
+    [Fact]
+    public void HealingRaisesTheTargetAndHealthFollowsOverTime()
+    {
+        var player = Enter();
+        player.Health = player.TargetHealth = 50;
+
+        player.AddHealth(10, 3, Vector3.zero, false);
+
+        Assert.Equal(60, player.TargetHealth, 1);
+        Assert.Equal(50, player.Health, 1);
+        Player.Run(3);
+        Assert.True(player.Health > 52);
+    }
+
+    [Fact]
+    public void DeathLeavesTheBagAsANamedDeathBoxAndShowsTheDeathScreen()
+    {
+        var player = Enter();
+        UseBagPrefabs();
+        Bag.AddItem(NewItem(Plank, 6));
+
+        player.AddHealth(-1000, 3, Vector3.zero, false);
+        Player.Run(0.1f);
+
+        Assert.True(player.IsDead);
+        Assert.True(Bag.IsEmpty());
+        Assert.True(Global.code.uiDeath.gameObject.activeSelf);
+        var bag = Assert.Single(Object.FindObjectsOfType<DroppedBag>());
+        Assert.Equal(6, bag.GetComponent<Storage>().GetItemAmountByID(Plank));
+        Assert.Equal("Ava", bag.flag.Find("PlayerName").GetComponent<UnityEngine.UI.Text>().text);
+        var saved = Assert.Single(Mainframe.code.M_GlobalData.AllDroppedBags);
+        Assert.True(saved.IsDeathBag);
+        Assert.Equal("Ava", saved.playerName);
+
+    }
+
+    [Fact]
+    public void AfterTheCountdownRespawnBringsThePlayerBackAtARespawnZone()
+    {
+        var player = Enter();
+        var zone = new GameObject("RespawnZone").AddComponent<RespawnZone>();
+        zone.transform.position = new Vector3(40, 0, 40);
+        WorldScene.code.RespawnZones.Add(zone.transform);
+        player.AddHealth(-1000, 3, Vector3.zero, false);
+        Assert.False(Global.code.uiDeath.buttonRespawn.interactable);
+
+        Player.Run(Mainframe.code.WorldManager.RespawnTime + 1);
+        Assert.True(Global.code.uiDeath.buttonRespawn.interactable);
+        Assert.Equal("0", Global.code.uiDeath.txtTimer.text);
+        Player.Click("UIDeath.RandomRespawnBtn");
+
+        Assert.False(player.IsDead);
+        Assert.False(Global.code.uiDeath.gameObject.activeSelf);
+        Assert.Equal(player.MaxHealth * 0.6f, player.Health, 1);
+        Assert.Equal(40, player.Hunger, 1);
+        Assert.Equal(35, FPSPlayer.code.transform.position.y);
+    }
+
+    // ---- sleep ----
+
+    // A bed the player has built, standing where they look.
+    static Bed PlaceBedInView()
+    {
+        UseDefaultIndicator();
+        var prefab = EngineHost.CreatePrefab("Bed", typeof(Fusion.NetworkObject), typeof(Bed), typeof(Interaction));
+        EngineHost.SetField(prefab.GetComponent<Bed>(), "interaction", prefab.GetComponent<Interaction>());
+        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
+        var runner = Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner;
+        var bed = runner.Spawn(prefab.GetComponent<Fusion.NetworkObject>(), cam.position + cam.forward * 1.5f, Quaternion.identity).GetComponent<Bed>();
+        Player.Run(0.2f);
+        return bed;
+    }
+
+    [Fact]
+    public void SleepingInABedRestoresEnergyAndStartsTheCoolDown()
+    {
+        var player = Enter();
+        var bed = PlaceBedInView();
+        player.Energy = player.Stamina = 30;
+        Assert.True(Mainframe.code.M_GlobalData.CanSleep);
+
+        Fixtures.Run("hold F 0.3");
+        Assert.NotNull(bed.uiConfirmation);
+        ((UnityEngine.UI.Button)Field(bed.uiConfirmation, "btnConfirm")).onClick.Invoke();
+        Player.Run(1.5f);
+
+        Assert.Equal(player.MaxEnergy, player.Energy, 1);
+        Assert.Null(player.CurBed);
+        Assert.False(Mainframe.code.M_GlobalData.CanSleep);
+        Assert.False(Global.code.uiCombat.IsFocusedInteraction);
+    }
+
+    [Fact]
+    public void ABedRefusesSleepWhileAnEnemyIsNear()
+    {
+        var player = Enter();
+        var bed = PlaceBedInView();
+        var enemy = new GameObject("Enemy");
+        enemy.transform.position = bed.transform.position + Vector3.right * 10;
+        WorldScene.code.allCharacters.AddItem(enemy.transform);
+
+        Fixtures.Run("hold F 0.3");
+
+        Assert.Null(bed.uiConfirmation);
+        Assert.Null(player.CurBed);
+    }
+}

@@ -1,0 +1,331 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using QuestSystem;
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+// Quests: taken at world load or from a giver, objectives met through the game's event channels, completion
+// and rewards, tracking on the HUD, and the puzzle gates that quest progress opens.
+public class QuestTests
+{
+    const int Log = 2001, Plank = 2002;
+
+    static QuestManager Quests => Mainframe.code.QuestManager;
+
+    // A reward that counts how often the quest manager handed it out.
+    public sealed class CountingReward : QuestReward
+    {
+        public int Given;
+        public override void GiveReward() => Given++;
+    }
+
+    public static T NewQuest<T>(string id, params QuestObjective[] objectives) where T : Quest
+    {
+        var quest = ScriptableObject.CreateInstance<T>();
+        quest.name = id;
+        EngineHost.SetField(quest, "id", id);
+        quest.questObjectives = objectives.ToList();
+        return quest;
+    }
+
+    static T Objective<T>(string channelField, object channel, string targetField, Object target) where T : QuestObjective
+    {
+        var objective = ScriptableObject.CreateInstance<T>();
+        EngineHost.SetField(objective, channelField, channel);
+        EngineHost.SetField(objective, targetField, target);
+        return objective;
+    }
+
+    static QuestObjectiveObtainItem ObtainObjective(int itemId) => Objective<QuestObjectiveObtainItem>(
+        "obtainItemEventChannel", Global.code.EventChannelManager.ObtainItemEventChannel, "targetItem", RM.code.ItemDictionary[itemId]);
+
+    static QuestObjectiveCraftItem CraftObjective(int itemId) => Objective<QuestObjectiveCraftItem>(
+        "craftItemEventChannel", Global.code.EventChannelManager.CraftItemEventChannel, "targetItem", RM.code.ItemDictionary[itemId]);
+
+    // The giver an NPC or a trigger holds; GiveQuest is what its UnityEvent calls.
+    static Quest Give(Quest quest)
+    {
+        var giver = new GameObject("Giver").AddComponent<QuestGiverSingleFixed>();
+        EngineHost.SetField(giver, "quest", quest);
+        EngineHost.SetField(giver, "questManager", Quests);
+        giver.GiveQuest();
+        return Quests.AllQuests.Single(q => q.ID == quest.ID);
+    }
+
+    static Item NewItem(int id, int amount = 1)
+    {
+        var item = Utility.Instantiate(RM.code.ItemDictionary[id]);
+        item.Amount = amount;
+        return item;
+    }
+
+    // The world as a living player stands in it (the scene's blank status asset starts a new character dead).
+    public static void EnterWorld()
+    {
+        Fixtures.EnterWorld();
+        var player = Global.code.Player;
+        if (player.IsDead)
+        {
+            Global.code.uiDeath.gameObject.SetActive(false);
+            player.Respawn(player.transform);
+        }
+        player.Health = player.TargetHealth = player.MaxHealth;
+        // Screens the placeholder scene leaves open: closed, as at play start.
+        foreach (var (owner, names) in new (object, string)[] {
+            (Global.code, "uiTrading uiBuy uiBuilding uiTreasurePanel uiInventory uiBlueprints uiFaction uiIDataBank uiGameMenu uiDevConsole uiMap uiWorkstation uiRadio uiMakeFood UIInviteSteamFriend"),
+            (Mainframe.code, "uiSettings UICheat") })
+            foreach (var name in names.Split(' '))
+                (Member(owner, name) as Component)?.gameObject.SetActive(false);
+        Player.Run(0.1f);
+    }
+
+    static object Member(object owner, string name)
+    {
+        const System.Reflection.BindingFlags all = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+        return owner.GetType().GetField(name, all)?.GetValue(owner) ?? owner.GetType().GetProperty(name, all)?.GetValue(owner);
+    }
+
+    [Fact]
+    public void InitialQuestIsTakenWhenTheWorldLoads()
+    {
+        var quest = NewQuest<NormalQuest>("q.first");
+        Fixtures.NewSaveFolder();
+        Player.Boot(TextWriter.Null);
+        Fixtures.Run(Fixtures.NewCharacter);
+        EngineHost.SetField(Quests, "initialQuests", new Quest[] { null, quest });
+
+        Fixtures.Run(Fixtures.NewSinglePlayerWorld);
+
+        var taken = Assert.Single(Quests.InProgressQuests);
+        Assert.Equal("q.first", taken.ID);
+        Assert.NotSame(quest, taken);
+        Assert.Equal(QuestStatus.NotGiven, quest.status);
+
+        // Loading the world again (a host migration, a rejoin) takes nothing twice.
+        Quests.OnWorldSceneLoaded();
+        Assert.Single(Quests.AllQuests);
+    }
+
+    [Fact]
+    public void ObtainingAndCraftingTheTargetsCompletesTheQuestAndGivesItsRewards()
+    {
+        EnterWorld();
+        var reward = ScriptableObject.CreateInstance<CountingReward>();
+        var quest = NewQuest<CompleteAllObjectiveQuest>("q.wood", ObtainObjective(Log), CraftObjective(Plank));
+        EngineHost.SetField(quest, "rewards", new List<QuestReward> { reward });
+        var taken = Give(quest);
+        var completedActions = 0;
+        taken.onQuestCompletedActions.AddListener(() => completedActions++);
+
+        Global.code.Player.playerStorage.AddItem(NewItem(Log, 4));
+
+        Assert.Equal(QuestObjectiveStatus.Completed, taken.questObjectives[0].Status);
+        Assert.Equal(QuestStatus.InProgress, taken.status);
+
+        Global.code.ToggleInventory();
+        Global.code.uiInventory.Craft(RM.code.ItemDictionary[Plank].transform);
+
+        Assert.Equal(QuestObjectiveStatus.Completed, taken.questObjectives[1].Status);
+        Assert.Equal(QuestStatus.Completed, taken.status);
+        Assert.Equal(1, reward.Given);
+        Assert.Equal(1, completedActions);
+        // The authored objectives stay untouched for the next player who takes the quest.
+        Assert.Equal(QuestObjectiveStatus.NotGiven, quest.questObjectives[0].Status);
+    }
+
+    static BuildingPiece Piece(int buildingId)
+    {
+        var piece = EngineHost.CreatePrefab("Piece" + buildingId, typeof(BuildingPiece)).GetComponent<BuildingPiece>();
+        piece.BuildingID = buildingId;
+        return piece;
+    }
+
+    [Theory]
+    [InlineData(3001, QuestObjectiveStatus.Completed)]
+    [InlineData(3002, QuestObjectiveStatus.InProgress)]
+    public void BuildingThePieceMeetsTheBuildObjective(int builtId, QuestObjectiveStatus expected)
+    {
+        EnterWorld();
+        var objective = Objective<QuestObjectiveBuildBuilding>("buildingEventChannel",
+            Global.code.EventChannelManager.BuildingEventChannel, "targetBuilding", Piece(3001));
+        var taken = Give(NewQuest<BuildOrCraftQuest>("q.build", objective));
+
+        // What the builder raises when a new piece is placed.
+        Global.code.Player.MyBuildController.BuiltEvent.Invoke(Piece(builtId));
+
+        Assert.Equal(expected, taken.questObjectives[0].Status);
+    }
+
+    [Fact]
+    public void AQuestItemMeetsItsObjectiveWithoutTakingAnInventorySlot()
+    {
+        EnterWorld();
+        var letter = EngineHost.CreatePrefab("Letter", typeof(Item), typeof(QuestItem));
+        EngineHost.SetField(letter.GetComponent<QuestItem>(), "questItemID", "letter");
+        var objective = Objective<QuestObjectiveObtainQuestItem>("obtainQuestItemEventChannel",
+            Global.code.EventChannelManager.ObtainQuestItemEventChannel, "targetQuestItemItem", letter.GetComponent<QuestItem>());
+        var taken = Give(NewQuest<CompleteAllObjectiveQuest>("q.letter", objective));
+        var picked = 0;
+        var found = Utility.Instantiate(letter.GetComponent<Item>());
+        found.GetComponent<QuestItem>().OnObtainQuestItem.AddListener(() => picked++);
+
+        Assert.True(Global.code.Player.playerStorage.AddItem(found));
+
+        Assert.Equal(QuestStatus.Completed, taken.status);
+        Assert.Equal(1, picked);
+        Assert.True(Global.code.Player.playerStorage.IsEmpty());
+    }
+
+    [Fact]
+    public void GivingAQuestTwiceKeepsOneEntryAndItsProgress()
+    {
+        EnterWorld();
+        var quest = NewQuest<CompleteAllObjectiveQuest>("q.twice", ObtainObjective(Log), ObtainObjective(Plank));
+        var taken = Give(quest);
+        Global.code.Player.playerStorage.AddItem(NewItem(Log));
+
+        Give(quest);
+
+        Assert.Same(taken, Assert.Single(Quests.AllQuests));
+        Assert.Equal(QuestObjectiveStatus.Completed, taken.questObjectives[0].Status);
+    }
+
+    [Fact]
+    public void TrackingAQuestShowsItOnTheHudUntilCleared()
+    {
+        EnterWorld();
+        var taken = Give(NewQuest<NormalQuest>("q.track"));
+        var prefab = EngineHost.CreatePrefab("pfQuestLabel", typeof(UIQuestLabel));
+        Placeholders.Fill(prefab.GetComponent<UIQuestLabel>(), 2);
+        var label = Object.Instantiate(prefab).GetComponent<UIQuestLabel>();
+        label.Init(taken);
+        // The map's player-icon prefab is a UI object (RectTransform), which the placeholder scene doesn't give it.
+        ((Component)Member(Global.code.UIMap, "pfPlayerIcon")).gameObject.AddComponent<RectTransform>();
+        var hud = Object.FindObjectsOfType<CurrentTrackingQuestLabel>(true).Single();
+        var trackButton = (UnityEngine.UI.Button)typeof(UIQuestLabel).GetField("btnTrackQuest",
+            System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(label);
+
+        trackButton.onClick.Invoke();
+
+        Assert.Same(taken, Quests.CurrentTrackingQuest);
+        Assert.True(hud.gameObject.activeSelf);
+
+        var clear = (UnityEngine.UI.Button)typeof(CurrentTrackingQuestLabel).GetField("btnClearCurrentTrackingQuest",
+            System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hud);
+        clear.onClick.Invoke();
+
+        Assert.Null(Quests.CurrentTrackingQuest);
+        Assert.False(hud.gameObject.activeSelf);
+    }
+
+    // A networked puzzle piece as the server spawns it; its prompt is left out (a disabled Interaction).
+    static T Spawn<T>(GameObject prefab) where T : Component
+    {
+        var runner = Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner;
+        var spawned = runner.Spawn(prefab.GetComponent<Fusion.NetworkObject>(), Global.code.Player.transform.position + Vector3.forward * 3);
+        EngineHost.Step();
+        return spawned.GetComponent<T>();
+    }
+
+    static GameObject PuzzlePrefab(string name, params System.Type[] types)
+    {
+        var prefab = EngineHost.CreatePrefab(name, new[] { typeof(Fusion.NetworkObject), typeof(Interaction) }.Concat(types).ToArray());
+        prefab.GetComponent<Interaction>().enabled = false;
+        return prefab;
+    }
+
+    [Fact]
+    public void TheMainConsoleSwitchOpensTheGatedDoorAndLightsTheGatedLamp()
+    {
+        EnterWorld();
+        var consolePrefab = PuzzlePrefab("Console", typeof(QuestProgressCondition), typeof(MainConsole));
+        var console = consolePrefab.GetComponent<MainConsole>();
+        (console.M_Interaction, console.Switch, console.ToggleGroup) =
+            (consolePrefab.GetComponent<Interaction>(), consolePrefab.AddComponent<Animation>(), new GameObject("Lights"));
+        console.ToggleGroup.transform.SetParent(consolePrefab.transform, false);
+        console = Spawn<MainConsole>(consolePrefab);
+        var gate = console.GetComponent<QuestProgressCondition>();
+
+        var doorPrefab = PuzzlePrefab("GateDoor", typeof(ConditionalDoor));
+        var door = doorPrefab.GetComponent<ConditionalDoor>();
+        (door.M_Interaction, door.M_Animation, door.ClipName, door.M_Precondition) =
+            (doorPrefab.GetComponent<Interaction>(), doorPrefab.AddComponent<Animation>(), "Open", gate);
+        door = Spawn<ConditionalDoor>(doorPrefab);
+
+        var lampPrefab = PuzzlePrefab("GateLamp", typeof(ElectricLamp));
+        var light = new GameObject("Light");
+        light.transform.SetParent(lampPrefab.transform, false);
+        EngineHost.SetField(lampPrefab.GetComponent<ElectricLamp>(), "lampLightSource", light);
+        lampPrefab.GetComponent<ElectricLamp>().M_Precondition = gate;
+        var lamp = Spawn<ElectricLamp>(lampPrefab);
+
+        door.OpenDoor();
+        Player.Run(1.5f);
+        Assert.False(door.IsOpen);
+        Assert.False(lamp.isOn);
+
+        console.ToggleLights();
+        Player.Run(1.5f);
+        door.OpenDoor();
+        Player.Run(0.1f);
+
+        Assert.True(gate.IsOK);
+        Assert.True(door.IsOpen);
+        Assert.True(lamp.isOn);
+    }
+
+    [Fact]
+    public void AGenericGiverOffersANewQuestOnlyAfterTheCooldownAndTheLastQuestEnded()
+    {
+        EnterWorld();
+        var entry = new RandomItemEntry();
+        EngineHost.SetField(entry, "item", RM.code.ItemDictionary[Log]);
+        var pool = ScriptableObject.CreateInstance<RandomItemPool>();
+        EngineHost.SetField(pool, "randomItemEntries", new[] { entry });
+        var template = ScriptableObject.CreateInstance<QuestTemplateGatherSupply>();
+        EngineHost.SetField(template, "randomItemPool", pool);
+        var prefab = EngineHost.CreatePrefab("Trader", typeof(GenericQuestGiver));
+        EngineHost.SetField(prefab.GetComponent<GenericQuestGiver>(), "questTemplates", new List<QuestTemplate> { template });
+        EngineHost.SetField(prefab.GetComponent<GenericQuestGiver>(), "questManager", Quests);
+        EngineHost.SetField(prefab.GetComponent<GenericQuestGiver>(), "questGenerationCooldown", 10f);
+        var giver = Object.Instantiate(prefab).GetComponent<GenericQuestGiver>();
+
+        giver.TryGenerateGenericQuest();
+        giver.GiveCurrentNotGivenQuest();
+        Quests.CompleteQuest(Assert.Single(Quests.InProgressQuests));
+        giver.TryGenerateGenericQuest();
+        Assert.Null(giver.CurrentNotGivenQuest);
+
+        Player.Run(11f);
+        giver.TryGenerateGenericQuest();
+        giver.GiveCurrentNotGivenQuest();
+
+        Assert.Equal(2, Quests.AllQuests.Count);
+        Assert.Single(Quests.InProgressQuests);
+    }
+
+    [Fact]
+    public void TheQuestWindowListsQuestsInProgressAndEndedAndShowsTheOnePicked()
+    {
+        EnterWorld();
+        Give(NewQuest<NormalQuest>("q.open"));
+        Quests.CompleteQuest(Give(NewQuest<NormalQuest>("q.done")));
+        var panel = Global.code.UIQuest.GetComponent<QuestSystem.UI.UIQuestPanel>();
+        Global.code.UIQuest.gameObject.SetActive(false);
+
+        Fixtures.Run("key J");
+        Player.Run(0.1f);
+
+        UIQuestLabel Listed(string root) => Assert.Single(((Transform)Member(panel, root)).GetComponentsInChildren<UIQuestLabel>());
+        Assert.Equal("q.open", Listed("inProgressQuestLabelRoot").Quest.ID);
+        var done = Listed("endedQuestLabelRoot");
+        Assert.Equal("q.done", done.Quest.ID);
+        Assert.False(((GameObject)Member(panel, "questDisplayRoot")).activeSelf);
+
+        ((UnityEngine.UI.Button)typeof(UIBuildingLabel).GetField("btnLabel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(done)).onClick.Invoke();
+
+        Assert.True(((GameObject)Member(panel, "questDisplayRoot")).activeSelf);
+    }
+}
