@@ -382,9 +382,7 @@ public sealed class Planter : NetworkBehaviour, IInteractable, IItemSelectable
     [Preserve]
     static void OnHasItemToTakeChanged(Changed<Planter> changed)
     {
-        // Returns whenever the network object exists, so the code below only runs while it is
-        // missing.
-        if (changed.Behaviour.Object)
+        if (!changed.Behaviour.Object)
             return;
 
         if (changed.Behaviour.HasItemToTake)

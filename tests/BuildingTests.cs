@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Building: the build menu, the ghost preview, placing (which pays the recipe), demolishing.
+// Building: the build menu, the ghost preview, placing (which pays the recipe), picking up, demolishing.
 public class BuildingTests
 {
     // The build menu's entry prefab, the HUD's material row, and the holder a new building starts.
@@ -87,6 +87,20 @@ public class BuildingTests
 
         Assert.True(floor == null);
         Assert.DoesNotContain(Global.code.PlayerBuildings, b => b && b.BuildingID == CraftingWorld.WoodFloor);
+    }
+
+    // F on a placed piece that is also an item (a stool) takes it back into the bag, once.
+    [Fact]
+    public void PlacedStoolIsPickedUpIntoTheBag()
+    {
+        CraftingWorld.EnterWorld();
+        var stool = CraftingWorld.Spawn<BuildingPiece>("Buildings/Crafting/Stool");
+
+        CraftingWorld.Interact(stool);
+
+        Assert.True(stool == null);
+        Assert.Equal(1, Global.code.Player.playerStorage.Items.Count(i => i && i.GetComponent<BuildingPiece>()?.BuildingID == CraftingWorld.Stool));
+        Assert.DoesNotContain(Global.code.PlayerBuildings, b => b && b.BuildingID == CraftingWorld.Stool);
     }
 
     // While placing, the right button goes back to the build menu and drops the ghost.

@@ -46,6 +46,20 @@ public class ChatSocialTests
     }
 
     [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void WhileTypingInTheChatTheMenuKeysTypeInsteadOfOpening(bool typing)
+    {
+        QuestTests.EnterWorld();
+        Global.code.UIQuest.gameObject.SetActive(false);
+        if (typing) Global.code.uiCombat.UIInGameTextChat.ToggleChatInput();
+
+        Fixtures.Run("key J");
+
+        Assert.Equal(!typing, Global.code.UIQuest.gameObject.activeSelf);
+    }
+
+    [Theory]
     [InlineData(false, false, false, false)]
     [InlineData(true, false, false, true)]
     [InlineData(true, true, false, false)]

@@ -1,4 +1,3 @@
-using System.Linq;
 using Fusion;
 using UnityEngine;
 using Xunit;
@@ -95,29 +94,22 @@ public class CombatTests
         Assert.Equal(b, outside.health);
     }
 
-    static GameObject Part(Transform parent, string name, params System.Type[] types)
-    {
-        var go = EngineHost.CreatePrefab(name, types);
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
     // A mounted machine gun in front of the player, barrel along +z, with the belt it eats.
     static HeavyWeaponController SpawnHmg(int maxHeat)
     {
         var root = EngineHost.CreatePrefab("HMG", typeof(NetworkObject), typeof(Ballistics.Weapon), typeof(HeavyWeaponController));
         var hmg = root.GetComponent<HeavyWeaponController>();
         hmg.M_HWType = HWType.HMG;
-        hmg.WeaponCamera = Part(root.transform, "WeaponCamera", typeof(Camera), typeof(CameraSpring)).GetComponent<Camera>();
-        hmg.GunBarrel = Part(root.transform, "Barrel").transform;
+        hmg.WeaponCamera = Stage.Child(root.transform, "WeaponCamera", typeof(Camera), typeof(CameraSpring)).GetComponent<Camera>();
+        hmg.GunBarrel = Stage.Child(root.transform, "Barrel").transform;
         hmg.GunBarrel.localPosition = new Vector3(0, 1, 1);
-        hmg.Muzzle = Part(hmg.GunBarrel, "Muzzle").transform;
+        hmg.Muzzle = Stage.Child(hmg.GunBarrel, "Muzzle").transform;
         hmg.MuzzleFlash = EngineHost.CreatePrefab("Flash").transform;
         hmg.shellPrefab = EngineHost.CreatePrefab("Shell", typeof(Rigidbody));
         hmg.EjectPos = hmg.Muzzle;
-        hmg.BeltAnim = Part(root.transform, "Belt", typeof(Animation)).GetComponent<Animation>();
+        hmg.BeltAnim = Stage.Child(root.transform, "Belt", typeof(Animation)).GetComponent<Animation>();
         hmg.HMGAnimation = hmg.BeltAnim;
-        hmg.HeatGroup = Part(root.transform, "Heat");
+        hmg.HeatGroup = Stage.Child(root.transform, "Heat");
         hmg.SndUnsilenced = hmg.EmptySound = new AudioClip();
         hmg.HMGBullet = EngineHost.CreatePrefab("HMG Belt", typeof(Item)).GetComponent<Item>();
         hmg.HMGBullet.ItemID = 9100;
@@ -167,11 +159,11 @@ public class CombatTests
     {
         var root = EngineHost.CreatePrefab("Siren", typeof(NetworkObject), typeof(WireComponent), typeof(AudioSource), typeof(Siren));
         var siren = root.GetComponent<Siren>();
-        siren.WarningLamp = Part(root.transform, "Lamp", typeof(Animation), typeof(Light)).GetComponent<Animation>();
-        siren.PointLight = Part(root.transform, "Point", typeof(Light)).GetComponent<Light>();
-        siren.Bar = Part(root.transform, "Bar", typeof(Animation)).GetComponent<Animation>();
+        siren.WarningLamp = Stage.Child(root.transform, "Lamp", typeof(Animation), typeof(Light)).GetComponent<Animation>();
+        siren.PointLight = Stage.Child(root.transform, "Point", typeof(Light)).GetComponent<Light>();
+        siren.Bar = Stage.Child(root.transform, "Bar", typeof(Animation)).GetComponent<Animation>();
         siren.WarningAudioSource = root.GetComponent<AudioSource>();
-        EngineHost.SetField(siren, "interaction", Part(root.transform, "Switch", typeof(Interaction)).GetComponent<Interaction>());
+        EngineHost.SetField(siren, "interaction", Stage.Child(root.transform, "Switch", typeof(Interaction)).GetComponent<Interaction>());
         return Stage.Runner.Spawn(root, at).GetComponent<Siren>();
     }
 

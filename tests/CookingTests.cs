@@ -142,7 +142,7 @@ public static class StationBench
 
     public static int Count(string name) => Me.GetItemAmountByID(ItemOf(name).ItemID);
 
-    // The world with the resource manager's wood and coal wired to the project's items, as the scene holds them.
+    // The world, with what its scene holds for the stations (the resource manager's items, prompts, sounds).
     public static void EnterWorld()
     {
         Fixtures.EnterWorld();
@@ -172,9 +172,9 @@ public static class StationBench
         preview.SetParent(null);
         // The "+n item" hint the HUD shows for a gain, as its prefab holds it.
         var hint = EngineHost.CreatePrefab("RollHint", typeof(CanvasGroup), typeof(RollHintEffect));
-        Child(hint, "Count", typeof(UnityEngine.UI.Text));
-        Child(hint, "Icon", typeof(UnityEngine.UI.RawImage));
-        Child(hint, "Name", typeof(UnityEngine.UI.Text));
+        Comp<UnityEngine.UI.Text>(hint, "Count");
+        Comp<UnityEngine.UI.RawImage>(hint, "Icon");
+        Comp<UnityEngine.UI.Text>(hint, "Name");
         Global.code.uiCombat.rollHintTextPrefab = hint.transform;
         // The cooking menu's recipe button, as the screen's prefab holds it.
         var seed = EngineHost.CreatePrefab("CookBookSeed", typeof(UnityEngine.UI.Button), typeof(CookFoodIcon));
@@ -182,16 +182,10 @@ public static class StationBench
         // The scene's sound lists hold clips.
         if (player.sndAddFireWood.Length == 0) player.sndAddFireWood = new[] { new AudioClip() };
         if (player.sndGenericPickup.Length == 0) player.sndGenericPickup = new[] { new AudioClip() };
-        RM.code.WoodPlank = ItemOf("Plank");
-        RM.code.Coal = ItemOf("Coal");
-        RM.code.IronIngot = ItemOf("Iron Ingot");
-        RM.code.HLWoodPlank = ItemOf("Sawn Plank");
-        RM.code.ChemicalSubstance = ItemOf("Chemical Substance");
-        RM.code.bottleOfFuel = ItemOf("Bottle Of Fuel");
-        RM.code.EmptyWaterBottle = ItemOf("Empty Water Bottle");
-        RM.code.FreshWaterBottle = ItemOf("Fresh Water Bottle");
-        RM.code.Battery = ItemOf("Battery");
-        RM.code.AirTank = ItemOf("Air Tank");
+        foreach (var (field, item) in new[] { ("WoodPlank", "Plank"), ("Coal", "Coal"), ("IronIngot", "Iron Ingot"), ("HLWoodPlank", "Sawn Plank"),
+            ("ChemicalSubstance", "Chemical Substance"), ("bottleOfFuel", "Bottle Of Fuel"), ("EmptyWaterBottle", "Empty Water Bottle"),
+            ("FreshWaterBottle", "Fresh Water Bottle"), ("Battery", "Battery"), ("AirTank", "Air Tank") })
+            EngineHost.SetField(RM.code, field, ItemOf(item));
         global::Player.Run(0.1f);
     }
 }

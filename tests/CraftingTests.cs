@@ -11,7 +11,7 @@ using Xunit;
 static class CraftingWorld
 {
     public const int Log = 2001, Plank = 2002, Beam = 2003;
-    public const int WoodFloor = 3001, Workbench = 3002, ResearchTable = 3003, StorageChest = 3004;
+    public const int WoodFloor = 3001, Workbench = 3002, ResearchTable = 3003, StorageChest = 3004, Stool = 3006;
 
     public static StringWriter EnterWorld()
     {

@@ -27,9 +27,7 @@ public class CreaturesTests
         var prefab = EngineHost.CreatePrefab(typeof(T).Name, types.ToArray());
         Stage.Impact(prefab);
         var c = prefab.GetComponent<T>();
-        EngineHost.SetField(c, "sndAttacks", new AudioClip[0]);
-        EngineHost.SetField(c, "sndSteps", new AudioClip[0]);
-        EngineHost.SetField(c, "sndIdles", new AudioClip[0]);
+        foreach (var clips in new[] { "sndAttacks", "sndSteps", "sndIdles" }) EngineHost.SetField(c, clips, new AudioClip[0]);
         return Stage.Runner.Spawn(prefab, at).GetComponent<T>();
     }
 
@@ -40,7 +38,7 @@ public class CreaturesTests
         var wolf = SpawnCreature<Animal>(PlayerBody.position + new Vector3(0, 0, 8));
         wolf.aggressive = true;
         wolf.attackDistance = 3;
-        wolf.PossibleLoots.Add(new PossibleItem { item = LootItem("Meat"), minCount = 2, maxCount = 2, probability = 1 });
+        wolf.PossibleLoots.Add(new PossibleItem { item = LootItem("Meat"), minCount = 2, maxCount = 2 });
         var health = Global.code.Player.Health;
 
         EngineHost.Run(4);
@@ -225,6 +223,42 @@ public class CreaturesTests
         Assert.Equal(AnimalState.Escape, fish.CurState);
         Assert.Equal(90, fish.Health);
     }
+
+    [Fact]
+    public void ShotBirdFallsAsARagdollLeavesItsFlockAndIsLooted()
+    {
+        Stage.EnterWorldAlive();
+        var flock = new GameObject("Flock").AddComponent<FlockController>();
+        flock.amount = flock._activeChildren = 5;
+        var go = new GameObject("Gull", typeof(SphereCollider), typeof(Animation), typeof(FlockChild), typeof(Ballistics.BallisticObject));
+        go.SetActive(false);
+        go.transform.position = PlayerBody.position + new Vector3(0, 10, 10);
+        Stage.Impact(go);
+        var wing = new GameObject("Wing", typeof(Rigidbody), typeof(BoxCollider));
+        wing.transform.SetParent(go.transform, false);
+        new GameObject("Loot", typeof(Interaction)).transform.SetParent(go.transform, false);
+        var bird = go.AddComponent<Bird>();
+        bird.anim = go.GetComponent<Animation>();
+        bird.bones = new[] { wing.transform };
+        bird.buoyancy = new GameObject("Float");
+        bird._spawner = flock;
+        bird.PossibleLoots.Add(new PossibleItem { item = LootItem("Feather"), minCount = 4, maxCount = 4 });
+        go.SetActive(true);
+        EngineHost.Step();
+        Assert.Contains(WorldScene.code.birds.items, t => t == bird.transform);
+
+        bird.TakeDamage(new DamageInfo(100, Global.code.Player.transform));
+
+        Assert.False(wing.GetComponent<Rigidbody>().isKinematic);
+        Assert.True(wing.GetComponent<Rigidbody>().useGravity);
+        Assert.True(bird.GetComponentInChildren<Interaction>().enabled);
+        Assert.Equal((4, 4), (flock.amount, flock._activeChildren));
+        Assert.DoesNotContain(WorldScene.code.birds.items, t => t == bird.transform);
+        bird.Interact();
+        EngineHost.Run(0.1f);
+        Assert.Equal(4, Global.code.Player.playerStorage.GetItemAmountByID(9001));
+        Assert.False(bird);
+    }
 }
 
 // Setup shared by the combat, creature and garrison tests: the world the user enters, plus what the scene would carry.
@@ -276,7 +310,7 @@ static class Stage
         EngineHost.Run(0.1f);
     }
 
-    static GameObject Child(Transform parent, string name, params Type[] types)
+    public static GameObject Child(Transform parent, string name, params Type[] types)
     {
         var go = EngineHost.CreatePrefab(name, types);
         go.transform.SetParent(parent, false);

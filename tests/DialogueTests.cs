@@ -86,31 +86,33 @@ public class DialogueTests
         (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 
     [Theory]
-    [InlineData(false, 1, 0)]
-    [InlineData(true, 0, 1)]
-    public void ALineActionRaisesItsStateForTheSceneListeners(bool byPlayer, int whenShown, int whenLeft)
+    [InlineData(false, true)]
+    [InlineData(true, false)]
+    public void ALineActionRaisesItsStateAndTheSceneListenerHandsOutTheQuest(bool byPlayer, bool givenWhenShown)
     {
         EnterWorld();
         var offer = ScriptableObject.CreateInstance<DialogueState>();
         offer.name = "OfferQuest";
         EngineHost.SetField(Field<DialogueStateMachine>(Dialogues, "dialogueStateMachine"), "states", new List<DialogueState> { offer });
-        var raised = 0;
-        // A scene object reacting to the state (its UnityEvent would hand out a quest, open a door...).
-        var listener = new GameObject("QuestBoardListener");
-        listener.SetActive(false);
+        // The scene's quest board: on the state, its UnityEvent calls the quest giver.
+        var board = new GameObject("QuestBoard");
+        board.SetActive(false);
+        var giver = board.AddComponent<QuestGiverSingleFixed>();
+        EngineHost.SetField(giver, "quest", QuestTests.NewQuest<NormalQuest>("q.board"));
+        EngineHost.SetField(giver, "questManager", Mainframe.code.QuestManager);
         var entry = new DialogueStateListenerEntry { state = offer, unityEvent = new UnityEvent() };
-        entry.unityEvent.AddListener(() => raised++);
-        EngineHost.SetField(listener.AddComponent<DialogueStateListener>(), "channel", Field<DialogueEventChannel>(Dialogues, "dialogueEventChannel"));
-        EngineHost.SetField(listener.GetComponent<DialogueStateListener>(), "entries", new[] { entry });
-        listener.SetActive(true);
+        entry.unityEvent.AddListener(giver.GiveQuest);
+        EngineHost.SetField(board.AddComponent<DialogueStateListener>(), "channel", Field<DialogueEventChannel>(Dialogues, "dialogueEventChannel"));
+        EngineHost.SetField(board.GetComponent<DialogueStateListener>(), "entries", new[] { entry });
+        board.SetActive(true);
         var action = new NodeAction { actionName = "OfferQuest", isPlayerAction = byPlayer };
         var npc = Npc(NewDialogue(Node<DialogueNodeStart>("start", "line"), Line("line", action: action)));
 
         npc.Interact();
-        Assert.Equal(whenShown, raised);
+        Assert.Equal(givenWhenShown, Mainframe.code.QuestManager.CheckHasInProgressQuestByQuestID("q.board"));
 
         Click();
-        Assert.Equal(whenShown + whenLeft, raised);
+        Assert.True(Mainframe.code.QuestManager.CheckHasInProgressQuestByQuestID("q.board"));
         Assert.Same(offer, Field<DialogueStateMachine>(Dialogues, "dialogueStateMachine").CurrentState);
     }
 

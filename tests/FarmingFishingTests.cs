@@ -6,22 +6,23 @@ using static StationBench;
 // Farming (planter and seeds) and fishing (rod and hook, fish trap, fish spawner).
 public class FarmingFishingTests
 {
-    static Planter Planter()
+    static Planter Planter(string seed = "Potato Seed")
     {
         var prefab = Prefab("Planter", typeof(PlanterIndicator), typeof(Planter));
         var planter = prefab.GetComponent<Planter>();
-        planter.plantableItems = new() { ItemOf("Potato Seed").GetComponent<Seed>() };
+        planter.plantableItems = new() { ItemOf(seed).GetComponent<Seed>() };
         planter.itemProduceDuration = 3;
         var models = Child(prefab, "PlantModels");
         Child(models, "Potato");
         Child(models, "Tomato");
+        Child(models, "Tree");
         EngineHost.SetField(planter, "plantModelRoot", models);
         EngineHost.SetField(planter, "seedPlantedIndicator", Child(prefab, "Planted"));
         var indicator = IndicatorOf(prefab);
         var row = EngineHost.CreatePrefab("SeedRow", typeof(InteractionIndicatorHorizontalScrollViewContentItem));
         EngineHost.SetField(indicator, "pfInteractionIndicatorHorizontalScrollViewContentItem",
             Placeholders.Fill(row.GetComponent<InteractionIndicatorHorizontalScrollViewContentItem>(), 2, true));
-        Give("Potato Seed", 1);
+        Give(seed, 1);
         return Spawn<Planter>(prefab);
     }
 
@@ -130,7 +131,7 @@ public class FarmingFishingTests
         var rod = go.GetComponent<FishingRod>();
         rod.MyControl = go.GetComponent<WeaponBehavior>();
         rod.MyControl.WeaponAnimatorComponent = go.GetComponent<Animator>();
-        rod.FishLine = Child(go, "FishLine", typeof(LineRenderer)).GetComponent<LineRenderer>();
+        rod.FishLine = Comp<LineRenderer>(go, "FishLine");
         rod.ShootPos = Child(go, "ShootPos").transform;
         rod.StayPoint = Child(go, "StayPoint").transform;
         rod.HookSound = go.AddComponent<AudioSource>();
@@ -167,5 +168,27 @@ public class FarmingFishingTests
         Wait(1);
         Assert.False(rod.IsFishing);
         Assert.Equal(rod.transform, rod.Hook.parent);
+    }
+
+    // A tree seed: when ripe the planter spawns the tree to chop, in place of the growing sapling model.
+    [Fact]
+    public void RipeTreeReplacesItsSaplingModel()
+    {
+        EnterWorld();
+        var tree = EngineHost.CreatePrefab("Tree", typeof(Fusion.NetworkObject), typeof(Choppable));
+        var seed = EngineHost.CreatePrefab("Tree Seed", typeof(Item), typeof(Seed));
+        seed.GetComponent<Item>().ItemID = 7190;
+        seed.GetComponent<Seed>().crop = tree.transform;
+        RM.code.allItems.items.Add(seed.transform);
+        RM.code.ItemDictionary[7190] = seed.GetComponent<Item>();
+        var planter = Planter("Tree Seed");
+        var sapling = Get<GameObject>(planter, "plantModelRoot").transform.Find("Tree");
+
+        Key(KeyCode.F);
+        Assert.True(sapling.gameObject.activeSelf);
+        Wait(3.5f);
+        Assert.True(planter.IsChoppableReadyForCollect);
+        Assert.Equal(planter.transform, planter._choppable.transform.parent);
+        Assert.False(sapling.gameObject.activeSelf);
     }
 }

@@ -97,7 +97,7 @@ public class GarrisonRaidTests
         Assert.Contains("Harbor", Global.code.Player.DiscoveredLocations);
     }
 
-    static Location PlaceLocation(string name, FactionType faction, Vector3 offset)
+    static Location PlaceLocation(string name, FactionType faction, Vector3 offset, int garrisons = 1)
     {
         var site = new GameObject(name);
         site.SetActive(false);
@@ -107,7 +107,12 @@ public class GarrisonRaidTests
         location.MyFactionType = faction;
         location.mapLocator = site.transform;
         location.discoveryRange = 100;
-        new GameObject("Garrison").AddComponent<Army>().transform.SetParent(site.transform, false);
+        for (int i = 0; i < garrisons; i++)
+        {
+            var army = new GameObject("Garrison " + i).AddComponent<Army>();
+            army.maxUnitsAmount = 4;
+            army.transform.SetParent(site.transform, false);
+        }
         site.SetActive(true);
         WorldScene.code.locationsList.Add(location);
         return location;
@@ -156,14 +161,11 @@ public class GarrisonRaidTests
     {
         Stage.EnterWorldAlive();
         Mainframe.code.WorldManager.CurrentWorldSettingProfile.enemyGarrisonDifficulty = EnemyGarrisonDifficulty.Mid;
-        var location = PlaceLocation("Harbor", FactionType.Marauders, new Vector3(0, 0, 3000));
-        var second = new GameObject("Garrison 2").AddComponent<Army>();
-        second.transform.SetParent(location.transform, false);
-        foreach (var a in location.GetComponentsInChildren<Army>()) a.maxUnitsAmount = 4;
+        var location = PlaceLocation("Harbor", FactionType.Marauders, new Vector3(0, 0, 3000), garrisons: 2);
         EngineHost.Run(0.1f);
-        var armies = location.GetComponentsInChildren<Army>();
+        var armies = location.ArmySpawners;
+        // Both garrisons see a player in their spawning band (what their own check would set).
         void Weaken() { foreach (var a in armies) { a.unitsAmount = 1; a.CanChangeUnitsAmount = true; } }
-        typeof(Location).GetField("_armySpawners", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(location, armies.ToList());
         Weaken();
 
         EngineHost.Run(6);

@@ -436,7 +436,28 @@ public class PlayerTests
 
         Assert.Same(jacket, player.clothes);
         Assert.Null(Bag.GetItemAtIndex(0));
+        Assert.Same(player.transform, jacket.transform.parent);
         Assert.Equal(4, player.DefenceBody);
+        Assert.Equal(10, player.ColdArmor);
+    }
+
+    [Fact]
+    public void DraggingAnotherJacketOntoTheWornOneSwapsThem()
+    {
+        var player = Enter();
+        var clothesSlot = BuildInventorySlots();
+        var worn = NewItem(Jacket);
+        player.TryEquipItem(worn, PlayerEquipmentSlotType.Clothes);
+        var spare = NewItem(Jacket);
+        spare.Condition = 50;
+        Bag.AddItemToIndex(spare, 0);
+        Global.code.uiInventory.Open();
+
+        Drag(BagSlot(0), clothesSlot);
+
+        Assert.Same(spare, player.clothes);
+        Assert.Same(worn, Bag.Items.Single(i => i));
+        Assert.Equal(2, player.DefenceBody, 2);
     }
 
     [Fact]
@@ -542,32 +563,6 @@ public class PlayerTests
 
         Assert.Empty(player.Buffs);
         Assert.Equal(0, player.HealthRecoveryRate, 2);
-    }
-
-    [Fact]
-    public void WearingAJacketAddsBodyDefenceAndWarmth()
-    {
-        var player = Enter();
-        var jacket = NewItem(Jacket);
-
-        Assert.True(player.TryEquipItem(jacket, PlayerEquipmentSlotType.Clothes));
-
-        Assert.Same(jacket, player.clothes);
-        Assert.Equal(4, player.DefenceBody);
-        Assert.Equal(10, player.ColdArmor);
-        Assert.Same(player.transform, jacket.transform.parent);
-    }
-
-    [Fact]
-    public void AWornOutJacketProtectsByItsCondition()
-    {
-        var player = Enter();
-        var jacket = NewItem(Jacket);
-        jacket.Condition = 50;
-
-        player.TryEquipItem(jacket, PlayerEquipmentSlotType.Clothes);
-
-        Assert.Equal(2, player.DefenceBody, 2);
     }
 
     [Fact]

@@ -318,6 +318,8 @@ public class QuestTests
         Fixtures.Run("key J");
         Player.Run(0.1f);
 
+        Assert.True(panel.gameObject.activeSelf);
+
         UIQuestLabel Listed(string root) => Assert.Single(((Transform)Member(panel, root)).GetComponentsInChildren<UIQuestLabel>());
         Assert.Equal("q.open", Listed("inProgressQuestLabelRoot").Quest.ID);
         var done = Listed("endedQuestLabelRoot");

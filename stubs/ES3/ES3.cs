@@ -143,6 +143,7 @@ public static class ES3
         string tmp = full + ".tmp";
         File.WriteAllText(tmp, file.ToString(Formatting.Indented));
         File.Move(tmp, full, true);
+        UnityEngine.Debug.Log("ES3: saved " + Path.GetRelativePath(UnityEngine.Application.persistentDataPath, full));
     }
 }
 
