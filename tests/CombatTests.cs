@@ -19,7 +19,7 @@ public class CombatTests
     [Fact]
     public void SoldierWhoSeesThePlayerShootsAndTheBulletHurtsThem()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var soldier = SpawnSoldier(new Vector3(0, 0, 15));
         var health = Global.code.Player.Health;
 
@@ -38,7 +38,7 @@ public class CombatTests
     [InlineData(false, DamageableBodyPartType.Body, 0f, 0f)]
     public void HitZoneForwardsDamageByZoneAndBlocksFriendlyFire(bool bySoldier, DamageableBodyPartType zone, float damage, float loss)
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var soldier = SpawnSoldier(new Vector3(0, 0, 40));
         var other = SpawnSoldier(new Vector3(3, 0, 40));
         EngineHost.Run(1.2f);
@@ -53,7 +53,7 @@ public class CombatTests
     [Fact]
     public void ThrownGrenadeExplodesOnItsFuseAndHurtsOnlySoldiersInsideItsRadius()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var near = SpawnSoldier(new Vector3(0, 0, 30));
         var far = SpawnSoldier(new Vector3(0, 0, 90));
         EngineHost.Run(1.2f);
@@ -76,7 +76,7 @@ public class CombatTests
     [Fact]
     public void FireBurnsSoldiersInItsRadiusEverySecond()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var inside = SpawnSoldier(new Vector3(0, 0, 30));
         var outside = SpawnSoldier(new Vector3(0, 0, 40));
         EngineHost.Run(1.2f);
@@ -125,7 +125,7 @@ public class CombatTests
     [Fact]
     public void MountedGunTakesTheViewFiresBeltRoundsAtWhatItAimsAndOverheats()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var belt = Object.Instantiate(EngineHost.CreatePrefab("HMG Belt", typeof(Item)).GetComponent<Item>());
         belt.ItemID = 9100;
         belt.stackAmount = belt.Amount = 10;
@@ -173,7 +173,7 @@ public class CombatTests
     [InlineData(true, false)]
     public void DetectorArmsTheNearestSirenWhenALivingRaiderIsInside(bool raiderDead, bool armed)
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var siren = SpawnSiren(Dummy.transform.position + new Vector3(5, 0, 0));
         var detector = EngineHost.CreatePrefab("Detector", typeof(NetworkObject), typeof(BuildingPiece), typeof(Detector));
         detector.GetComponent<Detector>().CheckLayerMask = ~0;
@@ -217,7 +217,7 @@ public class CombatTests
     [InlineData(false, false, true, true, 30f)]
     public void ChopCountsOnlyWithAnAcceptedTool(bool blade, bool pickaxe, bool acceptBlade, bool acceptPickaxe, float left)
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var crate = PlaceCrate(acceptBlade, acceptPickaxe);
 
         crate.Chop(20, crate.transform.position, Tool(blade, pickaxe));
@@ -228,7 +228,7 @@ public class CombatTests
     [Fact]
     public void ChoppedThroughCrateBreaksApartForEveryone()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var crate = PlaceCrate(true, false);
         var axe = Tool(true, false);
 
@@ -248,7 +248,7 @@ public class CombatTests
     [InlineData(false)]
     public void MeleeSwingHurtsThePlayerOnceButNeverAnotherSoldier(bool hitsPlayer)
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var brute = SpawnSoldier(new Vector3(0, 0, 1.5f), damage: 12, type: WeaponType.Melee);
         var other = SpawnSoldier(new Vector3(1.5f, 0, 1.5f));
         EngineHost.Run(1.2f);
@@ -265,5 +265,25 @@ public class CombatTests
         Assert.Equal(hitsPlayer, Global.code.Player.Health < player);
         Assert.Equal(hitsPlayer, !edge.enabled);
         Assert.Equal(soldier, other.health);
+    }
+
+    // A damaging volume (blades, spikes) hurts each soldier that enters it once, on the server.
+    [Fact]
+    public void DamagingVolumeHurtsASoldierOnceHoweverOftenTheyEnter()
+    {
+        Stage.Enter();
+        var soldier = SpawnSoldier(new Vector3(0, 0, 40));
+        EngineHost.Run(1.2f);
+        var spikes = new GameObject("Spikes", typeof(BoxCollider)).AddComponent<CollisionDamage>();
+        spikes.Damage = 15;
+        var enter = typeof(CollisionDamage).GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        var health = soldier.health;
+
+        enter.Invoke(spikes, new object[] { soldier.bones[0].GetComponent<Collider>() });
+        var once = soldier.health;
+        enter.Invoke(spikes, new object[] { soldier.bones[0].GetComponent<Collider>() });
+
+        Assert.True(once < health);
+        Assert.Equal(once, soldier.health);
     }
 }

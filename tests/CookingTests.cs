@@ -69,6 +69,14 @@ public static class StationBench
     // A serialized (private) field's value.
     public static T Get<T>(object target, string field) => (T)target.GetType().GetField(field, All).GetValue(target);
 
+    // The scroll rows (one per item the player holds) a furnace's or planter's prompt shows, as its prefab holds them.
+    public static Component WithRows(Component indicator)
+    {
+        var row = EngineHost.CreatePrefab("Row", typeof(InteractionIndicatorHorizontalScrollViewContentItem)).GetComponent<InteractionIndicatorHorizontalScrollViewContentItem>();
+        EngineHost.SetField(indicator, "pfInteractionIndicatorHorizontalScrollViewContentItem", Placeholders.Fill(row, 2, true));
+        return indicator;
+    }
+
     public static Component IndicatorOf(GameObject prefab) => Get<Component>(prefab.GetComponent<Interaction>(), "pfInteractionIndicator");
 
     // The player turns to face the object, so it wins the focus.

@@ -34,7 +34,7 @@ public class CreaturesTests
     [Fact]
     public void AnimalChargesBitesDiesAndIsLooted()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var wolf = SpawnCreature<Animal>(PlayerBody.position + new Vector3(0, 0, 8));
         wolf.aggressive = true;
         wolf.attackDistance = 3;
@@ -65,7 +65,7 @@ public class CreaturesTests
     [InlineData(1.5f, 1.5f, false)]
     public void AnimalBiteReachesOnlyAPlayerInFrontAndClose(float x, float z, bool hurt)
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var wolf = SpawnCreature<Animal>(PlayerBody.position - new Vector3(x, 0, z));
         wolf.attackDistance = 3;
         wolf.attackAngle = 30;
@@ -81,7 +81,7 @@ public class CreaturesTests
     [Fact]
     public void BoarChargesAtFullSpeedBitesAndDiesLootable()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var boar = SpawnCreature<Boar>(PlayerBody.position + new Vector3(0, 0, 8), typeof(Outline));
         boar.aggressive = true;
         boar.NomalSpeed = 1;
@@ -125,7 +125,7 @@ public class CreaturesTests
     [Fact]
     public void SpawnerFillsItsSpotsWhileThePlayerIsNearAndClearsThemWhenFar()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var spawner = PlaceSpawner(new Vector3(0, 0, 40), 2, 3, false);
 
         EngineHost.Run(2);
@@ -142,7 +142,7 @@ public class CreaturesTests
     [Fact]
     public void GroundSpawnerSnapsItemsOntoTheTerrain()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var terrain = new GameObject("Terrain", typeof(BoxCollider)) { layer = LayerMask.NameToLayer("Terrain") };
         terrain.transform.position = PlayerBody.position + new Vector3(0, 4.5f, 0);
         terrain.GetComponent<BoxCollider>().size = new Vector3(1000, 1, 1000);
@@ -187,7 +187,7 @@ public class CreaturesTests
     [Fact]
     public void SharkHuntsTheSwimmerBitesAndOnceShotDeadIsLooted()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var shark = SpawnShark(aggressive: true);
         shark.PossibleLoots.Add(new PossibleItem { item = LootItem("Shark Meat"), minCount = 3, maxCount = 3 });
         var health = Global.code.Player.Health;
@@ -213,7 +213,7 @@ public class CreaturesTests
     [Fact]
     public void ShyFishShotByThePlayerFleesFromThem()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var fish = SpawnShark(aggressive: false);
         EngineHost.Run(1);
 
@@ -227,7 +227,7 @@ public class CreaturesTests
     [Fact]
     public void ShotBirdFallsAsARagdollLeavesItsFlockAndIsLooted()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var flock = new GameObject("Flock").AddComponent<FlockController>();
         flock.amount = flock._activeChildren = 5;
         var go = new GameObject("Gull", typeof(SphereCollider), typeof(Animation), typeof(FlockChild), typeof(Ballistics.BallisticObject));
@@ -266,15 +266,11 @@ static class Stage
 {
     public static NetworkRunner Runner => Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner;
 
-    // The scene's default player status is blank (health 0) and its sound lists empty, so the new player
-    // starts dead and a hit finds no hurt sound (nor RM's AudioSource, the camera's AudioListener, the loot hint's parts, the dummy's ragdoll): the tests revive the player and give each list one blank clip.
-    public static void EnterWorldAlive()
+    // The world as the user enters it, plus two parts the world scene does not carry yet: the loot hint's
+    // parts and the player dummy's ragdoll bone (which takes hits and shows their impact).
+    public static void Enter()
     {
         Fixtures.EnterWorld();
-        FillClips(RM.code);
-        if (!RM.code.aud) RM.code.aud = RM.code.gameObject.AddComponent<AudioSource>();
-        if (!RPGCamera.code.cam.GetComponent<AudioListener>()) RPGCamera.code.cam.gameObject.AddComponent<AudioListener>();
-        FillClips(Global.code.Player);
         var ui = Global.code.uiCombat;
         if (!ui.rollHintTextPrefab.Find("Count"))
         {
@@ -286,27 +282,12 @@ static class Stage
         var dummy = Global.code.Player.playerDummy;
         if (dummy.bones.Length == 0)
         {
-            // The dummy's ragdoll: one trigger bone that takes hits for it.
             var spine = BodyPart(dummy.transform, DamageableBodyPartType.Body, dummy.body.position - dummy.transform.position).gameObject;
             spine.AddComponent<Rigidbody>();
             spine.GetComponent<Collider>().isTrigger = true;
             Impact(spine);
             dummy.bones = new[] { spine.transform };
         }
-        var p = Global.code.Player;
-        p.Health = p.TargetHealth = p.MaxHealth;
-        p.IsDead = false;
-        p.tag = "Player";
-        Global.code.uiDeath.gameObject.SetActive(false);
-        // Panels the world scene leaves open would hold the game in menu mode (no fire, no moves).
-        Mainframe.code.UICheat.gameObject.SetActive(false);
-        Mainframe.code.UIRunnerShutDown.gameObject.SetActive(false);
-        Global.code.UIServerConsole.gameObject.SetActive(false);
-        if (Global.code.uiDialogue.IsActive)
-            ((GameObject)typeof(Global).Assembly.GetType("DialogueSystem.UIDialogue")?.GetField("panel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue(Global.code.uiDialogue))?.SetActive(false);
-        // The user confirms any notice shown on entry (at present "Load Player Error").
-        foreach (var note in UnityEngine.Object.FindObjectsOfType<UINotification>())
-            note.GetComponentInChildren<UnityEngine.UI.Button>(true).onClick.Invoke();
         EngineHost.Run(0.1f);
     }
 
@@ -372,12 +353,5 @@ static class Stage
         var b = go.GetComponent<Ballistics.BallisticObject>() ?? go.AddComponent<Ballistics.BallisticObject>();
         b.ballisticMaterial = mat;
         return b;
-    }
-
-    public static void FillClips(object o)
-    {
-        foreach (var f in o.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
-            if (f.FieldType == typeof(AudioClip[]) && (f.GetValue(o) is not AudioClip[] a || a.Length == 0))
-                f.SetValue(o, new[] { new AudioClip() });
     }
 }

@@ -18,10 +18,7 @@ public class FarmingFishingTests
         Child(models, "Tree");
         EngineHost.SetField(planter, "plantModelRoot", models);
         EngineHost.SetField(planter, "seedPlantedIndicator", Child(prefab, "Planted"));
-        var indicator = IndicatorOf(prefab);
-        var row = EngineHost.CreatePrefab("SeedRow", typeof(InteractionIndicatorHorizontalScrollViewContentItem));
-        EngineHost.SetField(indicator, "pfInteractionIndicatorHorizontalScrollViewContentItem",
-            Placeholders.Fill(row.GetComponent<InteractionIndicatorHorizontalScrollViewContentItem>(), 2, true));
+        WithRows(IndicatorOf(prefab));
         Give(seed, 1);
         return Spawn<Planter>(prefab);
     }

@@ -32,7 +32,7 @@ public class GarrisonRaidTests
     [InlineData(EnemyGarrisonDifficulty.High, 15)]
     public void GarrisonStrengthFollowsTheWorldsGarrisonDifficulty(EnemyGarrisonDifficulty difficulty, int expected)
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
 
         var army = SpawnArmy(new Vector3(0, 0, 500), 10, 1, difficulty);
         EngineHost.Run(0.1f);
@@ -45,7 +45,7 @@ public class GarrisonRaidTests
     [Fact]
     public void GarrisonFillsItsSpawnPointsWhenThePlayerApproachesAndClearsWhenTheyLeave()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var army = SpawnArmy(new Vector3(0, 0, 100), 3, 3);
 
         EngineHost.Run(14);
@@ -65,7 +65,7 @@ public class GarrisonRaidTests
     [Fact]
     public void GarrisonUnitThatDiesLowersTheArmysStrength()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var army = SpawnArmy(new Vector3(0, 0, 100), 3, 3);
         EngineHost.Run(14);
         var unit = army.generatedCharacters.items[0].GetComponent<Character>();
@@ -81,7 +81,7 @@ public class GarrisonRaidTests
     [Fact]
     public void LocationJoinsItsFactionAndIsDiscoveredWhenThePlayerComesNear()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var faction = AddFaction(FactionType.Marauders);
         var location = PlaceLocation("Harbor", FactionType.Marauders, new Vector3(0, 0, 300));
         var garrison = location.ArmySpawners[0];
@@ -130,7 +130,7 @@ public class GarrisonRaidTests
     [Fact]
     public void FactionPanelListsTheVisibleFactionsWithTheirStrengthAndTerritories()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         AddFaction(FactionType.Marauders);
         AddFaction(FactionType.Krakens, hidden: true);
         var harbor = PlaceLocation("Harbor", FactionType.Marauders, new Vector3(0, 0, 3000));
@@ -159,7 +159,7 @@ public class GarrisonRaidTests
     [Fact]
     public void LocationRefillsItsGarrisonsWithFiveUnitsADay()
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         Mainframe.code.WorldManager.CurrentWorldSettingProfile.enemyGarrisonDifficulty = EnemyGarrisonDifficulty.Mid;
         var location = PlaceLocation("Harbor", FactionType.Marauders, new Vector3(0, 0, 3000), garrisons: 2);
         EngineHost.Run(0.1f);
@@ -181,7 +181,7 @@ public class GarrisonRaidTests
     // A player's base with sand around it (layer 14) and the raid director, on the given day and hour.
     static GameLogics RaidStage(int day, int hour, float baseDistance = 5)
     {
-        Stage.EnterWorldAlive();
+        Stage.Enter();
         var sand = new GameObject("Sand", typeof(BoxCollider)) { layer = 14 };
         sand.transform.position = new Vector3(0, -0.5f, 0);
         sand.GetComponent<BoxCollider>().size = new Vector3(4000, 1, 4000);

@@ -679,7 +679,7 @@ public class PlayerTests
         Assert.Equal(60, player.TargetHealth, 1);
         Assert.Equal(50, player.Health, 1);
         Player.Run(3);
-        Assert.True(player.Health > 52);
+        Assert.Equal(50 + 3 * 1.1f, player.Health, 0);
     }
 
     [Fact]
@@ -701,7 +701,6 @@ public class PlayerTests
         var saved = Assert.Single(Mainframe.code.M_GlobalData.AllDroppedBags);
         Assert.True(saved.IsDeathBag);
         Assert.Equal("Ava", saved.playerName);
-
     }
 
     [Fact]

@@ -11,20 +11,14 @@ public class ProcessingTests
         var prefab = Prefab("Furnace", typeof(InteractableIndicatorFurnace), typeof(Furnace));
         var furnace = prefab.GetComponent<Furnace>();
         foreach (var (field, item) in new[] { ("pfCopperOre", "Copper Ore"), ("pfCopperIngot", "Copper Ingot"), ("pfIronOre", "Iron Ore"), ("pfIronIngot", "Iron Ingot") })
-        {
             EngineHost.SetField(furnace, field, ItemOf(item));
-        }
         EngineHost.SetField(furnace, "itemProcessingIndicator", Child(prefab, "processing"));
         EngineHost.SetField(furnace, "woodBurnDuration", (float)woodBurn);
         EngineHost.SetField(furnace, "itemProcessingDuration", (float)processing);
         furnace.woodCapacity = 2;
         furnace.MinCoalCount = furnace.MaxCoalCount = 1;
-        // The prompt's ore list: the ores it offers and the row it shows for each.
-        var indicator = IndicatorOf(prefab);
-        EngineHost.SetField(indicator, "oreItems", new[] { "Copper Ore", "Iron Ore" }.Select(ItemOf).ToList());
-        var row = EngineHost.CreatePrefab("OreRow", typeof(InteractionIndicatorHorizontalScrollViewContentItem));
-        EngineHost.SetField(indicator, "pfInteractionIndicatorHorizontalScrollViewContentItem",
-            Placeholders.Fill(row.GetComponent<InteractionIndicatorHorizontalScrollViewContentItem>(), 2, true));
+        // The ores the prompt offers.
+        EngineHost.SetField(WithRows(IndicatorOf(prefab)), "oreItems", new[] { "Copper Ore", "Iron Ore" }.Select(ItemOf).ToList());
         return Spawn<Furnace>(prefab);
     }
 
