@@ -154,27 +154,9 @@ public static class StationBench
     public static void EnterWorld()
     {
         Fixtures.EnterWorld();
-        var player = Me;
-        // The scene's default status asset is a blank placeholder (all vitals 0), so a new character starts dead.
-        if (player.IsDead)
-        {
-            Global.code.uiDeath.gameObject.SetActive(false);
-            player.Respawn(player.transform);
-        }
-        // Screens the scene holds closed until asked for (their placeholders start open: a GUI on view).
-        Mainframe.code.UICheat.gameObject.SetActive(false);
-        Mainframe.code.UIRunnerShutDown.gameObject.SetActive(false);
-        Global.code.UIServerConsole.gameObject.SetActive(false);
         // Messages on view (a load error of other parts) are confirmed, as the user would.
         foreach (var note in Get<System.Collections.IList>(Mainframe.code, "_notifications").Cast<Component>().ToList())
             Get<UnityEngine.UI.Button>(note, "btnConfirm").onClick.Invoke();
-        if (!RM.code.aud) RM.code.aud = RM.code.gameObject.AddComponent<AudioSource>();
-        player.Health = player.TargetHealth = player.MaxHealth;
-        player.Hunger = player.Thirst = 100;
-        player.Energy = player.Stamina = 100;
-        player.BodyTemperature = player.TargetBodyTemperature = 100;
-        // The body's clothes list is a serialized value the prefab holds (the placeholder leaves it empty).
-        player.playerDummy.tempClothes ??= new CommonArray();
         // The inventory's character preview stands in the world, not under the closed screen.
         var preview = Get<Transform>(Global.code.uiInventory, "renderCharacterLocator");
         preview.SetParent(null);
@@ -187,9 +169,6 @@ public static class StationBench
         // The cooking menu's recipe button, as the screen's prefab holds it.
         var seed = EngineHost.CreatePrefab("CookBookSeed", typeof(UnityEngine.UI.Button), typeof(CookFoodIcon));
         Global.code.uiMakeFood.CookBookSeed = Placeholders.Fill(seed.GetComponent<CookFoodIcon>(), 2, true).transform;
-        // The scene's sound lists hold clips.
-        if (player.sndAddFireWood.Length == 0) player.sndAddFireWood = new[] { new AudioClip() };
-        if (player.sndGenericPickup.Length == 0) player.sndGenericPickup = new[] { new AudioClip() };
         foreach (var (field, item) in new[] { ("WoodPlank", "Plank"), ("Coal", "Coal"), ("IronIngot", "Iron Ingot"), ("HLWoodPlank", "Sawn Plank"),
             ("ChemicalSubstance", "Chemical Substance"), ("bottleOfFuel", "Bottle Of Fuel"), ("EmptyWaterBottle", "Empty Water Bottle"),
             ("FreshWaterBottle", "Fresh Water Bottle"), ("Battery", "Battery"), ("AirTank", "Air Tank") })

@@ -54,8 +54,6 @@ public class CraftingChestTests
     {
         CraftingWorld.EnterWorld();
         var chest = CraftingWorld.Spawn<ChestStorage>("Buildings/Crafting/StorageChest");
-        // The rig's mouse look (on its camera), which the box locks while typing.
-        FPSPlayer.code.MouseLookComponent = Scenes.Child<MouseLook>(FPSPlayer.code, "MouseLook");
 
         chest.RenameChest();
         Assert.True(CraftingWorld.Field<GameObject>(Global.code.uiCombat, "renamePenal").activeSelf);

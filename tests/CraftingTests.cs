@@ -18,21 +18,6 @@ static class CraftingWorld
         var log = new StringWriter();
         Fixtures.EnterWorld(log);
         EngineHost.SetField(RM.code, "NeedMaPrefab", RequirementRow("NeedMaPrefab"));
-        // A character that starts dead (blank default vitals) is brought back; the vitals a fresh character has.
-        var player = Global.code.Player;
-        if (player.IsDead)
-        {
-            Global.code.uiDeath.gameObject.SetActive(false);
-            player.Respawn(player.transform);
-        }
-        player.Health = player.TargetHealth = player.MaxHealth;
-        player.Hunger = player.Thirst = player.Energy = player.Stamina = 100;
-        // Screens the scene holds hidden until asked for.
-        Mainframe.code.UICheat.gameObject.SetActive(false);
-        Mainframe.code.UIRunnerShutDown.gameObject.SetActive(false);
-        Global.code.UIServerConsole.gameObject.SetActive(false);
-        if (!RM.code.aud) RM.code.aud = RM.code.gameObject.AddComponent<AudioSource>();
-        if (player.sndGenericPickup.Length == 0) player.sndGenericPickup = new[] { new AudioClip() };
         // The "+n item" line the HUD shows for what goes into the bag.
         var hint = Prefab<RollHintEffect>("rollHintTextPrefab");
         new GameObject("Count", typeof(Text)).transform.SetParent(hint.transform, false);

@@ -14,25 +14,6 @@ public static class StationRig
     public static void Enter()
     {
         Fixtures.EnterWorld();
-        // Screens the scene leaves open hold the game in menu mode (no interaction keys): close them, as at play start.
-        foreach (var (owner, names) in new (object, string)[] {
-            (Global.code, "uiMain uiTrading uiBuy uiBuilding uiTreasurePanel uiInventory uiBlueprints uiFaction uiIDataBank uiDeath uiGameMenu uiDevConsole uiMap uiWorkstation uiRadio uiMakeFood UIInviteSteamFriend UIServerConsole"),
-            (Mainframe.code, "uiSettings UICheat UIRunnerShutDown"), (Global.code.uiCombat, "NewBlueprintPanel") })
-            foreach (var name in names.Split(' '))
-                Member(owner, name)?.gameObject.SetActive(false);
-        foreach (var panel in Global.code.LockObjects) panel.gameObject.SetActive(false);
-        // A new character can enter the world dead (health never filled): bring it to life as a respawn would.
-        var player = Global.code.Player;
-        if (player.CompareTag("D"))
-        {
-            player.TargetHealth = player.Health = player.MaxHealth;
-            player.tag = "Player";
-            player.IsDead = false;
-        }
-        // The player's rig and camera as vehicles and UI expect them: a mouse-look child, an audio listener.
-        var rig = FPSPlayer.code;
-        if (!RPGCamera.code.cam.GetComponent<AudioListener>()) RPGCamera.code.cam.gameObject.AddComponent<AudioListener>();
-        if (!rig.MouseLookComponent) rig.MouseLookComponent = Child(rig.gameObject, "MouseLook", typeof(MouseLook)).GetComponent<MouseLook>();
         // The wire prefab draws with its own line renderer.
         if (!(RM.code.WirePrefab && RM.code.WirePrefab.GetComponent<LineRenderer>()))
         {
@@ -42,18 +23,7 @@ public static class StationRig
             wire.M_layerMask = ~0;
             RM.code.WirePrefab = wire;
         }
-        if (!RM.code.aud) RM.code.aud = RM.code.gameObject.AddComponent<AudioSource>();
-        // Sound lists the scene leaves empty get one blank clip, as the player's prefab holds its sounds.
-        foreach (var f in typeof(PlayerCharacter).GetFields().Where(f => f.FieldType == typeof(AudioClip[])))
-            if (!(f.GetValue(player) is AudioClip[] clips) || clips.Length == 0) f.SetValue(player, new[] { new AudioClip() });
         EngineHost.Run(0.1f);
-    }
-
-    static Component Member(object owner, string name)
-    {
-        const System.Reflection.BindingFlags all = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
-        var t = owner.GetType();
-        return (t.GetField(name, all)?.GetValue(owner) ?? t.GetProperty(name, all)?.GetValue(owner)) as Component;
     }
 
     // A placeholder prompt of the station's own kind, as its prefab holds it.

@@ -10,11 +10,7 @@ public class PlayerTests
     static PlayerCharacter Enter()
     {
         Fixtures.EnterWorld();
-        var player = Global.code.Player;
-        // The sounds the game picks from at random (the scene's placeholders are empty lists).
-        RM.code.sndHitPlayer = new[] { new AudioClip() };
-        player.sndGenericPickup = new[] { new AudioClip() };
-        return player;
+        return Global.code.Player;
     }
 
     // The bags the world drops (a dead player's, or what no longer fits): networked chests holding the items, and the
@@ -34,20 +30,9 @@ public class PlayerTests
         Global.code.uiCombat.DeathBoxSeed = seed.transform;
     }
 
-    // The key prompt an interaction shows when nothing more particular is given.
-    static void UseDefaultIndicator()
-    {
-        if (!RM.code.DefaultInteractionIndicator)
-        {
-            var prefab = EngineHost.CreatePrefab("DefaultInteractionIndicator", typeof(InteractionIndicatorBasic));
-            EngineHost.SetField(RM.code, "defaultInteractionIndicator", Placeholders.Fill(prefab.GetComponent<InteractionIndicatorBasic>(), 2, true));
-        }
-    }
-
     // What the world spawns for a dropped item: a networked body that can be taken back.
     static void UseDiscardedItemPrefab()
     {
-        UseDefaultIndicator();
         var prefab = EngineHost.CreatePrefab("DiscardedItem", typeof(Fusion.NetworkObject), typeof(Rigidbody), typeof(BoxCollider), typeof(DiscardedItem), typeof(Interaction));
         EngineHost.SetField(Mainframe.code.M_GlobalData, "pfDiscardedItem", prefab.GetComponent<DiscardedItem>());
     }
@@ -68,7 +53,6 @@ public class PlayerTests
     // A world item lying where the player looks, as the level places one (an Item with an Interaction).
     static Item LayInView(int id, int amount, float distance = 1.5f)
     {
-        UseDefaultIndicator();
         var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
         var item = NewItem(id, amount);
         item.transform.position = cam.position + cam.forward * distance;
@@ -730,7 +714,6 @@ public class PlayerTests
     // A bed the player has built, standing where they look.
     static Bed PlaceBedInView()
     {
-        UseDefaultIndicator();
         var prefab = EngineHost.CreatePrefab("Bed", typeof(Fusion.NetworkObject), typeof(Bed), typeof(Interaction));
         EngineHost.SetField(prefab.GetComponent<Bed>(), "interaction", prefab.GetComponent<Interaction>());
         var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;

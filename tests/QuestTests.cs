@@ -61,23 +61,10 @@ public class QuestTests
         return item;
     }
 
-    // The world as a living player stands in it (the scene's blank status asset starts a new character dead).
+    // The world as a living player stands in it.
     public static void EnterWorld()
     {
         Fixtures.EnterWorld();
-        var player = Global.code.Player;
-        if (player.IsDead)
-        {
-            Global.code.uiDeath.gameObject.SetActive(false);
-            player.Respawn(player.transform);
-        }
-        player.Health = player.TargetHealth = player.MaxHealth;
-        // Screens the placeholder scene leaves open: closed, as at play start.
-        foreach (var (owner, names) in new (object, string)[] {
-            (Global.code, "uiTrading uiBuy uiBuilding uiTreasurePanel uiInventory uiBlueprints uiFaction uiIDataBank uiGameMenu uiDevConsole uiMap uiWorkstation uiRadio uiMakeFood UIInviteSteamFriend"),
-            (Mainframe.code, "uiSettings UICheat") })
-            foreach (var name in names.Split(' '))
-                (Member(owner, name) as Component)?.gameObject.SetActive(false);
         Player.Run(0.1f);
     }
 
