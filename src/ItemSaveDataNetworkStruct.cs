@@ -21,29 +21,8 @@ public struct ItemSaveDataNetworkStruct : INetworkStruct
 
     public bool IsInvalid => ItemID <= 0;
 
-    public ItemSaveDataNetworkStruct(Item item)
+    public ItemSaveDataNetworkStruct(Item item) : this(item ? new ItemSaveData(item) : null)
     {
-        ItemID = 0;
-        Amount = 0;
-        Condition = 0;
-        ItemProperties = new NetworkDictionary<int, ItemPropertyNetworkStruct>(PropertyCapacity);
-        if (!item)
-        {
-            return;
-        }
-
-        ItemID = item.ItemID;
-        Amount = item.Amount;
-        Condition = item.Condition;
-        foreach (var itemPropKV in item.itemProperties)
-        {
-            if (ItemProperties.Count >= PropertyCapacity)
-            {
-                break;
-            }
-
-            ItemProperties.Add(itemPropKV.Key, new ItemPropertyNetworkStruct(itemPropKV.Value));
-        }
     }
 
     public ItemSaveDataNetworkStruct(ItemSaveData itemSaveData)
