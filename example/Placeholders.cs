@@ -94,7 +94,9 @@ public static class Placeholders
         }
         if (type == typeof(GameObject) || type == typeof(Transform))
         {
-            var go = IsPrefab(name) ? EngineHost.CreatePrefab(name) : Child(owner, name);
+            // What a screen holds (a content root, a row prefab it instantiates) is a UI object.
+            var ui = owner != null && IsUi(owner.GetType());
+            var go = IsPrefab(name) ? Prefab(name, ui) : Child(owner, name, ui);
             return type == typeof(Transform) ? go.transform : go;
         }
         if (typeof(Component).IsAssignableFrom(type))
@@ -109,7 +111,7 @@ public static class Placeholders
             {
                 return null;
             }
-            var go = IsPrefab(name) ? EngineHost.CreatePrefab(name) : Child(owner, name, IsUi(type));
+            var go = IsPrefab(name) ? Prefab(name, IsUi(type) || owner != null && IsUi(owner.GetType())) : Child(owner, name, IsUi(type));
             var component = go.GetComponent(type) ?? go.AddComponent(type);
             if (component is UnityEngine.UI.Slider slider)
             {
@@ -117,10 +119,14 @@ public static class Placeholders
                 slider.minValue = float.MinValue;
                 slider.maxValue = float.MaxValue;
             }
+            // Only the asset holder's own fields are separate prefabs: what a prefab holds is its own children.
+            var assets = s_assets;
+            s_assets = false;
             foreach (var part in go.GetComponents<MonoBehaviour>())
             {
                 FillFields(part, depth - 1);
             }
+            s_assets = assets;
             return component;
         }
         if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -178,6 +184,11 @@ public static class Placeholders
             go.transform.SetParent(owner.transform, false);
         }
         return go;
+    }
+
+    static GameObject Prefab(string name, bool ui)
+    {
+        return ui ? EngineHost.CreatePrefab(name, typeof(RectTransform)) : EngineHost.CreatePrefab(name);
     }
 
     static bool IsPrefab(string name)

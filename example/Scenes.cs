@@ -90,6 +90,12 @@ public static class Scenes
         var rm = Root("RM");
         EngineHost.SetField(rm, "aud", rm.gameObject.AddComponent<AudioSource>());
         EngineHost.SetField(rm, "hairColors", new[] { Color.black, new Color(0.45f, 0.3f, 0.2f), Color.yellow });
+        // RM's item fields hold the shipped items they name ("bottleOfFuel" is the item "Bottle Of Fuel").
+        var items = Resources.LoadAll("Items", Game.GetType("Item"));
+        foreach (var field in rm.GetType().GetFields().Where(f => f.FieldType == Game.GetType("Item")))
+        {
+            field.SetValue(rm, items.FirstOrDefault(i => string.Equals(i.name.Replace(" ", ""), field.Name, StringComparison.OrdinalIgnoreCase)));
+        }
         Placeholders.Fill(rm, assets: true);
         var input = Root("InputManager");
         input.gameObject.AddComponent<UnityEngine.InputSystem.PlayerInput>();

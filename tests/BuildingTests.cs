@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // Building: the build menu, the ghost preview, placing (which pays the recipe), picking up, demolishing.
-public class BuildingTests
+public class BuildingTests : GameTest
 {
     // The build menu's entry prefab, the HUD's material row, and the holder a new building starts.
     internal static void UseBuildingScreen()

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // The map (M) and the squad panel of the inventory.
-public class CraftingPanelsTests
+public class CraftingPanelsTests : GameTest
 {
     [Fact]
     public void MKeyOpensAndClosesTheMap()
@@ -51,7 +51,7 @@ public class CraftingPanelsTests
 
 // The HUD wishlist: a recipe added from a list shows with have/need counts; its button crafts it (at a
 // matching station within 5 m for station recipes), and a made wish leaves the list.
-public class CraftingWishlistTests
+public class CraftingWishlistTests : GameTest
 {
     static void UseWishlistWidgets()
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 // Chests: F asks the server to open the chest; closing sends what changed, which the
 // server keeps for everyone.
-public class CraftingChestTests
+public class CraftingChestTests : GameTest
 {
     [Fact]
     public void ChestKeepsWhatThePlayerLeftInIt()
@@ -68,7 +68,7 @@ public class CraftingChestTests
 
 // Trade: F on a trader restocks and opens the trade screen; clicks move one unit to the offer sides; the
 // trader asks twice its goods' worth plus 5, and Deal swaps the offers.
-public class CraftingTradeTests
+public class CraftingTradeTests : GameTest
 {
     static Trader EnterWithTrader()
     {
@@ -169,7 +169,7 @@ public class CraftingGatherTests
 }
 
 // The blueprint book lists every blueprint; a learned one shows what it unlocks, and its recipes open up.
-public class CraftingBlueprintTests
+public class CraftingBlueprintTests : GameTest
 {
     [Fact]
     public void LearnedBlueprintShowsItsUnlocksInTheBook()
@@ -198,7 +198,7 @@ public class CraftingBlueprintTests
 }
 
 // A material store (a log pile holding 6): F puts up to 5 logs in per press, C takes up to 5 back.
-public class CraftingMaterialStorageTests
+public class CraftingMaterialStorageTests : GameTest
 {
     [Fact]
     public void LogPileTakesFiveAPressUpToItsSize()

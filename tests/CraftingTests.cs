@@ -102,7 +102,7 @@ static class CraftingWorld
     }
 }
 
-public class CraftingTests
+public class CraftingTests : GameTest
 {
     // The inventory's craft list as the user sees it on the materials tab.
     static List<CraftingIcon> OpenCraftList()
@@ -223,7 +223,7 @@ public class CraftingWorkstationTests
     }
 }
 
-public class CraftingResearchTests
+public class CraftingResearchTests : GameTest
 {
     static Workstation EnterWithResearchTable()
     {

@@ -7,7 +7,7 @@ using UnityEngine.AI;
 using Xunit;
 
 // Wildlife: networked animals, sea creatures, offline animals, spawners and birds.
-public class CreaturesTests
+public class CreaturesTests : GameTest
 {
     static Transform PlayerBody => Global.code.Player.playerDummy.transform;
 

@@ -8,7 +8,7 @@ using Xunit;
 
 // Talking to an NPC: the interaction starts the dialogue, clicks move through its lines, node actions raise
 // dialogue states that scene listeners react to, and node conditions pick the branch.
-public class DialogueTests
+public class DialogueTests : GameTest
 {
     static DialogueManager Dialogues => Global.code.DialogueManager;
 

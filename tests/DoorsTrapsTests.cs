@@ -2,7 +2,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-public class DoorsTrapsTests
+public class DoorsTrapsTests : GameTest
 {
     // The lock-picking screen as the scene's canvas holds it, put in Global.LockObjects.
     static LPLockpicking LockPanel(Item lockpick)

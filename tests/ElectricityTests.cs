@@ -109,7 +109,7 @@ public static class StationRig
     public static int Count(Item kind) => Global.code.Player.GetItemAmountByID(kind.ItemID);
 }
 
-public class ElectricityTests
+public class ElectricityTests : GameTest
 {
     public static ElectricGenerator Generator()
     {

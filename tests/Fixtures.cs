@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
+using Xunit;
 
 // The way into the game for the tests: the start program, driven by typed lines as a user drives it.
 public static class Fixtures
@@ -40,5 +43,35 @@ public static class Fixtures
         Player.Boot(output ?? TextWriter.Null);
         Run(NewCharacter);
         Run(NewSinglePlayerWorld);
+    }
+}
+
+// A test of the game fails when the game logged an exception (Debug.LogException) that the test does not expect.
+public abstract class GameTest : IDisposable
+{
+    readonly List<string> logged = new();
+    readonly List<string> expected = new();
+
+    protected GameTest()
+    {
+        EngineHost.Logged += Record;
+    }
+
+    void Record(string line)
+    {
+        if (line.StartsWith("Exception:"))
+        {
+            logged.Add(line);
+        }
+    }
+
+    // The test expects an exception whose line holds this text.
+    protected void ExpectException(string text) => expected.Add(text);
+
+    public void Dispose()
+    {
+        EngineHost.Logged -= Record;
+        var unexpected = logged.Where(line => !expected.Any(line.Contains)).Distinct().ToList();
+        Assert.True(unexpected.Count == 0, "The game logged:\n" + string.Join("\n", unexpected));
     }
 }

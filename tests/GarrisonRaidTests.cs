@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 // Enemy garrisons, factions and locations; raids on the player's base.
-public class GarrisonRaidTests
+public class GarrisonRaidTests : GameTest
 {
     static Transform PlayerBody => Global.code.Player.playerDummy.transform;
 

@@ -5,7 +5,7 @@ using UnityEngine.Localization.Settings;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public class LaunchTests
+public class LaunchTests : GameTest
 {
     [Theory]
     [InlineData(SystemLanguage.ChineseTraditional, "zh-Hans")]

@@ -4,7 +4,7 @@ using Xunit;
 using static StationBench;
 
 // Processing stations: furnaces, sawmill, bio-fuel lab, water distiller, air filling station, decompose table, battery charger.
-public class ProcessingTests
+public class ProcessingTests : GameTest
 {
     static Furnace Furnace(int woodBurn, int processing)
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 // Quests: taken at world load or from a giver, objectives met through the game's event channels, completion
 // and rewards, tracking on the HUD, and the puzzle gates that quest progress opens.
-public class QuestTests
+public class QuestTests : GameTest
 {
     const int Log = 2001, Plank = 2002;
 

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class RadioTreasureTests
+public class RadioTreasureTests : GameTest
 {
     [Fact]
     public void TimedBroadcastReachesAPoweredRadioAndAnUnpoweredOneWillNotOpen()

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public class StartTests
+public class StartTests : GameTest
 {
     static readonly string[] SaveAndQuit =
     {
