@@ -178,6 +178,12 @@ public static class Scenes
         ((Component)global.GetType().GetProperty("UIServerConsole").GetValue(global)).gameObject.SetActive(false);
         var combat = (Component)global.GetType().GetField("uiCombat").GetValue(global);
         ((GameObject)combat.GetType().GetField("NewBlueprintPanel").GetValue(combat)).SetActive(false);
+        // The map markers of buoys, flags and fish traps are tinted images.
+        foreach (var seed in new[] { ((UICombat)combat).BuoySeed, ((UICombat)combat).RaftFlagSeed, ((UICombat)combat).FishnetSeed })
+        {
+            seed.gameObject.AddComponent<Image>();
+        }
+        BuildWorldAssets(((Global)global).uiRadio, (GlobalData)globalDataComponent);
 
         var world = Root("WorldScene");
         EngineHost.SetField(world, "oceanRenderer", ocean);
@@ -189,7 +195,29 @@ public static class Scenes
     public static Component Dummy(string name)
     {
         var prefab = EngineHost.CreatePrefab(name, typeof(Fusion.NetworkObject), typeof(Fusion.NetworkTransform), typeof(Animator), Game.GetType("PlayerDummy"));
+        // The body's model, which a seat moves to the seat's place.
+        Child(prefab.transform, "Inside");
         return Placeholders.Fill(prefab.GetComponent(Game.GetType("PlayerDummy")), 2, true);
+    }
+
+    // The tutorial's notes in drifting bottles (one drifts up every two minutes until the last is read); the radio
+    // screen's message list and the broadcasts that the radio system sends at their day and hour; the sky's weathers
+    // that a saved world names.
+    static void BuildWorldAssets(UIRadio radio, GlobalData data)
+    {
+        var bottle = EngineHost.CreatePrefab("DriftingBottle", typeof(Interaction), typeof(DriftingBottle));
+        data.DriftingBottle = Placeholders.Fill(bottle.GetComponent<DriftingBottle>(), 1, true).transform;
+        for (int i = 1; i <= 3; i++)
+        {
+            data.DriftingBottleDatas.Add(new DriftingBottleData { Index = i, Content = new UnityEngine.Localization.LocalizedString() });
+        }
+        (data.MaxTutorialIndex, data.GenerateTutorialBottleInterval) = (3, 120);
+
+        ((RectTransform)typeof(UIRadio).GetField("radioMessageContentRoot", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(radio)).sizeDelta = new Vector2(600, 800);
+        var messages = Resources.LoadAll<RadioMessage>("Radio");
+        EngineHost.SetField(Mainframe.code.RadioSystem, "timeTriggerRadioMessages", messages.Select((m, i) => new TimeTriggeredRadioMessage { day = 1, hour = 20 + i, radioMessage = m }).ToArray());
+        EngineHost.SetField(UnityEngine.Object.FindObjectOfType<RM>(), "enviroWeatherPresets", new[] { "Clear", "Cloudy", "Rain", "Storm" }
+            .Select(n => { var w = ScriptableObject.CreateInstance<EnviroWeatherPreset>(); w.name = n; return w; }).ToList());
     }
 
     static void BuildDisclaimer()

@@ -305,6 +305,11 @@ public sealed partial class GlobalData : NetworkBehaviour
         {
             SetClientTime();
         }
+        // The next tutorial bottle drifts up once the interval has passed since the last one was opened.
+        if (!driftingBottle && (generateTutorialBottleTimer += Time.deltaTime) >= GenerateTutorialBottleInterval)
+        {
+            GenerateTutorialBottle();
+        }
     }
 
     private void SetClientTime()

@@ -1696,8 +1696,33 @@ public sealed class SaveManager : MonoBehaviour
         BrideBexLogger.LogSuccess(this, "SaveRadioSystemAsync".ColorRed(), $"Radio Messages: {Mainframe.code.RadioSystem.RadioMessages.Count }");
     }
 
-    private void LoadRadioSystem()
+    private void LoadRadioSystem(ES3Settings es3Settings)
     {
+        try
+        {
+            if (!ES3.KeyExists(SaveKeyRadioMessages, es3Settings))
+            {
+                return;
+            }
+            _radioMessageInfos.Clear();
+            _radioMessageInfos.AddRange(ES3.Load<List<RadioMessageInfo>>(SaveKeyRadioMessages, es3Settings));
+        }
+        catch (System.Exception e)
+        {
+            HandleException("(" + ThisWorldLoadApplicationVersion+ ") " + LocalizedHints.LoadErrorHint+ "_" + Application.version, e.Message, e);
+            return;
+        }
+
+        // Each saved message is rebuilt from its asset by name, with its day and read state.
+        Mainframe.code.RadioSystem.RadioMessages.Clear();
+        foreach (var radioMessageInfo in _radioMessageInfos)
+        {
+            if (!RM.code.RadioMessagesDict.TryGetValue(radioMessageInfo.RadioMessageName, out var radioMessage)) continue;
+            var loadedRadioMessage = radioMessage.Clone();
+            loadedRadioMessage.ReceivedDay = radioMessageInfo.ReceivedDay;
+            loadedRadioMessage.IsRead = radioMessageInfo.IsRead;
+            Mainframe.code.RadioSystem.RadioMessages.Add(loadedRadioMessage);
+        }
     }
 
     #endregion
@@ -2270,6 +2295,7 @@ public sealed class SaveManager : MonoBehaviour
         await LoadFishSpawnersAsync(es3Settings);
         await LoadLocationsAsync(es3Settings);
         LoadTutorialIndex(es3Settings);
+        LoadRadioSystem(es3Settings);
         await TryLoadSleepStateAsync(es3Settings);
         await LoadDestroyedObjectsAsync(es3Settings);
         await LoadLearnedItemsAsync(es3Settings);

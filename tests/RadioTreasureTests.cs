@@ -4,38 +4,57 @@ using Xunit;
 
 public class RadioTreasureTests : GameTest
 {
+    static GameObject Shipped(string piece) => Resources.LoadAll<Fusion.NetworkObject>("Buildings/Radio/" + piece)[0].gameObject;
+
+    // Saves the world, quits, closes the game, starts it again and plays the saved world.
+    static void SaveAndPlayAgain()
+    {
+        Fixtures.Run("key Escape", "click UIGameMenu.btnSaveGame", "wait 1", "click UIGameMenu.btnQuitAndSave", "click UIConfirmation.btnConfirm", "wait 2");
+        Player.Boot(System.IO.TextWriter.Null);
+        Fixtures.Run("click btnContinue", "wait 0.5", "click UIMenu.ButtonNewGame", "wait 0.5", "click btnSinglePlayer", "wait 0.5", "click btnStartGame", "wait 3");
+    }
+
     [Fact]
-    public void TimedBroadcastReachesAPoweredRadioAndAnUnpoweredOneWillNotOpen()
+    public void TimedBroadcastReachesAPoweredRadioIsReadThereAndIsKeptWithTheWorld()
     {
         StationRig.Enter();
         var sky = EnviroSky.instance;
-        var mayday = ScriptableObject.CreateInstance<RadioMessage>();
-        (mayday.name, mayday.senderName, mayday.message) = ("Mayday", "Coast guard", "Storm at dawn");
-        EngineHost.SetField(Mainframe.code.RadioSystem, "timeTriggerRadioMessages",
-            new[] { new TimeTriggeredRadioMessage { day = sky.GameTime.Days, hour = 20, radioMessage = mayday } });
+        StationRig.Spawn<BuildingPiece>(Shipped("Antenna"));
+        var radio = StationRig.Spawn<RadioStation>(Shipped("RadioStation"));
 
-        var prefab = StationRig.Prefab<NullIIndicator>("Radio", typeof(BuildingPiece), typeof(RadioStation));
-        StationRig.Wired(prefab, 1);
-        EngineHost.SetField(prefab.GetComponent<RadioStation>(), "neededBuildingPiece", EngineHost.CreatePrefab("Antenna", typeof(BuildingPiece)).GetComponent<BuildingPiece>());
-        var radio = StationRig.Spawn<RadioStation>(prefab);
-
-        StationRig.Press(StationRig.F);
+        Fixtures.Run("hold F 0.2");
         Assert.False(Global.code.uiRadio.gameObject.activeSelf);
 
         var gen = ElectricityTests.Generator();
         StationRig.Connect(gen, radio);
-        StationRig.Give(RM.code.bottleOfFuel, 9001, 1);
+        StationRig.Give(RM.code.bottleOfFuel, RM.code.bottleOfFuel.ItemID, 1);
         StationRig.Press(StationRig.C);
         StationRig.Press(StationRig.F);
-        sky.SetTime(sky.GameTime.Years, sky.GameTime.Days, 19, 59, 59);
-        EngineHost.Run(1f);
+        sky.SetTime(sky.GameTime.Years, 1, 19, 59, 59);
+        Fixtures.Run("wait 1");
+        var received = Assert.Single(Mainframe.code.RadioSystem.RadioMessages);
+        Assert.Equal("Mayday", received.name);
+        Assert.False(received.IsRead);
 
         StationRig.Aim(radio);
-        StationRig.Press(StationRig.F);
+        Fixtures.Run("hold F 0.2", "wait 0.1");
         Assert.True(Global.code.uiRadio.gameObject.activeSelf);
-        var received = Assert.Single(Mainframe.code.RadioSystem.RadioMessages);
-        Assert.Equal("Storm at dawn", received.message);
-        Assert.Equal(sky.GameTime.Days, received.ReceivedDay);
+        Assert.True(received.IsRead);
+
+        Fixtures.Run("click UIRadio.btnClose");
+        SaveAndPlayAgain();
+        var loaded = Assert.Single(Mainframe.code.RadioSystem.RadioMessages);
+        Assert.Equal(("Mayday", 1, true), (loaded.name, loaded.ReceivedDay, loaded.IsRead));
+    }
+
+    [Fact]
+    public void TheWorldsWeatherIsLoadedBack()
+    {
+        StationRig.Enter();
+        EnviroSkyMgr.instance.ChangeWeather(RM.code.EnviroWeatherPresets.Single(w => w.name == "Rain"));
+
+        SaveAndPlayAgain();
+        Assert.Equal("Rain", EnviroSkyMgr.instance.Weather.currentActiveWeatherPreset.name);
     }
 
     [Theory]
@@ -93,24 +112,19 @@ public class RadioTreasureTests : GameTest
     }
 
     [Fact]
-    public void DriftingBottleOpensItsNoteAndOkAdvancesTheTutorial()
+    public void DriftingBottleDriftsUpInANewWorldAndOkAdvancesTheTutorial()
     {
         StationRig.Enter();
-        var data = Mainframe.code.M_GlobalData;
-        Mainframe.code.SettingManager.EnableTutorial = true;
-        data.MaxTutorialIndex = 3;
-        data.DriftingBottleDatas.Add(new DriftingBottleData { Index = data.TutorialIndex + 1, Content = new UnityEngine.Localization.LocalizedString() });
-        data.DriftingBottle = StationRig.Prefab<NullIIndicator>("DriftingBottle", typeof(DriftingBottle)).transform;
-        var before = data.TutorialIndex;
-
-        data.GenerateTutorialBottle();
+        Fixtures.Run("wait 121");
         var bottle = Object.FindObjectsOfType<DriftingBottle>().Single();
+        Assert.Equal(1, bottle.DriftingBottleData.Index);
+
         StationRig.Aim(bottle);
-        StationRig.Press(StationRig.F);
+        Fixtures.Run("hold F 0.2");
         Assert.True(Global.code.uiCombat.DriftingBottlePenal.activeSelf);
 
         Fixtures.Run("click UICombat.CloseDriftingBottlePenalBtn");
-        Assert.Equal(before + 1, data.TutorialIndex);
+        Assert.Equal(1, Mainframe.code.M_GlobalData.TutorialIndex);
         Assert.False(Global.code.uiCombat.DriftingBottlePenal.activeSelf);
         Assert.False(bottle);
     }
