@@ -51,6 +51,10 @@ public static class Scenes
         {
             ((Component)mainframe.GetType().GetField(screen, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mainframe)).gameObject.SetActive(false);
         }
+        // The cheat panel (F9) lists the shipped items, in the order of their files under Resources/Items.
+        var cheat = mainframe.GetType().GetProperty("UICheat").GetValue(mainframe);
+        EngineHost.SetField(cheat, "customItems", Resources.LoadAll<Item>("Items"));
+        EngineHost.SetField(cheat, "Rareitems", Resources.LoadAll<Item>("Items"));
         BuildShared();
         var display = Root("MenuCharacterModelDisplay");
         EngineHost.SetField(display, "cam", new GameObject("Main Camera").AddComponent<Camera>().transform);

@@ -487,6 +487,9 @@ public sealed class Global : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.F10))
             ToggleDevConsole();
 
+        if (InputManager.Instance.CheatMenuPress)
+            Mainframe.code.UICheat.Open();
+
         if (Input.GetKeyDown(KeyCode.Home))
             uiGameMenu.FasterTime();
 

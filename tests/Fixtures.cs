@@ -36,6 +36,13 @@ public static class Fixtures
         }
     }
 
+    // What a user types to get a shipped item (its file name under Resources/Items) in the bag: the cheat panel (F9)
+    // lists the shipped items in the order of their files.
+    public static string[] GiveItem(string name)
+    {
+        return new[] { "key F9", $"click UICheat.AddCustomItem {Array.FindIndex(Resources.LoadAll<Item>("Items"), i => i.name == name)}", "key Escape" };
+    }
+
     // Launch, create a character and a world, and start it in single player.
     public static void EnterWorld(TextWriter output = null)
     {
