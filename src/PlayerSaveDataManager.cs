@@ -202,7 +202,7 @@ public sealed class PlayerSaveDataManager : MonoBehaviour
         ApplyPlayerSaveData(GetDefaultPlayerSaveData());
     }
 
-    private void ApplyPlayerSaveData(PlayerSaveData playerSaveData)
+    public void ApplyPlayerSaveData(PlayerSaveData playerSaveData)
     {
         // A zero position doubles as "no saved position": default data leaves it zero, so a new
         // player stays where the scene spawned them. A real save at the exact world origin is

@@ -1365,11 +1365,9 @@ public sealed class SaveManager : MonoBehaviour
     {
         try
         {
-            // The three sleep values are read from M_SaveGlobalData but restored into
-            // M_GlobalData.
             ES3.Save(
                 SaveCanSleepKey,
-                Mainframe.code.M_SaveGlobalData.CanSleep,
+                Mainframe.code.M_GlobalData.CanSleep,
                 es3Settings);
             ES3.Save(
                 SaveSleepHourKey,
@@ -1394,7 +1392,7 @@ public sealed class SaveManager : MonoBehaviour
             {
                 ES3.Save(
                     SaveCanSleepKey,
-                    Mainframe.code.M_SaveGlobalData.CanSleep,
+                    Mainframe.code.M_GlobalData.CanSleep,
                     es3Settings);
                 ES3.Save(
                     SaveSleepHourKey,
@@ -4569,17 +4567,18 @@ public sealed class SaveManager : MonoBehaviour
     #region  New System
     /// <summary>
     /// This is async void, so callers cannot await it, and exceptions escape to the synchronisation
-    /// context. The world is always loaded from the manual save file.
+    /// context.
     /// </summary>
     public async void LoadGame(bool useAutoSave = false)
     {
-        await LoadWorldAsync();
+        await LoadWorldAsync(useAutoSave);
         LoadLocalPlayer(useAutoSave);
     }
 
     private void LoadLocalPlayer(bool useAutoSave = false)
     {
-        
+        if (TryLoadPlayerData(out var playerSaveData, useAutoSave))
+            Global.code.PlayerSaveDataManager.ApplyPlayerSaveData(playerSaveData);
     }
 
     /// <summary>

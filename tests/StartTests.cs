@@ -27,19 +27,37 @@ public class StartTests : GameTest
         Fixtures.Run(Fixtures.NewSinglePlayerWorld);
         Assert.Equal("World", SceneManager.GetActiveScene().name);
         Assert.NotNull(Global.code.Player.playerDummy);
-        var plank = Resources.LoadAll<Item>("Items/Crafting/Plank")[0];
-        Global.code.Player.playerStorage.AddItem(Object.Instantiate(plank));
+        Fixtures.Run(Fixtures.GiveItem("Plank"));
+        // Walking is the controller kit's, which the start does not run: the player is put where a walk would end.
         FPSPlayer.code.transform.position = new Vector3(12, 3, -7);
         Player.Run(0.5f);
+        Assert.True(Mainframe.code.M_GlobalData.CanSleep);
 
         Fixtures.Run(SaveAndQuit);
         Assert.Equal("Menu", SceneManager.GetActiveScene().name);
-        Assert.Single(Directory.GetFiles(Path.Combine(saves, "Worlds"), "World.json", SearchOption.AllDirectories));
+        var world = Directory.GetFiles(Path.Combine(saves, "Worlds"), "World.json", SearchOption.AllDirectories).Single();
+        Assert.True(ES3.Load<bool>("CanSleep", world));
         Assert.Equal(2, Directory.GetFiles(Path.Combine(saves, "Characters"), "*.json", SearchOption.AllDirectories).Length);
 
         Fixtures.Run(StartSavedWorld);
         Assert.Equal("World", SceneManager.GetActiveScene().name);
         Assert.Equal(new Vector3(12, 3, -7), FPSPlayer.code.transform.position);
-        Assert.Contains(Global.code.Player.playerStorage.Items, i => i && i.ItemID == plank.ItemID);
+        Assert.Contains(Global.code.Player.playerStorage.Items, i => i && i.name.StartsWith("Plank"));
+    }
+
+    [Fact]
+    public void TheGameMenuLoadsTheAutoSaveBackAndNotTheManualSave()
+    {
+        Fixtures.EnterWorld();
+        Fixtures.Run("key Escape", "click UIGameMenu.btnSaveGame", "wait 1", "key Escape", "wait 3");
+        Fixtures.Run("key Escape", "click UIGameMenu.btnTriggerAutoSave", "wait 1");
+        var autoSaved = (EnviroSkyMgr.instance.GetCurrentHour(), EnviroSkyMgr.instance.GetCurrentMinute());
+        Fixtures.Run("key Escape", "wait 3");
+        Fixtures.Run(Fixtures.GiveItem("Plank"));
+
+        Fixtures.Run("key Escape", "click UIGameMenu.btnLoadAutoSave", "wait 0.5");
+
+        Assert.Equal(autoSaved, (EnviroSkyMgr.instance.GetCurrentHour(), EnviroSkyMgr.instance.GetCurrentMinute()));
+        Assert.DoesNotContain(Global.code.Player.playerStorage.Items, i => i && i.name.StartsWith("Plank"));
     }
 }
