@@ -128,6 +128,10 @@ public static class Scenes
         camera.AddComponent<AudioListener>();
         Placeholders.Fill(rpgCamera, 1, false, "Blur", "FrostEffect", "CameraFilterPack_AAA_WaterDropPro", "CameraControl");
         var ocean = new GameObject("Ocean").AddComponent<Crest.OceanRenderer>();
+        // The island's ground: sand (the Desert layer) under the sea level.
+        var sand = new GameObject("Sand") { layer = 14 };
+        sand.transform.position = new Vector3(0, -0.5f, 0);
+        sand.AddComponent<BoxCollider>().size = new Vector3(4000, 1, 4000);
 
         var player = Root("PlayerCharacter");
         player.tag = "Player";
@@ -189,7 +193,16 @@ public static class Scenes
     public static Component Dummy(string name)
     {
         var prefab = EngineHost.CreatePrefab(name, typeof(Fusion.NetworkObject), typeof(Fusion.NetworkTransform), typeof(Animator), Game.GetType("PlayerDummy"));
-        return Placeholders.Fill(prefab.GetComponent(Game.GetType("PlayerDummy")), 2, true);
+        var dummy = Placeholders.Fill(prefab.GetComponent(Game.GetType("PlayerDummy")), 2, true);
+        // The ragdoll's spine: the hit zone that takes bullets and blows.
+        var spine = Child(dummy, "Spine");
+        spine.AddComponent<BoxCollider>().size = Vector3.one * 0.6f;
+        spine.AddComponent<Rigidbody>();
+        spine.AddComponent<Ballistics.LivingBallisticObject>();
+        var part = spine.AddComponent<DamageableBodyPart>();
+        (part.crashtype, part.mainObj) = (DamageableBodyPartType.Body, prefab);
+        ((PlayerDummy)dummy).bones = new[] { spine.transform };
+        return dummy;
     }
 
     static void BuildDisclaimer()

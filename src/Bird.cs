@@ -71,10 +71,12 @@ public sealed class Bird : MonoBehaviour, IDamageable
 	}
 	
 	public void TakeDamage(DamageInfo damageInfo){
-		health -= damageInfo.Damage;
+		if(health > 0){
+			health -= damageInfo.Damage;
 
-		if(health <= 0){
-			Die();
+			if(health <= 0){
+				Die();
+			}
 		}
 
         BallisticObject ballisticObject = GetComponent<BallisticObject>();

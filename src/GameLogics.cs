@@ -140,7 +140,11 @@ public partial class GameLogics : MonoBehaviour
 
         revengeCD--;
         roamingAttackCD--;        
-        
+        if (roamingAttackCD <= 0)
+        {
+            roamingAttackCD = Random.Range(7000, 12000);
+            CommenceRoamingAttack();
+        }
     }
     /// <summary>
     /// 分钟
@@ -254,9 +258,9 @@ public partial class GameLogics : MonoBehaviour
         // Find wave with definitions for the current challenge day.
         generatedBoats.RemoveNullIndex();
         generatedEnemies.RemoveNullIndex();
-        Wave wave = null;
+        Wave wave = waves[waves.Length - 1];
         // Waves are scanned in array order and the first whose endDay is today or later wins, so
-        // the array must ascend by endDay. Past the last endDay, wave stays null.
+        // the array must ascend by endDay. Past the last endDay, the last wave comes again.
         foreach (Wave _wave in waves)
         {
             // Find the first wave whose endDay has not passed yet
@@ -280,7 +284,7 @@ public partial class GameLogics : MonoBehaviour
         // Find wave with definitions for the current challenge day.
         generatedBoats.RemoveNullIndex();
         generatedEnemies.RemoveNullIndex();
-        Wave wave = null;
+        Wave wave = roamingAttackWaves[roamingAttackWaves.Length - 1];
         foreach (Wave _wave in roamingAttackWaves)
         {
             // Find the first wave whose endDay has not passed yet
@@ -366,7 +370,7 @@ public partial class GameLogics : MonoBehaviour
 
 
     // ---- Generate enemy boats and units! ----
-    void GenerateEnemies(Wave wave, Vector3 destination)
+    void GenerateEnemies(Wave wave, Vector3 destination, int tries = 30)
     {
 
         if (Mainframe.code.WorldManager.EnemyRaidDifficulty == EnemyRaidDifficulty.None)
@@ -446,12 +450,12 @@ public partial class GameLogics : MonoBehaviour
                 
             }
         }
-        // Each retry rolls a new spawn centre, and the recursion repeats until a call finds valid
-        // ground away from players.
-        if (!enemiesGenerated)
+        // Each retry rolls a new spawn centre, up to 30 times, until a call finds valid ground
+        // away from players.
+        if (!enemiesGenerated && tries > 0)
         {
             // Didn't get a valid spawn position, try again!
-            GenerateEnemies(wave, destination);
+            GenerateEnemies(wave, destination, tries - 1);
         }
     }
 

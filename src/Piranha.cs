@@ -557,12 +557,19 @@ public partial class Piranha : NetworkBehaviour, IDamageable
         _rigidbody.isKinematic = false;
         _rigidbody.useGravity = true;
 
+        _DieSpeed = RealSwimSpeed;
         _rigidbody.AddForce(DeadDorceRadio * transform.forward.normalized * _DieSpeed, ForceMode.Impulse);
 
 
         WorldScene.code.fishes.RemoveItem(transform);
         if (Object && Object.HasStateAuthority)
         {
+            if (FishSpawner && FishSpawner.generatedItems.CheckItem(transform))
+            {
+                FishSpawner.generatedItems.RemoveItem(transform);
+                FishSpawner.Amount--;
+            }
+
             ChangeState(AnimalState.Dead);
         }
         else

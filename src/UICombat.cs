@@ -1243,7 +1243,7 @@ public sealed class UICombat : MonoBehaviour
     }
 
     /// <summary>
-    /// The three heavy-weapon types share the weapon tips and heat bar. The search light shows only
+    /// The gun and mortar types share the weapon tips and heat bar. The search light shows only
     /// the light tips, and CurHMG is left unchanged for it.
     /// </summary>
     public void ShowHWTips(HWType hWType, HeavyWeaponController heavyWeaponController)
@@ -1255,6 +1255,8 @@ public sealed class UICombat : MonoBehaviour
 
         switch (hWType)
         {
+            case HWType.HMG:
+            case HWType.FAAGun:
             case HWType.HMGWood:
             case HWType.HMGMetal:
             case HWType.Mortar:

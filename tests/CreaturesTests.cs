@@ -279,15 +279,6 @@ static class Stage
                 EngineHost.CreatePrefab(name, type).transform.SetParent(hint, false);
             ui.rollHintTextPrefab = hint;
         }
-        var dummy = Global.code.Player.playerDummy;
-        if (dummy.bones.Length == 0)
-        {
-            var spine = BodyPart(dummy.transform, DamageableBodyPartType.Body, dummy.body.position - dummy.transform.position).gameObject;
-            spine.AddComponent<Rigidbody>();
-            spine.GetComponent<Collider>().isTrigger = true;
-            Impact(spine);
-            dummy.bones = new[] { spine.transform };
-        }
         EngineHost.Run(0.1f);
     }
 

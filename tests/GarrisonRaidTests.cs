@@ -178,13 +178,10 @@ public class GarrisonRaidTests : GameTest
         Assert.Equal(new[] { 4, 3 }, armies.Select(a => a.unitsAmount));
     }
 
-    // A player's base with sand around it (layer 14) and the raid director, on the given day and hour.
+    // A player's base and the raid director, on the given day and hour.
     static GameLogics RaidStage(int day, int hour, float baseDistance = 5)
     {
         Stage.Enter();
-        var sand = new GameObject("Sand", typeof(BoxCollider)) { layer = 14 };
-        sand.transform.position = new Vector3(0, -0.5f, 0);
-        sand.GetComponent<BoxCollider>().size = new Vector3(4000, 1, 4000);
         var wall = new GameObject("Wall").AddComponent<BuildingPiece>();
         wall.transform.position = Global.code.Player.transform.position + new Vector3(baseDistance, 0, 0);
         Global.code.PlayerBuildings.Add(wall);
