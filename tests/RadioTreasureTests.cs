@@ -25,9 +25,9 @@ public class RadioTreasureTests : GameTest
         Fixtures.Run("hold F 0.2");
         Assert.False(Global.code.uiRadio.gameObject.activeSelf);
 
+        Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
         var gen = ElectricityTests.Generator();
         StationRig.Connect(gen, radio);
-        StationRig.Give(RM.code.bottleOfFuel, RM.code.bottleOfFuel.ItemID, 1);
         StationRig.Press(StationRig.C);
         StationRig.Press(StationRig.F);
         sky.SetTime(sky.GameTime.Years, 1, 19, 59, 59);
@@ -85,7 +85,6 @@ public class RadioTreasureTests : GameTest
     {
         StationRig.Enter();
         var rig = FPSPlayer.code;
-        WorldScene.code.WorldEffect ??= StationRig.Child(WorldScene.code.gameObject, "WorldEffect");
         var start = rig.transform.position;
 
         TeleportationGate Gate(bool inside)

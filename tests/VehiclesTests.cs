@@ -1,3 +1,4 @@
+using System.Linq;
 using Fusion;
 using UnityEngine;
 using Xunit;
@@ -23,20 +24,14 @@ public class VehiclesTests : GameTest
         EngineHost.Run(0.05f);
     }
 
-    static void Give(Item item, int amount)
-    {
-        var copy = Utility.Instantiate(item);
-        copy.Amount = amount;
-        Global.code.Player.playerStorage.AddItem(copy);
-    }
-
     static int Fuel => Global.code.Player.GetItemAmountByID(RM.code.bottleOfFuel.ItemID);
 
     [Fact]
     public void FuelBottlesInTheBagArePouredIntoABoatsTank()
     {
         StationRig.Enter();
-        Give(RM.code.bottleOfFuel, 2);
+        Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
+        Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
         var boat = Place<Boat>("Motorboat");
         Face(boat.M_Tank);
 
@@ -51,7 +46,7 @@ public class VehiclesTests : GameTest
     public void PlayerBoardsAFuelledBoatDrivesItAndStepsOffWhereItWas()
     {
         StationRig.Enter();
-        Give(RM.code.bottleOfFuel, 1);
+        Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
         var boat = Place<Boat>("Motorboat");
         Face(boat.M_Tank);
         Fixtures.Run("hold F 0.2");
@@ -114,7 +109,7 @@ public class VehiclesTests : GameTest
     {
         StationRig.Enter();
         var cam = RPGCamera.code.cam;
-        Give(RM.code.bottleOfFuel, 1);
+        Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
         var heli = Place<HelicopterController>("Helicopter");
         Face(heli.M_Tank);
         Fixtures.Run("hold F 0.2");
@@ -141,8 +136,8 @@ public class VehiclesTests : GameTest
     {
         StationRig.Enter();
         var lamp = PlayerWeapons.code.HeadLight;
-        var item = Utility.Instantiate(Resources.LoadAll<HeadLightItem>("Items/Gear/Headlamp")[0].GetComponent<Item>());
-        Global.code.Player.playerStorage.AddItem(item);
+        Fixtures.Run(Fixtures.GiveItem("Headlamp"));
+        var item = Global.code.Player.playerStorage.Items.Single(i => i && i.GetComponent<HeadLightItem>());
         Global.code.Player.TryEquipItem(item, PlayerEquipmentSlotType.Helmet);
 
         Fixtures.Run("wait 10");
