@@ -182,7 +182,6 @@ public class VehiclesTests : GameTest
         var cam = RPGCamera.code.cam;
         var oar = Place<Oar>("Raft");
         Face(oar);
-        oar.OarCamera.transform.forward = Vector3.forward;
 
         Fixtures.Run("hold F 0.2");
         Assert.Equal(StationRig.Runner.LocalPlayer, oar.ControllerId);
