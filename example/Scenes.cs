@@ -55,6 +55,21 @@ public static class Scenes
         var cheat = mainframe.GetType().GetProperty("UICheat").GetValue(mainframe);
         EngineHost.SetField(cheat, "customItems", Resources.LoadAll<Item>("Items"));
         EngineHost.SetField(cheat, "Rareitems", Resources.LoadAll<Item>("Items"));
+        // The settings: the microphone level shows in its slider's fill; the key binding panel holds a button per default
+        // key, named by its key, the boat's and the building's keys in groups of their own (they share keys with others).
+        var settings = ((Mainframe)mainframe).uiSettings;
+        var micLevel = (Slider)typeof(UIMicrophoneSelection).GetField("sliderMicrophoneLevel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(settings.UIMicrophoneSelection);
+        micLevel.fillRect = (RectTransform)new GameObject("Fill", typeof(RectTransform), typeof(Image)).transform;
+        micLevel.fillRect.SetParent(micLevel.transform, false);
+        var keybinding = (GameObject)typeof(UISettings).GetField("panelKeybinding", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(settings);
+        foreach (var key in DefaultKeys.Split(", ").Select(k => k.Split(' ')[0]))
+        {
+            var group = key.StartsWith("Boat") ? "Boat" : key.StartsWith("BuildingSelect") ? "Building" : "Player";
+            var parent = keybinding.transform.Find(group) ?? Child(keybinding.transform, group).transform;
+            var button = Child<LocalizedKeybindingButton>(parent, key);
+            EngineHost.SetField(button, "btnKey", button.gameObject.AddComponent<Button>());
+            Placeholders.Fill(button);
+        }
         BuildShared();
         var display = Root("MenuCharacterModelDisplay");
         EngineHost.SetField(display, "cam", new GameObject("Main Camera").AddComponent<Camera>().transform);
@@ -182,6 +197,19 @@ public static class Scenes
         ((Component)global.GetType().GetProperty("UIServerConsole").GetValue(global)).gameObject.SetActive(false);
         var combat = (Component)global.GetType().GetField("uiCombat").GetValue(global);
         ((GameObject)combat.GetType().GetField("NewBlueprintPanel").GetValue(combat)).SetActive(false);
+        // Another player's name hint is a text.
+        ((Transform)combat.GetType().GetField("DummyNameSeed").GetValue(combat)).gameObject.AddComponent<Text>();
+        // The dev console's rows hold what it fills in: an item's icon and five texts, an enemy's six texts.
+        var devConsole = (UIDevConsole)global.GetType().GetField("uiDevConsole").GetValue(global);
+        Child<RawImage>(devConsole.itemListIcon, "Icon");
+        foreach (var column in new[] { "Name", "Description", "Price", "Damage", "Armor" })
+        {
+            Child<Text>(devConsole.itemListIcon, column);
+        }
+        foreach (var column in new[] { "Name", "Weapon", "Skill", "Damage", "Health", "SightBonus" })
+        {
+            Child<Text>(devConsole.enemyListIcon, column);
+        }
 
         var world = Root("WorldScene");
         EngineHost.SetField(world, "oceanRenderer", ocean);

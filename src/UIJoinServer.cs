@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Fusion;
 using Fusion.Photon.Realtime;
 using TMPro;
@@ -269,7 +270,14 @@ public sealed class UIJoinServer : MonoBehaviour
         var hideServersWithFullPlayerCount = toggleHideServersWithFullPlayerCount.isOn;
         var keyword = serverNameInputField.text.Trim();
 
-        foreach (var eachSession in _sessionInfoList)
+        var sortedSessions = _playerCountSortOrder switch
+        {
+            PlayerCountSortOrder.Ascending => _sessionInfoList.OrderBy(session => session.PlayerCount),
+            PlayerCountSortOrder.Descending => _sessionInfoList.OrderByDescending(session => session.PlayerCount),
+            _ => _sessionInfoList.AsEnumerable()
+        };
+
+        foreach (var eachSession in sortedSessions)
         {
             BrideBexLogger.Log(this,
                 $"SessionInfo: Name:{eachSession.Name} Region{eachSession.Region} PlayerCount/MaxPlayers:{eachSession.PlayerCount}/{eachSession.MaxPlayers}");
@@ -407,7 +415,7 @@ public sealed class UIJoinServer : MonoBehaviour
     }
 
     /// <summary>
-    /// Cycles through None, Ascending and Descending; only the state is stored here.
+    /// Cycles through None, Ascending and Descending and shows the list in that order.
     /// </summary>
     private void OnBtnSortByPlayerCount()
     {
@@ -420,5 +428,6 @@ public sealed class UIJoinServer : MonoBehaviour
         };
 
         _playerCountSortOrder = nextSortOrder;
+        RefreshServerListDisplayWithFilters();
     }
 }
