@@ -7,8 +7,20 @@ namespace Fusion
 {
     public abstract class SimulationBehaviour : MonoBehaviour
     {
-        [field: NonSerialized] public NetworkRunner Runner { get; internal set; }
+        [NonSerialized] NetworkRunner _runner;
+        [NonSerialized] NetworkRunner _rpcRunner;
+        public NetworkRunner Runner { get => _rpcRunner ?? _runner; internal set => _runner = value; }
         public T GetBehaviour<T>() where T : Component => GetComponent<T>();
+
+        // What the weaver (stubs/FusionWeaver) makes of a call to an RPC aimed at a player ([RpcTarget]): it runs on that
+        // player's runner, which is this one for its own player, or a client runner of this session in the same process.
+        public static void InvokeTargetedRpc(SimulationBehaviour behaviour, PlayerRef target, Action rpc)
+        {
+            var client = behaviour.Runner != null ? behaviour.Runner.ClientOf(target) : null;
+            behaviour._rpcRunner = client;
+            try { rpc(); }
+            finally { behaviour._rpcRunner = null; }
+        }
         public virtual void FixedUpdateNetwork() { }
     }
 

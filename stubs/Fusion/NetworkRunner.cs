@@ -277,6 +277,7 @@ namespace Fusion
                     }
         }
 
+        internal NetworkRunner ClientOf(PlayerRef player) => _clients.TryGetValue(player, out var client) ? client : null;
         public bool IsPlayerValid(PlayerRef player) => (_host ?? this).Players.Contains(player);
         public void SetPlayerObject(PlayerRef player, NetworkObject obj) => (_host ?? this)._playerObjects[player] = obj;
         public NetworkObject GetPlayerObject(PlayerRef player) => TryGetPlayerObject(player, out var o) ? o : null;
