@@ -85,7 +85,7 @@ public static class Scenes
     }
 
     // Both scenes hold their own resource manager and input.
-    static void BuildShared()
+    static Component BuildShared()
     {
         var rm = Root("RM");
         EngineHost.SetField(rm, "aud", rm.gameObject.AddComponent<AudioSource>());
@@ -101,6 +101,7 @@ public static class Scenes
         input.gameObject.AddComponent<UnityEngine.InputSystem.PlayerInput>();
         EngineHost.SetField(input, "keyActions", DefaultKeys.Split(", ").Select(KeyAction).ToArray());
         Placeholders.Fill(input);
+        return rm;
     }
 
     // The default key bindings that the input manager holds in the scene.
@@ -120,7 +121,7 @@ public static class Scenes
     // The world: the game's root objects, the local player's rig, the sea and the camera.
     static void BuildWorld()
     {
-        BuildShared();
+        var rm = (RM)BuildShared();
         var camera = new GameObject("Main Camera") { tag = "MainCamera" };
         camera.AddComponent<BleedBehavior>();
         var rpgCamera = camera.AddComponent(Game.GetType("RPGCamera"));
@@ -183,6 +184,108 @@ public static class Scenes
         EngineHost.SetField(world, "oceanRenderer", ocean);
         EngineHost.SetField(world, "oceanObject", ocean.gameObject);
         Placeholders.Fill(world);
+        BuildCraftingPrefabs((Global)global, rm);
+    }
+
+    // The list entries and rows that the crafting, building, blueprint, trade and HUD screens instantiate, and the
+    // building holder the player's build controller copies for a new building.
+    static void BuildCraftingPrefabs(Global global, RM rm)
+    {
+        rm.NeedMaPrefab = RequirementRow("NeedMaPrefab");
+        // The placeholders made for these are the screens' children: the prefabs below replace them.
+        foreach (var stray in new[] { global.uiWorkstation.Seed, global.uiWorkstation.EmptySeed, global.uiWorkstation.LevelUpMaterialSeed,
+            global.uiWorkstation.LevelUpMaterialBGSeed, global.uiBlueprints.BlueprintBtnPre.transform, global.uiBlueprints.UnlockItemSeed.transform,
+            global.uiCombat.wishlistIcon, global.uiCombat.buffHint, global.uiCombat.MemberSeed, global.uiCombat.uiConfirmation.transform })
+        {
+            UnityEngine.Object.Destroy(stray.gameObject);
+        }
+        // The HUD's confirmation dialog is made when one is asked for.
+        global.uiCombat.uiConfirmation = null;
+        var inventory = global.uiInventory;
+        EngineHost.SetField(inventory, "craftingIconPrefab", Entry<CraftingIcon>("craftingIconPrefab").transform);
+        // The category tabs: each selects itself in the group and shows its category.
+        var categories = (ButtonGroup)typeof(UIInventory).GetField("CraftingCatogory_ButtonGroup", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(inventory);
+        foreach (var category in new[] { "weapons", "tools", "clothes", "meds", "materials" })
+        {
+            var tab = Child<Button>(categories, category);
+            Child(tab, "select");
+            tab.onClick.AddListener(() => inventory.ButtonChangeCraftingCategory(category));
+            categories.Buttons.Add(tab);
+        }
+
+        var combat = global.uiCombat;
+        // The repair label sits in the repair group, which it shows or hides.
+        ((Component)typeof(UICombat).GetField("tmpRepairBuilding", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(combat)).transform
+            .SetParent(((GameObject)typeof(UICombat).GetField("repairGroup", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(combat)).transform, false);
+        var hint = Entry<RollHintEffect>("rollHintTextPrefab", typeof(CanvasGroup));
+        Child<Text>(hint, "Count");
+        Child<RawImage>(hint, "Icon");
+        Child<Text>(hint, "Name");
+        combat.rollHintTextPrefab = hint.transform;
+        var material = EngineHost.CreatePrefab("MaPrefab", typeof(RectTransform));
+        Child<RawImage>(material.transform, "Icon");
+        Child<Text>(material.transform, "Count");
+        combat.MaPrefab = material.transform;
+        var wish = Entry<WishlistIcon>("wishlistIcon");
+        wish.buttonCraft.gameObject.AddComponent<Image>();
+        combat.wishlistIcon = wish.transform;
+        var buff = EngineHost.CreatePrefab("buffHint", typeof(RectTransform), typeof(Image));
+        Child<Text>(buff.transform, "Text");
+        combat.buffHint = buff.transform;
+        var member = EngineHost.CreatePrefab("MemberSeed", typeof(RectTransform));
+        Child<Text>(member.transform, "Name");
+        combat.MemberSeed = member.transform;
+
+        var station = global.uiWorkstation;
+        var seed = EngineHost.CreatePrefab("Seed", typeof(RectTransform), typeof(WorkstationCraftButton)).GetComponent<WorkstationCraftButton>();
+        seed.NeedMaPrefab = RequirementRow("NeedMaPrefab");
+        Placeholders.Fill(seed, 2);
+        Child(seed.StudyBtn, "Craft");
+        Child(seed.StudyBtn, "Research");
+        station.Seed = seed.transform;
+        station.EmptySeed = EngineHost.CreatePrefab("EmptySeed", typeof(RectTransform)).transform;
+        station.LevelUpMaterialSeed = RequirementRow("LevelUpMaterialSeed");
+        station.LevelUpMaterialBGSeed = EngineHost.CreatePrefab("LevelUpMaterialBGSeed", typeof(RectTransform)).transform;
+
+        global.uiBlueprints.BlueprintBtnPre = Entry<BlueprintBtn>("BlueprintBtnPre", typeof(Button));
+        global.uiBlueprints.UnlockItemSeed = Entry<ShowBtn>("UnlockItemSeed");
+        global.uiBuilding.BuildingPrefab = Entry<BuildingIcon>("BuildingPrefab").transform;
+        var holder = EngineHost.CreatePrefab("BuildingHolder", typeof(BuildingHolder), typeof(AreaNavBaker), typeof(UnityEngine.AI.NavMeshSurface));
+        holder.GetComponent<AreaNavBaker>().Surface = holder.GetComponent<UnityEngine.AI.NavMeshSurface>();
+        global.Player.MyBuildController.BuildingHolder = holder.GetComponent<BuildingHolder>();
+
+        // The trade screen's offer storages, and its slots: a click on a slot moves one unit.
+        var trading = global.uiTrading;
+        trading.tradingStorageLeft = Child<TradingStorage>(trading, "tradingStorageLeft");
+        trading.tradingStorageRight = Child<TradingStorage>(trading, "tradingStorageRight");
+        trading.buttonDeal.onClick.AddListener(trading.ButtonDeal);
+        foreach (var (group, name) in new[] { (trading.traderItemIconGroup, "traderItemIconGroup"), (trading.backpackItemIconGroup, "backpackItemIconGroup"),
+            (trading.tradingLeftSlotGroup, "tradingLeftSlotGroup"), (trading.tradingRightSlotGroup, "tradingRightSlotGroup") })
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                var slot = Child<TradingSlot>(group, name + i);
+                slot.conditionBar = Child<Image>(Child(slot, "conditionBarBG").transform, "conditionBar");
+                Placeholders.Fill(slot, 2);
+                slot.gameObject.AddComponent<Button>().onClick.AddListener(slot.MouseClick);
+            }
+        }
+    }
+
+    // A row showing a needed item: its icon, and its count as its first child.
+    static Transform RequirementRow(string name)
+    {
+        var row = EngineHost.CreatePrefab(name, typeof(RectTransform), typeof(RawImage), typeof(RequiredItemIcon)).GetComponent<RequiredItemIcon>();
+        row.CountTxt = Child<Text>(row, "Count");
+        row.Icon = row.GetComponent<RawImage>();
+        return row.transform;
+    }
+
+    // A list entry prefab: a UI object with its component, whose widgets are its own children.
+    static T Entry<T>(string name, params Type[] more) where T : Component
+    {
+        var go = EngineHost.CreatePrefab(name, new[] { typeof(RectTransform), typeof(T) }.Concat(more).ToArray());
+        return Placeholders.Fill(go.GetComponent<T>(), 2);
     }
 
     // The player's networked body, as the dummy prefabs hold it.

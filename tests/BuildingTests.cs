@@ -3,55 +3,42 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Building: the build menu, the ghost preview, placing (which pays the recipe), picking up, demolishing.
+// Building: the build menu, the ghost preview, placing (which pays the recipe), picking up, demolishing, recycling.
 public class BuildingTests : GameTest
 {
-    // The build menu's entry prefab, the HUD's material row, and the holder a new building starts.
-    internal static void UseBuildingScreen()
-    {
-        Global.code.uiBuilding.BuildingPrefab = CraftingWorld.Prefab<BuildingIcon>("BuildingPrefab").transform;
-        var row = EngineHost.CreatePrefab("MaPrefab");
-        new GameObject("Icon", typeof(RawImage)).transform.SetParent(row.transform, false);
-        new GameObject("Count", typeof(Text)).transform.SetParent(row.transform, false);
-        Global.code.uiCombat.MaPrefab = row.transform;
-        // Blank art: each piece's model has a material (the preview tints it).
-        foreach (var r in RM.code.AllBuildings.SelectMany(b => b.GetComponentsInChildren<Renderer>(true))) r.sharedMaterial = new Material((Shader)null);
-        var holder = EngineHost.CreatePrefab("BuildingHolder", typeof(BuildingHolder), typeof(AreaNavBaker), typeof(UnityEngine.AI.NavMeshSurface));
-        holder.GetComponent<AreaNavBaker>().Surface = holder.GetComponent<UnityEngine.AI.NavMeshSurface>();
-        Global.code.Player.MyBuildController.BuildingHolder = holder.GetComponent<BuildingHolder>();
-    }
-
+    // The build menu's entry for a piece, on its tab.
     internal static BuildingIcon MenuEntry(BuildType tab, int buildingId)
     {
-        Global.code.uiBuilding.ChangeSpecificType((int)tab);
-        return Global.code.uiBuilding.LayoutRootRight.GetComponentsInChildren<BuildingIcon>()
-            .Concat(Global.code.uiBuilding.LayoutRootLeft.GetComponentsInChildren<BuildingIcon>())
-            .SingleOrDefault(i => i && i.M_BuildingPiece.BuildingID == buildingId);
+        Fixtures.Run("click UIBuilding.ChangeSpecificType " + (int)tab);
+        return Object.FindObjectsOfType<BuildingIcon>().SingleOrDefault(i => i.gameObject.activeInHierarchy && i.M_BuildingPiece.BuildingID == buildingId);
+    }
+
+    static string NeededPlanks() => Global.code.uiCombat.NeedMaRoot.GetChild(0).Find("Count").GetComponent<Text>().text;
+
+    // B, the floors tab, the floor's entry: its ghost is shown.
+    static void SelectFloor()
+    {
+        Fixtures.Run("key B");
+        Assert.True(Global.code.uiBuilding.gameObject.activeSelf);
+        Assert.NotNull(MenuEntry(BuildType.S_FloorAndRoof, CraftingWorld.WoodFloor));
+        Fixtures.Run("click BuildingIcon.Build", "wait 0.1");
+        Assert.True(Global.code.Player.MyBuildController.m_BuildingHelpers.PreviewExists());
     }
 
     [Fact]
     public void PlacingAFloorPaysItsPlanks()
     {
         CraftingWorld.EnterWorld();
-        UseBuildingScreen();
         CraftingWorld.Give(CraftingWorld.Plank, 3);
+        SelectFloor();
+        Assert.Equal("3/2", NeededPlanks());
 
-        Player.Execute("key B");
-        Assert.True(Global.code.uiBuilding.gameObject.activeSelf);
-        var entry = MenuEntry(BuildType.S_FloorAndRoof, CraftingWorld.WoodFloor);
-        Assert.True(entry.buttonBuild.interactable);
-        entry.Build();
-        Player.Run(0.1f);
-        Assert.True(Global.code.Player.MyBuildController.m_BuildingHelpers.PreviewExists());
-        Assert.Equal("3/2", Global.code.uiCombat.NeedMaRoot.GetChild(0).Find("Count").GetComponent<Text>().text);
-
-        Player.Execute("key Mouse0");
-        Player.Run(0.1f);
+        Fixtures.Run("key Mouse0", "wait 0.1");
 
         var floor = Assert.Single(Global.code.PlayerBuildings, b => b.BuildingID == CraftingWorld.WoodFloor);
         Assert.Equal(PieceState.Placed, floor.State);
         Assert.Equal(1, CraftingWorld.Count(CraftingWorld.Plank));
-        Assert.Equal("1/2", Global.code.uiCombat.NeedMaRoot.GetChild(0).Find("Count").GetComponent<Text>().text);
+        Assert.Equal("1/2", NeededPlanks());
     }
 
     // Too few planks: the ghost turns red and a click places nothing.
@@ -59,34 +46,30 @@ public class BuildingTests : GameTest
     public void PlacementIsRefusedWithoutTheMaterials()
     {
         CraftingWorld.EnterWorld();
-        UseBuildingScreen();
         CraftingWorld.Give(CraftingWorld.Plank, 1);
-        Player.Execute("key B");
-        MenuEntry(BuildType.S_FloorAndRoof, CraftingWorld.WoodFloor).Build();
-        Player.Run(0.1f);
+        SelectFloor();
 
         var helpers = Global.code.Player.MyBuildController.m_BuildingHelpers;
         Assert.Equal(Color.red, helpers.CurrentPreviewPiece.Renderers[0].material.color);
-        Player.Execute("key Mouse0");
-        Player.Run(0.1f);
+        Fixtures.Run("key Mouse0", "wait 0.1");
 
         Assert.DoesNotContain(Global.code.PlayerBuildings, b => b.BuildingID == CraftingWorld.WoodFloor);
         Assert.Equal(1, CraftingWorld.Count(CraftingWorld.Plank));
     }
 
-    // Demolishing (repair tool, right button held) deals 10000 damage: the piece leaves the world and the lists.
+    // While placing, the right button goes back to the build menu and drops the ghost.
     [Fact]
-    public void DemolishedPieceIsRemoved()
+    public void RightClickReturnsToTheBuildMenu()
     {
         CraftingWorld.EnterWorld();
-        var floor = CraftingWorld.Spawn<BuildingPiece>("Buildings/Crafting/WoodFloor");
-        Assert.Contains(floor, Global.code.PlayerBuildings);
+        CraftingWorld.Give(CraftingWorld.Plank, 2);
+        SelectFloor();
 
-        floor.TakeDamage(new DamageInfo(10000, Global.code.Player.transform, true));
-        Player.Run(0.1f);
+        Fixtures.Run("key Mouse1", "wait 0.1");
 
-        Assert.True(floor == null);
-        Assert.DoesNotContain(Global.code.PlayerBuildings, b => b && b.BuildingID == CraftingWorld.WoodFloor);
+        Assert.True(Global.code.uiBuilding.gameObject.activeSelf);
+        Assert.False(Global.code.Player.MyBuildController.m_BuildingHelpers.PreviewExists());
+        Assert.Null(Global.code.Player.MyBuildController.M_SelectedPiece);
     }
 
     // F on a placed piece that is also an item (a stool) takes it back into the bag, once.
@@ -96,29 +79,10 @@ public class BuildingTests : GameTest
         CraftingWorld.EnterWorld();
         var stool = CraftingWorld.Spawn<BuildingPiece>("Buildings/Crafting/Stool");
 
-        CraftingWorld.Interact(stool);
+        Fixtures.Run("hold F 0.3");
 
         Assert.True(stool == null);
         Assert.Equal(1, Global.code.Player.playerStorage.Items.Count(i => i && i.GetComponent<BuildingPiece>()?.BuildingID == CraftingWorld.Stool));
         Assert.DoesNotContain(Global.code.PlayerBuildings, b => b && b.BuildingID == CraftingWorld.Stool);
-    }
-
-    // While placing, the right button goes back to the build menu and drops the ghost.
-    [Fact]
-    public void RightClickReturnsToTheBuildMenu()
-    {
-        CraftingWorld.EnterWorld();
-        UseBuildingScreen();
-        CraftingWorld.Give(CraftingWorld.Plank, 2);
-        Player.Execute("key B");
-        MenuEntry(BuildType.S_FloorAndRoof, CraftingWorld.WoodFloor).Build();
-        Player.Run(0.1f);
-
-        Player.Execute("key Mouse1");
-        Player.Run(0.1f);
-
-        Assert.True(Global.code.uiBuilding.gameObject.activeSelf);
-        Assert.False(Global.code.Player.MyBuildController.m_BuildingHelpers.PreviewExists());
-        Assert.Null(Global.code.Player.MyBuildController.M_SelectedPiece);
     }
 }

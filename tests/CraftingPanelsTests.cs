@@ -24,10 +24,6 @@ public class CraftingPanelsTests : GameTest
     public void SquadIsBuiltOnlyWithAName(string name, bool built)
     {
         CraftingWorld.EnterWorld();
-        // The HUD's squad member line.
-        var member = EngineHost.CreatePrefab("MemberSeed");
-        new GameObject("Name", typeof(Text)).transform.SetParent(member.transform, false);
-        Global.code.uiCombat.MemberSeed = member.transform;
         Player.Execute("key Tab");
         Player.Click("UIInventory.ShowSquadPenalBtn");
         // A legacy input field (the start's "type" fills only text-mesh fields): typing, then leaving the field.
@@ -53,34 +49,19 @@ public class CraftingPanelsTests : GameTest
 // matching station within 5 m for station recipes), and a made wish leaves the list.
 public class CraftingWishlistTests : GameTest
 {
-    static void UseWishlistWidgets()
-    {
-        var combat = Global.code.uiCombat;
-        var icon = CraftingWorld.Prefab<WishlistIcon>("wishlistIcon");
-        icon.buttonCraft.gameObject.AddComponent<Image>();
-        combat.wishlistIcon = icon.transform;
-        var hint = EngineHost.CreatePrefab("buffHint", typeof(Image));
-        new GameObject("Text", typeof(Text)).transform.SetParent(hint.transform, false);
-        CraftingWorld.SetField(combat, "buffHint", hint.transform);
-    }
-
     static WishlistIcon Shown() => Global.code.uiCombat.wishlistGroup.GetComponentsInChildren<WishlistIcon>().Single(i => i);
 
     [Fact]
     public void WishedPlankIsCraftedFromTheHud()
     {
         CraftingWorld.EnterWorld();
-        UseWishlistWidgets();
         CraftingWorld.Give(CraftingWorld.Log, 2);
-        var plank = RM.code.ItemDictionary[CraftingWorld.Plank].GetComponent<Craftable>();
 
-        Player.Execute("key Tab");
-        Global.code.uiCombat.AddWishlist(plank, false);
-        Player.Run(0.1f);
+        Fixtures.Run("key Tab", "click materials", "click CraftingIcon.AddWishlist", "key Tab");
         var shown = Shown();
         Assert.Equal("2/2", shown.NeedMaRoot.GetChild(0).GetComponent<RequiredItemIcon>().CountTxt.text);
         Assert.True(shown.buttonCraft.interactable);
-        shown.ButtonCraft();
+        Fixtures.Run("click WishlistIcon.ButtonCraft");
 
         Assert.Equal(2, CraftingWorld.Count(CraftingWorld.Plank));
         Assert.Empty(Global.code.uiCombat.wishlist);
@@ -92,14 +73,12 @@ public class CraftingWishlistTests : GameTest
     public void WishedBeamNeedsAWorkbenchWithinFiveMetres(float distance, int beams)
     {
         CraftingWorld.EnterWorld();
-        UseWishlistWidgets();
         var bench = CraftingWorld.Spawn<Workstation>("Buildings/Crafting/Workbench");
         bench.transform.position = Global.code.Player.transform.position + Vector3.forward * distance;
         CraftingWorld.Give(CraftingWorld.Plank, 2);
 
         Global.code.uiCombat.AddWishlist(RM.code.ItemDictionary[CraftingWorld.Beam].GetComponent<Craftable>(), false);
-        Player.Run(0.1f);
-        Shown().ButtonCraft();
+        Fixtures.Run("wait 0.1", "click WishlistIcon.ButtonCraft");
 
         Assert.Equal(beams, CraftingWorld.Count(CraftingWorld.Beam));
         Assert.Equal(1 - beams, Global.code.uiCombat.wishlist.Count);

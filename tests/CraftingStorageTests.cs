@@ -6,13 +6,15 @@ using Xunit;
 // server keeps for everyone.
 public class CraftingChestTests : GameTest
 {
+    static GameObject RenamePanel => CraftingWorld.Field<GameObject>(Global.code.uiCombat, "renamePenal");
+
     [Fact]
     public void ChestKeepsWhatThePlayerLeftInIt()
     {
         CraftingWorld.EnterWorld();
         var chest = CraftingWorld.Spawn<ChestStorage>("Buildings/Crafting/StorageChest");
 
-        CraftingWorld.Interact(chest);
+        Fixtures.Run("hold F 0.3");
         Assert.True(Global.code.uiInventory.gameObject.activeSelf);
         var log = Utility.Instantiate(RM.code.ItemDictionary[CraftingWorld.Log]);
         log.Amount = 3;
@@ -23,7 +25,7 @@ public class CraftingChestTests : GameTest
         var saved = chest.ItemsNetworkStructArray.Get(0);
         Assert.Equal(CraftingWorld.Log, saved.ItemID);
         Assert.Equal(3, saved.Amount);
-        CraftingWorld.Interact(chest);
+        Fixtures.Run("hold F 0.3");
         Assert.Equal(3, chest.Storage.GetItemAmountByID(CraftingWorld.Log));
     }
 
@@ -33,18 +35,22 @@ public class CraftingChestTests : GameTest
     {
         CraftingWorld.EnterWorld();
         var chest = new GameObject("Crate", typeof(Storage), typeof(Interaction), typeof(Chest)).GetComponent<Chest>();
+        chest.transform.position = Vector3.forward * 2;
         chest.PossibleItems.Add(new PossibleItem { item = RM.code.ItemDictionary[CraftingWorld.Log].transform, minCount = 2, maxCount = 2 });
         var storage = chest.GetComponent<Storage>();
+        Fixtures.Run("wait 5");
 
-        CraftingWorld.Interact(chest);
+        Fixtures.Run("hold F 0.3");
         Assert.True(Global.code.uiInventory.gameObject.activeSelf);
         Assert.Equal(2, storage.GetItemAmountByID(CraftingWorld.Log));
-        Player.Execute("key Tab");
-        CraftingWorld.Interact(chest);
+        Fixtures.Run("key Tab", "wait 0.1", "hold F 0.3");
         Assert.Equal(2, storage.GetItemAmountByID(CraftingWorld.Log));
 
-        storage.RemoveAndDestroyAllItems(true);
-        Player.Execute("key Tab");
+        Assert.True(Global.code.uiInventory.gameObject.activeSelf);
+        Fixtures.Run("key E");
+        Assert.False(Global.code.uiInventory.gameObject.activeSelf);
+        Assert.Equal(2, CraftingWorld.Count(CraftingWorld.Log));
+        Fixtures.Run("key Tab");
         Assert.False(chest.GetComponent<Interaction>().enabled);
     }
 
@@ -55,13 +61,12 @@ public class CraftingChestTests : GameTest
         CraftingWorld.EnterWorld();
         var chest = CraftingWorld.Spawn<ChestStorage>("Buildings/Crafting/StorageChest");
 
-        chest.RenameChest();
-        Assert.True(CraftingWorld.Field<GameObject>(Global.code.uiCombat, "renamePenal").activeSelf);
-        Player.Execute("type UICombat.inputField Logs");
-        Player.Click("UICombat.renameConfirmBtn");
+        Fixtures.Run("key C");
+        Assert.True(RenamePanel.activeSelf);
+        Fixtures.Run("type UICombat.inputField Logs", "click UICombat.renameConfirmBtn");
 
         Assert.Equal("Logs", chest.ChestName.Value);
-        Assert.False(CraftingWorld.Field<GameObject>(Global.code.uiCombat, "renamePenal").activeSelf);
+        Assert.False(RenamePanel.activeSelf);
     }
 }
 
@@ -73,24 +78,22 @@ public class CraftingTradeTests : GameTest
     static Trader EnterWithTrader()
     {
         CraftingWorld.EnterWorld();
-        var ui = Global.code.uiTrading;
-        ui.tradingStorageLeft = Scenes.Child<TradingStorage>(ui, "tradingStorageLeft");
-        ui.tradingStorageRight = Scenes.Child<TradingStorage>(ui, "tradingStorageRight");
-        foreach (var group in new[] { ui.traderItemIconGroup, ui.backpackItemIconGroup, ui.tradingLeftSlotGroup, ui.tradingRightSlotGroup })
-        {
-            for (int i = 0; i < 3; i++)
-            {
-                var slot = Scenes.Child<TradingSlot>(group, "slot" + i);
-                Placeholders.Fill(slot, 2);
-            }
-        }
         var trader = new GameObject("Trader", typeof(Storage), typeof(Interaction), typeof(NPC), typeof(Trader)).GetComponent<Trader>();
+        trader.transform.position = Vector3.forward * 2;
         trader.PossibleItems.Add(new PossibleItem { item = RM.code.ItemDictionary[CraftingWorld.Beam].transform, minCount = 1, maxCount = 1 });
-        Player.Run(0.1f);
+        Fixtures.Run("wait 5");
         return trader;
     }
 
-    static TradingSlot Slot(Transform group, int index) => group.GetChild(index).GetComponent<TradingSlot>();
+    // The trader's first good into the left offer, and logs from the bag's first slot into the right one.
+    static void Offer(int logs)
+    {
+        Fixtures.Run("click traderItemIconGroup0");
+        for (int i = 0; i < logs; i++)
+        {
+            Fixtures.Run("click backpackItemIconGroup0");
+        }
+    }
 
     // Logs are worth 2 each; one beam costs 2 x 2 + 5 = 9.
     [Theory]
@@ -100,15 +103,11 @@ public class CraftingTradeTests : GameTest
     {
         var trader = EnterWithTrader();
         CraftingWorld.Give(CraftingWorld.Log, 6);
-        CraftingWorld.Interact(trader);
+        Fixtures.Run("hold F 0.3");
         var ui = Global.code.uiTrading;
         Assert.True(ui.gameObject.activeSelf);
 
-        Slot(ui.traderItemIconGroup, 0).MouseClick();
-        for (int i = 0; i < logsOffered; i++)
-        {
-            Slot(ui.backpackItemIconGroup, 0).MouseClick();
-        }
+        Offer(logsOffered);
 
         Assert.Equal(dialog, ui.txtTraderDialog.text);
         Assert.Equal(canDeal, ui.buttonDeal.interactable);
@@ -120,15 +119,11 @@ public class CraftingTradeTests : GameTest
     {
         var trader = EnterWithTrader();
         CraftingWorld.Give(CraftingWorld.Log, 6);
-        CraftingWorld.Interact(trader);
+        Fixtures.Run("hold F 0.3");
         var ui = Global.code.uiTrading;
-        Slot(ui.traderItemIconGroup, 0).MouseClick();
-        for (int i = 0; i < 5; i++)
-        {
-            Slot(ui.backpackItemIconGroup, 0).MouseClick();
-        }
+        Offer(5);
 
-        ui.ButtonDeal();
+        Fixtures.Run("click UITrading.buttonDeal");
 
         Assert.Equal(1, CraftingWorld.Count(CraftingWorld.Beam));
         Assert.Equal(1, CraftingWorld.Count(CraftingWorld.Log));
@@ -150,7 +145,7 @@ public class CraftingTradeTests : GameTest
 }
 
 // Gathering: F on a collectable (driftwood here) rolls its drops into the bag and takes it out of the world.
-public class CraftingGatherTests
+public class CraftingGatherTests : GameTest
 {
     [Fact]
     public void CollectingDriftwoodPutsLogsInTheBag()
@@ -161,8 +156,9 @@ public class CraftingGatherTests
         EngineHost.SetField(prefab.GetComponent<Collectable>(), "possibleItems", drops);
         var runner = Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner;
         var driftwood = runner.Spawn(prefab, Global.code.Player.transform.position + Vector3.forward).GetComponent<Collectable>();
+        Fixtures.Run("wait 5");
 
-        CraftingWorld.Interact(driftwood);
+        Fixtures.Run("hold F 0.3");
         Assert.Equal(2, CraftingWorld.Count(CraftingWorld.Log));
         Assert.True(driftwood == null);
     }
@@ -176,19 +172,20 @@ public class CraftingBlueprintTests : GameTest
     {
         CraftingWorld.EnterWorld();
         var book = Global.code.uiBlueprints;
-        book.BlueprintBtnPre = CraftingWorld.Prefab<BlueprintBtn>("BlueprintBtnPre", typeof(UnityEngine.UI.Button));
-        book.UnlockItemSeed = CraftingWorld.Prefab<ShowBtn>("UnlockItemSeed");
         var chest = RM.code.AllBuildingDic[CraftingWorld.StorageChest].M_Craftable;
         const int chestBlueprint = 2010;
 
-        book.Open();
+        Fixtures.Run("key Tab", "click UIMain.ButtonBlueprints");
+        Assert.True(book.gameObject.activeSelf);
         Assert.DoesNotContain(book.Available, b => b.GetComponent<Item>().ItemID == chestBlueprint);
         Assert.True(book.NullPenal.activeSelf);
         Assert.False(chest.IsAvailable());
 
-        Mainframe.code.M_GlobalData.AddLearnedBlueprint(chestBlueprint);
-        book.Open();
-        Player.Run(0.1f);
+        // The blueprint in quick slot 1, read with its key.
+        Global.code.Player.quickSlotStorage.AddItem(Utility.Instantiate(RM.code.ItemDictionary[chestBlueprint]));
+        Fixtures.Run("key Escape", "wait 0.1", "key Alpha1", "wait 0.1");
+        Assert.True(Mainframe.code.M_GlobalData.HasBlueprint(chestBlueprint));
+        Fixtures.Run("key Tab", "click UIMain.ButtonBlueprints", "wait 0.1");
 
         Assert.Contains(book.Available, b => b.GetComponent<Item>().ItemID == chestBlueprint);
         var shown = book.UnlockItemsRoot.GetComponentsInChildren<ShowBtn>().Select(s => s.buildingPiece).ToList();
@@ -207,13 +204,13 @@ public class CraftingMaterialStorageTests : GameTest
         var pile = CraftingWorld.Spawn<MaterialStorage>("Buildings/Crafting/LogPile");
         CraftingWorld.Give(CraftingWorld.Log, 7);
 
-        CraftingWorld.Interact(pile);
+        Fixtures.Run("hold F 0.3");
         Assert.Equal(5, pile.MaterialCount);
-        CraftingWorld.Interact(pile);
+        Fixtures.Run("hold F 0.3");
         Assert.Equal(6, pile.MaterialCount);
         Assert.Equal(1, CraftingWorld.Count(CraftingWorld.Log));
 
-        pile.TakeMaterial();
+        Fixtures.Run("key C");
         Assert.Equal(1, pile.MaterialCount);
         Assert.Equal(6, CraftingWorld.Count(CraftingWorld.Log));
     }
