@@ -189,7 +189,11 @@ public static class Scenes
     public static Component Dummy(string name)
     {
         var prefab = EngineHost.CreatePrefab(name, typeof(Fusion.NetworkObject), typeof(Fusion.NetworkTransform), typeof(Animator), Game.GetType("PlayerDummy"));
-        return Placeholders.Fill(prefab.GetComponent(Game.GetType("PlayerDummy")), 2, true);
+        var dummy = Placeholders.Fill(prefab.GetComponent(Game.GetType("PlayerDummy")), 2, true);
+        // The weapon in the body's hands is the drawn item, given at run time: empty in the prefab.
+        UnityEngine.Object.DestroyImmediate(((Transform)dummy.GetType().GetField("weaponInHand").GetValue(dummy)).gameObject);
+        EngineHost.SetField(dummy, "weaponInHand", null);
+        return dummy;
     }
 
     static void BuildDisclaimer()

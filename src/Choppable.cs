@@ -33,7 +33,7 @@ public sealed partial class Choppable : NetworkBehaviour, IInteractionIndicator
     [HideInInspector]
     public int nextItemIndex = 0;
 
-    [Networked]
+    [Networked(OnChanged = nameof(ChopAmountChanged))]
     public int ChopAmount { get; set; }
 
     public List<Item> generatedDropItems = new List<Item>();

@@ -205,7 +205,6 @@ public class HandheldSwimmer : MonoBehaviour
         
         volumeValue = Working ? 1 : 0;
         
-        // Both branches give zero, so the swimmer light always fades out.
-        lightValue = Working ? 0 : 0;
+        lightValue = Working ? 1 : 0;
     }
 }

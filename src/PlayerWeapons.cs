@@ -2,9 +2,10 @@ using UnityEngine;
 
 /// <summary>
 /// Stand-in for the Realistic FPS Prefab kit's PlayerWeapons, with the members the game added
-/// (static code, StartWithQuickSlot, HeadLight). Selecting a weapon puts a held-weapon object
-/// with a WeaponBehavior under this one; holstering removes it. Lives in src because it holds
-/// the project's HeadLight.
+/// (static code, StartWithQuickSlot, HeadLight). Selecting a weapon brings the drawn item's own
+/// object into the hands (at eye height, facing the player's way) with a WeaponBehavior on it and
+/// sets the player's weaponInHand; holstering puts it back where it lay. Lives in src because it
+/// holds the project's HeadLight.
 /// </summary>
 public class PlayerWeapons : MonoBehaviour
 {
@@ -25,22 +26,39 @@ public class PlayerWeapons : MonoBehaviour
     {
         HolsterCurrentWeapon();
         if (!weaponPrefab) return;
-        var held = new GameObject(weaponPrefab.name + " (held)");
-        held.transform.SetParent(transform, false);
-        var behavior = held.AddComponent<WeaponBehavior>();
+        _heldFrom = weaponPrefab.parent;
+        weaponPrefab.SetParent(transform, false);
+        weaponPrefab.localPosition = Vector3.up * FPSRigidBodyWalker.code.eyeHeight;
+        weaponPrefab.localRotation = Quaternion.identity;
+        var behavior = weaponPrefab.GetComponent<WeaponBehavior>();
+        if (!behavior) behavior = weaponPrefab.gameObject.AddComponent<WeaponBehavior>();
         behavior.WeaponItem = weaponPrefab.GetComponent<Item>();
-        behavior.WeaponAnimatorComponent = held.AddComponent<Animator>();
+        if (!behavior.WeaponAnimatorComponent) behavior.WeaponAnimatorComponent = weaponPrefab.GetComponent<Animator>();
+        if (!behavior.WeaponAnimatorComponent) behavior.WeaponAnimatorComponent = weaponPrefab.gameObject.AddComponent<Animator>();
         behavior.CameraAnimatorComponent = behavior.WeaponAnimatorComponent;
-        behavior.InitDone = true;
+        behavior.MetalDetector = weaponPrefab.GetComponentInChildren<MetalDetector>(true);
         CurrentWeaponBehaviorComponent = behavior;
+        Global.code.Player.weaponInHand = weaponPrefab.GetComponent<WeaponRaycast>();
+        weaponPrefab.gameObject.SetActive(true);
+        behavior.Draw();
+        behavior.InitDone = true;
     }
 
     WeaponBehavior _hands;
+    Transform _heldFrom;
 
     // As in the kit, holstering selects the empty hands (weapon 0): there is always a current weapon.
     public void HolsterCurrentWeapon()
     {
-        if (CurrentWeaponBehaviorComponent && CurrentWeaponBehaviorComponent != _hands) Destroy(CurrentWeaponBehaviorComponent.gameObject);
+        var held = CurrentWeaponBehaviorComponent;
+        if (held && held != _hands)
+        {
+            held.Holster();
+            held.InitDone = false;
+            if (_heldFrom) held.transform.SetParent(_heldFrom, false);
+            held.gameObject.SetActive(false);
+        }
+        if (Global.code && Global.code.Player) Global.code.Player.weaponInHand = null;
         if (!_hands)
         {
             _hands = new GameObject("Unarmed").AddComponent<WeaponBehavior>();

@@ -122,44 +122,25 @@ public class FarmingFishingTests
         Assert.False(spawner.generatedItemsGroup.activeSelf);
     }
 
-    static FishingRod Rod()
-    {
-        var go = EngineHost.CreatePrefab("FishingRod", typeof(FishingRod), typeof(WeaponBehavior), typeof(Animator));
-        var rod = go.GetComponent<FishingRod>();
-        rod.MyControl = go.GetComponent<WeaponBehavior>();
-        rod.MyControl.WeaponAnimatorComponent = go.GetComponent<Animator>();
-        rod.FishLine = Comp<LineRenderer>(go, "FishLine");
-        rod.ShootPos = Child(go, "ShootPos").transform;
-        rod.StayPoint = Child(go, "StayPoint").transform;
-        rod.HookSound = go.AddComponent<AudioSource>();
-        var hook = Child(go, "Hook", typeof(Rigidbody), typeof(Hook));
-        hook.GetComponent<Hook>().M_FishingRod = rod;
-        rod.Hook = hook.transform;
-        rod.Loots = new() { ItemOf("Raw Fish").transform };
-        rod = Object.Instantiate(go).GetComponent<FishingRod>();
-        rod.transform.position = FPSPlayer.code.transform.position;
-        return rod;
-    }
-
-    // The fire button casts (the held weapon calls ThrowHook); after the bite time the fish panel opens; pulling
-    // (ResetHook) while the indicator is on the target lands a fish; pulling off target loses it.
+    // The fire button casts the drawn rod; after the bite time the fish panel opens; the fire button pulls, which lands
+    // a fish while the indicator is on the target and loses it off target.
     [Theory]
     [InlineData(0, 1)]
     [InlineData(-60, 0)]
     public void RodLandsAFishOnlyWhenPulledOnTarget(float offTarget, int fish)
     {
         EnterWorld();
-        var rod = Rod();
-        rod.ThrowHook();
-        Wait(1);
+        Me.quickSlotStorage.AddItem(Utility.Instantiate(ItemOf("Fishing Rod")), false);
+        Fixtures.Run("key Alpha1", "key Mouse0", "wait 1");
+        var rod = Me.CurFishingRod;
         Assert.True(rod.IsFishing);
-        Assert.Same(rod, Me.CurFishingRod);
         Wait(rod.hookTime);
         var combat = Global.code.uiCombat;
         Assert.True(combat.FishPenal.activeSelf);
 
-        combat.FishIndicator.localPosition = combat.FishTarget.localPosition + new Vector3(0, offTarget, 0);
-        rod.ResetHook();
+        // The user pulls when the moving indicator is there.
+        EngineHost.SetField(combat, "tempYPos", combat.FishTarget.localPosition.y + offTarget);
+        Fixtures.Run("key Mouse0");
         Assert.False(combat.FishPenal.activeSelf);
         Assert.Equal(fish, Count("Raw Fish"));
         Wait(1);

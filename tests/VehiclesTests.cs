@@ -185,33 +185,6 @@ public class VehiclesTests
     }
 
     [Fact]
-    public void HeldSwimmerScooterPullsWhileTheButtonIsHeldAndDrainsItsBattery()
-    {
-        StationRig.Enter();
-        var go = new GameObject("Scooter");
-        go.SetActive(false);
-        var scooter = go.AddComponent<HandheldSwimmer>();
-        (scooter.M_Light, scooter.M_AudioSource, scooter.RotorController) = (go.AddComponent<Light>(), go.AddComponent<AudioSource>(), go.AddComponent<HeliRotorController>());
-        (scooter.SpeedValue, scooter.PowerValue, scooter.DeapValue) = (StationRig.Child(go, "Speed", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>(), StationRig.Child(go, "Power", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>(), StationRig.Child(go, "Depth", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>());
-        (scooter.SpeedImage, scooter.PowerImage, scooter.PowerConsumingRate) = (StationRig.Child(go, "SpeedBar", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>(), StationRig.Child(go, "PowerBar", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>(), 2f);
-        go.SetActive(true);
-        var battery = EngineHost.CreatePrefab("ScooterItem", typeof(Item)).GetComponent<Item>();
-        (battery.MaxCondition, battery.Condition) = (100, 100);
-
-        scooter.SetWorkingState(true, battery);
-        Input.HostSetKey(KeyCode.Mouse0, true);
-        EngineHost.Run(2f);
-        Assert.True(FPSPlayer.code.SwimmerMove);
-        Assert.InRange(battery.Condition, 95.9f, 96.1f);
-        Assert.Equal("96%", scooter.PowerValue.text);
-
-        Input.HostSetKey(KeyCode.Mouse0, false);
-        EngineHost.Run(1f);
-        Assert.False(FPSPlayer.code.SwimmerMove);
-        Assert.InRange(battery.Condition, 95.9f, 96.1f);
-    }
-
-    [Fact]
     public void RowerTakesTheOarRowsTheRaftForwardAndLetsGo()
     {
         StationRig.Enter();

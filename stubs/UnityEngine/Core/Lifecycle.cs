@@ -128,6 +128,11 @@ namespace UnityEngine
             }
             catch (Exception e) { Debug.LogException(e); }
         }
+        internal static void Call(Object target, MethodInfo m, object argument)
+        {
+            try { m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, new[] { argument }, null); }
+            catch (Exception e) { Debug.LogException(e); }
+        }
         internal static void Call(Object target, string name) => Call(target, FindMethod(target.GetType(), name, 0));
 
         // A behaviour was added to a GameObject.

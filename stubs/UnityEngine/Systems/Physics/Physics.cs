@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine (Unity engine): physics queries. Nothing is simulated; a ray hits only the bounds of active box and sphere colliders, a box overlap meets collider bounds. Not the real engine.
+// Stand-in for UnityEngine (Unity engine): physics queries. Nothing is simulated; a ray hits only the bounds of active box and sphere colliders, a box overlap meets collider bounds, triggers are entered where bounds meet. Not the real engine.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -36,7 +37,7 @@ namespace UnityEngine
 
         static Physics()
         {
-            EngineHost.Resetting += () => { ignoredPairs.Clear(); ignoredLayers.Clear(); gravity = new Vector3(0f, -9.81f, 0f); };
+            EngineHost.Resetting += () => { touching.Clear(); ignoredPairs.Clear(); ignoredLayers.Clear(); gravity = new Vector3(0f, -9.81f, 0f); };
         }
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
@@ -156,6 +157,31 @@ namespace UnityEngine
         }
         public static bool GetIgnoreLayerCollision(int layer1, int layer2)
             => ignoredLayers.Contains(layer1 < layer2 ? (layer1, layer2) : (layer2, layer1));
+
+        static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+        // Host API, once a physics step: a collider that has come to meet another (one of the two a trigger, one on a
+        // rigidbody, their world bounds meeting) sends OnTriggerEnter(other) to the scripts on its object, as the engine does.
+        internal static void Contacts()
+        {
+            var colliders = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).ToArray();
+            var now = new HashSet<(Collider, Collider)>();
+            foreach (var a in colliders)
+            {
+                var receivers = a.GetComponents<MonoBehaviour>().Where(m => Lifecycle.FindMethod(m.GetType(), "OnTriggerEnter", 1) != null).ToArray();
+                if (receivers.Length == 0) continue;
+                foreach (var b in colliders)
+                {
+                    if (a == b || !a.isTrigger && !b.isTrigger || !a.attachedRigidbody && !b.attachedRigidbody || a.attachedRigidbody == b.attachedRigidbody
+                        || GetIgnoreCollision(a, b) || GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer) || !a.bounds.Intersects(b.bounds)) continue;
+                    now.Add((a, b));
+                    if (touching.Contains((a, b))) continue;
+                    foreach (var m in receivers)
+                        if (!m.m_destroyed) Lifecycle.Call(m, Lifecycle.FindMethod(m.GetType(), "OnTriggerEnter", 1), b);
+                }
+            }
+            touching = now;
+        }
 
         public static void SyncTransforms() { }
         public static void Simulate(float step) { }

@@ -84,7 +84,8 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        Vector3[] points = new Vector3[0];
+        // As in the engine, a new line has two positions.
+        Vector3[] points = new Vector3[2];
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
