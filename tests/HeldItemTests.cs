@@ -12,12 +12,15 @@ public class HeldItemTests : GameTest
 
     static void Enter() => Fixtures.EnterWorld(Log);
 
-    // A shipped item, as the user has it: the first in quick slot 1, the rest in the bag.
-    static void Give(string name, int amount = 1, bool quickSlot = false)
+    // Shipped items from the cheat panel (F9); with quickSlot, the user drags them to quick slot 1.
+    static void Give(string name, int count = 1, bool quickSlot = false)
     {
-        var item = Object.Instantiate(Resources.LoadAll<Item>("Items").First(i => i.name == name));
-        item.Amount = amount;
-        (quickSlot ? Me.quickSlotStorage : Me.playerStorage).AddItem(item.transform, false);
+        for (int i = 0; i < count; i++) Fixtures.Run(Fixtures.GiveItem(name));
+        if (!quickSlot) return;
+        var id = Resources.LoadAll<Item>("Items").First(i => i.name == name).ItemID;
+        var item = Me.playerStorage.Items.First(i => i && i.ItemID == id);
+        Me.playerStorage.RemoveItem(item);
+        Me.quickSlotStorage.AddItem(item, false);
     }
 
     // An enemy soldier that a level scene places in front of the player, here with a head hit zone at the eye line.
