@@ -329,6 +329,9 @@ public static class Scenes
     {
         var prefab = EngineHost.CreatePrefab(name, typeof(Fusion.NetworkObject), typeof(Fusion.NetworkTransform), typeof(Animator), Game.GetType("PlayerDummy"));
         var dummy = Placeholders.Fill(prefab.GetComponent(Game.GetType("PlayerDummy")), 2, true);
+        // The weapon in the body's hands is the drawn item, given at run time: empty in the prefab.
+        UnityEngine.Object.DestroyImmediate(((PlayerDummy)dummy).weaponInHand.gameObject);
+        ((PlayerDummy)dummy).weaponInHand = null;
         // The ragdoll's spine: the hit zone that takes bullets and blows.
         var spine = Child(dummy, "Spine");
         spine.AddComponent<BoxCollider>().size = Vector3.one * 0.6f;
