@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 // Shooting, melee and damage; heavy weapons; explosives, hazards and breakables.
-public class CombatTests
+public class CombatTests : GameTest
 {
     static PlayerDummy Dummy => Global.code.Player.playerDummy;
 
@@ -94,11 +94,16 @@ public class CombatTests
         Assert.Equal(b, outside.health);
     }
 
-    // A mounted machine gun in front of the player, barrel along +z, with the belt it eats.
+    const int HmgBelt = 8101;
+
+    // A mounted machine gun in front of the player, barrel along +z, with the belt it eats and its handle to take it by.
     static HeavyWeaponController SpawnHmg(int maxHeat)
     {
         var root = EngineHost.CreatePrefab("HMG", typeof(NetworkObject), typeof(Ballistics.Weapon), typeof(HeavyWeaponController));
         var hmg = root.GetComponent<HeavyWeaponController>();
+        var handle = Stage.Child(root.transform, "Handle", typeof(Interaction)).GetComponent<Interaction>();
+        handle.transform.localPosition = Vector3.up;
+        handle.root = root.transform;
         hmg.M_HWType = HWType.HMG;
         hmg.WeaponCamera = Stage.Child(root.transform, "WeaponCamera", typeof(Camera), typeof(CameraSpring)).GetComponent<Camera>();
         hmg.GunBarrel = Stage.Child(root.transform, "Barrel").transform;
@@ -111,8 +116,7 @@ public class CombatTests
         hmg.HMGAnimation = hmg.BeltAnim;
         hmg.HeatGroup = Stage.Child(root.transform, "Heat");
         hmg.SndUnsilenced = hmg.EmptySound = new AudioClip();
-        hmg.HMGBullet = EngineHost.CreatePrefab("HMG Belt", typeof(Item)).GetComponent<Item>();
-        hmg.HMGBullet.ItemID = 9100;
+        hmg.HMGBullet = RM.code.ItemDictionary[HmgBelt];
         hmg.MuzzleSpeed = 600;
         hmg.Interval = 0.1f;
         hmg.HMGDamage = 20;
@@ -126,9 +130,8 @@ public class CombatTests
     public void MountedGunTakesTheViewFiresBeltRoundsAtWhatItAimsAndOverheats()
     {
         Stage.Enter();
-        var belt = Object.Instantiate(EngineHost.CreatePrefab("HMG Belt", typeof(Item)).GetComponent<Item>());
-        belt.ItemID = 9100;
-        belt.stackAmount = belt.Amount = 10;
+        var belt = Utility.Instantiate(RM.code.ItemDictionary[HmgBelt]);
+        belt.Amount = 10;
         Global.code.Player.playerStorage.AddItem(belt);
         var hmg = SpawnHmg(maxHeat: 3);
         var target = SpawnSoldier(new Vector3(0, 0, 25));
@@ -137,20 +140,17 @@ public class CombatTests
         target.transform.position = Dummy.transform.position + new Vector3(0, 0, 25);
         var health = target.health;
 
-        hmg.Control();
+        Fixtures.Run("hold F 0.3");
         Assert.Equal(Stage.Runner.LocalPlayer, hmg.ControlledId);
         Assert.True(Global.code.Player.IsBusy);
         Assert.True(hmg.WeaponCamera.gameObject.activeSelf);
-        Input.HostSetKey(KeyCode.Mouse0, true);
-        EngineHost.Run(1);
-        Input.HostSetKey(KeyCode.Mouse0, false);
+        Fixtures.Run("hold Mouse0 1");
 
-        Assert.Equal(7, Global.code.Player.GetItemAmountByID(9100));
+        Assert.Equal(7, Global.code.Player.GetItemAmountByID(HmgBelt));
         Assert.Equal(health - 3 * 20, target.health);
         Assert.True(hmg.HeatGroup.activeSelf);
 
-        Input.HostPress(KeyCode.C);
-        EngineHost.Run(0.1f);
+        Fixtures.Run("key C", "wait 0.1");
         Assert.False(Global.code.Player.IsBusy);
         Assert.NotEqual(Stage.Runner.LocalPlayer, hmg.ControlledId);
     }

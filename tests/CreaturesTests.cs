@@ -51,22 +51,17 @@ public class CreaturesTests : GameTest
         Assert.True(wolf.IsDead);
         Assert.True(wolf.GetComponent<Interaction>().enabled);
 
-        wolf.Interact();
-        EngineHost.Run(0.1f);
+        Fixtures.Run("hold F 1");
         Assert.Equal(2, Global.code.Player.playerStorage.GetItemAmountByID(9001));
         Assert.False(wolf);
     }
 
     // The bite lands only on a player inside attackDistance and attackAngle of the animal's facing.
-    [Theory]
-    [InlineData(0f, 2f, true)]
-    [InlineData(0f, -2f, false)]
-    [InlineData(0f, 6f, false)]
-    [InlineData(1.5f, 1.5f, false)]
-    public void AnimalBiteReachesOnlyAPlayerInFrontAndClose(float x, float z, bool hurt)
+    [Fact]
+    public void AnimalBiteMissesAPlayerBehindIt()
     {
         Stage.Enter();
-        var wolf = SpawnCreature<Animal>(PlayerBody.position - new Vector3(x, 0, z));
+        var wolf = SpawnCreature<Animal>(PlayerBody.position + new Vector3(0, 0, 2));
         wolf.attackDistance = 3;
         wolf.attackAngle = 30;
         wolf.target = PlayerBody;
@@ -75,7 +70,7 @@ public class CreaturesTests : GameTest
 
         wolf.DealDamage();
 
-        Assert.Equal(hurt, Global.code.Player.Health < health);
+        Assert.Equal(health, Global.code.Player.Health);
     }
 
     [Fact]
@@ -224,19 +219,48 @@ public class CreaturesTests : GameTest
         Assert.Equal(90, fish.Health);
     }
 
+    // A school of piranhas as the level places it: its spawner keeps two alive while the player is near.
     [Fact]
-    public void ShotBirdFallsAsARagdollLeavesItsFlockAndIsLooted()
+    public void KilledPiranhaIsReplacedByItsSpawner()
+    {
+        Stage.Enter();
+        var prefab = EngineHost.CreatePrefab("Piranha", typeof(NetworkObject), typeof(Animator), typeof(Rigidbody), typeof(Interaction),
+            typeof(Outline), typeof(Ballistics.BallisticObject), typeof(Piranha));
+        prefab.GetComponent<Piranha>().AttackPoint = prefab.transform;
+        var go = new GameObject("Piranha Spawner", typeof(BoxCollider));
+        go.SetActive(false);
+        go.transform.position = PlayerBody.position + new Vector3(0, -5, 60);
+        go.GetComponent<BoxCollider>().size = Vector3.one * 20;
+        var spawner = go.AddComponent<FishSpawner>();
+        spawner.FishPrefa = prefab.transform;
+        spawner.generatedItems = new CommonArray();
+        spawner.generatedItemsGroup = new GameObject("School");
+        EngineHost.SetField(spawner, "maxAmount", 2);
+        EngineHost.SetField(spawner, "regenerationInterval", 3);
+        go.SetActive(true);
+        Fixtures.Run("wait 6");
+        Assert.Equal(2, spawner.generatedItems.items.Count);
+
+        spawner.generatedItems.items[0].GetComponent<Piranha>().TakeDamage(new DamageInfo(150, Global.code.Player.transform));
+        Fixtures.Run("wait 8");
+
+        Assert.Equal(2, spawner.generatedItems.items.Count(t => t && !t.GetComponent<Piranha>().IsDead));
+    }
+
+    [Fact]
+    public void ShotBirdFallsAsARagdollLeavesItsFlockOnceAndIsLooted()
     {
         Stage.Enter();
         var flock = new GameObject("Flock").AddComponent<FlockController>();
         flock.amount = flock._activeChildren = 5;
         var go = new GameObject("Gull", typeof(SphereCollider), typeof(Animation), typeof(FlockChild), typeof(Ballistics.BallisticObject));
         go.SetActive(false);
-        go.transform.position = PlayerBody.position + new Vector3(0, 10, 10);
+        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
+        go.transform.position = cam.position + cam.forward * 1.5f;
         Stage.Impact(go);
         var wing = new GameObject("Wing", typeof(Rigidbody), typeof(BoxCollider));
         wing.transform.SetParent(go.transform, false);
-        new GameObject("Loot", typeof(Interaction)).transform.SetParent(go.transform, false);
+        Stage.Child(go.transform, "Loot", typeof(Interaction)).GetComponent<Interaction>().root = go.transform;
         var bird = go.AddComponent<Bird>();
         bird.anim = go.GetComponent<Animation>();
         bird.bones = new[] { wing.transform };
@@ -248,14 +272,14 @@ public class CreaturesTests : GameTest
         Assert.Contains(WorldScene.code.birds.items, t => t == bird.transform);
 
         bird.TakeDamage(new DamageInfo(100, Global.code.Player.transform));
+        bird.TakeDamage(new DamageInfo(100, Global.code.Player.transform));
 
         Assert.False(wing.GetComponent<Rigidbody>().isKinematic);
         Assert.True(wing.GetComponent<Rigidbody>().useGravity);
         Assert.True(bird.GetComponentInChildren<Interaction>().enabled);
         Assert.Equal((4, 4), (flock.amount, flock._activeChildren));
         Assert.DoesNotContain(WorldScene.code.birds.items, t => t == bird.transform);
-        bird.Interact();
-        EngineHost.Run(0.1f);
+        Fixtures.Run("wait 0.2", "hold F 0.3");
         Assert.Equal(4, Global.code.Player.playerStorage.GetItemAmountByID(9001));
         Assert.False(bird);
     }

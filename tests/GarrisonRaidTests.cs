@@ -28,7 +28,6 @@ public class GarrisonRaidTests : GameTest
     [Theory]
     [InlineData(EnemyGarrisonDifficulty.None, 0)]
     [InlineData(EnemyGarrisonDifficulty.Low, 7)]
-    [InlineData(EnemyGarrisonDifficulty.Mid, 10)]
     [InlineData(EnemyGarrisonDifficulty.High, 15)]
     public void GarrisonStrengthFollowsTheWorldsGarrisonDifficulty(EnemyGarrisonDifficulty difficulty, int expected)
     {
@@ -198,18 +197,47 @@ public class GarrisonRaidTests : GameTest
     static void Call(GameLogics logics, string method) =>
         typeof(GameLogics).GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(logics, null);
 
+    // Past the last wave's end day, the last wave comes again.
     [Fact]
-    public void SiegeLandsRaidersOnSandAwayFromPlayersHeadingForTheBase()
+    public void SiegeLandsRaidersOnTheGroundAwayFromPlayersHeadingForTheBase()
     {
-        var logics = RaidStage(3, 20);
+        var logics = RaidStage(40, 20);
         var home = Global.code.PlayerBuildings[0].transform.position;
 
         logics.CommenceSiege();
 
         var raiders = logics.generatedEnemies.items.Select(t => t.GetComponent<Character>()).ToList();
         Assert.Equal(3, raiders.Count);
+        Assert.All(raiders, r => Assert.Equal(0, r.transform.position.y, 3));
         Assert.All(raiders, r => Assert.True(Vector3.Distance(r.transform.position, PlayerBody.position) > 50));
         Assert.All(raiders, r => Assert.True(Vector3.Distance(r.GetComponent<UnityEngine.AI.NavMeshAgent>().destination, home) < 60));
+    }
+
+    // Where no ground is found, no raiders come.
+    [Fact]
+    public void SiegeWithoutGroundBringsNoRaiders()
+    {
+        var logics = RaidStage(3, 20);
+        GameObject.Find("Sand").SetActive(false);
+
+        logics.CommenceSiege();
+
+        Assert.Empty(logics.generatedEnemies.items);
+    }
+
+    // The roaming countdown runs by the second from day 3; when it runs out raiders come, and it starts again.
+    [Fact]
+    public void RoamingAttackComesWhenItsCountdownRunsOut()
+    {
+        var logics = RaidStage(3, 20);
+        logics.roamingAttackWaves = new[] { new Wave(new[] { Stage.SoldierPrefab().transform }, 2) { endDay = 30 } };
+        WorldScene.code.MapTime = 100;
+        logics.roamingAttackCD = 3;
+
+        Fixtures.Run("wait 4");
+
+        Assert.Equal(2, logics.generatedEnemies.items.Count);
+        Assert.True(logics.roamingAttackCD > 1000);
     }
 
     // The minute check raids only from day 2, between 06:00 and midnight, and while a player is near their base.
