@@ -130,9 +130,7 @@ public class CombatTests : GameTest
     public void MountedGunTakesTheViewFiresBeltRoundsAtWhatItAimsAndOverheats()
     {
         Stage.Enter();
-        var belt = Utility.Instantiate(RM.code.ItemDictionary[HmgBelt]);
-        belt.Amount = 10;
-        Global.code.Player.playerStorage.AddItem(belt);
+        for (int i = 0; i < 4; i++) Fixtures.Run(Fixtures.GiveItem("HMG Bullet"));
         var hmg = SpawnHmg(maxHeat: 3);
         var target = SpawnSoldier(new Vector3(0, 0, 25));
         EngineHost.Run(1.2f);
@@ -146,7 +144,7 @@ public class CombatTests : GameTest
         Assert.True(hmg.WeaponCamera.gameObject.activeSelf);
         Fixtures.Run("hold Mouse0 1");
 
-        Assert.Equal(7, Global.code.Player.GetItemAmountByID(HmgBelt));
+        Assert.Equal(1, Global.code.Player.GetItemAmountByID(HmgBelt));
         Assert.Equal(health - 3 * 20, target.health);
         Assert.True(hmg.HeatGroup.activeSelf);
 

@@ -11,13 +11,9 @@ public class CreaturesTests : GameTest
 {
     static Transform PlayerBody => Global.code.Player.playerDummy.transform;
 
-    static Transform LootItem(string name)
-    {
-        var item = EngineHost.CreatePrefab(name, typeof(Item)).GetComponent<Item>();
-        item.ItemID = 9001;
-        item.stackAmount = 50;
-        return item.transform;
-    }
+    // What the level's creatures and spawners give: a shipped item (raw fish).
+    const int Loot = 7106;
+    static Transform LootItem => RM.code.ItemDictionary[Loot].transform;
 
     static T SpawnCreature<T>(Vector3 at, params Type[] extra) where T : NetworkBehaviour
     {
@@ -38,7 +34,7 @@ public class CreaturesTests : GameTest
         var wolf = SpawnCreature<Animal>(PlayerBody.position + new Vector3(0, 0, 8));
         wolf.aggressive = true;
         wolf.attackDistance = 3;
-        wolf.PossibleLoots.Add(new PossibleItem { item = LootItem("Meat"), minCount = 2, maxCount = 2 });
+        wolf.PossibleLoots.Add(new PossibleItem { item = LootItem, minCount = 2, maxCount = 2 });
         var health = Global.code.Player.Health;
 
         EngineHost.Run(4);
@@ -52,7 +48,7 @@ public class CreaturesTests : GameTest
         Assert.True(wolf.GetComponent<Interaction>().enabled);
 
         Fixtures.Run("hold F 1");
-        Assert.Equal(2, Global.code.Player.playerStorage.GetItemAmountByID(9001));
+        Assert.Equal(2, Global.code.Player.playerStorage.GetItemAmountByID(Loot));
         Assert.False(wolf);
     }
 
@@ -109,7 +105,7 @@ public class CreaturesTests : GameTest
         for (int i = 0; i < locators; i++)
             new GameObject("Spot " + i).transform.SetParent(go.transform, false);
         var spawner = go.AddComponent<LocalSpawner>();
-        spawner.PossibleItems = new[] { LootItem("Shell") };
+        spawner.PossibleItems = new[] { LootItem };
         spawner.maxAmount = amount;
         spawner.isGroundSpawner = ground;
         spawner.generatedItems = new List<Transform>();
@@ -184,7 +180,7 @@ public class CreaturesTests : GameTest
     {
         Stage.Enter();
         var shark = SpawnShark(aggressive: true);
-        shark.PossibleLoots.Add(new PossibleItem { item = LootItem("Shark Meat"), minCount = 3, maxCount = 3 });
+        shark.PossibleLoots.Add(new PossibleItem { item = LootItem, minCount = 3, maxCount = 3 });
         var health = Global.code.Player.Health;
 
         EngineHost.Run(6);
@@ -199,9 +195,8 @@ public class CreaturesTests : GameTest
         EngineHost.Run(0.1f);
         Assert.True(shark.IsDead);
         Assert.DoesNotContain(WorldScene.code.fishes.items, t => t == shark.transform);
-        shark.Interact();
-        EngineHost.Run(0.1f);
-        Assert.Equal(3, Global.code.Player.playerStorage.GetItemAmountByID(9001));
+        Fixtures.Run("hold F 0.3");
+        Assert.Equal(3, Global.code.Player.playerStorage.GetItemAmountByID(Loot));
         Assert.False(shark);
     }
 
@@ -266,7 +261,7 @@ public class CreaturesTests : GameTest
         bird.bones = new[] { wing.transform };
         bird.buoyancy = new GameObject("Float");
         bird._spawner = flock;
-        bird.PossibleLoots.Add(new PossibleItem { item = LootItem("Feather"), minCount = 4, maxCount = 4 });
+        bird.PossibleLoots.Add(new PossibleItem { item = LootItem, minCount = 4, maxCount = 4 });
         go.SetActive(true);
         EngineHost.Step();
         Assert.Contains(WorldScene.code.birds.items, t => t == bird.transform);
@@ -280,7 +275,7 @@ public class CreaturesTests : GameTest
         Assert.Equal((4, 4), (flock.amount, flock._activeChildren));
         Assert.DoesNotContain(WorldScene.code.birds.items, t => t == bird.transform);
         Fixtures.Run("wait 0.2", "hold F 0.3");
-        Assert.Equal(4, Global.code.Player.playerStorage.GetItemAmountByID(9001));
+        Assert.Equal(4, Global.code.Player.playerStorage.GetItemAmountByID(Loot));
         Assert.False(bird);
     }
 }
@@ -290,8 +285,7 @@ static class Stage
 {
     public static NetworkRunner Runner => Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner;
 
-    // The world as the user enters it, plus two parts the world scene does not carry yet: the loot hint's
-    // parts and the player dummy's ragdoll bone (which takes hits and shows their impact).
+    // The world as the user enters it, plus a part the world scene does not carry yet: the loot hint's parts.
     public static void Enter()
     {
         Fixtures.EnterWorld();
