@@ -131,11 +131,15 @@ public static class Placeholders
         }
         if (typeof(ScriptableObject).IsAssignableFrom(type))
         {
-            // One asset of each kind, shared by every scene that refers to it.
+            // One asset of each kind, shared by every scene that refers to it: the one the project ships, else a blank one.
             if (!s_sharedAssets.TryGetValue(type, out var asset))
             {
-                asset = s_sharedAssets[type] = ScriptableObject.CreateInstance(type);
-                asset.name = name;
+                asset = s_sharedAssets[type] = Resources.LoadAll("", type).FirstOrDefault(a => a.GetType() == type) as ScriptableObject;
+                if (asset == null)
+                {
+                    asset = s_sharedAssets[type] = ScriptableObject.CreateInstance(type);
+                    asset.name = name;
+                }
                 FillFields(asset, depth - 1);
             }
             return asset;

@@ -153,6 +153,15 @@ public static class Scenes
         var globalDataComponent = Placeholders.Fill(globalData.GetComponent(Game.GetType("GlobalData")), 1, true);
         EngineHost.SetField(globalDataComponent, "FemaleDummyPrefab", Dummy("Female").GetComponent<Fusion.NetworkObject>());
         EngineHost.SetField(globalDataComponent, "MaleDummyPrefab", Dummy("Male").GetComponent<Fusion.NetworkObject>());
+        // The entry screen's categories (K), one for each kind of entry.
+        var layers = (System.Collections.IList)globalDataComponent.GetType().GetField("DataLayers").GetValue(globalDataComponent);
+        foreach (var kind in Enum.GetValues(Game.GetType("DataType")))
+        {
+            var layer = Activator.CreateInstance(Game.GetType("DataLayer"));
+            EngineHost.SetField(layer, "DataType", kind);
+            EngineHost.SetField(layer, "localizedItemName", new UnityEngine.Localization.LocalizedString());
+            layers.Add(layer);
+        }
 
         var global = Root("Global");
         EngineHost.SetField(global, "player", player);

@@ -618,6 +618,19 @@ public sealed class Global : MonoBehaviour
 
     public void ToggleDataBank()
     {
+        if (uiGameMenu.gameObject.activeSelf)
+            return;
+        if (uiDeath.gameObject.activeSelf)
+            return;
+
+        if (uiIDataBank.gameObject.activeSelf)
+        {
+            uiIDataBank.Close();
+        }
+        else
+        {
+            uiIDataBank.Open();
+        }
     }
 
     public void ToggleBlueprintsUI()

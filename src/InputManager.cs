@@ -387,6 +387,9 @@ public sealed class InputManager : MonoBehaviour
         QuestPress = Input.GetKeyDown(QuestMenuKeyAction.keyCode) ||
             (Gamepad.current?.dpad.left.wasPressedThisFrame ?? false);
 
+        // 词条
+        EntryPress = Input.GetKeyDown(EntryMenuKeyAction.keyCode);
+
         // Opposite keys held together cancel to 0 instead of one side winning.
         if (LeftHold && !RightHold)
         {

@@ -353,8 +353,9 @@ public class RM : MonoBehaviour
 
     private void LoadQuests()
     {
-        // Only logs what is already in the dictionary. At load time it is still empty unless
-        // something filled it earlier.
+        // Keyed by quest ID, which a saved quest is found by. ToDictionary throws if two quests share an ID.
+        QuestsDict = Resources.LoadAll<QuestSystem.Quest>("Quests")
+            .ToDictionary(x => x.ID);
         foreach (var questPair in QuestsDict)
         {
             BrideBexLogger.Log(this, $"QuestsDict: {questPair.Key} {questPair.Value}");

@@ -2277,6 +2277,7 @@ public sealed class SaveManager : MonoBehaviour
         await LoadDiscardedItemsAsync(es3Settings);
         await LoadDropBagsAsync(es3Settings);
         await LoadCollectablesAsync(es3Settings);
+        LoadQuests(es3Settings);
 
         // Listeners for the world-loaded event fire only after every section has been applied.
         if (Global.code)
@@ -2372,6 +2373,7 @@ public sealed class SaveManager : MonoBehaviour
         await SaveDropBagsAsync(es3Settings);
         await SaveCollectableAsync(es3Settings);
         await SaveRadioSystemAsync(es3Settings);
+        SaveQuests(es3Settings);
         await SaveLocationsAsync(es3Settings);
         await SaveTutorialIndexAsync(es3Settings);
         // The async path writes the same sections as SaveWorld but in a slightly different order.
@@ -4544,15 +4546,42 @@ public sealed class SaveManager : MonoBehaviour
     #endregion
     #endregion
     #region Quest
+    private const string SaveKeyQuests = "Quests";
     List<QuestInfo> _questInfos = new List<QuestInfo>();
     void SaveQuests( ES3Settings es3Settings)
     {
-        
+        _questInfos = Mainframe.code.QuestManager.AllQuests.Select(quest => new QuestInfo
+        {
+            ID = quest.ID, Status = quest.status, ObjectiveStatuses = quest.questObjectives.Select(x => x.Status).ToList()
+        }).ToList();
+        try
+        {
+            ES3.Save(SaveKeyQuests, _questInfos, es3Settings);
+        }
+        catch (System.Exception e)
+        {
+            HandleException(LocalizedHints.SaveErrorHint+ "_" + Application.version, e.Message, e);
+        }
     }
 
-    void LoadQuests()
+    void LoadQuests(ES3Settings es3Settings)
     {
-        
+        try
+        {
+            _questInfos = ES3.Load(SaveKeyQuests, new List<QuestInfo>(), es3Settings);
+        }
+        catch (System.Exception e)
+        {
+            HandleException("(" + ThisWorldLoadApplicationVersion+ ") " + LocalizedHints.LoadErrorHint+ "_" + Application.version, e.Message, e);
+            return;
+        }
+
+        // The saved quests replace any still held from a world played before.
+        Mainframe.code.QuestManager.AllQuests.Clear();
+        foreach (var questInfo in _questInfos)
+        {
+            Mainframe.code.QuestManager.AddLoadedQuest(questInfo);
+        }
     }
     #endregion
     #region Test Method

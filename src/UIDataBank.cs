@@ -70,6 +70,7 @@ public class UIDataBank : MonoBehaviour
         {
             Destroy(Instances[i]);
         }
+        Instances.Clear();
         Global.code.uiMain.Close();
         gameObject.SetActive(false);
     }

@@ -484,6 +484,7 @@ public class Workstation : NetworkBehaviour
             }
             RM.code.PlayOneShot(RM.code.sndCraftedItem, 1);
         }
+        Global.code.EventChannelManager.CraftItemEventChannel.Raise(_Item);
         Global.code.uiCombat.RemoveWishlistByName(craftItem.gameObject);
         return true;
     }

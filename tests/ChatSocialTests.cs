@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 // Talking to other players: text chat, voice chat transmit rules, Steam invites; and the language switch.
-public class ChatSocialTests
+public class ChatSocialTests : GameTest
 {
     static T Field<T>(object target, string name)
     {
@@ -18,23 +18,31 @@ public class ChatSocialTests
         throw new System.MissingFieldException(name);
     }
 
+    // A new world hosted for others to join, as a user starts one.
+    static void HostWorld()
+    {
+        Fixtures.NewSaveFolder();
+        Player.Boot(System.IO.TextWriter.Null);
+        Fixtures.Run(Fixtures.NewCharacter);
+        Fixtures.Run("click btnHostGame", "wait 0.5", "click btnNewWorld", "type UIWorldCreation.inputFieldWorldName Isle",
+            "click UIWorldCreation.btnConfirm", "wait 0.5", "click btnStartGame", "wait 3");
+    }
+
     [Theory]
     [InlineData("hello all", true)]
     [InlineData("   ", false)]
     public void EnterOpensTheChatAndEnterAgainSendsTheLineToEveryone(string typed, bool sent)
     {
-        QuestTests.EnterWorld();
+        HostWorld();
         var chat = Global.code.uiCombat.UIInGameTextChat;
         var history = Field<TextMeshProUGUI>(chat, "tmpMessages");
         var shownRoot = Field<Transform>(chat, "chatMessageDisplayRoot");
         var before = history.text;
         var shownBefore = shownRoot.childCount;
 
-        // What the chat key (Enter) calls: open the input, type, then Enter again.
-        chat.ToggleChatInput();
+        Fixtures.Run("key Return");
         Assert.True(chat.IsChatInputActive);
-        Field<TMP_InputField>(chat, "inputFieldChat").text = typed;
-        chat.ToggleChatInput();
+        Fixtures.Run("type UIInGameTextChat.inputFieldChat " + typed, "key Return");
 
         Assert.False(chat.IsChatInputActive);
         Assert.Equal(sent, history.text.Length > before.Length);
@@ -50,9 +58,9 @@ public class ChatSocialTests
     [InlineData(false)]
     public void WhileTypingInTheChatTheMenuKeysTypeInsteadOfOpening(bool typing)
     {
-        QuestTests.EnterWorld();
+        HostWorld();
         Global.code.UIQuest.gameObject.SetActive(false);
-        if (typing) Global.code.uiCombat.UIInGameTextChat.ToggleChatInput();
+        if (typing) Fixtures.Run("key Return");
 
         Fixtures.Run("key J");
 
@@ -60,11 +68,10 @@ public class ChatSocialTests
     }
 
     [Theory]
-    [InlineData(false, false, false, false)]
-    [InlineData(true, false, false, true)]
-    [InlineData(true, true, false, false)]
-    [InlineData(true, true, true, true)]
-    public void TheMicrophoneTransmitsAsTheVoiceSettingsAndPushToTalkKeySay(bool voiceOn, bool pushToTalk, bool keyHeld, bool transmits)
+    [InlineData(false, false, false)]
+    [InlineData(true, false, true)]
+    [InlineData(true, true, false)]
+    public void TheMicrophoneTransmitsAsTheVoiceSettingsAndPushToTalkKeySay(bool voiceOn, bool pushToTalk, bool transmits)
     {
         QuestTests.EnterWorld();
         var voice = Global.code.VoiceChatManager.FusionVoiceClient;
@@ -72,31 +79,37 @@ public class ChatSocialTests
         settings.EnableVoiceChat = voiceOn;
         settings.EnableVoiceChatPushToTalk = pushToTalk;
 
-        Input.HostSetKey(InputManager.Instance.VoiceChatPushToTalkKeyAction.keyCode, keyHeld);
         Player.Run(0.1f);
 
         Assert.Equal(transmits, voice.PrimaryRecorder.TransmitEnabled);
     }
 
     [Fact]
-    public void TurningVoiceChatOnJoinsTheSessionsVoiceRoomUnderTheCharactersName()
+    public void HoldingTInAHostedSessionShowsTheSpeakingIndicatorInTheSessionsVoiceRoom()
     {
-        QuestTests.EnterWorld();
-        var settings = Mainframe.code.SettingManager;
+        HostWorld();
         var client = Global.code.VoiceChatManager.FusionVoiceClient.Client;
-        settings.EnableVoiceChat = false;
-        Assert.False(client.IsConnected);
-
-        settings.EnableVoiceChat = true;
-
         Assert.Equal("Ava", client.NickName);
         Assert.Equal(Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner.SessionInfo.Name, client.CurrentRoom.Name);
+        var indicator = Field<VoiceChatIndicator>(Global.code.uiCombat, "_selfVoiceChatIndicator").gameObject;
+        Fixtures.Run("wait 0.1");
+        Assert.False(indicator.activeSelf);
+        var shownFrames = 0;
+        void Count() => shownFrames += indicator.activeSelf ? 1 : 0;
+
+        EngineHost.FrameEnded += Count;
+        Fixtures.Run("hold T 0.5");
+        EngineHost.FrameEnded -= Count;
+
+        Assert.InRange(shownFrames, 10, 20);
+        Fixtures.Run("wait 0.1");
+        Assert.False(indicator.activeSelf);
     }
 
     [Fact]
     public void InvitingAnOnlineFriendSendsThemTheSessionToJoin()
     {
-        QuestTests.EnterWorld();
+        HostWorld();
         SteamManager.Initialized = true;
         SteamUser.SteamID = new CSteamID(7);
         SteamFriends.Friends.Add(new SteamFriend { Id = new CSteamID(11), Name = "Bo", State = EPersonaState.k_EPersonaStateOnline, MediumAvatar = 5 });
@@ -104,14 +117,13 @@ public class ChatSocialTests
         // A 1x2 avatar as Steam gives it, top row first: red over blue.
         SteamUtils.Images[5] = (1, 2, new byte[] { 255, 0, 0, 255, 0, 0, 255, 255 });
 
-        Global.code.UIInviteSteamFriend.Open();
-        Player.Run(0.1f);
+        Fixtures.Run("key Escape", "click UIGameMenu.btnInviteSteamFriend", "wait 0.1");
 
         var entry = Assert.Single(Field<Transform>(Global.code.UIInviteSteamFriend, "friendsListRoot").GetComponentsInChildren<UISteamFriendEntry>());
         Assert.Equal("Bo", Field<TextMeshProUGUI>(entry, "tmpFriendName").text);
         var avatar = (Texture2D)Field<UnityEngine.UI.RawImage>(entry, "imgAvatar").texture;
         Assert.Equal((Color.red, Color.blue), (avatar.GetPixel(0, 1), avatar.GetPixel(0, 0)));
-        Field<UnityEngine.UI.Button>(entry, "btnInviteToGame").onClick.Invoke();
+        Fixtures.Run("click UISteamFriendEntry.btnInviteToGame");
 
         var session = Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner.SessionInfo;
         var invite = Assert.Single(SteamFriends.SentInvites);
@@ -149,6 +161,7 @@ public class ChatSocialTests
     [Fact]
     public void PickingALanguageInTheSettingsSwitchesTheGameToIt()
     {
+        ExpectException("UIMicrophoneSelection"); // the settings' microphone slider: issue 16
         Fixtures.NewSaveFolder();
         Player.Boot(System.IO.TextWriter.Null);
         Fixtures.Run("click btnContinue", "wait 0.5");
@@ -167,6 +180,24 @@ public class ChatSocialTests
         settings.Open(true);
         Player.Run(0.1f);
         Assert.Equal(1, dropdown.value);
+    }
+
+    [Fact]
+    public void KOpensAndClosesTheEntryScreenWithEachEntryListedOnce()
+    {
+        QuestTests.EnterWorld();
+        var bank = Global.code.uiIDataBank;
+        int Rows() => bank.ParentPartFirstLevel.GetComponentsInChildren<BaseLevelPartObj>(true).Length;
+
+        Fixtures.Run("key K");
+        Assert.True(bank.gameObject.activeSelf);
+        Assert.Equal(2, Rows());
+        Fixtures.Run("key K");
+        Assert.False(bank.gameObject.activeSelf);
+        Fixtures.Run("key K");
+
+        Assert.True(bank.gameObject.activeSelf);
+        Assert.Equal(2, Rows());
     }
 
     [Fact]

@@ -188,8 +188,6 @@ public class QuestTests : GameTest
         Placeholders.Fill(prefab.GetComponent<UIQuestLabel>(), 2);
         var label = Object.Instantiate(prefab).GetComponent<UIQuestLabel>();
         label.Init(taken);
-        // The map's player-icon prefab is a UI object (RectTransform), which the placeholder scene doesn't give it.
-        ((Component)Member(Global.code.UIMap, "pfPlayerIcon")).gameObject.AddComponent<RectTransform>();
         var hud = Object.FindObjectsOfType<CurrentTrackingQuestLabel>(true).Single();
         var trackButton = (UnityEngine.UI.Button)typeof(UIQuestLabel).GetField("btnTrackQuest",
             System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(label);

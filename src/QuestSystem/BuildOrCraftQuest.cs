@@ -40,6 +40,8 @@ namespace QuestSystem
                 var questObjectiveClone = questObjective.Clone();
                 questObjectiveClone.Status = QuestObjectiveStatus.InProgress;
                 questObjectiveClone.Quest = this;
+                questObjectiveClone.onQuestObjectiveCompletedActions.AddListener(() =>
+                    Mainframe.code.QuestManager.CompleteQuestIfAllQuestObjectivesAreCompleted(questObjectiveClone));
                 newQuestObjectives.Add(questObjectiveClone);
             }
 

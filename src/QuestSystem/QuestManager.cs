@@ -180,8 +180,33 @@ namespace QuestSystem
             OnUpdateInProgressQuests?.Invoke();
         }
 
+        /// <summary>
+        /// Takes a saved quest again with its saved progress. An ended quest keeps the authored
+        /// objectives, so nothing it waits for can complete it (and reward it) a second time.
+        /// </summary>
         public void AddLoadedQuest(QuestInfo questInfo)
         {
+            if (!RM.code.QuestsDict.TryGetValue(questInfo.ID, out var quest) || allQuests.Contains(quest))
+            {
+                BrideBexLogger.LogWarning(this, "Loaded quest " + questInfo.ID + " unknown or already taken");
+                return;
+            }
+
+            var loadedQuest = quest.Clone();
+            loadedQuest.status = questInfo.Status;
+            allQuests.Add(loadedQuest);
+
+            if (!loadedQuest.IsEnded)
+            {
+                loadedQuest.OnTakeQuest();
+                for (var i = 0; i < loadedQuest.questObjectives.Count && i < questInfo.ObjectiveStatuses.Count; i++)
+                {
+                    if (questInfo.ObjectiveStatuses[i] != QuestObjectiveStatus.InProgress)
+                        loadedQuest.questObjectives[i].Status = questInfo.ObjectiveStatuses[i];
+                }
+            }
+
+            OnUpdateInProgressQuests?.Invoke();
         }
 
         public void CompleteQuestAndSync(Quest quest)

@@ -70,7 +70,8 @@ namespace Photon.Voice.Unity
         public MicType MicrophoneType { get; set; }
         public DeviceInfo MicrophoneDevice { get; set; }
         public LevelMeter LevelMeter { get; } = new LevelMeter();
-        public bool IsCurrentlyTransmitting => false;
+        // No voice detection: while sending is on, the microphone is taken to be sending.
+        public bool IsCurrentlyTransmitting => TransmitEnabled;
     }
 
     public class Speaker : VoiceComponent
@@ -99,8 +100,19 @@ namespace Photon.Voice.Fusion
     using Photon.Voice.Unity;
 
     // Sits on the NetworkRunner's object; joining puts the client in a local room named after the runner's session.
+    // It follows the runner into each session by itself (once per session: a disconnect keeps it out).
     public class FusionVoiceClient : VoiceConnection
     {
+        string _followedSession;
+
+        void Update()
+        {
+            var runner = GetComponent<global::Fusion.NetworkRunner>();
+            if (!runner || !runner.IsRunning || runner.SessionInfo.Name == _followedSession) return;
+            _followedSession = runner.SessionInfo.Name;
+            Client.JoinLocalRoom(_followedSession);
+        }
+
         public bool VoiceConnectOrJoinRoom()
         {
             var runner = GetComponent<global::Fusion.NetworkRunner>();
