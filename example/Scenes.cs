@@ -96,6 +96,11 @@ public static class Scenes
         {
             field.SetValue(rm, items.FirstOrDefault(i => string.Equals(i.name.Replace(" ", ""), field.Name, StringComparison.OrdinalIgnoreCase)));
         }
+        // The shipped items' pictures are blank art.
+        foreach (Item item in items)
+        {
+            item.icon ??= new Texture2D(1, 1) { name = item.name };
+        }
         Placeholders.Fill(rm, assets: true);
         var input = Root("InputManager");
         input.gameObject.AddComponent<UnityEngine.InputSystem.PlayerInput>();
@@ -153,6 +158,7 @@ public static class Scenes
         var globalDataComponent = Placeholders.Fill(globalData.GetComponent(Game.GetType("GlobalData")), 1, true);
         EngineHost.SetField(globalDataComponent, "FemaleDummyPrefab", Dummy("Female").GetComponent<Fusion.NetworkObject>());
         EngineHost.SetField(globalDataComponent, "MaleDummyPrefab", Dummy("Male").GetComponent<Fusion.NetworkObject>());
+        DroppedThings((GlobalData)globalDataComponent);
 
         var global = Root("Global");
         EngineHost.SetField(global, "player", player);
@@ -178,11 +184,69 @@ public static class Scenes
         ((Component)global.GetType().GetProperty("UIServerConsole").GetValue(global)).gameObject.SetActive(false);
         var combat = (Component)global.GetType().GetField("uiCombat").GetValue(global);
         ((GameObject)combat.GetType().GetField("NewBlueprintPanel").GetValue(combat)).SetActive(false);
+        InventoryScreen(((Global)global).uiInventory, (UICombat)combat);
+        // A death box's marker names its owner; a bed's respawn button names the bed.
+        ((UICombat)combat).DeathBoxSeed.gameObject.AddComponent<Image>();
+        ((UICombat)combat).StoragehBoxSeed.gameObject.AddComponent<Image>();
+        Child<Text>(((UICombat)combat).DeathBoxSeed, "PlayerName");
+        var bedButton = ((Global)global).uiDeath.BedBtnPrefab;
+        bedButton.gameObject.AddComponent<Button>();
+        Child<Text>(bedButton, "Text");
 
         var world = Root("WorldScene");
         EngineHost.SetField(world, "oceanRenderer", ocean);
         EngineHost.SetField(world, "oceanObject", ocean.gameObject);
         Placeholders.Fill(world);
+        // Where a dead player comes back.
+        new GameObject("RespawnZone").AddComponent<RespawnZone>().transform.position = new Vector3(40, 0, 40);
+    }
+
+    // What the world spawns for the player's things: an item thrown away (taken back with F), and the bags that a dead
+    // player's or an overfull bag's items fall into. A night's sleep skips eight hours.
+    static void DroppedThings(GlobalData data)
+    {
+        var discarded = EngineHost.CreatePrefab("DiscardedItem", typeof(Fusion.NetworkObject), typeof(Rigidbody), typeof(BoxCollider), typeof(DiscardedItem), typeof(Interaction));
+        EngineHost.SetField(data, "pfDiscardedItem", discarded.GetComponent<DiscardedItem>());
+        foreach (var (name, marker) in new[] { ("DeathBox", MarkerType.DeathBox), ("StorageBox", MarkerType.Storage) })
+        {
+            var bag = EngineHost.CreatePrefab(name, typeof(Fusion.NetworkObject), typeof(Rigidbody), typeof(BoxCollider), typeof(Storage), typeof(ChestStorage), typeof(DroppedBag), typeof(Interaction));
+            bag.GetComponent<DroppedBag>().M_MarkerType = marker;
+            EngineHost.SetField(data, name, bag.GetComponent<Fusion.NetworkObject>());
+        }
+        data.SleepTime = 8;
+    }
+
+    // The inventory screen's slots: the bag's and a chest's, the HUD's quick slots, and each equipment slot under the
+    // equipment group with what it is for; its discard, split and separate zones take a dropped item.
+    static void InventoryScreen(UIInventory inventory, UICombat combat)
+    {
+        object Get(string field) => typeof(UIInventory).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(inventory);
+        void Slots<T>(Transform root, string name, int count) where T : Component
+        {
+            for (int i = 0; i < count; i++)
+            {
+                var slot = new GameObject(name + i, typeof(RectTransform));
+                slot.transform.SetParent(root, false);
+                Placeholders.Fill(slot.AddComponent<T>(), 2);
+            }
+        }
+        Slots<UIInventoryStorageSlot>((Transform)Get("backpackSlotsGroupRoot"), "BagSlot", 30);
+        Slots<UIInventoryStorageSlot>((Transform)Get("chestItemIconGroup"), "ChestSlot", 30);
+        Slots<UIQuickSlot>(combat.quickSlotIconGroup, "QuickSlot", 8);
+        foreach (var type in Enum.GetValues<PlayerEquipmentSlotType>())
+        {
+            var name = type.ToString();
+            var kind = name.TrimEnd('1', '2', '3', '4');
+            var slot = (UIEquipmentSlot)Get(char.ToLower(kind[0]) + kind.Substring(1) + "Slot" + name.Substring(kind.Length));
+            slot.transform.SetParent((Transform)Get("equipmentSlotsGroupRoot"), false);
+            EngineHost.SetField(slot, "equipmentSlotType", Enum.Parse<EquipmentSlotType>(kind));
+            EngineHost.SetField(slot, "playerEquipmentSlotType", type);
+        }
+        ((GameObject)Get("discardZone")).AddComponent<UIInventoryDiscardItem>();
+        ((GameObject)Get("ShowSplitPenalBtn")).AddComponent<UIInventorySplitItem>();
+        ((GameObject)Get("separateCombinedItemDropArea")).AddComponent<UIInventorySeparateCombinedItem>();
+        // The character preview stands in the world, away from the screen (which is hidden until opened).
+        ((Transform)Get("renderCharacterLocator")).SetParent(null);
     }
 
     // The player's networked body, as the dummy prefabs hold it.

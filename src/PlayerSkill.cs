@@ -60,6 +60,8 @@ public sealed class PlayerSkill : MonoBehaviour
     {
         // No experience is taken while the death screen is shown.
         if (Global.code.uiDeath.gameObject.activeSelf) return; //死亡了就别尝试增加
+        _skillDict[skillType].skillExp += expAmount;
+        CalculateSkillLevelUp();
     }
 
     private void CalculateSkillLevelUp()

@@ -55,7 +55,7 @@ public class UIDeath : MonoBehaviour
                     WorldScene.code.Beds[i].BuilderID == Mainframe.code.SaveManager.CurrentCharacterGuid)
                 {
                     var bedItem = Utility.Instantiate(BedBtnPrefab, BedBtnRoot);
-                    bedItem.GetComponentInChildren<Text>().text = WorldScene.code.Beds[i].GetComponent<BuildingPiece>().DisplayName;
+                    bedItem.GetComponentInChildren<Text>(true).text = WorldScene.code.Beds[i].GetComponent<BuildingPiece>().DisplayName;
                     var bedBtn = bedItem.GetComponent<Button>();
 
                     bedBtn.interactable = false;

@@ -467,9 +467,9 @@ public sealed class UIInventory : MonoBehaviour
 		Storage storageBelongTo = item.StorageBelongTo;
 		if (storageBelongTo.IsPlayerStorage)
 		{
-			// _currentOperatingChest is set only by Open(ChestStorage). If a Storage was opened
-			// directly, it is null here when an item moves out of the player storage.
-			if (!_currentOperatingChest.IsPutItemAllowed)
+			// _currentOperatingChest is set only by Open(ChestStorage); a Storage opened directly
+			// (a loot chest) takes what is put in.
+			if ((bool)_currentOperatingChest && !_currentOperatingChest.IsPutItemAllowed)
 			{
 				return false;
 			}

@@ -7,12 +7,13 @@ using Xunit;
 public class CraftingPanelsTests : GameTest
 {
     [Fact]
-    public void MKeyOpensAndClosesTheMap()
+    public void MKeyOpensAndClosesTheMapWithThePlayersIcon()
     {
-        CraftingWorld.EnterWorld();
+        Fixtures.EnterWorld();
 
-        Player.Execute("key M");
+        Fixtures.Run("key M", "wait 0.2");
         Assert.True(Global.code.UIMap.gameObject.activeSelf);
+        Assert.Single(Global.code.UIMap.GetComponentsInChildren<UIMapIcon>(), icon => icon.name == "");
         Player.Execute("key M");
         Assert.False(Global.code.UIMap.gameObject.activeSelf);
     }

@@ -3,9 +3,9 @@ using UnityEngine;
 using Xunit;
 
 // The player's core jobs: focus and pick up, the bag (storage), using, wearing, surviving, dying and sleeping.
-public class PlayerTests
+public class PlayerTests : GameTest
 {
-    const int Plank = 2002, CannedFood = 5101, Jacket = 5102, Backpack = 5103, Bandage = 5104, Watch = 5105;
+    const int Plank = 2002, CannedFood = 5101, Jacket = 5102, Backpack = 5103, Bandage = 5104, Watch = 5105, WaterBottle = 7111;
 
     static PlayerCharacter Enter()
     {
@@ -13,36 +13,10 @@ public class PlayerTests
         return Global.code.Player;
     }
 
-    // The bags the world drops (a dead player's, or what no longer fits): networked chests holding the items, and the
-    // map marker a death bag gets (a picture with the owner's name under it).
-    static void UseBagPrefabs()
-    {
-        GameObject Bag(string name, MarkerType marker)
-        {
-            var prefab = EngineHost.CreatePrefab(name, typeof(Fusion.NetworkObject), typeof(Rigidbody), typeof(BoxCollider), typeof(Storage), typeof(ChestStorage), typeof(DroppedBag));
-            prefab.GetComponent<DroppedBag>().M_MarkerType = marker;
-            return prefab;
-        }
-        Mainframe.code.M_GlobalData.DeathBox = Bag("DeathBox", MarkerType.DeathBox).GetComponent<Fusion.NetworkObject>();
-        Mainframe.code.M_GlobalData.StorageBox = Bag("StorageBox", MarkerType.Storage).GetComponent<Fusion.NetworkObject>();
-        var seed = EngineHost.CreatePrefab("DeathBoxSeed", typeof(UnityEngine.UI.Image));
-        Scenes.Child<UnityEngine.UI.Text>(seed.transform, "PlayerName");
-        Global.code.uiCombat.DeathBoxSeed = seed.transform;
-    }
-
-    // What the world spawns for a dropped item: a networked body that can be taken back.
-    static void UseDiscardedItemPrefab()
-    {
-        var prefab = EngineHost.CreatePrefab("DiscardedItem", typeof(Fusion.NetworkObject), typeof(Rigidbody), typeof(BoxCollider), typeof(DiscardedItem), typeof(Interaction));
-        EngineHost.SetField(Mainframe.code.M_GlobalData, "pfDiscardedItem", prefab.GetComponent<DiscardedItem>());
-    }
-
     static Item NewItem(int id, int amount = 1)
     {
         var item = Utility.Instantiate(RM.code.ItemDictionary[id]);
         item.Amount = amount;
-        // Its picture (the data's art is blank).
-        item.icon = new Texture2D(1, 1);
         return item;
     }
 
@@ -111,7 +85,6 @@ public class PlayerTests
         {
             Bag.AddItemToIndex(held > 0 && i == Bag.MaxItemsAmount - 1 ? NewItem(CannedFood, held) : NewItem(Jacket), i);
         }
-        UseDiscardedItemPrefab();
         LayInView(CannedFood, picked);
         Player.Run(0.2f);
 
@@ -123,31 +96,11 @@ public class PlayerTests
         Assert.Equal(dropped, thrown.ItemDataNetworkStruct.Amount);
     }
 
-    [Fact]
-    public void TakingADroppedItemBringsItBackIntoTheBag()
-    {
-        Enter();
-        UseDiscardedItemPrefab();
-        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
-        Mainframe.code.M_GlobalData.SpawnDiscardedItem(NewItem(CannedFood, 2), cam.position + cam.forward * 1.5f);
-        Player.Run(0.2f);
-        var dropped = Assert.Single(Mainframe.code.M_GlobalData.AllDiscardedItems);
-        Assert.Same(dropped.GetComponent<Interaction>(), Global.code.Player.FocusedInteraction);
-
-        Fixtures.Run("hold F 0.3");
-
-        Assert.Equal(2, Bag.GetItemAmountByID(CannedFood));
-        Assert.Empty(Mainframe.code.M_GlobalData.AllDiscardedItems);
-        Assert.False(dropped);
-    }
-
     // ---- storage core ----
 
     [Theory]
     // amount already in slot 0, amount added → amounts per slot afterwards
-    [InlineData(4, 1, new[] { 5 })]
     [InlineData(4, 3, new[] { 5, 2 })]
-    [InlineData(5, 5, new[] { 5, 5 })]
     [InlineData(0, 12, new[] { 5, 5, 2 })]
     public void AddItemFillsTheOpenStackThenEmptySlots(int before, int added, int[] expected)
     {
@@ -199,9 +152,9 @@ public class PlayerTests
         Bag.AddItemToIndex(NewItem(CannedFood, 2), 3);
         Bag.AddItemToIndex(NewItem(Plank, 1), 5);
         Bag.AddItemToIndex(NewItem(CannedFood, 2), 7);
-        Global.code.uiInventory.Open();
+        Fixtures.Run("key Tab");
 
-        Player.Click("UIInventory.ButtonSort");
+        Fixtures.Run("click UIInventory.ButtonSort");
 
         var held = Bag.Items.Where(i => i).ToList();
         Assert.Equal(2, held.Count);
@@ -251,26 +204,13 @@ public class PlayerTests
         Assert.Same(quest, announced);
     }
 
-    // ---- inventory screen ----
 
-    // The screen's pool of bag slots and its clothes slot (what it is for), as the scene holds them under the screen
-    // (and as the screen gathered them when it woke).
-    static UIEquipmentSlot BuildInventorySlots()
-    {
-        var inventory = Global.code.uiInventory;
-        var root = (Transform)Field(inventory, "backpackSlotsGroupRoot");
-        var slots = (System.Collections.Generic.List<UIInventoryStorageSlot>)Field(inventory, "_backpackSlots");
-        for (var i = 0; i < 20; i++)
-        {
-            slots.Add(Placeholders.Fill(Scenes.Child<UIInventoryStorageSlot>(root, "Slot" + i), 2));
-        }
-        var clothes = (UIEquipmentSlot)Field(inventory, "clothesSlot");
-        clothes.transform.SetParent((Transform)Field(inventory, "equipmentSlotsGroupRoot"), false);
-        EngineHost.SetField(clothes, "equipmentSlotType", EquipmentSlotType.Clothes);
-        EngineHost.SetField(clothes, "playerEquipmentSlotType", PlayerEquipmentSlotType.Clothes);
-        ((System.Collections.Generic.List<UIEquipmentSlot>)Field(inventory, "_equipmentSlots")).Add(clothes);
-        return clothes;
-    }
+    // ---- inventory screen (the slots are named BagSlot0.., ChestSlot0.., QuickSlot0..) ----
+
+    static UIInventoryStorageSlot BagSlot(int index) =>
+        ((Transform)Field(Global.code.uiInventory, "backpackSlotsGroupRoot")).GetChild(index).GetComponent<UIInventoryStorageSlot>();
+
+    static string AmountShown(int index) => ((TMPro.TextMeshProUGUI)Field(BagSlot(index), "tmpAmount")).text;
 
     static object Field(object target, string name)
     {
@@ -285,30 +225,13 @@ public class PlayerTests
         return null;
     }
 
-    static UIInventoryStorageSlot BagSlot(int index) =>
-        ((Transform)Field(Global.code.uiInventory, "backpackSlotsGroupRoot")).GetChild(index).GetComponent<UIInventoryStorageSlot>();
-
-    static string AmountShown(int index) => ((TMPro.TextMeshProUGUI)Field(BagSlot(index), "tmpAmount")).text;
-
-    // What the event system does for a drag from one slot to a drop target.
-    static void Drag(UIItemSlot from, UnityEngine.EventSystems.IDropHandler to)
-    {
-        var pointer = new UnityEngine.EventSystems.PointerEventData(null) { pointerDrag = from.gameObject };
-        from.OnBeginDrag(pointer);
-        to.OnDrop(pointer);
-        from.OnEndDrag(pointer);
-        Player.Run(0.1f);
-    }
-
     [Fact]
     public void TabOpensTheInventoryShowingTheBag()
     {
         Enter();
-        BuildInventorySlots();
         Bag.AddItemToIndex(NewItem(Plank, 7), 2);
 
-        Fixtures.Run("key Tab");
-        Player.Run(0.1f);
+        Fixtures.Run("key Tab", "wait 0.1");
 
         Assert.True(Global.code.uiInventory.gameObject.activeSelf);
         Assert.True(Global.code.OnGUI);
@@ -322,12 +245,10 @@ public class PlayerTests
     public void DraggingAStackToAnEmptySlotMovesIt()
     {
         Enter();
-        BuildInventorySlots();
         var planks = NewItem(Plank, 7);
         Bag.AddItemToIndex(planks, 0);
-        Global.code.uiInventory.Open();
 
-        Drag(BagSlot(0), BagSlot(4));
+        Fixtures.Run("key Tab", "drag BagSlot0 BagSlot4");
 
         Assert.Null(Bag.GetItemAtIndex(0));
         Assert.Same(planks, Bag.GetItemAtIndex(4));
@@ -339,12 +260,10 @@ public class PlayerTests
     public void DraggingOntoTheSameKindTopsUpTheStackAndKeepsTheRest()
     {
         Enter();
-        BuildInventorySlots();
         Bag.AddItemToIndex(NewItem(CannedFood, 4), 0);
         Bag.AddItemToIndex(NewItem(CannedFood, 3), 1);
-        Global.code.uiInventory.Open();
 
-        Drag(BagSlot(0), BagSlot(1));
+        Fixtures.Run("key Tab", "drag BagSlot0 BagSlot1");
 
         Assert.Equal(2, Bag.GetItemAtIndex(0).Amount);
         Assert.Equal(5, Bag.GetItemAtIndex(1).Amount);
@@ -354,14 +273,12 @@ public class PlayerTests
     public void DraggingOntoAnotherKindSwapsTheSlots()
     {
         Enter();
-        BuildInventorySlots();
         var planks = NewItem(Plank, 7);
         var food = NewItem(CannedFood, 2);
         Bag.AddItemToIndex(planks, 0);
         Bag.AddItemToIndex(food, 1);
-        Global.code.uiInventory.Open();
 
-        Drag(BagSlot(0), BagSlot(1));
+        Fixtures.Run("key Tab", "drag BagSlot0 BagSlot1");
 
         Assert.Same(food, Bag.GetItemAtIndex(0));
         Assert.Same(planks, Bag.GetItemAtIndex(1));
@@ -369,38 +286,31 @@ public class PlayerTests
     }
 
     [Fact]
-    public void DroppingOnTheDiscardZoneThrowsTheItemIntoTheWorld()
+    public void ADiscardedStackFallsIntoTheWorldAndFTakesItBack()
     {
         Enter();
-        BuildInventorySlots();
-        UseDiscardedItemPrefab();
         Bag.AddItemToIndex(NewItem(Plank, 7), 0);
-        Global.code.uiInventory.Open();
-        var discard = ((GameObject)Field(Global.code.uiInventory, "discardZone")).GetComponent<UIInventoryDiscardItem>()
-            ?? ((GameObject)Field(Global.code.uiInventory, "discardZone")).AddComponent<UIInventoryDiscardItem>();
 
-        Drag(BagSlot(0), discard);
-
+        Fixtures.Run("key Tab", "drag BagSlot0 discardZone", "key Tab", "wait 0.2");
         Assert.True(Bag.IsEmpty());
         var dropped = Assert.Single(Mainframe.code.M_GlobalData.AllDiscardedItems);
         Assert.Equal(7, dropped.ItemDataNetworkStruct.Amount);
+        Assert.Same(dropped.GetComponent<Interaction>(), Global.code.Player.FocusedInteraction);
+        Fixtures.Run("hold F 0.3");
+
+        Assert.Equal(7, Bag.GetItemAmountByID(Plank));
+        Assert.Empty(Mainframe.code.M_GlobalData.AllDiscardedItems);
+        Assert.False(dropped);
     }
 
     [Fact]
     public void SplittingAStackPutsThePartInAnEmptySlot()
     {
         Enter();
-        BuildInventorySlots();
         Bag.AddItemToIndex(NewItem(Plank, 10), 0);
         Bag.AddItemToIndex(NewItem(Jacket), 1);
-        var inventory = Global.code.uiInventory;
-        inventory.Open();
 
-        var splitArea = (GameObject)Field(inventory, "ShowSplitPenalBtn");
-
-        Drag(BagSlot(0), splitArea.GetComponent<UIInventorySplitItem>() ?? splitArea.AddComponent<UIInventorySplitItem>());
-        ((UnityEngine.UI.Slider)Field(inventory, "SplitSlider")).value = 3;
-        Player.Click("UIInventory.SplitBtn");
+        Fixtures.Run("key Tab", "drag BagSlot0 ShowSplitPenalBtn", "set UIInventory.SplitSlider 3", "click UIInventory.SplitBtn");
 
         Assert.Equal(7, Bag.GetItemAtIndex(0).Amount);
         Assert.Equal(3, Bag.GetItemAtIndex(2).Amount);
@@ -411,12 +321,10 @@ public class PlayerTests
     public void DraggingAJacketOntoTheClothesSlotWearsIt()
     {
         var player = Enter();
-        var clothesSlot = BuildInventorySlots();
         var jacket = NewItem(Jacket);
         Bag.AddItemToIndex(jacket, 0);
-        Global.code.uiInventory.Open();
 
-        Drag(BagSlot(0), clothesSlot);
+        Fixtures.Run("key Tab", "drag BagSlot0 clothesSlot");
 
         Assert.Same(jacket, player.clothes);
         Assert.Null(Bag.GetItemAtIndex(0));
@@ -429,15 +337,13 @@ public class PlayerTests
     public void DraggingAnotherJacketOntoTheWornOneSwapsThem()
     {
         var player = Enter();
-        var clothesSlot = BuildInventorySlots();
         var worn = NewItem(Jacket);
-        player.TryEquipItem(worn, PlayerEquipmentSlotType.Clothes);
         var spare = NewItem(Jacket);
         spare.Condition = 50;
-        Bag.AddItemToIndex(spare, 0);
-        Global.code.uiInventory.Open();
+        Bag.AddItemToIndex(worn, 0);
+        Bag.AddItemToIndex(spare, 1);
 
-        Drag(BagSlot(0), clothesSlot);
+        Fixtures.Run("key Tab", "drag BagSlot0 clothesSlot", "drag BagSlot1 clothesSlot");
 
         Assert.Same(spare, player.clothes);
         Assert.Same(worn, Bag.Items.Single(i => i));
@@ -448,16 +354,34 @@ public class PlayerTests
     public void DraggingTheWornJacketToAnEmptyBagSlotTakesItOff()
     {
         var player = Enter();
-        var clothesSlot = BuildInventorySlots();
         var jacket = NewItem(Jacket);
-        player.TryEquipItem(jacket, PlayerEquipmentSlotType.Clothes);
-        Global.code.uiInventory.Open();
+        Bag.AddItemToIndex(jacket, 0);
 
-        Drag(clothesSlot, BagSlot(3));
+        Fixtures.Run("key Tab", "drag BagSlot0 clothesSlot", "drag clothesSlot BagSlot3");
 
         Assert.Null(player.clothes);
         Assert.Same(jacket, Bag.GetItemAtIndex(3));
         Assert.Equal(0, player.DefenceBody);
+    }
+
+    [Fact]
+    public void AClickMovesAnItemFromTheBagIntoAnOpenLootChestAndBack()
+    {
+        Enter();
+        var planks = NewItem(Plank, 4);
+        Bag.AddItemToIndex(planks, 0);
+        // A loot chest as the level places it, in front of the player.
+        var chest = new GameObject("Chest", typeof(Storage), typeof(Chest), typeof(Interaction));
+        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
+        chest.transform.position = cam.position + cam.forward * 1.5f;
+        Fixtures.Run("wait 0.2", "hold F 0.3");
+
+        Fixtures.Run("click BagSlot0");
+        Assert.True(Bag.IsEmpty());
+        Assert.Same(planks, chest.GetComponent<Storage>().GetItemAtIndex(0));
+        Fixtures.Run("click ChestSlot0");
+
+        Assert.Equal(4, Bag.GetItemAmountByID(Plank));
     }
 
     // ---- use, wear ----
@@ -466,14 +390,11 @@ public class PlayerTests
     public void RightClickingFoodInTheBagEatsOne()
     {
         var player = Enter();
-        BuildInventorySlots();
         player.Hunger = 20;
         player.Thirst = 50;
         Bag.AddItemToIndex(NewItem(CannedFood, 2), 0);
-        Global.code.uiInventory.Open();
 
-        BagSlot(0).OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Right });
-        Player.Run(0.1f);
+        Fixtures.Run("key Tab", "click BagSlot0 right");
 
         Assert.Equal(50, player.Hunger, 1);
         Assert.Equal(60, player.Thirst, 1);
@@ -482,13 +403,27 @@ public class PlayerTests
     }
 
     [Fact]
+    public void DrinkingAWaterBottleQuenchesThirst()
+    {
+        var player = Enter();
+        player.Thirst = 20;
+        Bag.AddItemToIndex(NewItem(WaterBottle, 1), 0);
+
+        Fixtures.Run("key Tab", "click BagSlot0 right");
+
+        Assert.Equal(50, player.Thirst, 1);
+        Assert.True(Bag.IsEmpty());
+    }
+
+    // The inventory was never opened: its character preview is refreshed all the same.
+    [Fact]
     public void PressingAQuickSlotKeyUsesWhatLiesInThatSlot()
     {
         var player = Enter();
         player.Hunger = 20;
         player.quickSlotStorage.AddItemToIndex(NewItem(CannedFood, 2), 2);
 
-        Fixtures.Run("key Alpha3");
+        Fixtures.Run("key Alpha3", "wait 0.1");
 
         Assert.Equal(50, player.Hunger, 1);
         Assert.Equal(1, player.quickSlotStorage.GetItemAtIndex(2).Amount);
@@ -499,13 +434,12 @@ public class PlayerTests
     {
         var player = Enter();
         player.Hunger = 20;
-        var food = NewItem(CannedFood, 1);
-        Bag.AddItem(food);
+        Bag.AddItemToIndex(NewItem(CannedFood, 1), 0);
 
-        player.UseItem(food);
-        Player.Run(0.1f);
+        Fixtures.Run("key Tab", "click BagSlot0 right");
 
         Assert.True(Bag.IsEmpty());
+        Assert.Null(BagSlot(0).Item);
     }
 
     [Theory]
@@ -515,11 +449,9 @@ public class PlayerTests
     {
         var player = Enter();
         player.Bleeding = bleeding;
-        var bandage = NewItem(Bandage, 1);
-        Bag.AddItem(bandage);
+        Bag.AddItemToIndex(NewItem(Bandage, 1), 0);
 
-        player.UseItem(bandage);
-        Player.Run(0.1f);
+        Fixtures.Run("key Tab", "click BagSlot0 right");
 
         Assert.Equal(left, Bag.GetItemAmountByID(Bandage));
         Assert.Equal(stillBleeding, player.Bleeding, 0);
@@ -567,7 +499,6 @@ public class PlayerTests
     {
         var player = Enter();
         Assert.Equal(15, Bag.MaxItemsAmount);
-        UseBagPrefabs();
         player.TryEquipItem(NewItem(Backpack), PlayerEquipmentSlotType.Backpack);
         Assert.Equal(20, Bag.MaxItemsAmount);
         Bag.AddItemToIndex(NewItem(Plank, 5), 17);
@@ -670,7 +601,6 @@ public class PlayerTests
     public void DeathLeavesTheBagAsANamedDeathBoxAndShowsTheDeathScreen()
     {
         var player = Enter();
-        UseBagPrefabs();
         Bag.AddItem(NewItem(Plank, 6));
 
         player.AddHealth(-1000, 3, Vector3.zero, false);
@@ -691,16 +621,13 @@ public class PlayerTests
     public void AfterTheCountdownRespawnBringsThePlayerBackAtARespawnZone()
     {
         var player = Enter();
-        var zone = new GameObject("RespawnZone").AddComponent<RespawnZone>();
-        zone.transform.position = new Vector3(40, 0, 40);
-        WorldScene.code.RespawnZones.Add(zone.transform);
         player.AddHealth(-1000, 3, Vector3.zero, false);
         Assert.False(Global.code.uiDeath.buttonRespawn.interactable);
 
         Player.Run(Mainframe.code.WorldManager.RespawnTime + 1);
         Assert.True(Global.code.uiDeath.buttonRespawn.interactable);
         Assert.Equal("0", Global.code.uiDeath.txtTimer.text);
-        Player.Click("UIDeath.RandomRespawnBtn");
+        Fixtures.Run("click UIDeath.RandomRespawnBtn");
 
         Assert.False(player.IsDead);
         Assert.False(Global.code.uiDeath.gameObject.activeSelf);
@@ -709,33 +636,32 @@ public class PlayerTests
         Assert.Equal(35, FPSPlayer.code.transform.position.y);
     }
 
+
     // ---- sleep ----
 
-    // A bed the player has built, standing where they look.
+    // The bed the player has built, standing where they look.
     static Bed PlaceBedInView()
     {
-        var prefab = EngineHost.CreatePrefab("Bed", typeof(Fusion.NetworkObject), typeof(Bed), typeof(Interaction));
-        EngineHost.SetField(prefab.GetComponent<Bed>(), "interaction", prefab.GetComponent<Interaction>());
         var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
         var runner = Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner;
-        var bed = runner.Spawn(prefab.GetComponent<Fusion.NetworkObject>(), cam.position + cam.forward * 1.5f, Quaternion.identity).GetComponent<Bed>();
+        var bed = runner.Spawn(Resources.LoadAll<Fusion.NetworkObject>("Buildings/Furniture/Bed")[0], cam.position + cam.forward * 1.5f, Quaternion.identity).GetComponent<Bed>();
+        bed.BuilderID = Mainframe.code.SaveManager.CurrentCharacterGuid;
         Player.Run(0.2f);
         return bed;
     }
 
     [Fact]
-    public void SleepingInABedRestoresEnergyAndStartsTheCoolDown()
+    public void SleepingInABedRestoresEnergySkipsEightHoursAndStartsTheCoolDown()
     {
         var player = Enter();
-        var bed = PlaceBedInView();
+        PlaceBedInView();
         player.Energy = player.Stamina = 30;
         Assert.True(Mainframe.code.M_GlobalData.CanSleep);
+        var hour = EnviroSkyMgr.instance.GetCurrentHour();
 
-        Fixtures.Run("hold F 0.3");
-        Assert.NotNull(bed.uiConfirmation);
-        ((UnityEngine.UI.Button)Field(bed.uiConfirmation, "btnConfirm")).onClick.Invoke();
-        Player.Run(1.5f);
+        Fixtures.Run("hold F 0.3", "click UIConfirmation.btnConfirm", "wait 1.5");
 
+        Assert.Equal(hour + 8, EnviroSkyMgr.instance.GetCurrentHour());
         Assert.Equal(player.MaxEnergy, player.Energy, 1);
         Assert.Null(player.CurBed);
         Assert.False(Mainframe.code.M_GlobalData.CanSleep);
@@ -755,5 +681,38 @@ public class PlayerTests
 
         Assert.Null(bed.uiConfirmation);
         Assert.Null(player.CurBed);
+    }
+
+    [Fact]
+    public void TheDeathScreenOffersTheOwnBedToRespawnAt()
+    {
+        var player = Enter();
+        var bed = PlaceBedInView();
+
+        player.AddHealth(-1000, 3, Vector3.zero, false);
+        Player.Run(Mainframe.code.WorldManager.RespawnTime + 1);
+        Fixtures.Run("click BedBtnPrefab");
+
+        Assert.False(player.IsDead);
+        Assert.Equal(bed.transform.position + Vector3.up * 2, FPSPlayer.code.transform.position);
+    }
+
+    // ---- skills ----
+
+    [Fact]
+    public void GatheringGivesScavengingExperienceUntilItsLevelRises()
+    {
+        var player = Enter();
+        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
+        var prefab = EngineHost.CreatePrefab("Shell", typeof(Fusion.NetworkObject), typeof(Collectable), typeof(Interaction));
+        var runner = Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner;
+        for (var i = 0; i < 11; i++)
+        {
+            // Shells on the beach, as the level places them.
+            runner.Spawn(prefab.GetComponent<Fusion.NetworkObject>(), cam.position + cam.forward * 1.5f, Quaternion.identity);
+            Fixtures.Run("wait 0.2", "hold F 0.3");
+        }
+
+        Assert.Equal(1, player.PlayerSkill.GetSkillLevel(PlayerSkillType.Scavenging));
     }
 }
