@@ -5,7 +5,7 @@ using Xunit;
 // The player's core jobs: focus and pick up, the bag (storage), using, wearing, surviving, dying and sleeping.
 public class PlayerTests : GameTest
 {
-    const int Plank = 2002, CannedFood = 5101, Jacket = 5102, Backpack = 5103, Bandage = 5104, Watch = 5105, WaterBottle = 7111;
+    const int Plank = 2002, CannedFood = 5101, Jacket = 5102, Backpack = 5103, Bandage = 5104, Watch = 5105;
 
     static PlayerCharacter Enter()
     {
@@ -229,15 +229,16 @@ public class PlayerTests : GameTest
     public void TabOpensTheInventoryShowingTheBag()
     {
         Enter();
-        Bag.AddItemToIndex(NewItem(Plank, 7), 2);
+        Fixtures.Run(Fixtures.GiveItem("Canned Food"));
+        Fixtures.Run(Fixtures.GiveItem("Canned Food"));
 
         Fixtures.Run("key Tab", "wait 0.1");
 
         Assert.True(Global.code.uiInventory.gameObject.activeSelf);
         Assert.True(Global.code.OnGUI);
-        Assert.Equal("x7", AmountShown(2));
-        Assert.Same(Bag.GetItemAtIndex(2), BagSlot(2).Item);
-        Assert.Null(BagSlot(0).Item);
+        Assert.Equal("x2", AmountShown(0));
+        Assert.Same(Bag.GetItemAtIndex(0), BagSlot(0).Item);
+        Assert.Null(BagSlot(1).Item);
         Assert.False(BagSlot(Bag.MaxItemsAmount).gameObject.activeSelf);
     }
 
@@ -245,15 +246,15 @@ public class PlayerTests : GameTest
     public void DraggingAStackToAnEmptySlotMovesIt()
     {
         Enter();
-        var planks = NewItem(Plank, 7);
-        Bag.AddItemToIndex(planks, 0);
+        Fixtures.Run(Fixtures.GiveItem("Canned Food"));
+        var food = Bag.GetItemAtIndex(0);
 
         Fixtures.Run("key Tab", "drag BagSlot0 BagSlot4");
 
         Assert.Null(Bag.GetItemAtIndex(0));
-        Assert.Same(planks, Bag.GetItemAtIndex(4));
-        Assert.Equal(4, planks.SlotIndex);
-        Assert.Equal("x7", AmountShown(4));
+        Assert.Same(food, Bag.GetItemAtIndex(4));
+        Assert.Equal(4, food.SlotIndex);
+        Assert.Equal("x1", AmountShown(4));
     }
 
     [Fact]
@@ -289,16 +290,17 @@ public class PlayerTests : GameTest
     public void ADiscardedStackFallsIntoTheWorldAndFTakesItBack()
     {
         Enter();
-        Bag.AddItemToIndex(NewItem(Plank, 7), 0);
+        Fixtures.Run(Fixtures.GiveItem("Plank"));
+        Fixtures.Run(Fixtures.GiveItem("Plank"));
 
         Fixtures.Run("key Tab", "drag BagSlot0 discardZone", "key Tab", "wait 0.2");
         Assert.True(Bag.IsEmpty());
         var dropped = Assert.Single(Mainframe.code.M_GlobalData.AllDiscardedItems);
-        Assert.Equal(7, dropped.ItemDataNetworkStruct.Amount);
+        Assert.Equal(2, dropped.ItemDataNetworkStruct.Amount);
         Assert.Same(dropped.GetComponent<Interaction>(), Global.code.Player.FocusedInteraction);
         Fixtures.Run("hold F 0.3");
 
-        Assert.Equal(7, Bag.GetItemAmountByID(Plank));
+        Assert.Equal(2, Bag.GetItemAmountByID(Plank));
         Assert.Empty(Mainframe.code.M_GlobalData.AllDiscardedItems);
         Assert.False(dropped);
     }
@@ -321,8 +323,8 @@ public class PlayerTests : GameTest
     public void DraggingAJacketOntoTheClothesSlotWearsIt()
     {
         var player = Enter();
-        var jacket = NewItem(Jacket);
-        Bag.AddItemToIndex(jacket, 0);
+        Fixtures.Run(Fixtures.GiveItem("Jacket"));
+        var jacket = Bag.GetItemAtIndex(0);
 
         Fixtures.Run("key Tab", "drag BagSlot0 clothesSlot");
 
@@ -354,8 +356,8 @@ public class PlayerTests : GameTest
     public void DraggingTheWornJacketToAnEmptyBagSlotTakesItOff()
     {
         var player = Enter();
-        var jacket = NewItem(Jacket);
-        Bag.AddItemToIndex(jacket, 0);
+        Fixtures.Run(Fixtures.GiveItem("Jacket"));
+        var jacket = Bag.GetItemAtIndex(0);
 
         Fixtures.Run("key Tab", "drag BagSlot0 clothesSlot", "drag clothesSlot BagSlot3");
 
@@ -368,8 +370,8 @@ public class PlayerTests : GameTest
     public void AClickMovesAnItemFromTheBagIntoAnOpenLootChestAndBack()
     {
         Enter();
-        var planks = NewItem(Plank, 4);
-        Bag.AddItemToIndex(planks, 0);
+        Fixtures.Run(Fixtures.GiveItem("Plank"));
+        var planks = Bag.GetItemAtIndex(0);
         // A loot chest as the level places it, in front of the player.
         var chest = new GameObject("Chest", typeof(Storage), typeof(Chest), typeof(Interaction));
         var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
@@ -381,7 +383,7 @@ public class PlayerTests : GameTest
         Assert.Same(planks, chest.GetComponent<Storage>().GetItemAtIndex(0));
         Fixtures.Run("click ChestSlot0");
 
-        Assert.Equal(4, Bag.GetItemAmountByID(Plank));
+        Assert.Same(planks, Bag.GetItemAtIndex(0));
     }
 
     // ---- use, wear ----
@@ -392,7 +394,8 @@ public class PlayerTests : GameTest
         var player = Enter();
         player.Hunger = 20;
         player.Thirst = 50;
-        Bag.AddItemToIndex(NewItem(CannedFood, 2), 0);
+        Fixtures.Run(Fixtures.GiveItem("Canned Food"));
+        Fixtures.Run(Fixtures.GiveItem("Canned Food"));
 
         Fixtures.Run("key Tab", "click BagSlot0 right");
 
@@ -407,7 +410,7 @@ public class PlayerTests : GameTest
     {
         var player = Enter();
         player.Thirst = 20;
-        Bag.AddItemToIndex(NewItem(WaterBottle, 1), 0);
+        Fixtures.Run(Fixtures.GiveItem("Fresh Water Bottle"));
 
         Fixtures.Run("key Tab", "click BagSlot0 right");
 
@@ -434,7 +437,7 @@ public class PlayerTests : GameTest
     {
         var player = Enter();
         player.Hunger = 20;
-        Bag.AddItemToIndex(NewItem(CannedFood, 1), 0);
+        Fixtures.Run(Fixtures.GiveItem("Canned Food"));
 
         Fixtures.Run("key Tab", "click BagSlot0 right");
 
@@ -449,7 +452,7 @@ public class PlayerTests : GameTest
     {
         var player = Enter();
         player.Bleeding = bleeding;
-        Bag.AddItemToIndex(NewItem(Bandage, 1), 0);
+        Fixtures.Run(Fixtures.GiveItem("Bandage"));
 
         Fixtures.Run("key Tab", "click BagSlot0 right");
 
