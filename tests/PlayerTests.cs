@@ -498,20 +498,23 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void ABackpackAddsBagSlotsAndTakingItOffDropsWhatNoLongerFits()
+    public void ABackpackAddsBagSlotsAndTakingItOffDropsABagThatFGivesBack()
     {
-        var player = Enter();
-        Assert.Equal(15, Bag.MaxItemsAmount);
-        player.TryEquipItem(NewItem(Backpack), PlayerEquipmentSlotType.Backpack);
+        Enter();
+        Fixtures.Run(Fixtures.GiveItem("Backpack"));
+        Fixtures.Run("key Tab", "drag BagSlot0 backpackSlot", "wait 1.1");
         Assert.Equal(20, Bag.MaxItemsAmount);
         Bag.AddItemToIndex(NewItem(Plank, 5), 17);
 
-        player.UnequipItemSlot(PlayerEquipmentSlotType.Backpack);
-
+        Fixtures.Run("drag backpackSlot BagSlot0", "wait 1.1");
         Assert.Equal(15, Bag.MaxItemsAmount);
         Assert.Equal(0, Bag.GetItemAmountByID(Plank));
         var dropped = Assert.Single(Object.FindObjectsOfType<DroppedBag>());
         Assert.Equal(5, dropped.GetComponent<Storage>().GetItemAmountByID(Plank));
+        Fixtures.Run("key Tab", "wait 0.2", "hold F 0.3", "click ChestSlot0", "key Tab", "wait 0.1");
+
+        Assert.Equal(5, Bag.GetItemAmountByID(Plank));
+        Assert.False(dropped);
     }
 
     // ---- survival, damage, death ----
