@@ -55,6 +55,21 @@ public static class Scenes
         var cheat = mainframe.GetType().GetProperty("UICheat").GetValue(mainframe);
         EngineHost.SetField(cheat, "customItems", Resources.LoadAll<Item>("Items"));
         EngineHost.SetField(cheat, "Rareitems", Resources.LoadAll<Item>("Items"));
+        // The settings: the microphone level shows in its slider's fill; the key binding panel holds a button per default
+        // key, named by its key, the boat's and the building's keys in groups of their own (they share keys with others).
+        var settings = ((Mainframe)mainframe).uiSettings;
+        var micLevel = (Slider)typeof(UIMicrophoneSelection).GetField("sliderMicrophoneLevel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(settings.UIMicrophoneSelection);
+        micLevel.fillRect = (RectTransform)new GameObject("Fill", typeof(RectTransform), typeof(Image)).transform;
+        micLevel.fillRect.SetParent(micLevel.transform, false);
+        var keybinding = (GameObject)typeof(UISettings).GetField("panelKeybinding", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(settings);
+        foreach (var key in DefaultKeys.Split(", ").Select(k => k.Split(' ')[0]))
+        {
+            var group = key.StartsWith("Boat") ? "Boat" : key.StartsWith("BuildingSelect") ? "Building" : "Player";
+            var parent = keybinding.transform.Find(group) ?? Child(keybinding.transform, group).transform;
+            var button = Child<LocalizedKeybindingButton>(parent, key);
+            EngineHost.SetField(button, "btnKey", button.gameObject.AddComponent<Button>());
+            Placeholders.Fill(button);
+        }
         BuildShared();
         var display = Root("MenuCharacterModelDisplay");
         EngineHost.SetField(display, "cam", new GameObject("Main Camera").AddComponent<Camera>().transform);
@@ -89,7 +104,7 @@ public static class Scenes
     }
 
     // Both scenes hold their own resource manager and input.
-    static void BuildShared()
+    static Component BuildShared()
     {
         var rm = Root("RM");
         EngineHost.SetField(rm, "aud", rm.gameObject.AddComponent<AudioSource>());
@@ -110,6 +125,7 @@ public static class Scenes
         input.gameObject.AddComponent<UnityEngine.InputSystem.PlayerInput>();
         EngineHost.SetField(input, "keyActions", DefaultKeys.Split(", ").Select(KeyAction).ToArray());
         Placeholders.Fill(input);
+        return rm;
     }
 
     // The default key bindings that the input manager holds in the scene.
@@ -129,7 +145,7 @@ public static class Scenes
     // The world: the game's root objects, the local player's rig, the sea and the camera.
     static void BuildWorld()
     {
-        BuildShared();
+        var rm = (RM)BuildShared();
         var camera = new GameObject("Main Camera") { tag = "MainCamera" };
         camera.AddComponent<BleedBehavior>();
         var rpgCamera = camera.AddComponent(Game.GetType("RPGCamera"));
@@ -166,6 +182,15 @@ public static class Scenes
         var globalDataComponent = Placeholders.Fill(globalData.GetComponent(Game.GetType("GlobalData")), 1, true);
         EngineHost.SetField(globalDataComponent, "FemaleDummyPrefab", Dummy("Female").GetComponent<Fusion.NetworkObject>());
         EngineHost.SetField(globalDataComponent, "MaleDummyPrefab", Dummy("Male").GetComponent<Fusion.NetworkObject>());
+        // The entry screen's categories (K), one for each kind of entry.
+        var layers = (System.Collections.IList)globalDataComponent.GetType().GetField("DataLayers").GetValue(globalDataComponent);
+        foreach (var kind in Enum.GetValues(Game.GetType("DataType")))
+        {
+            var layer = Activator.CreateInstance(Game.GetType("DataLayer"));
+            EngineHost.SetField(layer, "DataType", kind);
+            EngineHost.SetField(layer, "localizedItemName", new UnityEngine.Localization.LocalizedString());
+            layers.Add(layer);
+        }
         DroppedThings((GlobalData)globalDataComponent);
 
         var global = Root("Global");
@@ -192,6 +217,19 @@ public static class Scenes
         ((Component)global.GetType().GetProperty("UIServerConsole").GetValue(global)).gameObject.SetActive(false);
         var combat = (Component)global.GetType().GetField("uiCombat").GetValue(global);
         ((GameObject)combat.GetType().GetField("NewBlueprintPanel").GetValue(combat)).SetActive(false);
+        // Another player's name hint is a text.
+        ((Transform)combat.GetType().GetField("DummyNameSeed").GetValue(combat)).gameObject.AddComponent<Text>();
+        // The dev console's rows hold what it fills in: an item's icon and five texts, an enemy's six texts.
+        var devConsole = (UIDevConsole)global.GetType().GetField("uiDevConsole").GetValue(global);
+        Child<RawImage>(devConsole.itemListIcon, "Icon");
+        foreach (var column in new[] { "Name", "Description", "Price", "Damage", "Armor" })
+        {
+            Child<Text>(devConsole.itemListIcon, column);
+        }
+        foreach (var column in new[] { "Name", "Weapon", "Skill", "Damage", "Health", "SightBonus" })
+        {
+            Child<Text>(devConsole.enemyListIcon, column);
+        }
         InventoryScreen(((Global)global).uiInventory, (UICombat)combat);
         // A death box's marker names its owner; a bed's respawn button names the bed.
         ((UICombat)combat).DeathBoxSeed.gameObject.AddComponent<Image>();
@@ -207,6 +245,108 @@ public static class Scenes
         Placeholders.Fill(world);
         // Where a dead player comes back.
         new GameObject("RespawnZone").AddComponent<RespawnZone>().transform.position = new Vector3(40, 0, 40);
+        BuildCraftingPrefabs((Global)global, rm);
+    }
+
+    // The list entries and rows that the crafting, building, blueprint, trade and HUD screens instantiate, and the
+    // building holder the player's build controller copies for a new building.
+    static void BuildCraftingPrefabs(Global global, RM rm)
+    {
+        rm.NeedMaPrefab = RequirementRow("NeedMaPrefab");
+        // The placeholders made for these are the screens' children: the prefabs below replace them.
+        foreach (var stray in new[] { global.uiWorkstation.Seed, global.uiWorkstation.EmptySeed, global.uiWorkstation.LevelUpMaterialSeed,
+            global.uiWorkstation.LevelUpMaterialBGSeed, global.uiBlueprints.BlueprintBtnPre.transform, global.uiBlueprints.UnlockItemSeed.transform,
+            global.uiCombat.wishlistIcon, global.uiCombat.buffHint, global.uiCombat.MemberSeed, global.uiCombat.uiConfirmation.transform })
+        {
+            UnityEngine.Object.Destroy(stray.gameObject);
+        }
+        // The HUD's confirmation dialog is made when one is asked for.
+        global.uiCombat.uiConfirmation = null;
+        var inventory = global.uiInventory;
+        EngineHost.SetField(inventory, "craftingIconPrefab", Entry<CraftingIcon>("craftingIconPrefab").transform);
+        // The category tabs: each selects itself in the group and shows its category.
+        var categories = (ButtonGroup)typeof(UIInventory).GetField("CraftingCatogory_ButtonGroup", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(inventory);
+        foreach (var category in new[] { "weapons", "tools", "clothes", "meds", "materials" })
+        {
+            var tab = Child<Button>(categories, category);
+            Child(tab, "select");
+            tab.onClick.AddListener(() => inventory.ButtonChangeCraftingCategory(category));
+            categories.Buttons.Add(tab);
+        }
+
+        var combat = global.uiCombat;
+        // The repair label sits in the repair group, which it shows or hides.
+        ((Component)typeof(UICombat).GetField("tmpRepairBuilding", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(combat)).transform
+            .SetParent(((GameObject)typeof(UICombat).GetField("repairGroup", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(combat)).transform, false);
+        var hint = Entry<RollHintEffect>("rollHintTextPrefab", typeof(CanvasGroup));
+        Child<Text>(hint, "Count");
+        Child<RawImage>(hint, "Icon");
+        Child<Text>(hint, "Name");
+        combat.rollHintTextPrefab = hint.transform;
+        var material = EngineHost.CreatePrefab("MaPrefab", typeof(RectTransform));
+        Child<RawImage>(material.transform, "Icon");
+        Child<Text>(material.transform, "Count");
+        combat.MaPrefab = material.transform;
+        var wish = Entry<WishlistIcon>("wishlistIcon");
+        wish.buttonCraft.gameObject.AddComponent<Image>();
+        combat.wishlistIcon = wish.transform;
+        var buff = EngineHost.CreatePrefab("buffHint", typeof(RectTransform), typeof(Image));
+        Child<Text>(buff.transform, "Text");
+        combat.buffHint = buff.transform;
+        var member = EngineHost.CreatePrefab("MemberSeed", typeof(RectTransform));
+        Child<Text>(member.transform, "Name");
+        combat.MemberSeed = member.transform;
+
+        var station = global.uiWorkstation;
+        var seed = EngineHost.CreatePrefab("Seed", typeof(RectTransform), typeof(WorkstationCraftButton)).GetComponent<WorkstationCraftButton>();
+        seed.NeedMaPrefab = RequirementRow("NeedMaPrefab");
+        Placeholders.Fill(seed, 2);
+        Child(seed.StudyBtn, "Craft");
+        Child(seed.StudyBtn, "Research");
+        station.Seed = seed.transform;
+        station.EmptySeed = EngineHost.CreatePrefab("EmptySeed", typeof(RectTransform)).transform;
+        station.LevelUpMaterialSeed = RequirementRow("LevelUpMaterialSeed");
+        station.LevelUpMaterialBGSeed = EngineHost.CreatePrefab("LevelUpMaterialBGSeed", typeof(RectTransform)).transform;
+
+        global.uiBlueprints.BlueprintBtnPre = Entry<BlueprintBtn>("BlueprintBtnPre", typeof(Button));
+        global.uiBlueprints.UnlockItemSeed = Entry<ShowBtn>("UnlockItemSeed");
+        global.uiBuilding.BuildingPrefab = Entry<BuildingIcon>("BuildingPrefab").transform;
+        var holder = EngineHost.CreatePrefab("BuildingHolder", typeof(BuildingHolder), typeof(AreaNavBaker), typeof(UnityEngine.AI.NavMeshSurface));
+        holder.GetComponent<AreaNavBaker>().Surface = holder.GetComponent<UnityEngine.AI.NavMeshSurface>();
+        global.Player.MyBuildController.BuildingHolder = holder.GetComponent<BuildingHolder>();
+
+        // The trade screen's offer storages, and its slots: a click on a slot moves one unit.
+        var trading = global.uiTrading;
+        trading.tradingStorageLeft = Child<TradingStorage>(trading, "tradingStorageLeft");
+        trading.tradingStorageRight = Child<TradingStorage>(trading, "tradingStorageRight");
+        trading.buttonDeal.onClick.AddListener(trading.ButtonDeal);
+        foreach (var (group, name) in new[] { (trading.traderItemIconGroup, "traderItemIconGroup"), (trading.backpackItemIconGroup, "backpackItemIconGroup"),
+            (trading.tradingLeftSlotGroup, "tradingLeftSlotGroup"), (trading.tradingRightSlotGroup, "tradingRightSlotGroup") })
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                var slot = Child<TradingSlot>(group, name + i);
+                slot.conditionBar = Child<Image>(Child(slot, "conditionBarBG").transform, "conditionBar");
+                Placeholders.Fill(slot, 2);
+                slot.gameObject.AddComponent<Button>().onClick.AddListener(slot.MouseClick);
+            }
+        }
+    }
+
+    // A row showing a needed item: its icon, and its count as its first child.
+    static Transform RequirementRow(string name)
+    {
+        var row = EngineHost.CreatePrefab(name, typeof(RectTransform), typeof(RawImage), typeof(RequiredItemIcon)).GetComponent<RequiredItemIcon>();
+        row.CountTxt = Child<Text>(row, "Count");
+        row.Icon = row.GetComponent<RawImage>();
+        return row.transform;
+    }
+
+    // A list entry prefab: a UI object with its component, whose widgets are its own children.
+    static T Entry<T>(string name, params Type[] more) where T : Component
+    {
+        var go = EngineHost.CreatePrefab(name, new[] { typeof(RectTransform), typeof(T) }.Concat(more).ToArray());
+        return Placeholders.Fill(go.GetComponent<T>(), 2);
     }
 
     // What the world spawns for the player's things: an item thrown away (taken back with F), and the bags that a dead
@@ -262,6 +402,9 @@ public static class Scenes
     {
         var prefab = EngineHost.CreatePrefab(name, typeof(Fusion.NetworkObject), typeof(Fusion.NetworkTransform), typeof(Animator), Game.GetType("PlayerDummy"));
         var dummy = Placeholders.Fill(prefab.GetComponent(Game.GetType("PlayerDummy")), 2, true);
+        // The weapon in the body's hands is the drawn item, given at run time: empty in the prefab.
+        UnityEngine.Object.DestroyImmediate(((PlayerDummy)dummy).weaponInHand.gameObject);
+        ((PlayerDummy)dummy).weaponInHand = null;
         // The ragdoll's spine: the hit zone that takes bullets and blows.
         var spine = Child(dummy, "Spine");
         spine.AddComponent<BoxCollider>().size = Vector3.one * 0.6f;
