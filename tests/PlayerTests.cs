@@ -464,10 +464,6 @@ public class PlayerTests : GameTest
     public void AFoodBuffRaisesHealthRegenerationOnlyWhileItLasts()
     {
         var player = Enter();
-        // The hint line a buff shows: a picture with the buff's name.
-        var hint = EngineHost.CreatePrefab("BuffHint", typeof(UnityEngine.UI.Image));
-        Scenes.Child<UnityEngine.UI.Text>(hint.transform, "Text");
-        EngineHost.SetField(Global.code.uiCombat, "buffHint", hint.transform);
         var stew = NewItem(CannedFood, 1);
         stew.GetComponent<Food>().Buff = new Buff
         {
