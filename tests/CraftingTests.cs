@@ -19,11 +19,14 @@ static class CraftingWorld
         return log;
     }
 
+    // One unit a click of the cheat panel.
     public static void Give(int itemId, int amount)
     {
-        var item = Utility.Instantiate(RM.code.ItemDictionary[itemId]);
-        item.Amount = amount;
-        Global.code.Player.playerStorage.AddItem(item);
+        for (int i = 0; i < amount; i++)
+        {
+            Fixtures.Run(Fixtures.GiveItem(RM.code.ItemDictionary[itemId].name));
+        }
+        Fixtures.Run("wait 0.1");
     }
 
     // A networked object standing in front of the player, as a level scene or the server places it; once the player
