@@ -55,6 +55,21 @@ public static class Scenes
         var cheat = mainframe.GetType().GetProperty("UICheat").GetValue(mainframe);
         EngineHost.SetField(cheat, "customItems", Resources.LoadAll<Item>("Items"));
         EngineHost.SetField(cheat, "Rareitems", Resources.LoadAll<Item>("Items"));
+        // The settings: the microphone level shows in its slider's fill; the key binding panel holds a button per default
+        // key, named by its key, the boat's and the building's keys in groups of their own (they share keys with others).
+        var settings = ((Mainframe)mainframe).uiSettings;
+        var micLevel = (Slider)typeof(UIMicrophoneSelection).GetField("sliderMicrophoneLevel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(settings.UIMicrophoneSelection);
+        micLevel.fillRect = (RectTransform)new GameObject("Fill", typeof(RectTransform), typeof(Image)).transform;
+        micLevel.fillRect.SetParent(micLevel.transform, false);
+        var keybinding = (GameObject)typeof(UISettings).GetField("panelKeybinding", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(settings);
+        foreach (var key in DefaultKeys.Split(", ").Select(k => k.Split(' ')[0]))
+        {
+            var group = key.StartsWith("Boat") ? "Boat" : key.StartsWith("BuildingSelect") ? "Building" : "Player";
+            var parent = keybinding.transform.Find(group) ?? Child(keybinding.transform, group).transform;
+            var button = Child<LocalizedKeybindingButton>(parent, key);
+            EngineHost.SetField(button, "btnKey", button.gameObject.AddComponent<Button>());
+            Placeholders.Fill(button);
+        }
         BuildShared();
         var display = Root("MenuCharacterModelDisplay");
         EngineHost.SetField(display, "cam", new GameObject("Main Camera").AddComponent<Camera>().transform);
@@ -99,6 +114,11 @@ public static class Scenes
         foreach (var field in rm.GetType().GetFields().Where(f => f.FieldType == Game.GetType("Item")))
         {
             field.SetValue(rm, items.FirstOrDefault(i => string.Equals(i.name.Replace(" ", ""), field.Name, StringComparison.OrdinalIgnoreCase)));
+        }
+        // The shipped items' pictures are blank art.
+        foreach (Item item in items)
+        {
+            item.icon ??= new Texture2D(1, 1) { name = item.name };
         }
         Placeholders.Fill(rm, assets: true);
         var input = Root("InputManager");
@@ -162,6 +182,16 @@ public static class Scenes
         var globalDataComponent = Placeholders.Fill(globalData.GetComponent(Game.GetType("GlobalData")), 1, true);
         EngineHost.SetField(globalDataComponent, "FemaleDummyPrefab", Dummy("Female").GetComponent<Fusion.NetworkObject>());
         EngineHost.SetField(globalDataComponent, "MaleDummyPrefab", Dummy("Male").GetComponent<Fusion.NetworkObject>());
+        // The entry screen's categories (K), one for each kind of entry.
+        var layers = (System.Collections.IList)globalDataComponent.GetType().GetField("DataLayers").GetValue(globalDataComponent);
+        foreach (var kind in Enum.GetValues(Game.GetType("DataType")))
+        {
+            var layer = Activator.CreateInstance(Game.GetType("DataLayer"));
+            EngineHost.SetField(layer, "DataType", kind);
+            EngineHost.SetField(layer, "localizedItemName", new UnityEngine.Localization.LocalizedString());
+            layers.Add(layer);
+        }
+        DroppedThings((GlobalData)globalDataComponent);
 
         var global = Root("Global");
         EngineHost.SetField(global, "player", player);
@@ -187,11 +217,34 @@ public static class Scenes
         ((Component)global.GetType().GetProperty("UIServerConsole").GetValue(global)).gameObject.SetActive(false);
         var combat = (Component)global.GetType().GetField("uiCombat").GetValue(global);
         ((GameObject)combat.GetType().GetField("NewBlueprintPanel").GetValue(combat)).SetActive(false);
+        // Another player's name hint is a text.
+        ((Transform)combat.GetType().GetField("DummyNameSeed").GetValue(combat)).gameObject.AddComponent<Text>();
+        // The dev console's rows hold what it fills in: an item's icon and five texts, an enemy's six texts.
+        var devConsole = (UIDevConsole)global.GetType().GetField("uiDevConsole").GetValue(global);
+        Child<RawImage>(devConsole.itemListIcon, "Icon");
+        foreach (var column in new[] { "Name", "Description", "Price", "Damage", "Armor" })
+        {
+            Child<Text>(devConsole.itemListIcon, column);
+        }
+        foreach (var column in new[] { "Name", "Weapon", "Skill", "Damage", "Health", "SightBonus" })
+        {
+            Child<Text>(devConsole.enemyListIcon, column);
+        }
+        InventoryScreen(((Global)global).uiInventory, (UICombat)combat);
+        // A death box's marker names its owner; a bed's respawn button names the bed.
+        ((UICombat)combat).DeathBoxSeed.gameObject.AddComponent<Image>();
+        ((UICombat)combat).StoragehBoxSeed.gameObject.AddComponent<Image>();
+        Child<Text>(((UICombat)combat).DeathBoxSeed, "PlayerName");
+        var bedButton = ((Global)global).uiDeath.BedBtnPrefab;
+        bedButton.gameObject.AddComponent<Button>();
+        Child<Text>(bedButton, "Text");
 
         var world = Root("WorldScene");
         EngineHost.SetField(world, "oceanRenderer", ocean);
         EngineHost.SetField(world, "oceanObject", ocean.gameObject);
         Placeholders.Fill(world);
+        // Where a dead player comes back.
+        new GameObject("RespawnZone").AddComponent<RespawnZone>().transform.position = new Vector3(40, 0, 40);
         BuildCraftingPrefabs((Global)global, rm);
     }
 
@@ -296,11 +349,62 @@ public static class Scenes
         return Placeholders.Fill(go.GetComponent<T>(), 2);
     }
 
+    // What the world spawns for the player's things: an item thrown away (taken back with F), and the bags that a dead
+    // player's or an overfull bag's items fall into. A night's sleep skips eight hours.
+    static void DroppedThings(GlobalData data)
+    {
+        var discarded = EngineHost.CreatePrefab("DiscardedItem", typeof(Fusion.NetworkObject), typeof(Rigidbody), typeof(BoxCollider), typeof(DiscardedItem), typeof(Interaction));
+        EngineHost.SetField(data, "pfDiscardedItem", discarded.GetComponent<DiscardedItem>());
+        foreach (var (name, marker) in new[] { ("DeathBox", MarkerType.DeathBox), ("StorageBox", MarkerType.Storage) })
+        {
+            var bag = EngineHost.CreatePrefab(name, typeof(Fusion.NetworkObject), typeof(Rigidbody), typeof(BoxCollider), typeof(Storage), typeof(ChestStorage), typeof(DroppedBag), typeof(Interaction));
+            bag.GetComponent<DroppedBag>().M_MarkerType = marker;
+            EngineHost.SetField(data, name, bag.GetComponent<Fusion.NetworkObject>());
+        }
+        data.SleepTime = 8;
+    }
+
+    // The inventory screen's slots: the bag's and a chest's, the HUD's quick slots, and each equipment slot under the
+    // equipment group with what it is for; its discard, split and separate zones take a dropped item.
+    static void InventoryScreen(UIInventory inventory, UICombat combat)
+    {
+        object Get(string field) => typeof(UIInventory).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(inventory);
+        void Slots<T>(Transform root, string name, int count) where T : Component
+        {
+            for (int i = 0; i < count; i++)
+            {
+                var slot = new GameObject(name + i, typeof(RectTransform));
+                slot.transform.SetParent(root, false);
+                Placeholders.Fill(slot.AddComponent<T>(), 2);
+            }
+        }
+        Slots<UIInventoryStorageSlot>((Transform)Get("backpackSlotsGroupRoot"), "BagSlot", 30);
+        Slots<UIInventoryStorageSlot>((Transform)Get("chestItemIconGroup"), "ChestSlot", 30);
+        Slots<UIQuickSlot>(combat.quickSlotIconGroup, "QuickSlot", 8);
+        foreach (var type in Enum.GetValues<PlayerEquipmentSlotType>())
+        {
+            var name = type.ToString();
+            var kind = name.TrimEnd('1', '2', '3', '4');
+            var slot = (UIEquipmentSlot)Get(char.ToLower(kind[0]) + kind.Substring(1) + "Slot" + name.Substring(kind.Length));
+            slot.transform.SetParent((Transform)Get("equipmentSlotsGroupRoot"), false);
+            EngineHost.SetField(slot, "equipmentSlotType", Enum.Parse<EquipmentSlotType>(kind));
+            EngineHost.SetField(slot, "playerEquipmentSlotType", type);
+        }
+        ((GameObject)Get("discardZone")).AddComponent<UIInventoryDiscardItem>();
+        ((GameObject)Get("ShowSplitPenalBtn")).AddComponent<UIInventorySplitItem>();
+        ((GameObject)Get("separateCombinedItemDropArea")).AddComponent<UIInventorySeparateCombinedItem>();
+        // The character preview stands in the world, away from the screen (which is hidden until opened).
+        ((Transform)Get("renderCharacterLocator")).SetParent(null);
+    }
+
     // The player's networked body, as the dummy prefabs hold it.
     public static Component Dummy(string name)
     {
         var prefab = EngineHost.CreatePrefab(name, typeof(Fusion.NetworkObject), typeof(Fusion.NetworkTransform), typeof(Animator), Game.GetType("PlayerDummy"));
         var dummy = Placeholders.Fill(prefab.GetComponent(Game.GetType("PlayerDummy")), 2, true);
+        // The weapon in the body's hands is the drawn item, given at run time: empty in the prefab.
+        UnityEngine.Object.DestroyImmediate(((PlayerDummy)dummy).weaponInHand.gameObject);
+        ((PlayerDummy)dummy).weaponInHand = null;
         // The ragdoll's spine: the hit zone that takes bullets and blows.
         var spine = Child(dummy, "Spine");
         spine.AddComponent<BoxCollider>().size = Vector3.one * 0.6f;
