@@ -72,6 +72,46 @@ public class BuildingTests : GameTest
         Assert.Null(Global.code.Player.MyBuildController.M_SelectedPiece);
     }
 
+    // A placed floor in front, and a tool (in the bag's first slot) drawn with a right click on it.
+    static BuildingPiece PlaceFloorAndDraw(Item tool)
+    {
+        CraftingWorld.Give(tool.ItemID, 1);
+        CraftingWorld.Give(CraftingWorld.Plank, 2);
+        SelectFloor();
+        Fixtures.Run("key Mouse0", "wait 0.1", "key Tab", "click BagSlot0 right", "key Tab", "wait 0.1");
+        Assert.Equal(tool.ItemID, Global.code.Player.weaponInHand._item.ItemID);
+        return Global.code.PlayerBuildings.Single();
+    }
+
+    // Demolishing: the repair hammer drawn, the right button held on the piece, then confirmed; the piece leaves
+    // the world and the lists.
+    [Fact]
+    public void DemolishedPieceIsRemoved()
+    {
+        CraftingWorld.EnterWorld();
+        var floor = PlaceFloorAndDraw(RM.code.ReparingHammer);
+
+        Fixtures.Run("hold Mouse1 0.6", "click UIConfirmation.btnConfirm", "wait 0.1");
+
+        Assert.True(floor == null);
+        Assert.Empty(Global.code.PlayerBuildings);
+    }
+
+    // Recycling: the building-storage tool drawn, the right button on the piece, confirmed: the piece comes back
+    // into the bag as a building item.
+    [Fact]
+    public void RecycledPieceComesBackIntoTheBag()
+    {
+        CraftingWorld.EnterWorld();
+        var floor = PlaceFloorAndDraw(RM.code.BuildingStorage);
+
+        Fixtures.Run("hold Mouse1 0.2", "click UIConfirmation.btnConfirm", "wait 0.1");
+
+        Assert.True(floor == null);
+        var item = Assert.Single(Global.code.Player.playerStorage.Items, i => i && i.GetComponent<BuildingItem>());
+        Assert.Equal(CraftingWorld.WoodFloor, item.GetComponent<BuildingItem>().BuildingID);
+    }
+
     // F on a placed piece that is also an item (a stool) takes it back into the bag, once.
     [Fact]
     public void PlacedStoolIsPickedUpIntoTheBag()

@@ -12,21 +12,22 @@ public class CraftingChestTests : GameTest
     public void ChestKeepsWhatThePlayerLeftInIt()
     {
         CraftingWorld.EnterWorld();
+        CraftingWorld.Give(CraftingWorld.Log, 3);
         var chest = CraftingWorld.Spawn<ChestStorage>("Buildings/Crafting/StorageChest");
 
         Fixtures.Run("hold F 0.3");
         Assert.True(Global.code.uiInventory.gameObject.activeSelf);
-        var log = Utility.Instantiate(RM.code.ItemDictionary[CraftingWorld.Log]);
-        log.Amount = 3;
-        chest.Storage.AddItem(log);
-        Player.Execute("key Tab");
+        Fixtures.Run("click BagSlot0", "key Tab", "wait 0.1");
         Assert.False(Global.code.uiInventory.gameObject.activeSelf);
 
         var saved = chest.ItemsNetworkStructArray.Get(0);
         Assert.Equal(CraftingWorld.Log, saved.ItemID);
         Assert.Equal(3, saved.Amount);
+        Assert.Equal(0, CraftingWorld.Count(CraftingWorld.Log));
         Fixtures.Run("hold F 0.3");
         Assert.Equal(3, chest.Storage.GetItemAmountByID(CraftingWorld.Log));
+        Fixtures.Run("key E");
+        Assert.Equal(3, CraftingWorld.Count(CraftingWorld.Log));
     }
 
     // A loot chest rolls its loot the first time it is opened, and only then; emptied, it is done with.
@@ -181,11 +182,12 @@ public class CraftingBlueprintTests : GameTest
         Assert.True(book.NullPenal.activeSelf);
         Assert.False(chest.IsAvailable());
 
-        // The blueprint in quick slot 1, read with its key.
-        Global.code.Player.quickSlotStorage.AddItem(Utility.Instantiate(RM.code.ItemDictionary[chestBlueprint]));
-        Fixtures.Run("key Escape", "wait 0.1", "key Alpha1", "wait 0.1");
-        Assert.True(Mainframe.code.M_GlobalData.HasBlueprint(chestBlueprint));
-        Fixtures.Run("key Tab", "click UIMain.ButtonBlueprints", "wait 0.1");
+        // The blueprint from the cheat panel, read with a right click on it in the bag.
+        Fixtures.Run("key Escape", "wait 0.1");
+        CraftingWorld.Give(chestBlueprint, 1);
+        Fixtures.Run("key Tab", "click BagSlot0 right");
+        Assert.True(Global.code.uiCombat.NewBlueprintPanel.activeSelf);
+        Fixtures.Run("click UICombat.HideNewBlueprintHint", "click UIMain.ButtonBlueprints", "wait 0.1");
 
         Assert.Contains(book.Available, b => b.GetComponent<Item>().ItemID == chestBlueprint);
         var shown = book.UnlockItemsRoot.GetComponentsInChildren<ShowBtn>().Select(s => s.buildingPiece).ToList();
