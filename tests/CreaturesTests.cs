@@ -280,23 +280,15 @@ public class CreaturesTests : GameTest
     }
 }
 
-// Setup shared by the combat, creature and garrison tests: the world the user enters, plus what the scene would carry.
+// Setup shared by the combat, creature and garrison tests: the world the user enters, and what a level places in it.
 static class Stage
 {
     public static NetworkRunner Runner => Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner;
 
-    // The world as the user enters it, plus a part the world scene does not carry yet: the loot hint's parts.
+    // The world as the user enters it.
     public static void Enter()
     {
         Fixtures.EnterWorld();
-        var ui = Global.code.uiCombat;
-        if (!ui.rollHintTextPrefab.Find("Count"))
-        {
-            var hint = EngineHost.CreatePrefab("RollHint", typeof(CanvasGroup), typeof(RollHintEffect)).transform;
-            foreach (var (name, type) in new[] { ("Count", typeof(UnityEngine.UI.Text)), ("Icon", typeof(UnityEngine.UI.RawImage)), ("Name", typeof(UnityEngine.UI.Text)) })
-                EngineHost.CreatePrefab(name, type).transform.SetParent(hint, false);
-            ui.rollHintTextPrefab = hint;
-        }
         EngineHost.Run(0.1f);
     }
 
