@@ -57,14 +57,12 @@ public class CombatTests
         var near = SpawnSoldier(new Vector3(0, 0, 30));
         var far = SpawnSoldier(new Vector3(0, 0, 90));
         EngineHost.Run(1.2f);
-        var grenade = Object.Instantiate(EngineHost.CreatePrefab("Grenade", typeof(Rigidbody), typeof(Grenade))).GetComponent<Grenade>();
-        grenade.damage = 50;
-        grenade.radius = 20;
-        grenade.time = 1;
+        // The shipped grenade: a 2 s fuse and a radius of 8.
+        var grenade = Utility.Instantiate(Resources.LoadAll<Item>("Items/Weapons/Grenade")[0].GetComponent<WeaponRaycast>().projectile).GetComponent<Grenade>();
         var (nearHealth, farHealth) = (near.health, far.health);
 
         grenade.Init(near.transform.position + new Vector3(0, 0, 4), Vector3.forward, true);
-        EngineHost.Run(0.5f);
+        EngineHost.Run(1.5f);
         Assert.Equal(nearHealth, near.health);
         EngineHost.Run(0.7f);
 

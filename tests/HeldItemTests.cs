@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Fusion;
 using UnityEngine;
@@ -8,9 +7,8 @@ using Xunit;
 public class HeldItemTests : GameTest
 {
     static PlayerCharacter Me => Global.code.Player;
-    static readonly StringWriter Log = new();
 
-    static void Enter() => Fixtures.EnterWorld(Log);
+    static void Enter() => Fixtures.EnterWorld();
 
     // Shipped items from the cheat panel (F9); with quickSlot, the user drags them to quick slot 1.
     static void Give(string name, int count = 1, bool quickSlot = false)
