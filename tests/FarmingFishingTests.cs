@@ -4,7 +4,7 @@ using Xunit;
 using static StationBench;
 
 // Farming (planter and seeds) and fishing (rod and hook, fish trap, fish spawner).
-public class FarmingFishingTests
+public class FarmingFishingTests : GameTest
 {
     static Planter Planter(string seed = "Potato Seed")
     {
@@ -130,8 +130,8 @@ public class FarmingFishingTests
     public void RodLandsAFishOnlyWhenPulledOnTarget(float offTarget, int fish)
     {
         EnterWorld();
-        Me.quickSlotStorage.AddItem(Utility.Instantiate(ItemOf("Fishing Rod")), false);
-        Fixtures.Run("key Alpha1", "key Mouse0", "wait 1");
+        Fixtures.Run(Fixtures.GiveItem("Fishing Rod"));
+        Fixtures.Run("key Tab", "drag BagSlot0 QuickSlot0", "key Tab", "key Alpha1", "key Mouse0", "wait 1");
         var rod = Me.CurFishingRod;
         Assert.True(rod.IsFishing);
         Wait(rod.hookTime);

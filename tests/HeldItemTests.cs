@@ -16,9 +16,8 @@ public class HeldItemTests : GameTest
         for (int i = 0; i < count; i++) Fixtures.Run(Fixtures.GiveItem(name));
         if (!quickSlot) return;
         var id = Resources.LoadAll<Item>("Items").First(i => i.name == name).ItemID;
-        var item = Me.playerStorage.Items.First(i => i && i.ItemID == id);
-        Me.playerStorage.RemoveItem(item);
-        Me.quickSlotStorage.AddItem(item, false);
+        var slot = Me.playerStorage.Items.ToList().FindIndex(i => i && i.ItemID == id);
+        Fixtures.Run("key Tab", $"drag BagSlot{slot} QuickSlot0", "key Tab");
     }
 
     // An enemy soldier that a level scene places in front of the player, here with a head hit zone at the eye line.
