@@ -130,19 +130,28 @@ public class HeldItemTests : GameTest
         Assert.False(FPSPlayer.code.SwimmerMove);
     }
 
-    // The detector reads the distance to the nearest ore of its kind while held, and stops when holstered.
+    // The detector reads the distance to the nearest ore of the kind chosen with the mouse buttons while held, and
+    // drains its charge; holstered it stops.
     [Fact]
-    public void DrawnMetalDetectorReadsTheNearestOre()
+    public void DrawnMetalDetectorReadsTheNearestOreOfTheChosenKind()
     {
         Enter();
         Give("Metal Detector", quickSlot: true);
-        var ore = EngineHost.CreatePrefab("Copper Vein", typeof(NetworkObject), typeof(BoxCollider), typeof(Choppable));
-        Stage.Runner.Spawn(ore, Me.transform.position + Me.transform.forward * 10);
-        Fixtures.Run("key Alpha1", "wait 0.5");
+        foreach (var (kind, distance) in new[] { (ChoppableType.MineCopper, 12f), (ChoppableType.MineCopper, 40f), (ChoppableType.MineSulfur, 3f) })
+        {
+            var ore = EngineHost.CreatePrefab("Vein", typeof(NetworkObject), typeof(BoxCollider), typeof(Choppable));
+            ore.GetComponent<Choppable>().M_ChoppableType = kind;
+            Stage.Runner.Spawn(ore, Me.transform.position + Me.transform.forward * distance);
+        }
+        Fixtures.Run("key Alpha1", "wait 2");
         var detector = PlayerWeapons.code.CurrentWeaponBehaviorComponent.MetalDetector;
 
         Assert.True(detector.Working);
-        Assert.InRange(float.Parse(detector.DistanceTxt.text), 9.9f, 10.3f);
+        Assert.Equal("12.1", detector.DistanceTxt.text);
+        Assert.InRange(detector.ItemMetalDetector.Condition, 98.9f, 99.1f);
+        Fixtures.Run("key Mouse1", "key Mouse1");
+        Assert.Equal(ChoppableType.MineSulfur, detector.CurType);
+        Assert.Equal("3.4", detector.DistanceTxt.text);
 
         Fixtures.Run("key Alpha1");
         Assert.False(detector.StartWorking);

@@ -144,39 +144,4 @@ public class RadioTreasureTests : GameTest
         Assert.Same(chests[1], manager.ActivateTreasure());
         Assert.Null(manager.ActivateTreasure());
     }
-
-    [Fact]
-    public void MetalDetectorFindsTheNearestOreOfTheChosenKindAndDrainsItsBattery()
-    {
-        StationRig.Enter();
-        var go = new GameObject("Detector");
-        go.SetActive(false);
-        var detector = go.AddComponent<MetalDetector>();
-        detector.M_Light = StationRig.Child(go, "Lamp", typeof(Animation), typeof(Light)).GetComponent<Animation>();
-        (detector.TypeTxt, detector.DistanceTxt) = (StationRig.Child(go, "Type", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>(), StationRig.Child(go, "Distance", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>());
-        (detector.PowerImage, detector.NomalPart, detector.PowerConsumingRate) = (StationRig.Child(go, "Power", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>(), StationRig.Child(go, "Screen"), 1f);
-        go.SetActive(true);
-        foreach (var (kind, distance) in new[] { (ChoppableType.MineCopper, 12f), (ChoppableType.MineCopper, 40f), (ChoppableType.MineSulfur, 3f) })
-        {
-            var ore = new GameObject("Ore");
-            ore.SetActive(false);
-            var choppable = ore.AddComponent<Choppable>();
-            choppable.M_ChoppableType = kind;
-            ore.transform.position = go.transform.position + Vector3.forward * distance;
-            WorldScene.code.choppables.Add(choppable);
-        }
-        var battery = EngineHost.CreatePrefab("DetectorItem", typeof(Item)).GetComponent<Item>();
-        (battery.MaxCondition, battery.Condition) = (100, 100);
-
-        detector.SetWorkingState(true, battery);
-        EngineHost.Run(2f);
-        Assert.Equal("12.0", detector.DistanceTxt.text);
-        Assert.True(detector.M_Light.GetComponent<Light>().enabled);
-        Assert.InRange(battery.Condition, 97.9f, 98.1f);
-
-        StationRig.Press(KeyCode.Mouse1);
-        StationRig.Press(KeyCode.Mouse1);
-        Assert.Equal(ChoppableType.MineSulfur, detector.CurType);
-        Assert.Equal("3.0", detector.DistanceTxt.text);
-    }
 }
