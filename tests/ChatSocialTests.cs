@@ -186,18 +186,21 @@ public class ChatSocialTests : GameTest
     public void KOpensAndClosesTheEntryScreenWithEachEntryListedOnce()
     {
         QuestTests.EnterWorld();
+        // A blueprint brings its entry; the two kinds of entry are the screen's categories.
+        Fixtures.Run(Fixtures.GiveItem("ChestBlueprint"));
+        Fixtures.Run(Fixtures.GiveItem("ChestBlueprint"));
         var bank = Global.code.uiIDataBank;
         int Rows() => bank.ParentPartFirstLevel.GetComponentsInChildren<BaseLevelPartObj>(true).Length;
 
         Fixtures.Run("key K");
         Assert.True(bank.gameObject.activeSelf);
-        Assert.Equal(2, Rows());
+        Assert.Equal(3, Rows());
         Fixtures.Run("key K");
         Assert.False(bank.gameObject.activeSelf);
         Fixtures.Run("key K");
 
         Assert.True(bank.gameObject.activeSelf);
-        Assert.Equal(2, Rows());
+        Assert.Equal(3, Rows());
     }
 
     [Fact]

@@ -39,21 +39,20 @@ public class DialogueTests : GameTest
         return dialogue;
     }
 
-    // An NPC the player can talk to, as its prefab holds the dialogue.
+    // An NPC the player can talk to, as its prefab holds the dialogue, standing in front of the player.
     static DialogueInteractable Npc(Dialogue dialogue)
     {
         var prefab = EngineHost.CreatePrefab("Npc", typeof(DialogueInteractable), typeof(Interaction));
         prefab.GetComponent<Interaction>().root = prefab.transform;
         EngineHost.SetField(prefab.GetComponent<DialogueInteractable>(), "dialogue", dialogue);
         EngineHost.SetField(prefab.GetComponent<DialogueInteractable>(), "dialogueManager", Dialogues);
-        return Object.Instantiate(prefab).GetComponent<DialogueInteractable>();
+        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
+        var npc = Object.Instantiate(prefab, cam.position + cam.forward * 1.5f, Quaternion.identity).GetComponent<DialogueInteractable>();
+        Player.Run(0.2f);
+        return npc;
     }
 
-    static void Click()
-    {
-        Input.HostPress(KeyCode.Mouse0);
-        EngineHost.Step(Player.FrameTime);
-    }
+    static void Click() => Fixtures.Run("key Mouse0");
 
     [Fact]
     public void TalkingToAnNpcHidesTheHudWhileTheLinesRunAndShowsItAfter()
@@ -61,12 +60,9 @@ public class DialogueTests : GameTest
         EnterWorld();
         var greeting = Line("greeting", children: "answer");
         var answer = Line("answer", byPlayer: true);
-        var npc = Npc(NewDialogue(Node<DialogueNodeStart>("start", "greeting"), greeting, answer));
+        Npc(NewDialogue(Node<DialogueNodeStart>("start", "greeting"), greeting, answer));
 
-        // F on the focused NPC.
-        Global.code.Player.FocusedInteraction = npc.GetComponent<Interaction>();
-        Global.code.Player.GetInteractionResult();
-        Player.Run(0.1f);
+        Fixtures.Run("hold F 0.1");
 
         Assert.Same(greeting, Dialogues.CurrentNode);
         Assert.False(Global.code.uiCombat.gameObject.activeSelf);
@@ -106,9 +102,9 @@ public class DialogueTests : GameTest
         EngineHost.SetField(board.GetComponent<DialogueStateListener>(), "entries", new[] { entry });
         board.SetActive(true);
         var action = new NodeAction { actionName = "OfferQuest", isPlayerAction = byPlayer };
-        var npc = Npc(NewDialogue(Node<DialogueNodeStart>("start", "line"), Line("line", action: action)));
+        Npc(NewDialogue(Node<DialogueNodeStart>("start", "line"), Line("line", action: action)));
 
-        npc.Interact();
+        Fixtures.Run("hold F 0.1");
         Assert.Equal(givenWhenShown, Mainframe.code.QuestManager.CheckHasInProgressQuestByQuestID("q.board"));
 
         Click();
@@ -122,15 +118,13 @@ public class DialogueTests : GameTest
     public void TheNpcAnswersWithTheFirstLineWhoseConditionHolds(bool questDone, string expected)
     {
         EnterWorld();
-        var quest = QuestTests.NewQuest<NormalQuest>("q.talk");
-        Mainframe.code.QuestManager.AddNewQuest(quest);
-        if (questDone) Mainframe.code.QuestManager.CompleteQuest(Mainframe.code.QuestManager.AllQuests[0]);
+        if (questDone) Fixtures.Run(Fixtures.GiveItem("Log"));
         var done = new Condition.Condition();
         EngineHost.SetField(done, "predicate", "QuestCompleted");
-        EngineHost.SetField(done, "parameters", new[] { "q.talk" });
-        var npc = Npc(NewDialogue(Node<DialogueNodeStart>("start", "thanks", "ask"), Line("thanks", condition: done), Line("ask")));
+        EngineHost.SetField(done, "parameters", new[] { "GatherWood" });
+        Npc(NewDialogue(Node<DialogueNodeStart>("start", "thanks", "ask"), Line("thanks", condition: done), Line("ask")));
 
-        npc.Interact();
+        Fixtures.Run("hold F 0.1");
 
         Assert.Equal(expected, Dialogues.CurrentNode.name);
     }
@@ -139,15 +133,14 @@ public class DialogueTests : GameTest
     public void TalkingAgainMidConversationKeepsTheLineAndEscapeEndsIt()
     {
         EnterWorld();
-        var npc = Npc(NewDialogue(Node<DialogueNodeStart>("start", "one"), Line("one", children: "two"), Line("two")));
-        npc.Interact();
+        Npc(NewDialogue(Node<DialogueNodeStart>("start", "one"), Line("one", children: "two"), Line("two")));
+        Fixtures.Run("hold F 0.1");
         Click();
 
-        npc.Interact();
+        Fixtures.Run("hold F 0.1");
         Assert.Equal("two", Dialogues.CurrentNode.name);
 
-        Input.HostPress(KeyCode.Escape);
-        EngineHost.Step(Player.FrameTime);
+        Fixtures.Run("key Escape");
 
         Assert.False(Dialogues.IsInDialogue);
         Assert.True(Global.code.uiCombat.gameObject.activeSelf);

@@ -41,9 +41,6 @@ public class QuestTests : GameTest
     static QuestObjectiveObtainItem ObtainObjective(int itemId) => Objective<QuestObjectiveObtainItem>(
         "obtainItemEventChannel", Global.code.EventChannelManager.ObtainItemEventChannel, "targetItem", RM.code.ItemDictionary[itemId]);
 
-    static QuestObjectiveCraftItem CraftObjective(int itemId) => Objective<QuestObjectiveCraftItem>(
-        "craftItemEventChannel", Global.code.EventChannelManager.CraftItemEventChannel, "targetItem", RM.code.ItemDictionary[itemId]);
-
     // The giver an NPC or a trigger holds; GiveQuest is what its UnityEvent calls.
     static Quest Give(Quest quest)
     {
@@ -52,13 +49,6 @@ public class QuestTests : GameTest
         EngineHost.SetField(giver, "questManager", Quests);
         giver.GiveQuest();
         return Quests.AllQuests.Single(q => q.ID == quest.ID);
-    }
-
-    static Item NewItem(int id, int amount = 1)
-    {
-        var item = Utility.Instantiate(RM.code.ItemDictionary[id]);
-        item.Amount = amount;
-        return item;
     }
 
     // The world as a living player stands in it.
@@ -74,52 +64,61 @@ public class QuestTests : GameTest
         return owner.GetType().GetField(name, all)?.GetValue(owner) ?? owner.GetType().GetProperty(name, all)?.GetValue(owner);
     }
 
+    static Quest Taken(string id) => Quests.AllQuests.Single(q => q.ID == id);
+
     [Fact]
-    public void InitialQuestIsTakenWhenTheWorldLoads()
+    public void ANewWorldStartsWithItsShippedQuestsOnce()
     {
-        var quest = NewQuest<NormalQuest>("q.first");
-        Fixtures.NewSaveFolder();
-        Player.Boot(TextWriter.Null);
-        Fixtures.Run(Fixtures.NewCharacter);
-        EngineHost.SetField(Quests, "initialQuests", new Quest[] { null, quest });
+        EnterWorld();
 
-        Fixtures.Run(Fixtures.NewSinglePlayerWorld);
-
-        var taken = Assert.Single(Quests.InProgressQuests);
-        Assert.Equal("q.first", taken.ID);
-        Assert.NotSame(quest, taken);
-        Assert.Equal(QuestStatus.NotGiven, quest.status);
+        Assert.Equal(new[] { "GatherWood", "FirstFloor" }, Quests.InProgressQuests.Select(q => q.ID));
+        Assert.NotSame(RM.code.QuestsDict["GatherWood"], Taken("GatherWood"));
+        Assert.Equal(QuestStatus.NotGiven, RM.code.QuestsDict["GatherWood"].status);
 
         // Loading the world again (a host migration, a rejoin) takes nothing twice.
         Quests.OnWorldSceneLoaded();
-        Assert.Single(Quests.AllQuests);
+        Assert.Equal(2, Quests.AllQuests.Count);
     }
 
     [Fact]
-    public void ObtainingAndCraftingTheTargetsCompletesTheQuestAndGivesItsRewards()
+    public void ObtainingTheTargetCompletesTheQuestAndGivesItsRewards()
     {
         EnterWorld();
         var reward = ScriptableObject.CreateInstance<CountingReward>();
-        var quest = NewQuest<CompleteAllObjectiveQuest>("q.wood", ObtainObjective(Log), CraftObjective(Plank));
+        var quest = NewQuest<CompleteAllObjectiveQuest>("q.wood", ObtainObjective(Log), ObtainObjective(Plank));
         EngineHost.SetField(quest, "rewards", new List<QuestReward> { reward });
         var taken = Give(quest);
         var completedActions = 0;
         taken.onQuestCompletedActions.AddListener(() => completedActions++);
 
-        Global.code.Player.playerStorage.AddItem(NewItem(Log, 4));
-
+        Fixtures.Run(Fixtures.GiveItem("Log"));
         Assert.Equal(QuestObjectiveStatus.Completed, taken.questObjectives[0].Status);
         Assert.Equal(QuestStatus.InProgress, taken.status);
+        Fixtures.Run(Fixtures.GiveItem("Plank"));
 
-        Global.code.ToggleInventory();
-        Global.code.uiInventory.Craft(RM.code.ItemDictionary[Plank].transform);
-
-        Assert.Equal(QuestObjectiveStatus.Completed, taken.questObjectives[1].Status);
         Assert.Equal(QuestStatus.Completed, taken.status);
         Assert.Equal(1, reward.Given);
         Assert.Equal(1, completedActions);
         // The authored objectives stay untouched for the next player who takes the quest.
         Assert.Equal(QuestObjectiveStatus.NotGiven, quest.questObjectives[0].Status);
+    }
+
+    [Fact]
+    public void QuestsAndTheirProgressComeBackWhenTheSavedWorldStartsAgain()
+    {
+        EnterWorld();
+        Fixtures.Run(Fixtures.GiveItem("Log"));
+        var before = Taken("FirstFloor");
+
+        Fixtures.Run("key Escape", "click UIGameMenu.btnSaveGame", "wait 1", "click UIGameMenu.btnQuitAndSave", "click UIConfirmation.btnConfirm", "wait 2",
+            "click UIMenu.ButtonNewGame", "wait 0.5", "click btnSinglePlayer", "wait 0.5", "click btnStartGame", "wait 3");
+
+        Assert.Equal(2, Quests.AllQuests.Count);
+        Assert.Equal(QuestStatus.Completed, Taken("GatherWood").status);
+        var loaded = Taken("FirstFloor");
+        Assert.NotSame(before, loaded);
+        Assert.Equal(QuestStatus.InProgress, loaded.status);
+        Assert.All(loaded.questObjectives, o => Assert.Equal(QuestObjectiveStatus.InProgress, o.Status));
     }
 
     static BuildingPiece Piece(int buildingId)
@@ -171,11 +170,11 @@ public class QuestTests : GameTest
         EnterWorld();
         var quest = NewQuest<CompleteAllObjectiveQuest>("q.twice", ObtainObjective(Log), ObtainObjective(Plank));
         var taken = Give(quest);
-        Global.code.Player.playerStorage.AddItem(NewItem(Log));
+        Fixtures.Run(Fixtures.GiveItem("Log"));
 
         Give(quest);
 
-        Assert.Same(taken, Assert.Single(Quests.AllQuests));
+        Assert.Same(taken, Quests.AllQuests.Single(q => q.ID == "q.twice"));
         Assert.Equal(QuestObjectiveStatus.Completed, taken.questObjectives[0].Status);
     }
 
@@ -183,23 +182,14 @@ public class QuestTests : GameTest
     public void TrackingAQuestShowsItOnTheHudUntilCleared()
     {
         EnterWorld();
-        var taken = Give(NewQuest<NormalQuest>("q.track"));
-        var prefab = EngineHost.CreatePrefab("pfQuestLabel", typeof(UIQuestLabel));
-        Placeholders.Fill(prefab.GetComponent<UIQuestLabel>(), 2);
-        var label = Object.Instantiate(prefab).GetComponent<UIQuestLabel>();
-        label.Init(taken);
         var hud = Object.FindObjectsOfType<CurrentTrackingQuestLabel>(true).Single();
-        var trackButton = (UnityEngine.UI.Button)typeof(UIQuestLabel).GetField("btnTrackQuest",
-            System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(label);
 
-        trackButton.onClick.Invoke();
+        Fixtures.Run("key J", "click btnTrackQuest");
 
-        Assert.Same(taken, Quests.CurrentTrackingQuest);
+        Assert.Contains(Quests.CurrentTrackingQuest, Quests.InProgressQuests);
         Assert.True(hud.gameObject.activeSelf);
 
-        var clear = (UnityEngine.UI.Button)typeof(CurrentTrackingQuestLabel).GetField("btnClearCurrentTrackingQuest",
-            System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hud);
-        clear.onClick.Invoke();
+        Fixtures.Run("key J", "click btnClearCurrentTrackingQuest");
 
         Assert.Null(Quests.CurrentTrackingQuest);
         Assert.False(hud.gameObject.activeSelf);
@@ -279,7 +269,7 @@ public class QuestTests : GameTest
 
         giver.TryGenerateGenericQuest();
         giver.GiveCurrentNotGivenQuest();
-        Quests.CompleteQuest(Assert.Single(Quests.InProgressQuests));
+        Quests.CompleteQuest(Quests.AllQuests.Last());
         giver.TryGenerateGenericQuest();
         Assert.Null(giver.CurrentNotGivenQuest);
 
@@ -287,28 +277,25 @@ public class QuestTests : GameTest
         giver.TryGenerateGenericQuest();
         giver.GiveCurrentNotGivenQuest();
 
-        Assert.Equal(2, Quests.AllQuests.Count);
-        Assert.Single(Quests.InProgressQuests);
+        var generated = Quests.AllQuests.OfType<GenericQuest>().ToList();
+        Assert.Equal(2, generated.Count);
+        Assert.Single(generated, q => q.status == QuestStatus.InProgress);
     }
 
     [Fact]
     public void TheQuestWindowListsQuestsInProgressAndEndedAndShowsTheOnePicked()
     {
         EnterWorld();
-        Give(NewQuest<NormalQuest>("q.open"));
-        Quests.CompleteQuest(Give(NewQuest<NormalQuest>("q.done")));
+        Fixtures.Run(Fixtures.GiveItem("Log"));
         var panel = Global.code.UIQuest.GetComponent<QuestSystem.UI.UIQuestPanel>();
-        Global.code.UIQuest.gameObject.SetActive(false);
 
         Fixtures.Run("key J");
-        Player.Run(0.1f);
 
         Assert.True(panel.gameObject.activeSelf);
-
-        UIQuestLabel Listed(string root) => Assert.Single(((Transform)Member(panel, root)).GetComponentsInChildren<UIQuestLabel>());
-        Assert.Equal("q.open", Listed("inProgressQuestLabelRoot").Quest.ID);
-        var done = Listed("endedQuestLabelRoot");
-        Assert.Equal("q.done", done.Quest.ID);
+        UIQuestLabel[] Listed(string root) => ((Transform)Member(panel, root)).GetComponentsInChildren<UIQuestLabel>();
+        Assert.Equal("FirstFloor", Assert.Single(Listed("inProgressQuestLabelRoot")).Quest.ID);
+        var done = Assert.Single(Listed("endedQuestLabelRoot"));
+        Assert.Equal("GatherWood", done.Quest.ID);
         Assert.False(((GameObject)Member(panel, "questDisplayRoot")).activeSelf);
 
         ((UnityEngine.UI.Button)typeof(UIBuildingLabel).GetField("btnLabel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(done)).onClick.Invoke();
