@@ -195,6 +195,7 @@ namespace QuestSystem
             var loadedQuest = quest.Clone();
             loadedQuest.status = questInfo.Status;
             allQuests.Add(loadedQuest);
+            Debug.Log("Quest " + loadedQuest.ID + " Loaded " + loadedQuest.status);
 
             if (!loadedQuest.IsEnded)
             {
