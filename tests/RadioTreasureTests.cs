@@ -7,7 +7,7 @@ public class RadioTreasureTests : GameTest
     static GameObject Shipped(string piece) => Resources.LoadAll<Fusion.NetworkObject>("Buildings/Radio/" + piece)[0].gameObject;
 
     // Saves the world, quits, closes the game, starts it again and plays the saved world.
-    static void SaveAndPlayAgain()
+    internal static void SaveAndPlayAgain()
     {
         Fixtures.Run("key Escape", "click UIGameMenu.btnSaveGame", "wait 1", "click UIGameMenu.btnQuitAndSave", "click UIConfirmation.btnConfirm", "wait 2");
         Player.Boot(System.IO.TextWriter.Null);

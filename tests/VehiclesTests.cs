@@ -6,40 +6,45 @@ using Xunit;
 // Boats, the helicopter, the raft's oar, buoys and the headlamp, as they ship in src/Resources.
 public class VehiclesTests : GameTest
 {
-    // A shipped piece, placed in the world as the build controller places it.
-    static T Place<T>(string piece) where T : Component
+    // Built as a user builds it: B, the piece's tab and entry, and a click places it 4 m ahead (paid with logs).
+    static T Build<T>(BuildType tab, int buildingId) where T : Component
     {
-        var prefab = Resources.LoadAll<NetworkObject>("Buildings/Vehicles/" + piece)[0];
-        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
-        var placed = StationRig.Runner.Spawn(prefab, cam.position + cam.forward * 1.5f, Quaternion.identity).GetComponentInChildren<T>();
-        EngineHost.Step();
-        return placed;
+        CraftingWorld.Give(CraftingWorld.Log, 20);
+        Fixtures.Run("key B");
+        BuildingTests.MenuEntry(tab, buildingId).Build();
+        Fixtures.Run("wait 0.1", "key Mouse0", "wait 0.1", "key Escape", "wait 0.1");
+        return Global.code.PlayerBuildings.Single(b => b.BuildingID == buildingId).GetComponentInChildren<T>();
     }
 
-    // The player turns to look at this part of a vehicle.
-    static void Face(Component part)
+    // The player walks up to this part of a vehicle and looks at it from 1.5 m.
+    static void Approach(Component part)
     {
         var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
-        cam.forward = part.transform.position - cam.position;
+        var to = part.transform.position;
+        FPSPlayer.code.transform.position = cam.position = to - Vector3.ProjectOnPlane(cam.forward, Vector3.up).normalized * 1.5f;
+        cam.forward = to - cam.position;
         EngineHost.Run(0.05f);
     }
 
     static int Fuel => Global.code.Player.GetItemAmountByID(RM.code.bottleOfFuel.ItemID);
 
     [Fact]
-    public void FuelBottlesInTheBagArePouredIntoABoatsTank()
+    public void FuelBottlesPouredIntoABoatsTankAreThereWhenTheWorldIsLoadedAgain()
     {
         StationRig.Enter();
-        Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
-        Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
-        var boat = Place<Boat>("Motorboat");
-        Face(boat.M_Tank);
+        for (int i = 0; i < 3; i++) Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
+        var boat = Build<Boat>(BuildType.B_Boat, 3201);
+        Approach(boat.M_Tank);
 
         Fixtures.Run("hold F 0.2", "hold F 0.2");
-
         Assert.Equal(7109, RM.code.bottleOfFuel.ItemID);
         Assert.Equal(2f, boat.M_Tank.FuelAmount);
-        Assert.Equal(0, Fuel);
+        Assert.Equal(1, Fuel);
+
+        RadioTreasureTests.SaveAndPlayAgain();
+        boat = Global.code.PlayerBuildings.Single(b => b.BuildingID == 3201).GetComponent<Boat>();
+        Assert.Equal(2f, boat.M_Tank.FuelAmount);
+        Assert.Equal(1, Fuel);
     }
 
     [Fact]
@@ -47,10 +52,10 @@ public class VehiclesTests : GameTest
     {
         StationRig.Enter();
         Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
-        var boat = Place<Boat>("Motorboat");
-        Face(boat.M_Tank);
+        var boat = Build<Boat>(BuildType.B_Boat, 3201);
+        Approach(boat.M_Tank);
         Fixtures.Run("hold F 0.2");
-        Face(boat);
+        Approach(boat);
 
         Fixtures.Run("hold F 0.2");
         Assert.Same(boat, Global.code.Player.drivingObject);
@@ -72,8 +77,8 @@ public class VehiclesTests : GameTest
     public void BuoyFlagCyclesItsColoursAndItsScreenMarkerFollows()
     {
         StationRig.Enter();
-        var buoy = Place<Buoy>("Buoy");
-        Face(buoy);
+        var buoy = Build<Buoy>(BuildType.O_ShipUtilities, 3205);
+        Approach(buoy);
         var marker = buoy.M_Buoy.GetComponent<UnityEngine.UI.Image>();
         Assert.Equal(Color.red, marker.color);
 
@@ -88,8 +93,8 @@ public class VehiclesTests : GameTest
     public void SailLoweredInAFollowingWindDrivesTheBoatAndTurnsOnlyToItsLimit()
     {
         StationRig.Enter();
-        var boat = Place<Boat>("Sailboat");
-        Face(boat);
+        var boat = Build<Boat>(BuildType.B_Boat, 3202);
+        Approach(boat);
         WorldScene.code.Wind.forward = boat.M_Sail.SailObj.forward;
 
         Fixtures.Run("hold F 0.2", "key Q", "wait 0.1");
@@ -110,10 +115,10 @@ public class VehiclesTests : GameTest
         StationRig.Enter();
         var cam = RPGCamera.code.cam;
         Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
-        var heli = Place<HelicopterController>("Helicopter");
-        Face(heli.M_Tank);
+        var heli = Build<HelicopterController>(BuildType.B_Boat, 3204);
+        Approach(heli.M_Tank);
         Fixtures.Run("hold F 0.2");
-        Face(heli);
+        Approach(heli);
 
         Fixtures.Run("hold F 0.2");
         Assert.Same(heli, Global.code.Player.CurHelicopter);
@@ -153,8 +158,8 @@ public class VehiclesTests : GameTest
     {
         StationRig.Enter();
         var cam = RPGCamera.code.cam;
-        var oar = Place<Oar>("Raft");
-        Face(oar);
+        var oar = Build<Oar>(BuildType.B_Boat, 3203);
+        Approach(oar);
 
         Fixtures.Run("hold F 0.2");
         Assert.Equal(StationRig.Runner.LocalPlayer, oar.ControllerId);
