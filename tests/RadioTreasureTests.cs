@@ -50,7 +50,7 @@ public class RadioTreasureTests : GameTest
     [Fact]
     public void TheWorldsWeatherIsLoadedBack()
     {
-        StationRig.Enter();
+        Fixtures.EnterWorld();
         EnviroSkyMgr.instance.ChangeWeather(RM.code.EnviroWeatherPresets.Single(w => w.name == "Rain"));
 
         SaveAndPlayAgain();
@@ -113,7 +113,7 @@ public class RadioTreasureTests : GameTest
     [Fact]
     public void DriftingBottleDriftsUpInANewWorldAndOkAdvancesTheTutorial()
     {
-        StationRig.Enter();
+        Fixtures.EnterWorld();
         Fixtures.Run("wait 121");
         var bottle = Object.FindObjectsOfType<DriftingBottle>().Single();
         Assert.Equal(1, bottle.DriftingBottleData.Index);

@@ -31,7 +31,7 @@ public class VehiclesTests : GameTest
     [Fact]
     public void FuelBottlesPouredIntoABoatsTankAreThereWhenTheWorldIsLoadedAgain()
     {
-        StationRig.Enter();
+        Fixtures.EnterWorld();
         for (int i = 0; i < 3; i++) Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
         var boat = Build<Boat>(BuildType.B_Boat, 3201);
         Approach(boat.M_Tank);
@@ -50,7 +50,7 @@ public class VehiclesTests : GameTest
     [Fact]
     public void PlayerBoardsAFuelledBoatDrivesItAndStepsOffWhereItWas()
     {
-        StationRig.Enter();
+        Fixtures.EnterWorld();
         Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
         var boat = Build<Boat>(BuildType.B_Boat, 3201);
         Approach(boat.M_Tank);
@@ -76,7 +76,7 @@ public class VehiclesTests : GameTest
     [Fact]
     public void BuoyFlagCyclesItsColoursAndItsScreenMarkerFollows()
     {
-        StationRig.Enter();
+        Fixtures.EnterWorld();
         var buoy = Build<Buoy>(BuildType.O_ShipUtilities, 3205);
         Approach(buoy);
         var marker = buoy.M_Buoy.GetComponent<UnityEngine.UI.Image>();
@@ -92,7 +92,7 @@ public class VehiclesTests : GameTest
     [Fact]
     public void SailLoweredInAFollowingWindDrivesTheBoatAndTurnsOnlyToItsLimit()
     {
-        StationRig.Enter();
+        Fixtures.EnterWorld();
         var boat = Build<Boat>(BuildType.B_Boat, 3202);
         Approach(boat);
         WorldScene.code.Wind.forward = boat.M_Sail.SailObj.forward;
@@ -112,7 +112,7 @@ public class VehiclesTests : GameTest
     [Fact]
     public void PilotFuelsTheHelicopterFliesItUpOnFullRotorAndLandsOutAtItsDoor()
     {
-        StationRig.Enter();
+        Fixtures.EnterWorld();
         var cam = RPGCamera.code.cam;
         Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
         var heli = Build<HelicopterController>(BuildType.B_Boat, 3204);
@@ -139,7 +139,7 @@ public class VehiclesTests : GameTest
     [Fact]
     public void HeadlampDrainsItsBatteryPerSecondAndTheLightKeySwitchesItOff()
     {
-        StationRig.Enter();
+        Fixtures.EnterWorld();
         var lamp = PlayerWeapons.code.HeadLight;
         Fixtures.Run(Fixtures.GiveItem("Headlamp"));
         var item = Global.code.Player.playerStorage.Items.Single(i => i && i.GetComponent<HeadLightItem>());
@@ -156,13 +156,13 @@ public class VehiclesTests : GameTest
     [Fact]
     public void RowerTakesTheOarRowsTheRaftForwardAndLetsGo()
     {
-        StationRig.Enter();
+        Fixtures.EnterWorld();
         var cam = RPGCamera.code.cam;
         var oar = Build<Oar>(BuildType.B_Boat, 3203);
         Approach(oar);
 
         Fixtures.Run("hold F 0.2");
-        Assert.Equal(StationRig.Runner.LocalPlayer, oar.ControllerId);
+        Assert.Equal(oar.Runner.LocalPlayer, oar.ControllerId);
         Assert.Same(oar.OarCamera, Crest.OceanRenderer.Instance.ViewCamera);
         Assert.True(Global.code.Player.IsBusy);
 
@@ -170,7 +170,7 @@ public class VehiclesTests : GameTest
         Assert.True(oar.ForceObj.velocity.z > 0);
 
         Fixtures.Run("key C", "wait 0.1");
-        Assert.NotEqual(StationRig.Runner.LocalPlayer, oar.ControllerId);
+        Assert.NotEqual(oar.Runner.LocalPlayer, oar.ControllerId);
         Assert.Same(cam, Crest.OceanRenderer.Instance.ViewCamera);
         Assert.False(Global.code.Player.IsBusy);
     }
