@@ -143,7 +143,8 @@ public class VehiclesTests : GameTest
         var lamp = PlayerWeapons.code.HeadLight;
         Fixtures.Run(Fixtures.GiveItem("Headlamp"));
         var item = Global.code.Player.playerStorage.Items.Single(i => i && i.GetComponent<HeadLightItem>());
-        Global.code.Player.TryEquipItem(item, PlayerEquipmentSlotType.Helmet);
+        Fixtures.Run("key Tab", $"drag BagSlot{item.SlotIndex} helmetSlot", "key Tab");
+        Assert.Same(item, Global.code.Player.helmet);
 
         Fixtures.Run("wait 10");
         Assert.True(lamp.M_Light.enabled);
