@@ -161,6 +161,9 @@ public static class Scenes
         var player = Root("PlayerCharacter");
         player.tag = "Player";
         player.gameObject.AddComponent<FPSPlayer>().MouseLookComponent = camera.AddComponent<MouseLook>();
+        // The camera goes with the player, and the walker moves the player by the game's move keys.
+        camera.transform.SetParent(player.transform, false);
+        FPSRigidBodyWalker.MoveInput = () => new Vector2(InputManager.Instance.MoveX, InputManager.Instance.MoveY);
         player.gameObject.AddComponent<FPSRigidBodyWalker>().characterController = player.gameObject.AddComponent<CharacterController>();
         Placeholders.Fill(player.gameObject.AddComponent(Game.GetType("PlayerWeapons")), 2, false, "HeadLight", "Light");
         player.gameObject.AddComponent<UltimateSurvival.PlayerEventHandler>();

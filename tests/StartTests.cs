@@ -28,9 +28,9 @@ public class StartTests : GameTest
         Assert.Equal("World", SceneManager.GetActiveScene().name);
         Assert.NotNull(Global.code.Player.playerDummy);
         Fixtures.Run(Fixtures.GiveItem("Plank"));
-        // Walking is the controller kit's, which the start does not run: the player is put where a walk would end.
-        FPSPlayer.code.transform.position = new Vector3(12, 3, -7);
-        Player.Run(0.5f);
+        Fixtures.Run("hold W 1", "hold D 0.5");
+        var walked = FPSPlayer.code.transform.position;
+        Assert.True(walked.z > 3 && walked.x > 1, walked.ToString());
         Assert.True(Mainframe.code.M_GlobalData.CanSleep);
 
         Fixtures.Run(SaveAndQuit);
@@ -41,7 +41,7 @@ public class StartTests : GameTest
 
         Fixtures.Run(StartSavedWorld);
         Assert.Equal("World", SceneManager.GetActiveScene().name);
-        Assert.Equal(new Vector3(12, 3, -7), FPSPlayer.code.transform.position);
+        Assert.Equal(walked, FPSPlayer.code.transform.position);
         Assert.Contains(Global.code.Player.playerStorage.Items, i => i && i.name.StartsWith("Plank"));
     }
 

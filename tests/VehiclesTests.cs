@@ -84,6 +84,8 @@ public class VehiclesTests
         EngineHost.Run(0.5f);
         Input.HostSetKey(InputManager.Instance.MoveForwardKeyAction.keyCode, false);
         Assert.True(Vector3.Dot(boat.Rigid.velocity, boat.transform.forward) > 0);
+        // The move key's last frame reaches the walker once the player stands again.
+        EngineHost.Run(0.1f);
 
         StationRig.Press(StationRig.C);
         Assert.Null(Global.code.Player.drivingObject);
@@ -176,6 +178,8 @@ public class VehiclesTests
         Input.HostSetKey(InputManager.Instance.MoveForwardKeyAction.keyCode, false);
         Assert.Equal(4000f, heli.TargetRPM);
         Assert.True(heli.Rigid.velocity.y > 0);
+        // The move key's last frame reaches the walker once the player stands again.
+        EngineHost.Run(0.1f);
 
         StationRig.Press(StationRig.C);
         Assert.Null(Global.code.Player.CurHelicopter);

@@ -1,4 +1,5 @@
-// Stand-in for the Realistic FPS Prefab kit's player classes (FPSPlayer, FPSRigidBodyWalker, MouseLook) with the members the game added (static code, SwimmerMove, stopOnTheBuilding, SetDirction/ResetDirtion...). Plain: holds state, no movement. Not the real kit.
+// Stand-in for the Realistic FPS Prefab kit's player classes (FPSPlayer, FPSRigidBodyWalker, MouseLook) with the members the game added (static code, SwimmerMove, stopOnTheBuilding, SetDirction/ResetDirtion...). Plain: holds state, and walks the player by the game's move input at walking or sprinting speed (no physics). Not the real kit.
+using System;
 using UnityEngine;
 
 public class FPSPlayer : MonoBehaviour
@@ -52,6 +53,8 @@ public class FPSRigidBodyWalker : MonoBehaviour
     public bool stopOnTheBuilding;
     public Vector3 SwimmerShowFoece;
     public CharacterController characterController;
+    // The move input (x right, y forward) that the walker reads: the kit reads the game's input manager; the host points it there.
+    public static Func<Vector2> MoveInput;
 
     void Awake()
     {
@@ -70,6 +73,13 @@ public class FPSRigidBodyWalker : MonoBehaviour
         isGrounded = !isSwimming;
         if (!isSwimming) SwimmerShowFoece = Vector3.zero;
         else if (FPSPlayer.code && FPSPlayer.code.SwimmerMove) SwimmerShowFoece = transform.forward * swimSpeed;
+        var move = MoveInput?.Invoke() ?? Vector2.zero;
+        // The kit moves the player through its character controller, which a seat or a vehicle switches off.
+        if (move != Vector2.zero && (characterController == null || characterController.enabled))
+        {
+            var speed = isSwimming ? swimSpeed : sprintActive ? sprintSpeed : walkSpeed;
+            transform.position += (transform.right * move.x + transform.forward * move.y).normalized * speed * Time.deltaTime;
+        }
     }
 }
 
