@@ -641,14 +641,18 @@ public class PlayerTests : GameTest
 
     // ---- sleep ----
 
-    // The bed the player has built, standing where they look.
-    static Bed PlaceBedInView()
+    // The user builds a bed from the build menu's furniture with planks from the cheat panel, and walks up to it (the
+    // walk is the controller kit's, which the start does not run: the player is put where it ends).
+    static Bed BuildBed()
     {
-        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
-        var runner = Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner;
-        var bed = runner.Spawn(Resources.LoadAll<Fusion.NetworkObject>("Buildings/Furniture/Bed")[0], cam.position + cam.forward * 1.5f, Quaternion.identity).GetComponent<Bed>();
-        bed.BuilderID = Mainframe.code.SaveManager.CurrentCharacterGuid;
-        Player.Run(0.2f);
+        for (var i = 0; i < 4; i++)
+        {
+            Fixtures.Run(Fixtures.GiveItem("Plank"));
+        }
+        Fixtures.Run("key B", "click UIBuilding.ChangeSpecificType " + (int)BuildType.O_Furniture, "click BuildingIcon.Build", "wait 0.1", "key Mouse0", "key Mouse2");
+        var bed = Assert.Single(Global.code.PlayerBuildings).GetComponent<Bed>();
+        FPSPlayer.code.transform.position = bed.transform.position - Crest.OceanRenderer.Instance.ViewCamera.transform.forward * 2;
+        Player.Run(5.2f);
         return bed;
     }
 
@@ -656,7 +660,7 @@ public class PlayerTests : GameTest
     public void SleepingInABedRestoresEnergySkipsEightHoursAndStartsTheCoolDown()
     {
         var player = Enter();
-        PlaceBedInView();
+        BuildBed();
         player.Energy = player.Stamina = 30;
         Assert.True(Mainframe.code.M_GlobalData.CanSleep);
         var hour = EnviroSkyMgr.instance.GetCurrentHour();
@@ -674,7 +678,7 @@ public class PlayerTests : GameTest
     public void ABedRefusesSleepWhileAnEnemyIsNear()
     {
         var player = Enter();
-        var bed = PlaceBedInView();
+        var bed = BuildBed();
         var enemy = new GameObject("Enemy");
         enemy.transform.position = bed.transform.position + Vector3.right * 10;
         WorldScene.code.allCharacters.AddItem(enemy.transform);
@@ -689,7 +693,7 @@ public class PlayerTests : GameTest
     public void TheDeathScreenOffersTheOwnBedToRespawnAt()
     {
         var player = Enter();
-        var bed = PlaceBedInView();
+        var bed = BuildBed();
 
         player.AddHealth(-1000, 3, Vector3.zero, false);
         Player.Run(Mainframe.code.WorldManager.RespawnTime + 1);
