@@ -287,6 +287,23 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
+    public void ABatteryDraggedOntoTheDetectorGoesInAndTheSeparateZoneTakesItOut()
+    {
+        Enter();
+        Fixtures.Run(Fixtures.GiveItem("Metal Detector"));
+        Fixtures.Run(Fixtures.GiveItem("Battery"));
+        var detector = Bag.GetItemAtIndex(0).GetComponent<ICombineWithItem>();
+
+        Fixtures.Run("key Tab", "drag BagSlot1 BagSlot0");
+        Assert.True(detector.IsCombinedWithItem);
+        Assert.Null(Bag.GetItemAtIndex(1));
+        Fixtures.Run("drag BagSlot0 separateCombinedItemDropArea");
+
+        Assert.False(detector.IsCombinedWithItem);
+        Assert.Equal(RM.code.Battery.ItemID, Bag.GetItemAtIndex(1).ItemID);
+    }
+
+    [Fact]
     public void ADiscardedStackFallsIntoTheWorldAndFTakesItBack()
     {
         Enter();
