@@ -658,8 +658,7 @@ public class PlayerTests : GameTest
 
     // ---- sleep ----
 
-    // The user builds a bed from the build menu's furniture with planks from the cheat panel, and walks up to it (the
-    // walk is the controller kit's, which the start does not run: the player is put where it ends).
+    // The user builds a bed from the build menu's furniture with planks from the cheat panel, and walks up to it.
     static Bed BuildBed()
     {
         for (var i = 0; i < 4; i++)
@@ -668,8 +667,7 @@ public class PlayerTests : GameTest
         }
         Fixtures.Run("key B", "click UIBuilding.ChangeSpecificType " + (int)BuildType.O_Furniture, "click BuildingIcon.Build", "wait 0.1", "key Mouse0", "key Mouse2");
         var bed = Assert.Single(Global.code.PlayerBuildings).GetComponent<Bed>();
-        FPSPlayer.code.transform.position = bed.transform.position - Crest.OceanRenderer.Instance.ViewCamera.transform.forward * 2;
-        Player.Run(5.2f);
+        Fixtures.Run("hold W 0.6", "wait 5.2");
         return bed;
     }
 
