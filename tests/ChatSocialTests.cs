@@ -161,7 +161,6 @@ public class ChatSocialTests : GameTest
     [Fact]
     public void PickingALanguageInTheSettingsSwitchesTheGameToIt()
     {
-        ExpectException("UIMicrophoneSelection"); // the settings' microphone slider: issue 16
         Fixtures.NewSaveFolder();
         Player.Boot(System.IO.TextWriter.Null);
         Fixtures.Run("click btnContinue", "wait 0.5");

@@ -108,6 +108,8 @@ public class QuestTests : GameTest
     {
         EnterWorld();
         Fixtures.Run(Fixtures.GiveItem("Log"));
+        Fixtures.Run(Fixtures.GiveItem("Log"));
+        Fixtures.Run(CraftPlanks);
         var before = Taken("FirstFloor");
 
         Fixtures.Run("key Escape", "click UIGameMenu.btnSaveGame", "wait 1", "click UIGameMenu.btnQuitAndSave", "click UIConfirmation.btnConfirm", "wait 2",
@@ -118,30 +120,43 @@ public class QuestTests : GameTest
         var loaded = Taken("FirstFloor");
         Assert.NotSame(before, loaded);
         Assert.Equal(QuestStatus.InProgress, loaded.status);
-        Assert.All(loaded.questObjectives, o => Assert.Equal(QuestObjectiveStatus.InProgress, o.Status));
+        Assert.Equal(new[] { QuestObjectiveStatus.Completed, QuestObjectiveStatus.InProgress }, loaded.questObjectives.Select(o => o.Status));
     }
 
-    static BuildingPiece Piece(int buildingId)
-    {
-        var piece = EngineHost.CreatePrefab("Piece" + buildingId, typeof(BuildingPiece)).GetComponent<BuildingPiece>();
-        piece.BuildingID = buildingId;
-        return piece;
-    }
+    static readonly string[] CraftPlanks = { "key Tab", "click materials", "click CraftingIcon.Craft", "key Tab" };
 
-    [Theory]
-    [InlineData(3001, QuestObjectiveStatus.Completed)]
-    [InlineData(3002, QuestObjectiveStatus.InProgress)]
-    public void BuildingThePieceMeetsTheBuildObjective(int builtId, QuestObjectiveStatus expected)
+    [Fact]
+    public void CraftingThePlanksAndBuildingTheFloorCompleteTheFirstFloorQuest()
     {
         EnterWorld();
-        var objective = Objective<QuestObjectiveBuildBuilding>("buildingEventChannel",
-            Global.code.EventChannelManager.BuildingEventChannel, "targetBuilding", Piece(3001));
-        var taken = Give(NewQuest<BuildOrCraftQuest>("q.build", objective));
+        Fixtures.Run(Fixtures.GiveItem("Log"));
+        Fixtures.Run(Fixtures.GiveItem("Log"));
+        var quest = Taken("FirstFloor");
 
-        // What the builder raises when a new piece is placed.
-        Global.code.Player.MyBuildController.BuiltEvent.Invoke(Piece(builtId));
+        Fixtures.Run(CraftPlanks);
+        Assert.Equal(new[] { QuestObjectiveStatus.Completed, QuestObjectiveStatus.InProgress }, quest.questObjectives.Select(o => o.Status));
+        Assert.Equal(QuestStatus.InProgress, quest.status);
 
-        Assert.Equal(expected, taken.questObjectives[0].Status);
+        Fixtures.Run("key B", "click UIBuilding.ChangeSpecificType " + (int)BuildType.S_FloorAndRoof, "click BuildingIcon.Build", "wait 0.1",
+            "key Mouse0", "wait 0.1");
+
+        Assert.Equal(QuestObjectiveStatus.Completed, quest.questObjectives[1].Status);
+        Assert.Equal(QuestStatus.Completed, quest.status);
+    }
+
+    [Fact]
+    public void CraftingAtAWorkbenchMeetsTheCraftObjective()
+    {
+        EnterWorld();
+        var taken = Give(NewQuest<BuildOrCraftQuest>("q.beam", Objective<QuestObjectiveCraftItem>("craftItemEventChannel",
+            Global.code.EventChannelManager.CraftItemEventChannel, "targetItem", RM.code.ItemDictionary[CraftingWorld.Beam])));
+        Fixtures.Run(Fixtures.GiveItem("Plank"));
+        Fixtures.Run(Fixtures.GiveItem("Plank"));
+        CraftingWorld.Spawn<Workstation>("Buildings/Crafting/Workbench");
+
+        Fixtures.Run("hold F 0.3", "click WorkstationCraftButton.StudyBtn");
+
+        Assert.Equal(QuestStatus.Completed, taken.status);
     }
 
     [Fact]
