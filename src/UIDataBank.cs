@@ -20,6 +20,8 @@ public class UIDataBank : MonoBehaviour
         Title.text = string.Empty;
         Description.text = string.Empty;
 
+        // Rows of an earlier opening go first (the main panel's entry tab opens it again), so each entry is listed once.
+        ClearInstances();
         Global.code.uiMain.Open(UIState.数据库);
 
         Debug.Log("开始初始化！！！！");
@@ -65,13 +67,18 @@ public class UIDataBank : MonoBehaviour
     }
     public void Close()
     {
+        ClearInstances();
+        Global.code.uiMain.Close();
+        gameObject.SetActive(false);
+    }
+
+    void ClearInstances()
+    {
         // Destroys every part that Open created, both layers and entries.
         for (int i = Instances.Count - 1; i >= 0; i--)
         {
             Destroy(Instances[i]);
         }
         Instances.Clear();
-        Global.code.uiMain.Close();
-        gameObject.SetActive(false);
     }
 }

@@ -197,6 +197,8 @@ public class ChatSocialTests : GameTest
         Fixtures.Run("key K");
         Assert.False(bank.gameObject.activeSelf);
         Fixtures.Run("key K");
+        // The main panel's entry tab while the screen is open.
+        Fixtures.Run("click UIMain.ButtonEntry");
 
         Assert.True(bank.gameObject.activeSelf);
         Assert.Equal(3, Rows());
