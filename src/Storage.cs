@@ -739,6 +739,8 @@ public sealed class Storage : MonoBehaviour
             Global.code.EventChannelManager.ObtainQuestItemEventChannel.Raise(questItem);
         }
 
+        // The quest takes the item, so it stays neither in the bag nor where it was picked up.
+        Destroy(item.gameObject);
         return true;
     }
 

@@ -160,23 +160,22 @@ public class QuestTests : GameTest
     }
 
     [Fact]
-    public void AQuestItemMeetsItsObjectiveWithoutTakingAnInventorySlot()
+    public void AFoundQuestItemMeetsItsObjectiveWithoutTakingABagSlot()
     {
         EnterWorld();
-        var letter = EngineHost.CreatePrefab("Letter", typeof(Item), typeof(QuestItem));
-        EngineHost.SetField(letter.GetComponent<QuestItem>(), "questItemID", "letter");
-        var objective = Objective<QuestObjectiveObtainQuestItem>("obtainQuestItemEventChannel",
-            Global.code.EventChannelManager.ObtainQuestItemEventChannel, "targetQuestItemItem", letter.GetComponent<QuestItem>());
-        var taken = Give(NewQuest<CompleteAllObjectiveQuest>("q.letter", objective));
-        var picked = 0;
-        var found = Utility.Instantiate(letter.GetComponent<Item>());
-        found.GetComponent<QuestItem>().OnObtainQuestItem.AddListener(() => picked++);
+        var letter = Resources.LoadAll<QuestItem>("Items/Quest/Letter")[0];
+        var taken = Give(NewQuest<CompleteAllObjectiveQuest>("q.letter", Objective<QuestObjectiveObtainQuestItem>("obtainQuestItemEventChannel",
+            Global.code.EventChannelManager.ObtainQuestItemEventChannel, "targetQuestItemItem", letter)));
+        // The letter lies in front of the player, where the level places it.
+        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
+        Object.Instantiate(letter.gameObject, cam.position + cam.forward * 1.5f, Quaternion.identity).AddComponent<Interaction>();
+        Player.Run(0.2f);
 
-        Assert.True(Global.code.Player.playerStorage.AddItem(found));
+        Fixtures.Run("hold F 0.3");
 
         Assert.Equal(QuestStatus.Completed, taken.status);
-        Assert.Equal(1, picked);
         Assert.True(Global.code.Player.playerStorage.IsEmpty());
+        Assert.Empty(Object.FindObjectsOfType<QuestItem>());
     }
 
     [Fact]
