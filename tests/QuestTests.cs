@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using QuestSystem;
 using UnityEngine;
-using UnityEngine.Events;
 using Xunit;
 
 // Quests: taken at world load or from a giver, objectives met through the game's event channels, completion
