@@ -163,21 +163,16 @@ public class ChatSocialTests : GameTest
     {
         Fixtures.NewSaveFolder();
         Player.Boot(System.IO.TextWriter.Null);
-        Fixtures.Run("click btnContinue", "wait 0.5");
-        var settings = Mainframe.code.uiSettings;
-        settings.Open(true);
-        var dropdown = Field<TMP_Dropdown>(settings, "dropdownLanguage");
+        Fixtures.Run("click btnContinue", "wait 0.5", "click UIMenu.ButtonSettings");
+        var dropdown = Field<TMP_Dropdown>(Mainframe.code.uiSettings, "dropdownLanguage");
         Assert.Equal(2, dropdown.options.Count);
         Assert.Equal(0, dropdown.value);
 
-        dropdown.value = 1;
-        Player.Run(0.1f);
+        Fixtures.Run("set UISettings.dropdownLanguage 1", "wait 0.1");
 
         Assert.Equal("zh-Hans", UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocale.Identifier.Code);
         Assert.Equal("zh-Hans", Mainframe.code.SettingManager.LocaleCode);
-        settings.Close();
-        settings.Open(true);
-        Player.Run(0.1f);
+        Fixtures.Run("click UISettings.btnClose", "click UIMenu.ButtonSettings", "wait 0.1");
         Assert.Equal(1, dropdown.value);
     }
 
