@@ -207,21 +207,25 @@ public class QuestTests : GameTest
         Assert.False(hud.gameObject.activeSelf);
     }
 
-    // A networked puzzle piece as the server spawns it; its prompt is left out (a disabled Interaction).
-    static T Spawn<T>(GameObject prefab) where T : Component
+    // A networked puzzle piece as the server spawns it, this far ahead of the player's view (behind him if negative).
+    static T Spawn<T>(GameObject prefab, float ahead) where T : Component
     {
         var runner = Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner;
-        var spawned = runner.Spawn(prefab.GetComponent<Fusion.NetworkObject>(), Global.code.Player.transform.position + Vector3.forward * 3);
+        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
+        var spawned = runner.Spawn(prefab.GetComponent<Fusion.NetworkObject>(), cam.position + cam.forward * ahead);
         EngineHost.Step();
         return spawned.GetComponent<T>();
     }
 
     static GameObject PuzzlePrefab(string name, params System.Type[] types)
     {
-        var prefab = EngineHost.CreatePrefab(name, new[] { typeof(Fusion.NetworkObject), typeof(Interaction) }.Concat(types).ToArray());
-        prefab.GetComponent<Interaction>().enabled = false;
-        return prefab;
+        return EngineHost.CreatePrefab(name, new[] { typeof(Fusion.NetworkObject), typeof(Interaction) }.Concat(types).ToArray());
     }
+
+    // F on the piece in view, and time for it to move; turning round, as the mouse turns the view.
+    static readonly string[] PressF = { "wait 0.2", "hold F 0.1", "wait 1.5" };
+
+    static void TurnRound() => Crest.OceanRenderer.Instance.ViewCamera.transform.Rotate(0, 180, 0);
 
     [Fact]
     public void TheMainConsoleSwitchOpensTheGatedDoorAndLightsTheGatedLamp()
@@ -232,31 +236,30 @@ public class QuestTests : GameTest
         (console.M_Interaction, console.Switch, console.ToggleGroup) =
             (consolePrefab.GetComponent<Interaction>(), consolePrefab.AddComponent<Animation>(), new GameObject("Lights"));
         console.ToggleGroup.transform.SetParent(consolePrefab.transform, false);
-        console = Spawn<MainConsole>(consolePrefab);
-        var gate = console.GetComponent<QuestProgressCondition>();
+        var gate = Spawn<MainConsole>(consolePrefab, -1.5f).GetComponent<QuestProgressCondition>();
 
         var doorPrefab = PuzzlePrefab("GateDoor", typeof(ConditionalDoor));
         var door = doorPrefab.GetComponent<ConditionalDoor>();
         (door.M_Interaction, door.M_Animation, door.ClipName, door.M_Precondition) =
             (doorPrefab.GetComponent<Interaction>(), doorPrefab.AddComponent<Animation>(), "Open", gate);
-        door = Spawn<ConditionalDoor>(doorPrefab);
+        door = Spawn<ConditionalDoor>(doorPrefab, 1.5f);
 
         var lampPrefab = PuzzlePrefab("GateLamp", typeof(ElectricLamp));
+        lampPrefab.GetComponent<Interaction>().enabled = false;
         var light = new GameObject("Light");
         light.transform.SetParent(lampPrefab.transform, false);
         EngineHost.SetField(lampPrefab.GetComponent<ElectricLamp>(), "lampLightSource", light);
         lampPrefab.GetComponent<ElectricLamp>().M_Precondition = gate;
-        var lamp = Spawn<ElectricLamp>(lampPrefab);
+        var lamp = Spawn<ElectricLamp>(lampPrefab, 20f);
 
-        door.OpenDoor();
-        Player.Run(1.5f);
+        Fixtures.Run(PressF);
         Assert.False(door.IsOpen);
         Assert.False(lamp.isOn);
 
-        console.ToggleLights();
-        Player.Run(1.5f);
-        door.OpenDoor();
-        Player.Run(0.1f);
+        TurnRound();
+        Fixtures.Run(PressF);
+        TurnRound();
+        Fixtures.Run(PressF);
 
         Assert.True(gate.IsOK);
         Assert.True(door.IsOpen);
