@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using QuestSystem;
 using UnityEngine;
-using UnityEngine.Events;
 using Xunit;
 
 // Quests: taken at world load or from a giver, objectives met through the game's event channels, completion
@@ -108,6 +106,8 @@ public class QuestTests : GameTest
     {
         EnterWorld();
         Fixtures.Run(Fixtures.GiveItem("Log"));
+        Fixtures.Run(Fixtures.GiveItem("Log"));
+        Fixtures.Run(CraftPlanks);
         var before = Taken("FirstFloor");
 
         Fixtures.Run("key Escape", "click UIGameMenu.btnSaveGame", "wait 1", "click UIGameMenu.btnQuitAndSave", "click UIConfirmation.btnConfirm", "wait 2",
@@ -118,50 +118,62 @@ public class QuestTests : GameTest
         var loaded = Taken("FirstFloor");
         Assert.NotSame(before, loaded);
         Assert.Equal(QuestStatus.InProgress, loaded.status);
-        Assert.All(loaded.questObjectives, o => Assert.Equal(QuestObjectiveStatus.InProgress, o.Status));
+        Assert.Equal(new[] { QuestObjectiveStatus.Completed, QuestObjectiveStatus.InProgress }, loaded.questObjectives.Select(o => o.Status));
     }
 
-    static BuildingPiece Piece(int buildingId)
-    {
-        var piece = EngineHost.CreatePrefab("Piece" + buildingId, typeof(BuildingPiece)).GetComponent<BuildingPiece>();
-        piece.BuildingID = buildingId;
-        return piece;
-    }
+    static readonly string[] CraftPlanks = { "key Tab", "click materials", "click CraftingIcon.Craft", "key Tab" };
 
-    [Theory]
-    [InlineData(3001, QuestObjectiveStatus.Completed)]
-    [InlineData(3002, QuestObjectiveStatus.InProgress)]
-    public void BuildingThePieceMeetsTheBuildObjective(int builtId, QuestObjectiveStatus expected)
+    [Fact]
+    public void CraftingThePlanksAndBuildingTheFloorCompleteTheFirstFloorQuest()
     {
         EnterWorld();
-        var objective = Objective<QuestObjectiveBuildBuilding>("buildingEventChannel",
-            Global.code.EventChannelManager.BuildingEventChannel, "targetBuilding", Piece(3001));
-        var taken = Give(NewQuest<BuildOrCraftQuest>("q.build", objective));
+        Fixtures.Run(Fixtures.GiveItem("Log"));
+        Fixtures.Run(Fixtures.GiveItem("Log"));
+        var quest = Taken("FirstFloor");
 
-        // What the builder raises when a new piece is placed.
-        Global.code.Player.MyBuildController.BuiltEvent.Invoke(Piece(builtId));
+        Fixtures.Run(CraftPlanks);
+        Assert.Equal(new[] { QuestObjectiveStatus.Completed, QuestObjectiveStatus.InProgress }, quest.questObjectives.Select(o => o.Status));
+        Assert.Equal(QuestStatus.InProgress, quest.status);
 
-        Assert.Equal(expected, taken.questObjectives[0].Status);
+        Fixtures.Run("key B", "click UIBuilding.ChangeSpecificType " + (int)BuildType.S_FloorAndRoof, "click BuildingIcon.Build", "wait 0.1",
+            "key Mouse0", "wait 0.1");
+
+        Assert.Equal(QuestObjectiveStatus.Completed, quest.questObjectives[1].Status);
+        Assert.Equal(QuestStatus.Completed, quest.status);
     }
 
     [Fact]
-    public void AQuestItemMeetsItsObjectiveWithoutTakingAnInventorySlot()
+    public void CraftingAtAWorkbenchMeetsTheCraftObjective()
     {
         EnterWorld();
-        var letter = EngineHost.CreatePrefab("Letter", typeof(Item), typeof(QuestItem));
-        EngineHost.SetField(letter.GetComponent<QuestItem>(), "questItemID", "letter");
-        var objective = Objective<QuestObjectiveObtainQuestItem>("obtainQuestItemEventChannel",
-            Global.code.EventChannelManager.ObtainQuestItemEventChannel, "targetQuestItemItem", letter.GetComponent<QuestItem>());
-        var taken = Give(NewQuest<CompleteAllObjectiveQuest>("q.letter", objective));
-        var picked = 0;
-        var found = Utility.Instantiate(letter.GetComponent<Item>());
-        found.GetComponent<QuestItem>().OnObtainQuestItem.AddListener(() => picked++);
+        var taken = Give(NewQuest<BuildOrCraftQuest>("q.beam", Objective<QuestObjectiveCraftItem>("craftItemEventChannel",
+            Global.code.EventChannelManager.CraftItemEventChannel, "targetItem", RM.code.ItemDictionary[CraftingWorld.Beam])));
+        Fixtures.Run(Fixtures.GiveItem("Plank"));
+        Fixtures.Run(Fixtures.GiveItem("Plank"));
+        CraftingWorld.Spawn<Workstation>("Buildings/Crafting/Workbench");
 
-        Assert.True(Global.code.Player.playerStorage.AddItem(found));
+        Fixtures.Run("hold F 0.3", "click WorkstationCraftButton.StudyBtn");
 
         Assert.Equal(QuestStatus.Completed, taken.status);
-        Assert.Equal(1, picked);
+    }
+
+    [Fact]
+    public void AFoundQuestItemMeetsItsObjectiveWithoutTakingABagSlot()
+    {
+        EnterWorld();
+        var letter = Resources.LoadAll<QuestItem>("Items/Quest/Letter")[0];
+        var taken = Give(NewQuest<CompleteAllObjectiveQuest>("q.letter", Objective<QuestObjectiveObtainQuestItem>("obtainQuestItemEventChannel",
+            Global.code.EventChannelManager.ObtainQuestItemEventChannel, "targetQuestItemItem", letter)));
+        // The letter lies in front of the player, where the level places it.
+        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
+        Object.Instantiate(letter.gameObject, cam.position + cam.forward * 1.5f, Quaternion.identity).AddComponent<Interaction>();
+        Player.Run(0.2f);
+
+        Fixtures.Run("hold F 0.3");
+
+        Assert.Equal(QuestStatus.Completed, taken.status);
         Assert.True(Global.code.Player.playerStorage.IsEmpty());
+        Assert.Empty(Object.FindObjectsOfType<QuestItem>());
     }
 
     [Fact]
@@ -195,21 +207,25 @@ public class QuestTests : GameTest
         Assert.False(hud.gameObject.activeSelf);
     }
 
-    // A networked puzzle piece as the server spawns it; its prompt is left out (a disabled Interaction).
-    static T Spawn<T>(GameObject prefab) where T : Component
+    // A networked puzzle piece as the server spawns it, this far ahead of the player's view (behind him if negative).
+    static T Spawn<T>(GameObject prefab, float ahead) where T : Component
     {
         var runner = Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner;
-        var spawned = runner.Spawn(prefab.GetComponent<Fusion.NetworkObject>(), Global.code.Player.transform.position + Vector3.forward * 3);
+        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
+        var spawned = runner.Spawn(prefab.GetComponent<Fusion.NetworkObject>(), cam.position + cam.forward * ahead);
         EngineHost.Step();
         return spawned.GetComponent<T>();
     }
 
     static GameObject PuzzlePrefab(string name, params System.Type[] types)
     {
-        var prefab = EngineHost.CreatePrefab(name, new[] { typeof(Fusion.NetworkObject), typeof(Interaction) }.Concat(types).ToArray());
-        prefab.GetComponent<Interaction>().enabled = false;
-        return prefab;
+        return EngineHost.CreatePrefab(name, new[] { typeof(Fusion.NetworkObject), typeof(Interaction) }.Concat(types).ToArray());
     }
+
+    // F on the piece in view, and time for it to move; turning round, as the mouse turns the view.
+    static readonly string[] PressF = { "wait 0.2", "hold F 0.1", "wait 1.5" };
+
+    static void TurnRound() => Crest.OceanRenderer.Instance.ViewCamera.transform.Rotate(0, 180, 0);
 
     [Fact]
     public void TheMainConsoleSwitchOpensTheGatedDoorAndLightsTheGatedLamp()
@@ -220,31 +236,30 @@ public class QuestTests : GameTest
         (console.M_Interaction, console.Switch, console.ToggleGroup) =
             (consolePrefab.GetComponent<Interaction>(), consolePrefab.AddComponent<Animation>(), new GameObject("Lights"));
         console.ToggleGroup.transform.SetParent(consolePrefab.transform, false);
-        console = Spawn<MainConsole>(consolePrefab);
-        var gate = console.GetComponent<QuestProgressCondition>();
+        var gate = Spawn<MainConsole>(consolePrefab, -1.5f).GetComponent<QuestProgressCondition>();
 
         var doorPrefab = PuzzlePrefab("GateDoor", typeof(ConditionalDoor));
         var door = doorPrefab.GetComponent<ConditionalDoor>();
         (door.M_Interaction, door.M_Animation, door.ClipName, door.M_Precondition) =
             (doorPrefab.GetComponent<Interaction>(), doorPrefab.AddComponent<Animation>(), "Open", gate);
-        door = Spawn<ConditionalDoor>(doorPrefab);
+        door = Spawn<ConditionalDoor>(doorPrefab, 1.5f);
 
         var lampPrefab = PuzzlePrefab("GateLamp", typeof(ElectricLamp));
+        lampPrefab.GetComponent<Interaction>().enabled = false;
         var light = new GameObject("Light");
         light.transform.SetParent(lampPrefab.transform, false);
         EngineHost.SetField(lampPrefab.GetComponent<ElectricLamp>(), "lampLightSource", light);
         lampPrefab.GetComponent<ElectricLamp>().M_Precondition = gate;
-        var lamp = Spawn<ElectricLamp>(lampPrefab);
+        var lamp = Spawn<ElectricLamp>(lampPrefab, 20f);
 
-        door.OpenDoor();
-        Player.Run(1.5f);
+        Fixtures.Run(PressF);
         Assert.False(door.IsOpen);
         Assert.False(lamp.isOn);
 
-        console.ToggleLights();
-        Player.Run(1.5f);
-        door.OpenDoor();
-        Player.Run(0.1f);
+        TurnRound();
+        Fixtures.Run(PressF);
+        TurnRound();
+        Fixtures.Run(PressF);
 
         Assert.True(gate.IsOK);
         Assert.True(door.IsOpen);
