@@ -6,7 +6,8 @@ using Xunit;
 // Boats, the helicopter, the raft's oar, buoys and the headlamp, as they ship in src/Resources.
 public class VehiclesTests : GameTest
 {
-    // Built as a user builds it: B, the piece's tab and entry, and a click places it 4 m ahead (paid with logs).
+    // Built as a user builds it: B, the piece's tab and entry, and a click places it 4 m ahead (paid with logs). A tank
+    // sits 2 m behind the helm: in reach from where the player stands, and the helm after a few steps.
     static T Build<T>(BuildType tab, int buildingId) where T : Component
     {
         CraftingWorld.Give(CraftingWorld.Log, 20);
@@ -14,16 +15,6 @@ public class VehiclesTests : GameTest
         BuildingTests.MenuEntry(tab, buildingId).Build();
         Fixtures.Run("wait 0.1", "key Mouse0", "wait 0.1", "key Escape", "wait 0.1");
         return Global.code.PlayerBuildings.Single(b => b.BuildingID == buildingId).GetComponentInChildren<T>();
-    }
-
-    // The player walks up to this part of a vehicle and looks at it from 1.5 m.
-    static void Approach(Component part)
-    {
-        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
-        var to = part.transform.position;
-        FPSPlayer.code.transform.position = cam.position = to - Vector3.ProjectOnPlane(cam.forward, Vector3.up).normalized * 1.5f;
-        cam.forward = to - cam.position;
-        EngineHost.Run(0.05f);
     }
 
     static int Fuel => Global.code.Player.GetItemAmountByID(RM.code.bottleOfFuel.ItemID);
@@ -34,7 +25,6 @@ public class VehiclesTests : GameTest
         Fixtures.EnterWorld();
         for (int i = 0; i < 3; i++) Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
         var boat = Build<Boat>(BuildType.B_Boat, 3201);
-        Approach(boat.M_Tank);
 
         Fixtures.Run("hold F 0.2", "hold F 0.2");
         Assert.Equal(7109, RM.code.bottleOfFuel.ItemID);
@@ -53,16 +43,14 @@ public class VehiclesTests : GameTest
         Fixtures.EnterWorld();
         Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
         var boat = Build<Boat>(BuildType.B_Boat, 3201);
-        Approach(boat.M_Tank);
-        Fixtures.Run("hold F 0.2");
-        Approach(boat);
+        Fixtures.Run("hold F 0.2", "hold W 0.4");
 
         Fixtures.Run("hold F 0.2");
         Assert.Same(boat, Global.code.Player.drivingObject);
         Assert.Same(boat.FPSLocator, FPSPlayer.code.transform.parent);
         Assert.True(boat.EngineOn);
 
-        Fixtures.Run("hold W 0.5");
+        Fixtures.Run("hold W 1.1");
         Assert.True(Vector3.Dot(boat.Rigid.velocity, boat.transform.forward) > 0);
         Assert.True(boat.M_Tank.FuelAmount < 1f);
 
@@ -78,7 +66,7 @@ public class VehiclesTests : GameTest
     {
         Fixtures.EnterWorld();
         var buoy = Build<Buoy>(BuildType.O_ShipUtilities, 3205);
-        Approach(buoy);
+        Fixtures.Run("hold W 0.4");
         var marker = buoy.M_Buoy.GetComponent<UnityEngine.UI.Image>();
         Assert.Equal(Color.red, marker.color);
 
@@ -94,7 +82,7 @@ public class VehiclesTests : GameTest
     {
         Fixtures.EnterWorld();
         var boat = Build<Boat>(BuildType.B_Boat, 3202);
-        Approach(boat);
+        Fixtures.Run("hold W 0.4");
         WorldScene.code.Wind.forward = boat.M_Sail.SailObj.forward;
 
         Fixtures.Run("hold F 0.2", "key Q", "wait 0.1");
@@ -116,9 +104,7 @@ public class VehiclesTests : GameTest
         var cam = RPGCamera.code.cam;
         Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
         var heli = Build<HelicopterController>(BuildType.B_Boat, 3204);
-        Approach(heli.M_Tank);
-        Fixtures.Run("hold F 0.2");
-        Approach(heli);
+        Fixtures.Run("hold F 0.2", "hold W 0.4");
 
         Fixtures.Run("hold F 0.2");
         Assert.Same(heli, Global.code.Player.CurHelicopter);
@@ -160,7 +146,7 @@ public class VehiclesTests : GameTest
         Fixtures.EnterWorld();
         var cam = RPGCamera.code.cam;
         var oar = Build<Oar>(BuildType.B_Boat, 3203);
-        Approach(oar);
+        Fixtures.Run("hold W 0.4");
 
         Fixtures.Run("hold F 0.2");
         Assert.Equal(oar.Runner.LocalPlayer, oar.ControllerId);
