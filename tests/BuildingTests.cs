@@ -117,7 +117,8 @@ public class BuildingTests : GameTest
     public void PlacedStoolIsPickedUpIntoTheBag()
     {
         CraftingWorld.EnterWorld();
-        var stool = CraftingWorld.Spawn<BuildingPiece>("Buildings/Crafting/Stool");
+        CraftingWorld.Give(CraftingWorld.Plank, 2);
+        var stool = CraftingWorld.Build<BuildingPiece>(BuildType.O_Furniture, CraftingWorld.Stool);
 
         Fixtures.Run("hold F 0.3");
 

@@ -12,8 +12,9 @@ public class CraftingChestTests : GameTest
     public void ChestKeepsWhatThePlayerLeftInIt()
     {
         CraftingWorld.EnterWorld();
+        CraftingWorld.Give(CraftingWorld.Plank, 4);
+        var chest = CraftingWorld.Build<ChestStorage>(BuildType.O_Furniture, CraftingWorld.StorageChest);
         CraftingWorld.Give(CraftingWorld.Log, 3);
-        var chest = CraftingWorld.Spawn<ChestStorage>("Buildings/Crafting/StorageChest");
 
         Fixtures.Run("hold F 0.3");
         Assert.True(Global.code.uiInventory.gameObject.activeSelf);
@@ -60,7 +61,8 @@ public class CraftingChestTests : GameTest
     public void ChestTakesTheNameTypedForIt()
     {
         CraftingWorld.EnterWorld();
-        var chest = CraftingWorld.Spawn<ChestStorage>("Buildings/Crafting/StorageChest");
+        CraftingWorld.Give(CraftingWorld.Plank, 4);
+        var chest = CraftingWorld.Build<ChestStorage>(BuildType.O_Furniture, CraftingWorld.StorageChest);
 
         Fixtures.Run("key C");
         Assert.True(RenamePanel.activeSelf);
@@ -203,7 +205,8 @@ public class CraftingMaterialStorageTests : GameTest
     public void LogPileTakesFiveAPressUpToItsSize()
     {
         CraftingWorld.EnterWorld();
-        var pile = CraftingWorld.Spawn<MaterialStorage>("Buildings/Crafting/LogPile");
+        CraftingWorld.Give(CraftingWorld.Plank, 2);
+        var pile = CraftingWorld.Build<MaterialStorage>(BuildType.O_Furniture, 3005);
         CraftingWorld.Give(CraftingWorld.Log, 7);
 
         Fixtures.Run("hold F 0.3");

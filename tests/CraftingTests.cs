@@ -29,6 +29,15 @@ static class CraftingWorld
         Fixtures.Run("wait 0.1");
     }
 
+    // B, the piece's entry on its tab, Mouse0 places it 4 m ahead; a few steps bring it in reach.
+    public static T Build<T>(BuildType tab, int buildingId) where T : Component
+    {
+        Fixtures.Run("key B");
+        BuildingTests.MenuEntry(tab, buildingId);
+        Fixtures.Run("click BuildingIcon.Build", "wait 0.1", "key Mouse0", "key Escape", "hold W 0.6", "wait 5");
+        return Global.code.PlayerBuildings.Last(b => b.BuildingID == buildingId).GetComponent<T>();
+    }
+
     // A networked object standing in front of the player, as a level scene or the server places it; once the player
     // has looked around (every 5 s), it is in reach.
     public static T Spawn<T>(string path) where T : Component
@@ -100,8 +109,12 @@ public class CraftingWorkstationTests : GameTest
 {
     static Workstation EnterWithWorkbench()
     {
+        // The research table, the workbench studied at it, past the table, the workbench: 2 + 2 + 3 logs.
         CraftingWorld.EnterWorld();
-        return CraftingWorld.Spawn<Workstation>("Buildings/Crafting/Workbench");
+        CraftingWorld.Give(CraftingWorld.Log, 7);
+        CraftingWorld.Build<Workstation>(BuildType.O_Workstation, CraftingWorld.ResearchTable);
+        Fixtures.Run("hold F 0.3", "click WorkstationCraftButton.StudyBtn", "key Escape", "hold W 1.5");
+        return CraftingWorld.Build<Workstation>(BuildType.O_Workstation, CraftingWorld.Workbench);
     }
 
     [Fact]
@@ -163,7 +176,8 @@ public class CraftingResearchTests : GameTest
     static Workstation EnterWithResearchTable()
     {
         CraftingWorld.EnterWorld();
-        return CraftingWorld.Spawn<Workstation>("Buildings/Crafting/ResearchTable");
+        CraftingWorld.Give(CraftingWorld.Log, 2);
+        return CraftingWorld.Build<Workstation>(BuildType.O_Workstation, CraftingWorld.ResearchTable);
     }
 
     [Fact]
