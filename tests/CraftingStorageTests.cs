@@ -8,12 +8,20 @@ public class CraftingChestTests : GameTest
 {
     static GameObject RenamePanel => CraftingWorld.Field<GameObject>(Global.code.uiCombat, "renamePenal");
 
+    // The chest's blueprint, read with a right click in the bag, then the chest built from 4 planks.
+    static ChestStorage BuildChest()
+    {
+        CraftingWorld.EnterWorld();
+        CraftingWorld.Give(2010, 1);
+        Fixtures.Run("key Tab", "click BagSlot0 right", "click UICombat.HideNewBlueprintHint", "key Escape");
+        CraftingWorld.Give(CraftingWorld.Plank, 4);
+        return CraftingWorld.Build<ChestStorage>(BuildType.O_Furniture, CraftingWorld.StorageChest);
+    }
+
     [Fact]
     public void ChestKeepsWhatThePlayerLeftInIt()
     {
-        CraftingWorld.EnterWorld();
-        CraftingWorld.Give(CraftingWorld.Plank, 4);
-        var chest = CraftingWorld.Build<ChestStorage>(BuildType.O_Furniture, CraftingWorld.StorageChest);
+        var chest = BuildChest();
         CraftingWorld.Give(CraftingWorld.Log, 3);
 
         Fixtures.Run("hold F 0.3");
@@ -60,9 +68,7 @@ public class CraftingChestTests : GameTest
     [Fact]
     public void ChestTakesTheNameTypedForIt()
     {
-        CraftingWorld.EnterWorld();
-        CraftingWorld.Give(CraftingWorld.Plank, 4);
-        var chest = CraftingWorld.Build<ChestStorage>(BuildType.O_Furniture, CraftingWorld.StorageChest);
+        var chest = BuildChest();
 
         Fixtures.Run("key C");
         Assert.True(RenamePanel.activeSelf);
