@@ -249,17 +249,16 @@ public class CombatTests : GameTest
         var other = SpawnSoldier(new Vector3(1.5f, 0, 1.5f));
         EngineHost.Run(1.2f);
         var blade = brute.rGrip.GetComponentInChildren<WeaponRaycast>();
-        var edge = new GameObject("Edge", typeof(BoxCollider)).GetComponent<BoxCollider>();
-        EngineHost.SetField(blade, "meleeWeaponCollider", edge);
-        var zone = (hitsPlayer ? Dummy.bones[0] : other.bones[0]).GetComponent<DamageableBodyPart>();
+        var zone = hitsPlayer ? Dummy.bones[0] : other.bones[0];
         var (player, soldier) = (Global.code.Player.Health, other.health);
 
+        // The swing switches the edge on and brings the blade to the zone.
         blade.SwitchMeleeWeaponColliders(true);
-        typeof(WeaponRaycast).GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .Invoke(blade, new object[] { zone.GetComponent<Collider>() });
+        blade.transform.position = zone.position;
+        EngineHost.Run(0.1f);
 
         Assert.Equal(hitsPlayer, Global.code.Player.Health < player);
-        Assert.Equal(hitsPlayer, !edge.enabled);
+        Assert.Equal(hitsPlayer, !blade.GetComponent<Collider>().enabled);
         Assert.Equal(soldier, other.health);
     }
 
@@ -271,13 +270,17 @@ public class CombatTests : GameTest
         var soldier = SpawnSoldier(new Vector3(0, 0, 40));
         EngineHost.Run(1.2f);
         var spikes = new GameObject("Spikes", typeof(BoxCollider)).AddComponent<CollisionDamage>();
-        spikes.Damage = 15;
-        var enter = typeof(CollisionDamage).GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        (spikes.GetComponent<Collider>().isTrigger, spikes.Damage) = (true, 15);
         var health = soldier.health;
 
-        enter.Invoke(spikes, new object[] { soldier.bones[0].GetComponent<Collider>() });
+        // The soldier's body enters the volume, leaves it and enters it again.
+        spikes.transform.position = soldier.bones[0].position;
+        EngineHost.Run(0.1f);
         var once = soldier.health;
-        enter.Invoke(spikes, new object[] { soldier.bones[0].GetComponent<Collider>() });
+        spikes.transform.position += Vector3.up * 10;
+        EngineHost.Run(0.1f);
+        spikes.transform.position = soldier.bones[0].position;
+        EngineHost.Run(0.1f);
 
         Assert.True(once < health);
         Assert.Equal(once, soldier.health);

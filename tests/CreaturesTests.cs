@@ -342,6 +342,13 @@ static class Stage
         wr.weaponType = weaponType;
         wr.magSize = 30;
         wr.firingSounds = new AudioClip[0];
+        if (weaponType == WeaponType.Melee)
+        {
+            // The blade's edge: a trigger that the swing switches on.
+            var edge = gun.AddComponent<BoxCollider>();
+            (edge.isTrigger, edge.enabled) = (true, false);
+            EngineHost.SetField(wr, "meleeWeaponCollider", edge);
+        }
         return wr;
     }
 
