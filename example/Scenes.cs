@@ -314,6 +314,7 @@ public static class Scenes
         global.uiBlueprints.BlueprintBtnPre = Entry<BlueprintBtn>("BlueprintBtnPre", typeof(Button));
         global.uiBlueprints.UnlockItemSeed = Entry<ShowBtn>("UnlockItemSeed");
         global.uiBuilding.BuildingPrefab = Entry<BuildingIcon>("BuildingPrefab").transform;
+        global.uiFaction.factionIcon = Entry<FactionIcon>("factionIcon").transform;
         var holder = EngineHost.CreatePrefab("BuildingHolder", typeof(BuildingHolder), typeof(AreaNavBaker), typeof(UnityEngine.AI.NavMeshSurface));
         holder.GetComponent<AreaNavBaker>().Surface = holder.GetComponent<UnityEngine.AI.NavMeshSurface>();
         global.Player.MyBuildController.BuildingHolder = holder.GetComponent<BuildingHolder>();

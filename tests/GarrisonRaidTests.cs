@@ -137,15 +137,8 @@ public class GarrisonRaidTests : GameTest
         EngineHost.Run(0.5f);
         harbor.ArmySpawners[0].Power = 4;
         var ui = Global.code.uiFaction;
-        var icon = EngineHost.CreatePrefab("FactionIcon", typeof(FactionIcon)).GetComponent<FactionIcon>();
-        icon.icon = new GameObject("Icon").AddComponent<UnityEngine.UI.Image>();
-        icon.txtName = new GameObject("Name").AddComponent<UnityEngine.UI.Text>();
-        icon.txtDescription = new GameObject("Description").AddComponent<UnityEngine.UI.Text>();
-        icon.txtStrength = new GameObject("Strength").AddComponent<UnityEngine.UI.Text>();
-        icon.txtTerritories = new GameObject("Territories").AddComponent<UnityEngine.UI.Text>();
-        ui.factionIcon = icon.transform;
 
-        ui.Open();
+        Fixtures.Run("key Tab", "click UIMain.ButtonFaction");
 
         var shown = ui.iconGroup.GetComponentsInChildren<FactionIcon>();
         Assert.True(ui.gameObject.activeSelf);
