@@ -170,14 +170,14 @@ public class GarrisonRaidTests : GameTest
         Assert.Equal(new[] { 4, 3 }, armies.Select(a => a.unitsAmount));
     }
 
-    // A player's base and the raid director, on the given day and hour.
-    static GameLogics RaidStage(int day, int hour, float baseDistance = 5)
+    // A player's base (a floor built from the menu, or walked 100 m away from) and the raid director, on the given day
+    // and hour.
+    static GameLogics RaidStage(int day, int hour, bool atHome = true)
     {
         Stage.Enter();
-        var wall = new GameObject("Wall").AddComponent<BuildingPiece>();
-        wall.transform.position = Global.code.Player.transform.position + new Vector3(baseDistance, 0, 0);
-        Global.code.PlayerBuildings.Add(wall);
-        Global.code.TargetablePlayerBuildings.Add(wall);
+        CraftingWorld.Give(CraftingWorld.Plank, 2);
+        CraftingWorld.Build<BuildingPiece>(BuildType.S_FloorAndRoof, CraftingWorld.WoodFloor);
+        if (!atHome) Fixtures.Run("hold S 30");
         EnviroSkyMgr.instance.SetDays(day);
         EnviroSkyMgr.instance.SetTimeOfDay(hour);
         Mainframe.code.WorldManager.CurrentWorldSettingProfile.enemyRaidDifficulty = EnemyRaidDifficulty.Mid;
@@ -235,13 +235,13 @@ public class GarrisonRaidTests : GameTest
 
     // The minute check raids only from day 2, between 06:00 and midnight, and while a player is near their base.
     [Theory]
-    [InlineData(1, 20, 5f, false)]
-    [InlineData(3, 3, 5f, false)]
-    [InlineData(3, 20, 100f, false)]
-    [InlineData(3, 20, 5f, true)]
-    public void MinuteCheckRaidsOnlyByDayTimeAndPresenceAtHome(int day, int hour, float baseDistance, bool raid)
+    [InlineData(1, 20, true, false)]
+    [InlineData(3, 3, true, false)]
+    [InlineData(3, 20, false, false)]
+    [InlineData(3, 20, true, true)]
+    public void MinuteCheckRaidsOnlyByDayTimeAndPresenceAtHome(int day, int hour, bool atHome, bool raid)
     {
-        var logics = RaidStage(day, hour, baseDistance);
+        var logics = RaidStage(day, hour, atHome);
         WorldScene.code.MapTime = 100;
 
         for (int minute = 0; minute < 120 && logics.generatedEnemies.items.Count == 0; minute++)
