@@ -184,10 +184,11 @@ public class CombatTests : GameTest
         Assert.Equal(armed, siren.IsReady);
     }
 
+    // A crate stacked in front of the player, at eye height.
     static Breakable PlaceCrate(bool acceptBlade, bool acceptPickaxe)
     {
         var crate = new GameObject("Crate", typeof(BoxCollider)).AddComponent<Breakable>();
-        crate.transform.position = Dummy.transform.position + new Vector3(0, 0, 1.5f);
+        crate.transform.position = Dummy.transform.position + new Vector3(0, 1.5f, 1.5f);
         crate.acceptBlade = acceptBlade;
         crate.acceptPickaxe = acceptPickaxe;
         crate.health = 50;
@@ -226,12 +227,12 @@ public class CombatTests : GameTest
     {
         Stage.Enter();
         var crate = PlaceCrate(true, false);
-        var axe = Tool(true, false);
+        Fixtures.Run(Fixtures.GiveItem("Machete"));
+        Fixtures.Run("key Tab", "drag BagSlot0 QuickSlot0", "key Tab", "key Alpha1");
 
-        crate.Chop(30, crate.transform.position, axe);
-        Assert.True(crate.gameObject.activeSelf);
-        crate.Chop(30, crate.transform.position, axe);
-        EngineHost.Run(0.1f);
+        Fixtures.Run("hold Mouse0 0.3");
+        Assert.True(crate.health < 50 && crate.gameObject.activeSelf);
+        Fixtures.Run("hold Mouse0 3");
 
         Assert.False(crate.GetComponent<Collider>().enabled);
         Assert.False(crate && crate.gameObject.activeSelf);
