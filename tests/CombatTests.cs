@@ -94,42 +94,13 @@ public class CombatTests : GameTest
 
     const int HmgBelt = 8101;
 
-    // A mounted machine gun in front of the player, barrel along +z, with the belt it eats and its handle to take it by.
-    static HeavyWeaponController SpawnHmg(int maxHeat)
-    {
-        var root = EngineHost.CreatePrefab("HMG", typeof(NetworkObject), typeof(Ballistics.Weapon), typeof(HeavyWeaponController));
-        var hmg = root.GetComponent<HeavyWeaponController>();
-        var handle = Stage.Child(root.transform, "Handle", typeof(Interaction)).GetComponent<Interaction>();
-        handle.transform.localPosition = Vector3.up;
-        handle.root = root.transform;
-        hmg.M_HWType = HWType.HMG;
-        hmg.WeaponCamera = Stage.Child(root.transform, "WeaponCamera", typeof(Camera), typeof(CameraSpring)).GetComponent<Camera>();
-        hmg.GunBarrel = Stage.Child(root.transform, "Barrel").transform;
-        hmg.GunBarrel.localPosition = new Vector3(0, 1, 1);
-        hmg.Muzzle = Stage.Child(hmg.GunBarrel, "Muzzle").transform;
-        hmg.MuzzleFlash = EngineHost.CreatePrefab("Flash").transform;
-        hmg.shellPrefab = EngineHost.CreatePrefab("Shell", typeof(Rigidbody));
-        hmg.EjectPos = hmg.Muzzle;
-        hmg.BeltAnim = Stage.Child(root.transform, "Belt", typeof(Animation)).GetComponent<Animation>();
-        hmg.HMGAnimation = hmg.BeltAnim;
-        hmg.HeatGroup = Stage.Child(root.transform, "Heat");
-        hmg.SndUnsilenced = hmg.EmptySound = new AudioClip();
-        hmg.HMGBullet = RM.code.ItemDictionary[HmgBelt];
-        hmg.MuzzleSpeed = 600;
-        hmg.Interval = 0.1f;
-        hmg.HMGDamage = 20;
-        hmg.MaxHeat = maxHeat;
-        root.GetComponent<Ballistics.Weapon>().bulletInfo = ScriptableObject.CreateInstance<Ballistics.BulletInfo>();
-        root.GetComponent<Ballistics.Weapon>().bulletSpawnPoint = hmg.Muzzle;
-        return Stage.Runner.Spawn(root, Dummy.transform.position + new Vector3(0, 0, 2)).GetComponent<HeavyWeaponController>();
-    }
-
     [Fact]
     public void MountedGunTakesTheViewFiresBeltRoundsAtWhatItAimsAndOverheats()
     {
         Stage.Enter();
         for (int i = 0; i < 4; i++) Fixtures.Run(Fixtures.GiveItem("HMG Bullet"));
-        var hmg = SpawnHmg(maxHeat: 3);
+        CraftingWorld.Give(CraftingWorld.Plank, 2);
+        var hmg = CraftingWorld.Build<HeavyWeaponController>(BuildType.O_Defence, 3050);
         var target = SpawnSoldier(new Vector3(0, 0, 25));
         EngineHost.Run(1.2f);
         target.GetComponent<UnityEngine.AI.NavMeshAgent>().enabled = false;
