@@ -94,42 +94,13 @@ public class CombatTests : GameTest
 
     const int HmgBelt = 8101;
 
-    // A mounted machine gun in front of the player, barrel along +z, with the belt it eats and its handle to take it by.
-    static HeavyWeaponController SpawnHmg(int maxHeat)
-    {
-        var root = EngineHost.CreatePrefab("HMG", typeof(NetworkObject), typeof(Ballistics.Weapon), typeof(HeavyWeaponController));
-        var hmg = root.GetComponent<HeavyWeaponController>();
-        var handle = Stage.Child(root.transform, "Handle", typeof(Interaction)).GetComponent<Interaction>();
-        handle.transform.localPosition = Vector3.up;
-        handle.root = root.transform;
-        hmg.M_HWType = HWType.HMG;
-        hmg.WeaponCamera = Stage.Child(root.transform, "WeaponCamera", typeof(Camera), typeof(CameraSpring)).GetComponent<Camera>();
-        hmg.GunBarrel = Stage.Child(root.transform, "Barrel").transform;
-        hmg.GunBarrel.localPosition = new Vector3(0, 1, 1);
-        hmg.Muzzle = Stage.Child(hmg.GunBarrel, "Muzzle").transform;
-        hmg.MuzzleFlash = EngineHost.CreatePrefab("Flash").transform;
-        hmg.shellPrefab = EngineHost.CreatePrefab("Shell", typeof(Rigidbody));
-        hmg.EjectPos = hmg.Muzzle;
-        hmg.BeltAnim = Stage.Child(root.transform, "Belt", typeof(Animation)).GetComponent<Animation>();
-        hmg.HMGAnimation = hmg.BeltAnim;
-        hmg.HeatGroup = Stage.Child(root.transform, "Heat");
-        hmg.SndUnsilenced = hmg.EmptySound = new AudioClip();
-        hmg.HMGBullet = RM.code.ItemDictionary[HmgBelt];
-        hmg.MuzzleSpeed = 600;
-        hmg.Interval = 0.1f;
-        hmg.HMGDamage = 20;
-        hmg.MaxHeat = maxHeat;
-        root.GetComponent<Ballistics.Weapon>().bulletInfo = ScriptableObject.CreateInstance<Ballistics.BulletInfo>();
-        root.GetComponent<Ballistics.Weapon>().bulletSpawnPoint = hmg.Muzzle;
-        return Stage.Runner.Spawn(root, Dummy.transform.position + new Vector3(0, 0, 2)).GetComponent<HeavyWeaponController>();
-    }
-
     [Fact]
     public void MountedGunTakesTheViewFiresBeltRoundsAtWhatItAimsAndOverheats()
     {
         Stage.Enter();
         for (int i = 0; i < 4; i++) Fixtures.Run(Fixtures.GiveItem("HMG Bullet"));
-        var hmg = SpawnHmg(maxHeat: 3);
+        CraftingWorld.Give(CraftingWorld.Plank, 2);
+        var hmg = CraftingWorld.Build<HeavyWeaponController>(BuildType.O_Defence, 3050);
         var target = SpawnSoldier(new Vector3(0, 0, 25));
         EngineHost.Run(1.2f);
         target.GetComponent<UnityEngine.AI.NavMeshAgent>().enabled = false;
@@ -184,10 +155,11 @@ public class CombatTests : GameTest
         Assert.Equal(armed, siren.IsReady);
     }
 
+    // A crate stacked in front of the player, at eye height.
     static Breakable PlaceCrate(bool acceptBlade, bool acceptPickaxe)
     {
         var crate = new GameObject("Crate", typeof(BoxCollider)).AddComponent<Breakable>();
-        crate.transform.position = Dummy.transform.position + new Vector3(0, 0, 1.5f);
+        crate.transform.position = Dummy.transform.position + new Vector3(0, 1.5f, 1.5f);
         crate.acceptBlade = acceptBlade;
         crate.acceptPickaxe = acceptPickaxe;
         crate.health = 50;
@@ -226,12 +198,12 @@ public class CombatTests : GameTest
     {
         Stage.Enter();
         var crate = PlaceCrate(true, false);
-        var axe = Tool(true, false);
+        Fixtures.Run(Fixtures.GiveItem("Machete"));
+        Fixtures.Run("key Tab", "drag BagSlot0 QuickSlot0", "key Tab", "key Alpha1");
 
-        crate.Chop(30, crate.transform.position, axe);
-        Assert.True(crate.gameObject.activeSelf);
-        crate.Chop(30, crate.transform.position, axe);
-        EngineHost.Run(0.1f);
+        Fixtures.Run("hold Mouse0 0.3");
+        Assert.True(crate.health < 50 && crate.gameObject.activeSelf);
+        Fixtures.Run("hold Mouse0 3");
 
         Assert.False(crate.GetComponent<Collider>().enabled);
         Assert.False(crate && crate.gameObject.activeSelf);
@@ -249,17 +221,16 @@ public class CombatTests : GameTest
         var other = SpawnSoldier(new Vector3(1.5f, 0, 1.5f));
         EngineHost.Run(1.2f);
         var blade = brute.rGrip.GetComponentInChildren<WeaponRaycast>();
-        var edge = new GameObject("Edge", typeof(BoxCollider)).GetComponent<BoxCollider>();
-        EngineHost.SetField(blade, "meleeWeaponCollider", edge);
-        var zone = (hitsPlayer ? Dummy.bones[0] : other.bones[0]).GetComponent<DamageableBodyPart>();
+        var zone = hitsPlayer ? Dummy.bones[0] : other.bones[0];
         var (player, soldier) = (Global.code.Player.Health, other.health);
 
+        // The swing switches the edge on and brings the blade to the zone.
         blade.SwitchMeleeWeaponColliders(true);
-        typeof(WeaponRaycast).GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .Invoke(blade, new object[] { zone.GetComponent<Collider>() });
+        blade.transform.position = zone.position;
+        EngineHost.Run(0.1f);
 
         Assert.Equal(hitsPlayer, Global.code.Player.Health < player);
-        Assert.Equal(hitsPlayer, !edge.enabled);
+        Assert.Equal(hitsPlayer, !blade.GetComponent<Collider>().enabled);
         Assert.Equal(soldier, other.health);
     }
 
@@ -271,13 +242,17 @@ public class CombatTests : GameTest
         var soldier = SpawnSoldier(new Vector3(0, 0, 40));
         EngineHost.Run(1.2f);
         var spikes = new GameObject("Spikes", typeof(BoxCollider)).AddComponent<CollisionDamage>();
-        spikes.Damage = 15;
-        var enter = typeof(CollisionDamage).GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        (spikes.GetComponent<Collider>().isTrigger, spikes.Damage) = (true, 15);
         var health = soldier.health;
 
-        enter.Invoke(spikes, new object[] { soldier.bones[0].GetComponent<Collider>() });
+        // The soldier's body enters the volume, leaves it and enters it again.
+        spikes.transform.position = soldier.bones[0].position;
+        EngineHost.Run(0.1f);
         var once = soldier.health;
-        enter.Invoke(spikes, new object[] { soldier.bones[0].GetComponent<Collider>() });
+        spikes.transform.position += Vector3.up * 10;
+        EngineHost.Run(0.1f);
+        spikes.transform.position = soldier.bones[0].position;
+        EngineHost.Run(0.1f);
 
         Assert.True(once < health);
         Assert.Equal(once, soldier.health);

@@ -8,12 +8,21 @@ public class CraftingChestTests : GameTest
 {
     static GameObject RenamePanel => CraftingWorld.Field<GameObject>(Global.code.uiCombat, "renamePenal");
 
+    // The chest's blueprint, read with a right click in the bag, then the chest built from 4 planks.
+    static ChestStorage BuildChest()
+    {
+        CraftingWorld.EnterWorld();
+        CraftingWorld.Give(2010, 1);
+        Fixtures.Run("key Tab", "click BagSlot0 right", "click UICombat.HideNewBlueprintHint", "key Escape");
+        CraftingWorld.Give(CraftingWorld.Plank, 4);
+        return CraftingWorld.Build<ChestStorage>(BuildType.O_Furniture, CraftingWorld.StorageChest);
+    }
+
     [Fact]
     public void ChestKeepsWhatThePlayerLeftInIt()
     {
-        CraftingWorld.EnterWorld();
+        var chest = BuildChest();
         CraftingWorld.Give(CraftingWorld.Log, 3);
-        var chest = CraftingWorld.Spawn<ChestStorage>("Buildings/Crafting/StorageChest");
 
         Fixtures.Run("hold F 0.3");
         Assert.True(Global.code.uiInventory.gameObject.activeSelf);
@@ -59,8 +68,7 @@ public class CraftingChestTests : GameTest
     [Fact]
     public void ChestTakesTheNameTypedForIt()
     {
-        CraftingWorld.EnterWorld();
-        var chest = CraftingWorld.Spawn<ChestStorage>("Buildings/Crafting/StorageChest");
+        var chest = BuildChest();
 
         Fixtures.Run("key C");
         Assert.True(RenamePanel.activeSelf);
@@ -203,7 +211,8 @@ public class CraftingMaterialStorageTests : GameTest
     public void LogPileTakesFiveAPressUpToItsSize()
     {
         CraftingWorld.EnterWorld();
-        var pile = CraftingWorld.Spawn<MaterialStorage>("Buildings/Crafting/LogPile");
+        CraftingWorld.Give(CraftingWorld.Plank, 2);
+        var pile = CraftingWorld.Build<MaterialStorage>(BuildType.O_Furniture, 3005);
         CraftingWorld.Give(CraftingWorld.Log, 7);
 
         Fixtures.Run("hold F 0.3");
