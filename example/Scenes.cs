@@ -97,6 +97,10 @@ public static class Scenes
             field.SetValue(rm, items.FirstOrDefault(i => string.Equals(i.name.Replace(" ", ""), field.Name, StringComparison.OrdinalIgnoreCase)));
         }
         Placeholders.Fill(rm, assets: true);
+        // The wire prefab draws its line with its own line renderer.
+        var wire = (Component)rm.GetType().GetField("WirePrefab").GetValue(rm);
+        wire.gameObject.AddComponent<LineRenderer>().sharedMaterial = new Material((Shader)null);
+        EngineHost.SetField(wire, "M_layerMask", (LayerMask)~0);
         var input = Root("InputManager");
         input.gameObject.AddComponent<UnityEngine.InputSystem.PlayerInput>();
         EngineHost.SetField(input, "keyActions", DefaultKeys.Split(", ").Select(KeyAction).ToArray());
@@ -167,6 +171,37 @@ public static class Scenes
         EngineHost.SetField(global, "playerSaveDataManager", saves);
         Placeholders.Fill(global, 5, false, "PlayerSaveDataManager", "AutoSaveManager", "EventChannelManager", "QuestItemManager",
             "InGameTextChatSystem", "VoiceChatManager", "BulletHandler");
+
+        // The lock-picking panel of the world's canvas, with its parts and a difficulty profile for each LockDifficulty.
+        var lockPanel = Child(global, "LockPanel");
+        lockPanel.AddComponent<AudioSource>();
+        var picking = lockPanel.AddComponent(Game.GetType("LPLockpicking"));
+        foreach (var part in new[] { "cylinder", "lockpickRoot", "imgLockpick" })
+        {
+            EngineHost.SetField(picking, part, Child(lockPanel.transform, part).AddComponent<RectTransform>());
+        }
+        EngineHost.SetField(picking, "noLockpickHint", Child(lockPanel.transform, "NoLockpick"));
+        EngineHost.SetField(picking, "lockpick", Resources.LoadAll("Items", Game.GetType("Item")).First(i => i.name == "Lockpick"));
+        var profiles = Array.CreateInstance(Game.GetType("LockDifficultyProfile"), 4);
+        for (int i = 0; i < profiles.Length; i++)
+        {
+            // Harder locks: a narrower sweet spot and a pick that breaks sooner.
+            var profile = Activator.CreateInstance(profiles.GetType().GetElementType());
+            foreach (var (field, value) in new[] { ("sweetspotRange", 12f - 3 * i), ("sweetspotExtendRange", 40f - 5 * i), ("lockpickMinTimeToBreak", 1f), ("lockpickMaxTimeToBreak", 4f - i) })
+            {
+                profile.GetType().GetField(field).SetValue(profile, value);
+            }
+            profiles.SetValue(profile, i);
+        }
+        EngineHost.SetField(picking, "lockDifficultyProfiles", profiles);
+        var locks = Array.CreateInstance(picking.GetType(), 1);
+        locks.SetValue(picking, 0);
+        EngineHost.SetField(global, "lockObjects", locks);
+        // The cooking menu's recipe button, as the screen's prefab holds it.
+        var makeFood = (Component)global.GetType().GetField("uiMakeFood").GetValue(global);
+        var recipe = ((Transform)makeFood.GetType().GetField("CookBookSeed").GetValue(makeFood)).gameObject;
+        recipe.AddComponent<Button>();
+        Placeholders.Fill(recipe.AddComponent(Game.GetType("CookFoodIcon")), 2);
 
         // Panels that the game opens are hidden in the scene: the conversation, the lock picking, the new blueprint.
         var dialogue = (Component)global.GetType().GetField("uiDialogue").GetValue(global);

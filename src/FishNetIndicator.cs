@@ -2,10 +2,21 @@ using UnityEngine;
 using UnityEngine.Localization.Components;
 using UnityEngine.Localization.SmartFormat.PersistentVariables;
 /// <summary>
-/// Declares a localized fish trap string but never overrides Refresh.
+/// Shows the fish trap's catch count.
 /// </summary>
 public class FishNetIndicator : InteractionIndicator
 {
     [SerializeField]
     private LocalizeStringEvent localizedStringFishTrap;
+
+    public override void Refresh(Interaction interaction)
+    {
+        base.Refresh(interaction);
+
+        var fishTrap = interaction.root.GetComponent<FishTrap>();
+        if (!fishTrap.Object || !fishTrap.Object.IsValid)
+            return;
+
+        SetStringVariable(localizedStringFishTrap, "amount", $"{fishTrap.FishCaughtAmount}/{fishTrap.fishCapacity}");
+    }
 }

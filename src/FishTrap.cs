@@ -133,7 +133,7 @@ public partial class FishTrap : NetworkBehaviour,IInteractable
     [UnityEngine.Scripting.PreserveAttribute]
     private static void OnFishCaughtAmountChanged(Changed<FishTrap> changed)
     {
-        if (changed.Behaviour.Object)
+        if (!changed.Behaviour.Object)
         {
             return;
 		}

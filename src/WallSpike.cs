@@ -25,6 +25,9 @@ public sealed class WallSpike : MonoBehaviour
         if (!buildingPiece.HasStateAuthority) 
             return;
 
+        // Each character is hurt once a cooldown, however many of its parts touch the spikes.
+        damageables.Clear();
+
         Collider[] cols = Physics.OverlapBox(transform.position + M_Bounds.center, M_Bounds.size, transform.rotation,
             CheckMask);
 

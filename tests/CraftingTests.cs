@@ -123,7 +123,7 @@ public class CraftingTests : GameTest
         Item crafted = null;
         CraftingWorld.Field<CraftItemEventChannel>(Global.code.uiInventory, "craftItemEventChannel").OnCraftItem += i => crafted = i;
 
-        var plank = OpenCraftList().Single(i => i.item.name == "Plank");
+        var plank = OpenCraftList().Single(i => i.item.name == "Wood Plank");
         Assert.Equal("5/2", plank.requirementIconGroup.GetChild(0).GetChild(0).GetComponent<Text>().text);
         plank.Craft();
 
@@ -138,7 +138,7 @@ public class CraftingTests : GameTest
     {
         CraftingWorld.EnterWorld();
         var listed = OpenCraftList().Select(i => i.item.name).ToList();
-        Assert.Contains("Plank", listed);
+        Assert.Contains("Wood Plank", listed);
         Assert.DoesNotContain("Beam", listed);
         Assert.DoesNotContain("Workbench", listed);
     }
@@ -148,7 +148,7 @@ public class CraftingTests : GameTest
     {
         CraftingWorld.EnterWorld();
         CraftingWorld.Give(CraftingWorld.Log, 1);
-        var plank = OpenCraftList().Single(i => i.item.name == "Plank");
+        var plank = OpenCraftList().Single(i => i.item.name == "Wood Plank");
         Assert.Equal(Color.red, plank.requirementIconGroup.GetChild(0).GetChild(0).GetComponent<Text>().color);
 
         plank.Craft();

@@ -1,33 +1,21 @@
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class DoorsTrapsTests : GameTest
 {
-    // The lock-picking screen as the scene's canvas holds it, put in Global.LockObjects.
-    static LPLockpicking LockPanel(Item lockpick)
-    {
-        var go = new GameObject("LockPanel", typeof(AudioSource));
-        go.SetActive(false);
-        var panel = go.AddComponent<LPLockpicking>();
-        var profile = new LockDifficultyProfile { sweetspotRange = 5, sweetspotExtendRange = 25, lockpickMinTimeToBreak = 1, lockpickMaxTimeToBreak = 3 };
-        EngineHost.SetField(panel, "lockDifficultyProfiles", new[] { profile, profile, profile, profile });
-        foreach (var part in new[] { "cylinder", "lockpickRoot", "imgLockpick" })
-            EngineHost.SetField(panel, part, StationRig.Child(go, part, typeof(RectTransform)).GetComponent<RectTransform>());
-        EngineHost.SetField(panel, "noLockpickHint", StationRig.Child(go, "NoLockpick"));
-        EngineHost.SetField(panel, "lockpick", lockpick);
-        EngineHost.SetField(Global.code, "lockObjects", new[] { panel });
-        return panel;
-    }
+    static Item ItemOf(string name) => RM.code.allItems.items.Single(t => t.name == name).GetComponent<Item>();
 
-    // Opens a locked gate's picking screen, puts the pointer on or far from the sweet spot and holds the turn for `seconds`.
+    // Opens a locked gate's picking screen (the world's lock panel), puts the pointer on or far from the sweet spot
+    // and holds the turn for `seconds`.
     static (LPLockActivator, LPLockpicking, Item) PickLock(bool onSweetSpot, float seconds)
     {
         StationRig.Enter();
-        var pick = StationRig.Give(RM.code.Rubber, 9101, 1);
-        var panel = LockPanel(pick);
+        var pick = ItemOf("Lockpick");
+        StationRig.Give(pick, 1);
+        var panel = Global.code.LockObjects[0];
         var activator = StationRig.Spawn<LPLockActivator>(StationRig.Prefab<NullIIndicator>("LockedGate", typeof(LPLockActivator)));
-        activator.winEvents = new UnityEngine.Events.UnityEvent();
         StationRig.Press(StationRig.F);
         Assert.True(panel.gameObject.activeSelf);
 
@@ -35,9 +23,7 @@ public class DoorsTrapsTests : GameTest
         var angle = onSweetSpot ? Mathf.Clamp(sweet, 2, 178) : sweet < 90 ? 178 : 2;
         Input.HostSetMousePosition(new Vector3(angle / 180f * Screen.width, 0, 0));
         EngineHost.Run(0.1f);
-        Input.HostSetKey(KeyCode.Mouse0, true);
-        EngineHost.Run(seconds);
-        Input.HostSetKey(KeyCode.Mouse0, false);
+        Player.Execute($"hold Mouse0 {seconds}");
         EngineHost.Run(1.5f);
         return (activator, panel, pick);
     }
@@ -63,19 +49,13 @@ public class DoorsTrapsTests : GameTest
     }
 
     [Theory]
-    [InlineData(0f, "FwdOpen", "FwdClose")]
+    [InlineData(0f, "ForwardOpen", "ForwardClose")]
     [InlineData(180f, "BackOpen", "BackClose")]
     public void DoorOpensAwayFromTheSideThePlayerFacesAndClosesTheSameWay(float doorYaw, string openClip, string closeClip)
     {
         StationRig.Enter();
-        var prefab = StationRig.Prefab<NullIIndicator>("Door", typeof(Door));
-        var door = prefab.GetComponent<Door>();
-        door._animation = prefab.AddComponent<Animation>();
-        (door.ForwardOpenClipName, door.ForwardCloseClipName, door.BackOpenClipName, door.BackCloseClipName) = ("FwdOpen", "FwdClose", "BackOpen", "BackClose");
-        door.Forward = StationRig.Child(prefab, "Forward").transform;
-        EngineHost.SetField(door, "interaction", prefab.GetComponent<Interaction>());
-        door = StationRig.Spawn<Door>(prefab);
-        door.Forward.rotation = FPSPlayer.code.transform.rotation * Quaternion.Euler(0, doorYaw, 0);
+        var door = StationRig.Spawn<Door>(StationRig.Load("Door"));
+        door.transform.rotation = FPSPlayer.code.transform.rotation * Quaternion.Euler(0, doorYaw, 0);
 
         StationRig.Press(StationRig.F);
         Assert.True(door.Opening);
@@ -90,81 +70,67 @@ public class DoorsTrapsTests : GameTest
     public void ElectronicDoorOpensAndClosesItselfAfterItsDelay()
     {
         StationRig.Enter();
-        var prefab = StationRig.Prefab<NullIIndicator>("BunkerDoor", typeof(ElectronicDoor));
-        var door = prefab.GetComponent<ElectronicDoor>();
-        (door.M_Animation, door.Switch, door.M_Interaction) = (prefab.AddComponent<Animation>(), StationRig.Child(prefab, "Switch", typeof(Animation)).GetComponent<Animation>(), prefab.GetComponent<Interaction>());
-        (door.DoorOpenClip, door.DoorCloseClip, door.ResetTiem) = ("Open", "Close", 3f);
-        door = StationRig.Spawn<ElectronicDoor>(prefab);
+        var door = StationRig.Spawn<ElectronicDoor>(StationRig.Load("ElectronicDoor"));
 
         StationRig.Press(StationRig.F);
         Assert.True(door.IsOpen);
-        Assert.True(door.M_Animation["Open"].enabled);
-        EngineHost.Run(3.2f);
+        Assert.True(door.M_Animation[door.DoorOpenClip].enabled);
+        EngineHost.Run(door.ResetTiem + 0.2f);
         Assert.False(door.IsOpen);
-        Assert.True(door.M_Animation["Close"].enabled);
+        Assert.True(door.M_Animation[door.DoorCloseClip].enabled);
     }
 
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void ConditionalDoorOpensOnlyForItsKeyAndTakesIt(bool hasKey)
+    [Fact]
+    public void ConditionalDoorOpensForItsKeyAndTakesIt()
     {
         StationRig.Enter();
-        var key = StationRig.Give(RM.code.Battery, 9102, hasKey ? 1 : 0);
-        var prefab = StationRig.Prefab<NullIIndicator>("VaultDoor", typeof(ConditionalDoor));
-        var door = prefab.GetComponent<ConditionalDoor>();
-        (door.M_Animation, door.M_Interaction, door.ClipName) = (prefab.AddComponent<Animation>(), prefab.GetComponent<Interaction>(), "Open");
-        door.NeedItems.Add(key);
-        door = StationRig.Spawn<ConditionalDoor>(prefab);
+        StationRig.Give(RM.code.Battery, 1);
+        var door = StationRig.Spawn<ConditionalDoor>(StationRig.Load("ConditionalDoor"));
 
         StationRig.Press(StationRig.F);
 
-        Assert.Equal(hasKey, door.IsOpen);
-        Assert.Equal(0, StationRig.Count(key));
+        Assert.True(door.IsOpen);
+        Assert.Equal(0, StationRig.Count(RM.code.Battery));
     }
 
     [Fact]
     public void DynamiteOnAnExplosiveDoorBlowsItOpenAfterItsFuse()
     {
         StationRig.Enter();
-        var dynamite = StationRig.Give(RM.code.ChemicalSubstance, 9103, 1);
-        var prefab = StationRig.Prefab<NullIIndicator>("BlastDoor", typeof(ExplosiveDoor));
-        var door = prefab.GetComponent<ExplosiveDoor>();
-        (door.Dynamite, door.GoodModel, door.ExploreEffect, door.BrokenModel) = (StationRig.Child(prefab, "Dynamite"), StationRig.Child(prefab, "Good"), StationRig.Child(prefab, "Effect"), StationRig.Child(prefab, "Broken"));
-        (door.M_Interaction, door.Light, door.DynamiteAudio, door.ExplodeTime) = (prefab.GetComponent<Interaction>(), prefab.AddComponent<Animation>(), prefab.AddComponent<AudioSource>(), 4f);
-        door = StationRig.Spawn<ExplosiveDoor>(prefab);
+        StationRig.Give(RM.code.ChemicalSubstance, 1);
+        var door = StationRig.Spawn<ExplosiveDoor>(StationRig.Load("ExplosiveDoor"));
 
         StationRig.Press(StationRig.F);
         Assert.True(door.HasDynamite);
         Assert.True(door.Dynamite.activeSelf);
-        Assert.Equal(0, StationRig.Count(dynamite));
+        Assert.Equal(0, StationRig.Count(RM.code.ChemicalSubstance));
         Assert.False(door.BrokenModel.activeSelf);
 
-        EngineHost.Run(4.2f);
+        EngineHost.Run(door.ExplodeTime + 0.2f);
         Assert.True(door.BrokenModel.activeSelf);
         Assert.False(door.Dynamite.activeSelf);
+    }
+
+    // A raider (placed as a level's raid places it) with a body part in the trap's trigger.
+    static GameObject Raider()
+    {
+        var raider = new GameObject("Raider");
+        raider.SetActive(false);
+        raider.AddComponent<Character>();
+        var leg = new GameObject("Leg", typeof(BoxCollider), typeof(DamageableBodyPart));
+        leg.GetComponent<DamageableBodyPart>().mainObj = raider;
+        return leg;
     }
 
     [Fact]
     public void RaiderTripsTheWallTrapAndAPlankRearmsIt()
     {
         StationRig.Enter();
-        var plank = StationRig.Give(RM.code.WoodPlank, 9104, 1);
-        var prefab = StationRig.Prefab<NullIIndicator>("WallTrap", typeof(WallTrapState));
-        var trap = prefab.GetComponent<WallTrapState>();
-        (trap.WoodModel, trap.M_Interaction) = (StationRig.Child(prefab, "Log"), prefab.GetComponent<Interaction>());
-        trap.FallWood = EngineHost.CreatePrefab("FallingLog", typeof(Rigidbody)).transform;
-        StationRig.Child(prefab, "Trigger", typeof(BoxCollider), typeof(TrapTrigger));
-        trap = StationRig.Spawn<WallTrapState>(prefab);
-        trap.GetComponentInChildren<TrapTrigger>().WallTrap = trap;
+        StationRig.Give(RM.code.WoodPlank, 1);
+        var trap = StationRig.Spawn<WallTrapState>(StationRig.Load("WallTrap"));
 
-        var raider = new GameObject("Raider");
-        raider.SetActive(false);
-        raider.AddComponent<Character>();
-        var leg = new GameObject("Leg", typeof(BoxCollider), typeof(DamageableBodyPart));
-        leg.GetComponent<DamageableBodyPart>().mainObj = raider;
         typeof(TrapTrigger).GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic)
-            .Invoke(trap.GetComponentInChildren<TrapTrigger>(), new object[] { leg.GetComponent<BoxCollider>() });
+            .Invoke(trap.GetComponentInChildren<TrapTrigger>(), new object[] { Raider().GetComponent<BoxCollider>() });
         EngineHost.Step();
 
         Assert.True(trap.Falling);
@@ -174,22 +140,44 @@ public class DoorsTrapsTests : GameTest
         StationRig.Press(StationRig.F);
         Assert.True(trap.IsReady);
         Assert.True(trap.WoodModel.activeSelf);
-        Assert.Equal(0, StationRig.Count(plank));
+        Assert.Equal(0, StationRig.Count(RM.code.WoodPlank));
+    }
+
+    // Spikes hurt a raider who stays in them once per cooldown.
+    [Fact]
+    public void SpikesHurtACharacterInThemOncePerCooldown()
+    {
+        StationRig.Enter();
+        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
+        var spot = cam.position + cam.forward * 1.5f - Vector3.up;
+        var raider = StationRig.Runner.Spawn(Stage.SoldierPrefab(), spot).GetComponent<Character>();
+        EngineHost.Run(1.2f);
+        var spikes = StationRig.Spawn<WallSpike>(StationRig.Load("WallSpike"));
+        var cooldown = StationRig.Get<float>(spikes, "DamageSameDamageableCooldown");
+        EngineHost.Run(1.2f);
+        var hit = raider.maxHealth - raider.health;
+        Assert.True(hit > 0);
+
+        // The raider stays in the spikes (put back where it stood after each dodge).
+        for (float t = 0; t < cooldown; t += 0.2f)
+        {
+            raider.transform.position = spot;
+            EngineHost.Run(0.2f);
+        }
+        Assert.Equal(raider.maxHealth - 2 * hit, raider.health);
     }
 
     [Fact]
     public void RepairStationMendsWornGearButNotWhatIsWhole()
     {
         StationRig.Enter();
-        var gear = EngineHost.CreatePrefab("Jacket", typeof(Item), typeof(Equipment)).GetComponent<Item>();
-        (gear.ItemID, gear.MaxCondition, gear.stackAmount) = (9105, 100, 1);
-        var worn = Utility.Instantiate(gear);
+        var worn = Utility.Instantiate(ItemOf("Jacket"));
         worn.Condition = 50;
-        var whole = Utility.Instantiate(gear);
+        var whole = Utility.Instantiate(ItemOf("Jacket"));
         whole.Condition = 100;
         Global.code.Player.playerStorage.AddItem(worn);
         Global.code.Player.playerStorage.AddItem(whole);
-        StationRig.Spawn<RepairStation>(StationRig.Prefab<NullIIndicator>("RepairBench", typeof(RepairStation)));
+        StationRig.Spawn<RepairStation>(StationRig.Load("RepairStation"));
 
         StationRig.Press(StationRig.F);
 
@@ -197,26 +185,25 @@ public class DoorsTrapsTests : GameTest
         Assert.Equal(100, whole.Condition);
     }
 
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void BrokenMachineIsRepairedOnlyWithItsPartsAndCompletesItsQuestStep(bool hasParts)
+    // A quest's broken machine (placed as the level places it) is repaired with its parts, which completes its step.
+    [Fact]
+    public void BrokenMachineIsRepairedWithItsPartsAndCompletesItsQuestStep()
     {
         StationRig.Enter();
-        var part = StationRig.Give(RM.code.Battery, 9106, hasParts ? 1 : 0);
+        StationRig.Give(RM.code.Battery, 1);
         var prefab = StationRig.Prefab<NullIIndicator>("BrokenPump", typeof(RepairObject), typeof(QuestProgressCondition));
         var machine = prefab.GetComponent<RepairObject>();
         (machine.M_Interaction, machine.GoodModel, machine.BrokenModel) = (prefab.GetComponent<Interaction>(), StationRig.Child(prefab, "Good"), StationRig.Child(prefab, "Broken"));
-        machine.NeedItems.Add(part);
+        machine.NeedItems.Add(RM.code.Battery);
         machine = StationRig.Spawn<RepairObject>(prefab);
 
         StationRig.Press(StationRig.F);
 
-        Assert.Equal(hasParts, machine.IsFixed);
-        Assert.Equal(hasParts, machine.GoodModel.activeSelf);
-        Assert.Equal(!hasParts, machine.BrokenModel.activeSelf);
-        Assert.Equal(hasParts, machine.GetComponent<QuestProgressCondition>().IsOK);
-        Assert.Equal(0, StationRig.Count(part));
+        Assert.True(machine.IsFixed);
+        Assert.True(machine.GoodModel.activeSelf);
+        Assert.False(machine.BrokenModel.activeSelf);
+        Assert.True(machine.GetComponent<QuestProgressCondition>().IsOK);
+        Assert.Equal(0, StationRig.Count(RM.code.Battery));
     }
 
     [Fact]

@@ -14,17 +14,11 @@ public static class StationRig
     public static void Enter()
     {
         Fixtures.EnterWorld();
-        // The wire prefab draws with its own line renderer.
-        if (!(RM.code.WirePrefab && RM.code.WirePrefab.GetComponent<LineRenderer>()))
-        {
-            var wire = EngineHost.CreatePrefab("Wire", typeof(LineRenderer), typeof(Wire)).GetComponent<Wire>();
-            wire.NodeModel = EngineHost.CreatePrefab("Node");
-            wire.GetComponent<LineRenderer>().sharedMaterial = new Material((Shader)null);
-            wire.M_layerMask = ~0;
-            RM.code.WirePrefab = wire;
-        }
         EngineHost.Run(0.1f);
     }
+
+    // A shipped station's prefab (src/Resources/Buildings/Stations), as the build menu places it.
+    public static GameObject Load(string station) => Resources.LoadAll<NetworkObject>("Buildings/Stations/" + station)[0].gameObject;
 
     // A placeholder prompt of the station's own kind, as its prefab holds it.
     public static InteractionIndicator Indicator<T>() where T : InteractionIndicator =>
@@ -39,6 +33,9 @@ public static class StationRig
         EngineHost.SetField(go.GetComponent<Interaction>(), "pfInteractionIndicator", Indicator<TIndicator>());
         return go;
     }
+
+    // A serialized (private) field's value.
+    public static T Get<T>(object target, string field) => (T)target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 
     public static GameObject Child(GameObject parent, string name, params Type[] types)
     {
@@ -106,32 +103,22 @@ public static class StationRig
         return kind;
     }
 
+    // Gives the player `count` of a shipped item.
+    public static void Give(Item kind, int count)
+    {
+        var copy = Utility.Instantiate(kind);
+        copy.Amount = count;
+        Global.code.Player.playerStorage.AddItem(copy);
+    }
+
     public static int Count(Item kind) => Global.code.Player.GetItemAmountByID(kind.ItemID);
 }
 
 public class ElectricityTests : GameTest
 {
-    public static ElectricGenerator Generator()
-    {
-        var prefab = StationRig.Prefab<GeneratorIndicator>("Generator", typeof(ElectricGenerator), typeof(WireComponent));
-        var gen = prefab.GetComponent<ElectricGenerator>();
-        EngineHost.SetField(gen, "generatorOnIndicator", StationRig.Child(prefab, "On"));
-        EngineHost.SetField(gen, "EngineAudio", prefab.AddComponent<AudioSource>());
-        gen.M_Interaction = prefab.GetComponent<Interaction>();
-        StationRig.Wired(prefab);
-        return StationRig.Spawn<ElectricGenerator>(prefab);
-    }
+    public static ElectricGenerator Generator() => StationRig.Spawn<ElectricGenerator>(StationRig.Load("Generator"));
 
-    static ElectricLamp Lamp(QuestProgressCondition quest = null)
-    {
-        var prefab = StationRig.Prefab<NullIIndicator>("Lamp", typeof(ElectricLamp), typeof(WireComponent));
-        var lamp = prefab.GetComponent<ElectricLamp>();
-        lamp.M_Precondition = quest;
-        EngineHost.SetField(lamp, "lampLightSource", StationRig.Child(prefab, "Light"));
-        EngineHost.SetField(lamp, "interaction", prefab.GetComponent<Interaction>());
-        StationRig.Wired(prefab, 2);
-        return StationRig.Spawn<ElectricLamp>(prefab);
-    }
+    static ElectricLamp Lamp() => StationRig.Spawn<ElectricLamp>(StationRig.Load("ElectricLamp"));
 
     // A running generator wired to a lamp, both spawned; the generator holds `fuel` bottles' worth.
     public static (ElectricGenerator, ElectricLamp) PoweredLamp(int fuel)
@@ -139,7 +126,7 @@ public class ElectricityTests : GameTest
         var gen = Generator();
         var lamp = Lamp();
         StationRig.Connect(gen, lamp);
-        StationRig.Give(RM.code.bottleOfFuel, 9001, fuel);
+        StationRig.Give(RM.code.bottleOfFuel, fuel);
         StationRig.Aim(gen);
         for (int i = 0; i < fuel; i++) StationRig.Press(StationRig.C);
         StationRig.Press(StationRig.F);
@@ -204,15 +191,7 @@ public class ElectricityTests : GameTest
     public void ArmedSirenSoundsOnlyWhilePowered()
     {
         StationRig.Enter();
-        var prefab = StationRig.Prefab<NullIIndicator>("Siren", typeof(Siren));
-        var siren = prefab.GetComponent<Siren>();
-        siren.WarningLamp = StationRig.Child(prefab, "WarningLamp", typeof(Animation), typeof(Light)).GetComponent<Animation>();
-        siren.Bar = StationRig.Child(prefab, "Bar", typeof(Animation)).GetComponent<Animation>();
-        siren.PointLight = StationRig.Child(prefab, "PointLight", typeof(Light)).GetComponent<Light>();
-        siren.WarningAudioSource = prefab.AddComponent<AudioSource>();
-        EngineHost.SetField(siren, "interaction", prefab.GetComponent<Interaction>());
-        StationRig.Wired(prefab, 1);
-        siren = StationRig.Spawn<Siren>(prefab);
+        var siren = StationRig.Spawn<Siren>(StationRig.Load("Siren"));
         var gen = Generator();
         StationRig.Connect(gen, siren);
 
@@ -222,7 +201,7 @@ public class ElectricityTests : GameTest
         Assert.True(siren.IsReady);
         Assert.False(siren.IsWorking);
 
-        StationRig.Give(RM.code.bottleOfFuel, 9001, 1);
+        StationRig.Give(RM.code.bottleOfFuel, 1);
         StationRig.Aim(gen);
         StationRig.Press(StationRig.C);
         StationRig.Press(StationRig.F);
@@ -242,15 +221,13 @@ public class ElectricityTests : GameTest
     {
         StationRig.Enter();
         var gen = Generator();
-        var body = StationRig.Child(gen.gameObject, "Body", typeof(BoxCollider), typeof(DamageableBodyPart));
-        body.GetComponent<DamageableBodyPart>().mainObj = gen.gameObject;
         var lamp = Lamp();
         var wires = lamp.GetComponent<WireComponent>();
 
         StationRig.Press(StationRig.C);
         Assert.Null(Global.code.Player.CurWire);
 
-        var rubber = StationRig.Give(RM.code.Rubber, 9002, 1);
+        StationRig.Give(RM.code.Rubber, 1);
         StationRig.Aim(lamp);
         StationRig.Press(StationRig.C);
         Assert.Same(wires, Global.code.Player.CurWire);
@@ -259,7 +236,7 @@ public class ElectricityTests : GameTest
         StationRig.Press(KeyCode.Mouse1);
         Assert.Null(Global.code.Player.CurWire);
         Assert.False(preview);
-        Assert.Equal(1, StationRig.Count(rubber));
+        Assert.Equal(1, StationRig.Count(RM.code.Rubber));
 
         StationRig.Press(StationRig.C);
         StationRig.Aim(gen);
@@ -267,7 +244,7 @@ public class ElectricityTests : GameTest
         Assert.Null(Global.code.Player.CurWire);
         Assert.Same(gen.GetComponent<WireComponent>(), Assert.Single(wires.connections));
         Assert.Equal(2f, gen.MaxSupply);
-        Assert.Equal(0, StationRig.Count(rubber));
+        Assert.Equal(0, StationRig.Count(RM.code.Rubber));
     }
 
     [Fact]
@@ -289,12 +266,14 @@ public class ElectricityTests : GameTest
         Assert.Equal("Null", lamp.GetComponent<WireComponent>().ConnectPoints[0].name);
     }
 
+    // A quest lamp (the level's lamp with its quest step) lights with the step and ignores its switch.
     [Fact]
     public void QuestLampLightsWithItsQuestStepAndIgnoresTheSwitch()
     {
         StationRig.Enter();
         var quest = StationRig.Spawn<QuestProgressCondition>(StationRig.Prefab<NullIIndicator>("Quest", typeof(QuestProgressCondition)));
-        var lamp = Lamp(quest);
+        var lamp = Lamp();
+        lamp.M_Precondition = quest;
         StationRig.Press(StationRig.F);
         EngineHost.Run(1.5f);
         Assert.True(lamp.isSwitchOn);

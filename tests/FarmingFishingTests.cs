@@ -4,42 +4,26 @@ using Xunit;
 using static StationBench;
 
 // Farming (planter and seeds) and fishing (rod and hook, fish trap, fish spawner).
-public class FarmingFishingTests
+public class FarmingFishingTests : GameTest
 {
-    static Planter Planter(string seed = "Potato Seed")
-    {
-        var prefab = Prefab("Planter", typeof(PlanterIndicator), typeof(Planter));
-        var planter = prefab.GetComponent<Planter>();
-        planter.plantableItems = new() { ItemOf(seed).GetComponent<Seed>() };
-        planter.itemProduceDuration = 3;
-        var models = Child(prefab, "PlantModels");
-        Child(models, "Potato");
-        Child(models, "Tomato");
-        Child(models, "Tree");
-        EngineHost.SetField(planter, "plantModelRoot", models);
-        EngineHost.SetField(planter, "seedPlantedIndicator", Child(prefab, "Planted"));
-        WithRows(IndicatorOf(prefab));
-        Give(seed, 1);
-        return Spawn<Planter>(prefab);
-    }
-
     // F plants the selected seed (its crop's model shows, growing); when ripe F harvests the crop.
     [Fact]
     public void PlanterGrowsTheSeedIntoItsCrop()
     {
         EnterWorld();
-        var planter = Planter();
+        Give("Potato Seed", 1);
+        var planter = Place<Planter>("Planter");
         var models = Get<GameObject>(planter, "plantModelRoot");
 
         Key(KeyCode.F);
         Assert.Equal(ItemOf("Potato Seed").ItemID, planter.SeedPlanted);
         Assert.Equal(0, Count("Potato Seed"));
         Assert.True(models.transform.Find("Potato").gameObject.activeSelf);
-        Assert.False(models.transform.Find("Tomato").gameObject.activeSelf);
-        Wait(1.5f);
-        Assert.InRange(models.transform.Find("Potato").localScale.x, 0.2f, 0.5f);
+        Assert.False(models.transform.Find("Tree").gameObject.activeSelf);
+        Wait(planter.itemProduceDuration / 2);
+        Assert.InRange(models.transform.Find("Potato").localScale.x, 0.3f, 0.7f);
 
-        Wait(2);
+        Wait(planter.itemProduceDuration / 2 + 1);
         Assert.True(planter.HasItemToTake);
         Key(KeyCode.F);
         Assert.Equal(2, Count("Potato"));
@@ -47,31 +31,29 @@ public class FarmingFishingTests
         Assert.False(models.activeSelf);
     }
 
-    // Every try interval the trap may catch a fish (here always) up to its capacity, held where it was placed;
-    // F empties it into the bag.
+    // Every try interval the trap may catch a fish up to its capacity, held where it was placed, and its prompt
+    // shows the count; F empties it into the bag.
     [Fact]
     public void FishTrapCatchesUpToItsCapacityAndGivesTheFish()
     {
         EnterWorld();
-        var prefab = Prefab("FishTrap", typeof(FishNetIndicator), typeof(FishTrap));
-        var trap = prefab.GetComponent<FishTrap>();
-        trap.Fishes = new() { ItemOf("Raw Fish").transform };
-        trap.fishCapacity = 2;
-        EngineHost.SetField(trap, "tryCatchFishInterval", 2f);
-        EngineHost.SetField(trap, "catchFishChance", 1f);
-        trap = Spawn<FishTrap>(prefab);
+        var trap = Place<FishTrap>("FishTrap");
         var placed = trap.transform.position;
+        var interval = Get<float>(trap, "tryCatchFishInterval");
+        // A lucky spot: every try catches.
+        EngineHost.SetField(trap, "catchFishChance", 1f);
 
-        Wait(2.5f);
-        Assert.Equal(1, trap.FishCaughtAmount);
         trap.transform.position += new Vector3(3, 0, 3);
-        Wait(5);
+        Wait(interval * 2 + 1);
         Assert.Equal(2, trap.FishCaughtAmount);
         Assert.Equal(placed.x, trap.transform.position.x, 3);
         Assert.Equal(placed.z, trap.transform.position.z, 3);
+        var prompt = Get<UnityEngine.Localization.Components.LocalizeStringEvent>(trap.GetComponent<Interaction>().InteractionIndicator, "localizedStringFishTrap");
+        Assert.Equal($"{trap.FishCaughtAmount}/{trap.fishCapacity}", prompt.StringReference["amount"].ToString());
 
+        var caught = trap.FishCaughtAmount;
         Key(KeyCode.F);
-        Assert.Equal(2, Count("Raw Fish"));
+        Assert.Equal(caught, Count("Raw Fish"));
         Assert.Equal(0, trap.FishCaughtAmount);
     }
 
@@ -149,6 +131,8 @@ public class FarmingFishingTests
     public void RodLandsAFishOnlyWhenPulledOnTarget(float offTarget, int fish)
     {
         EnterWorld();
+        // The engine stand-in's line renderer has no positions yet (issue 21).
+        ExpectException("IndexOutOfRangeException");
         var rod = Rod();
         rod.ThrowHook();
         Wait(1);
@@ -172,18 +156,13 @@ public class FarmingFishingTests
     public void RipeTreeReplacesItsSaplingModel()
     {
         EnterWorld();
-        var tree = EngineHost.CreatePrefab("Tree", typeof(Fusion.NetworkObject), typeof(Choppable));
-        var seed = EngineHost.CreatePrefab("Tree Seed", typeof(Item), typeof(Seed));
-        seed.GetComponent<Item>().ItemID = 7190;
-        seed.GetComponent<Seed>().crop = tree.transform;
-        RM.code.allItems.items.Add(seed.transform);
-        RM.code.ItemDictionary[7190] = seed.GetComponent<Item>();
-        var planter = Planter("Tree Seed");
+        Give("Tree Seed", 1);
+        var planter = Place<Planter>("Planter");
         var sapling = Get<GameObject>(planter, "plantModelRoot").transform.Find("Tree");
 
         Key(KeyCode.F);
         Assert.True(sapling.gameObject.activeSelf);
-        Wait(3.5f);
+        Wait(planter.itemProduceDuration + 1);
         Assert.True(planter.IsChoppableReadyForCollect);
         Assert.Equal(planter.transform, planter._choppable.transform.parent);
         Assert.False(sapling.gameObject.activeSelf);

@@ -27,7 +27,7 @@ public class StartTests : GameTest
         Fixtures.Run(Fixtures.NewSinglePlayerWorld);
         Assert.Equal("World", SceneManager.GetActiveScene().name);
         Assert.NotNull(Global.code.Player.playerDummy);
-        var plank = Resources.LoadAll<Item>("Items/Crafting/Plank")[0];
+        var plank = Resources.LoadAll<Item>("Items/Crafting/Wood Plank")[0];
         Global.code.Player.playerStorage.AddItem(Object.Instantiate(plank));
         FPSPlayer.code.transform.position = new Vector3(12, 3, -7);
         Player.Run(0.5f);
