@@ -487,6 +487,9 @@ public sealed class Global : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.F10))
             ToggleDevConsole();
 
+        if (InputManager.Instance.CheatMenuPress)
+            Mainframe.code.UICheat.Open();
+
         if (Input.GetKeyDown(KeyCode.Home))
             uiGameMenu.FasterTime();
 
@@ -618,6 +621,19 @@ public sealed class Global : MonoBehaviour
 
     public void ToggleDataBank()
     {
+        if (uiGameMenu.gameObject.activeSelf)
+            return;
+        if (uiDeath.gameObject.activeSelf)
+            return;
+
+        if (uiIDataBank.gameObject.activeSelf)
+        {
+            uiIDataBank.Close();
+        }
+        else
+        {
+            uiIDataBank.Open();
+        }
     }
 
     public void ToggleBlueprintsUI()

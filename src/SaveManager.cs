@@ -1365,11 +1365,9 @@ public sealed class SaveManager : MonoBehaviour
     {
         try
         {
-            // The three sleep values are read from M_SaveGlobalData but restored into
-            // M_GlobalData.
             ES3.Save(
                 SaveCanSleepKey,
-                Mainframe.code.M_SaveGlobalData.CanSleep,
+                Mainframe.code.M_GlobalData.CanSleep,
                 es3Settings);
             ES3.Save(
                 SaveSleepHourKey,
@@ -1394,7 +1392,7 @@ public sealed class SaveManager : MonoBehaviour
             {
                 ES3.Save(
                     SaveCanSleepKey,
-                    Mainframe.code.M_SaveGlobalData.CanSleep,
+                    Mainframe.code.M_GlobalData.CanSleep,
                     es3Settings);
                 ES3.Save(
                     SaveSleepHourKey,
@@ -2277,6 +2275,7 @@ public sealed class SaveManager : MonoBehaviour
         await LoadDiscardedItemsAsync(es3Settings);
         await LoadDropBagsAsync(es3Settings);
         await LoadCollectablesAsync(es3Settings);
+        LoadQuests(es3Settings);
 
         // Listeners for the world-loaded event fire only after every section has been applied.
         if (Global.code)
@@ -2372,6 +2371,7 @@ public sealed class SaveManager : MonoBehaviour
         await SaveDropBagsAsync(es3Settings);
         await SaveCollectableAsync(es3Settings);
         await SaveRadioSystemAsync(es3Settings);
+        SaveQuests(es3Settings);
         await SaveLocationsAsync(es3Settings);
         await SaveTutorialIndexAsync(es3Settings);
         // The async path writes the same sections as SaveWorld but in a slightly different order.
@@ -4544,15 +4544,42 @@ public sealed class SaveManager : MonoBehaviour
     #endregion
     #endregion
     #region Quest
+    private const string SaveKeyQuests = "Quests";
     List<QuestInfo> _questInfos = new List<QuestInfo>();
     void SaveQuests( ES3Settings es3Settings)
     {
-        
+        _questInfos = Mainframe.code.QuestManager.AllQuests.Select(quest => new QuestInfo
+        {
+            ID = quest.ID, Status = quest.status, ObjectiveStatuses = quest.questObjectives.Select(x => x.Status).ToList()
+        }).ToList();
+        try
+        {
+            ES3.Save(SaveKeyQuests, _questInfos, es3Settings);
+        }
+        catch (System.Exception e)
+        {
+            HandleException(LocalizedHints.SaveErrorHint+ "_" + Application.version, e.Message, e);
+        }
     }
 
-    void LoadQuests()
+    void LoadQuests(ES3Settings es3Settings)
     {
-        
+        try
+        {
+            _questInfos = ES3.Load(SaveKeyQuests, new List<QuestInfo>(), es3Settings);
+        }
+        catch (System.Exception e)
+        {
+            HandleException("(" + ThisWorldLoadApplicationVersion+ ") " + LocalizedHints.LoadErrorHint+ "_" + Application.version, e.Message, e);
+            return;
+        }
+
+        // The saved quests replace any still held from a world played before.
+        Mainframe.code.QuestManager.AllQuests.Clear();
+        foreach (var questInfo in _questInfos)
+        {
+            Mainframe.code.QuestManager.AddLoadedQuest(questInfo);
+        }
     }
     #endregion
     #region Test Method
@@ -4569,17 +4596,18 @@ public sealed class SaveManager : MonoBehaviour
     #region  New System
     /// <summary>
     /// This is async void, so callers cannot await it, and exceptions escape to the synchronisation
-    /// context. The world is always loaded from the manual save file.
+    /// context.
     /// </summary>
     public async void LoadGame(bool useAutoSave = false)
     {
-        await LoadWorldAsync();
+        await LoadWorldAsync(useAutoSave);
         LoadLocalPlayer(useAutoSave);
     }
 
     private void LoadLocalPlayer(bool useAutoSave = false)
     {
-        
+        if (TryLoadPlayerData(out var playerSaveData, useAutoSave))
+            Global.code.PlayerSaveDataManager.ApplyPlayerSaveData(playerSaveData);
     }
 
     /// <summary>

@@ -76,18 +76,7 @@ public static class StationBench
 
     public static int Count(string name) => Me.GetItemAmountByID(ItemOf(name).ItemID);
 
-    public static void EnterWorld()
-    {
-        Fixtures.EnterWorld();
-        // The inventory's character preview stands in the world, not under the closed screen.
-        Get<Transform>(Global.code.uiInventory, "renderCharacterLocator").SetParent(null);
-        // The "+n item" hint the HUD shows for a gain, as its prefab holds it.
-        var hint = EngineHost.CreatePrefab("RollHint", typeof(CanvasGroup), typeof(RollHintEffect));
-        foreach (var (name, type) in new[] { ("Count", typeof(UnityEngine.UI.Text)), ("Icon", typeof(UnityEngine.UI.RawImage)), ("Name", typeof(UnityEngine.UI.Text)) })
-            new GameObject(name, type).transform.SetParent(hint.transform, false);
-        Global.code.uiCombat.rollHintTextPrefab = hint.transform;
-        global::Player.Run(0.1f);
-    }
+    public static void EnterWorld() => Fixtures.EnterWorld();
 }
 
 public class CookingTests : GameTest
@@ -171,18 +160,25 @@ public class CookingTests : GameTest
     public void WorkstationCampfireCooksWhileFuelledAndGivesTheDish()
     {
         EnterWorld();
+        Give("Log", 3);
         Give("Wood Plank", 2);
         Give("Raw Fish", 1);
-        var workstation = Place<Workstation>("Stove");
+        // B, the food tab, the stove's entry (the tab's last); a click places it, the right button ends placing, B closes the menu.
+        Fixtures.Run("key B", "click UIBuilding.ChangeSpecificType " + (int)BuildType.O_Food, "click BuildingIcon.Build", "wait 0.1", "key Mouse0", "wait 0.1", "key Mouse1", "wait 0.1", "key B", "wait 0.1");
+        var workstation = Assert.Single(Global.code.PlayerBuildings, b => b.GetComponent<CampfireDisplay>()).GetComponent<Workstation>();
+        Assert.Equal(0, Count("Log"));
+        // The player walks up to it (walking is the controller kit's: the player is put where the walk ends).
+        FPSPlayer.code.transform.position += (workstation.transform.position - FPSPlayer.code.transform.position) / 2;
+        Aim(workstation);
         var display = workstation.GetComponent<CampfireDisplay>();
 
         Key(KeyCode.C);
         Key(KeyCode.C);
         Assert.Equal(2, display.Fuel);
         Key(KeyCode.F);
-        // The authority hands this player the workstation's menu; its craft button calls CraftItem.
+        // The authority hands this player the workstation's menu; the recipe's craft button starts the dish.
         Assert.True(workstation.ControllingUI);
-        Assert.True(workstation.CraftItem(ItemOf("Fish Soup").transform));
+        global::Player.Execute("click WorkstationCraftButton.StudyBtn");
         Assert.True(display.IsReady);
         Assert.True(workstation.IsWorking);
         Assert.Equal(0, Count("Raw Fish"));
