@@ -112,8 +112,8 @@ public class FarmingFishingTests : GameTest
     public void RodLandsAFishOnlyWhenPulledOnTarget(float offTarget, int fish)
     {
         EnterWorld();
-        Me.quickSlotStorage.AddItem(Utility.Instantiate(ItemOf("Fishing Rod")), false);
-        Fixtures.Run("key Alpha1", "key Mouse0", "wait 1");
+        Fixtures.Run(Fixtures.GiveItem("Fishing Rod"));
+        Fixtures.Run("key Tab", "drag BagSlot0 QuickSlot0", "key Tab", "key Alpha1", "key Mouse0", "wait 1");
         var rod = Me.CurFishingRod;
         Assert.True(rod.IsFishing);
         Wait(rod.hookTime);
