@@ -94,7 +94,7 @@ public class QuestTests : GameTest
         Fixtures.Run(Fixtures.GiveItem("Log"));
         Assert.Equal(QuestObjectiveStatus.Completed, taken.questObjectives[0].Status);
         Assert.Equal(QuestStatus.InProgress, taken.status);
-        Fixtures.Run(Fixtures.GiveItem("Plank"));
+        Fixtures.Run(Fixtures.GiveItem("Wood Plank"));
 
         Assert.Equal(QuestStatus.Completed, taken.status);
         Assert.Equal(1, reward.Given);
