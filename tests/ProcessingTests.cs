@@ -279,14 +279,12 @@ public class ProcessingTests : GameTest
     public void DecomposeTableBreaksAStackBackIntoIngredients()
     {
         EnterWorld();
+        Give("Wood Plank", 4);
         var table = DecomposeTable();
 
         Key(KeyCode.F);
         Assert.True(Global.code.uiInventory.gameObject.activeSelf);
-        var planks = Utility.Instantiate(ItemOf("Wood Plank"));
-        planks.Amount = 4;
-        table.storage.AddItem(planks);
-        global::Player.Execute("click UIInventory.ButtonDecompose");
+        Fixtures.Run("drag BagSlot0 decomposingSlot", "click UIInventory.ButtonDecompose");
         Assert.False(Global.code.uiInventory.gameObject.activeSelf);
         Assert.Equal(2, table.Piles);
         Assert.Null(table.storage.Items[0]);
@@ -303,12 +301,10 @@ public class ProcessingTests : GameTest
     public void DecomposeTableGivesBackWhatItCannotTakeApart()
     {
         EnterWorld();
+        Give("Coal", 3);
         var table = DecomposeTable();
         Key(KeyCode.F);
-        var item = Utility.Instantiate(ItemOf("Coal"));
-        item.Amount = 3;
-        table.storage.AddItem(item);
-        global::Player.Execute("click UIInventory.ButtonDecompose");
+        Fixtures.Run("drag BagSlot0 decomposingSlot", "click UIInventory.ButtonDecompose");
         Assert.Null(table.storage.Items[0]);
         Assert.Equal(3, Count("Coal"));
         Assert.Equal(-1, table.DecomposeItem);
