@@ -167,8 +167,8 @@ public class CookingTests : GameTest
         Fixtures.Run("key B", "click UIBuilding.ChangeSpecificType " + (int)BuildType.O_Food, "click BuildingIcon.Build", "wait 0.1", "key Mouse0", "wait 0.1", "key Mouse1", "wait 0.1", "key B", "wait 0.1");
         var workstation = Assert.Single(Global.code.PlayerBuildings, b => b.GetComponent<CampfireDisplay>()).GetComponent<Workstation>();
         Assert.Equal(0, Count("Log"));
-        // The player walks up to it (walking is the controller kit's: the player is put where the walk ends).
-        FPSPlayer.code.transform.position += (workstation.transform.position - FPSPlayer.code.transform.position) / 2;
+        // The player walks up to it.
+        Fixtures.Run("hold W 0.5");
         Aim(workstation);
         var display = workstation.GetComponent<CampfireDisplay>();
 
