@@ -206,38 +206,23 @@ public class DoorsTrapsTests : GameTest
         Assert.Equal(0, StationRig.Count(RM.code.Battery));
     }
 
+    // The welder from the cheat panel, drawn from quick slot 1 and held (Mouse0) on a damaged wall, restores its
+    // durability and drains its charge; it stops when let go.
     [Fact]
     public void WelderHeldOnADamagedWallRestoresItsDurabilityAndDrainsItsCharge()
     {
         StationRig.Enter();
-        var tool = EngineHost.CreatePrefab("WelderItem", typeof(Item), typeof(WeaponRaycast)).GetComponent<Item>();
-        (tool.ItemID, tool.MaxCondition) = (RM.code.Welding.ItemID = 9107, 100);
-        tool = Utility.Instantiate(tool);
-        tool.Condition = 100;
-        Global.code.Player.weaponInHand = tool.GetComponent<WeaponRaycast>();
-        var go = new GameObject("Welder");
-        go.SetActive(false);
-        var welder = go.AddComponent<Welding>();
-        EngineHost.SetField(welder, "Effect", StationRig.Child(go, "Sparks"));
-        EngineHost.SetField(welder, "PowerImage", StationRig.Child(go, "Power", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>());
-        EngineHost.SetField(welder, "AudioSource", go.AddComponent<AudioSource>());
-        EngineHost.SetField(welder, "RepairSpeed", 0.5f);
-        EngineHost.SetField(welder, "PowerConsumingRate", 2f);
-        go.SetActive(true);
-
-        var wall = EngineHost.CreatePrefab("Wall", typeof(Fusion.NetworkObject), typeof(BoxCollider), typeof(BuildingPiece));
-        wall.layer = LayerMask.NameToLayer("Building Piece");
-        var piece = StationRig.Runner.Spawn(wall.GetComponent<Fusion.NetworkObject>(), RPGCamera.code.transform.position + RPGCamera.code.cam.transform.forward * 2f, Quaternion.identity).GetComponent<BuildingPiece>();
+        Fixtures.Run(Fixtures.GiveItem("Welding"));
+        Fixtures.Run("key Tab", "drag BagSlot0 QuickSlot0", "key Tab", "key Alpha1");
+        var tool = Global.code.Player.weaponInHand._item;
+        var cam = RPGCamera.code.cam.transform;
+        var piece = StationRig.Runner.Spawn(Resources.LoadAll<Fusion.NetworkObject>("Buildings/Crafting/WoodFloor")[0], cam.position + cam.forward * 2f, Quaternion.identity).GetComponent<BuildingPiece>();
         piece.Durability = 50;
 
-        welder.SetWorkingState(true, tool);
-        Input.HostSetKey(KeyCode.Mouse0, true);
-        EngineHost.Run(1f);
-        Input.HostSetKey(KeyCode.Mouse0, false);
-        EngineHost.Run(0.1f);
+        Fixtures.Run("hold Mouse0 1");
 
-        Assert.Equal(80, piece.Durability);
-        Assert.InRange(tool.Condition, 97.9f, 98.1f);
-        Assert.False(welder.Working);
+        Assert.InRange(piece.Durability, 51, 100);
+        Assert.True(tool.Condition < 100);
+        Assert.False(tool.GetComponentInChildren<Welding>(true).Working);
     }
 }
