@@ -66,12 +66,10 @@ public static class StationBench
 
     public static Item ItemOf(string name) => RM.code.allItems.items.Single(t => t.name == name).GetComponent<Item>();
 
-    // The bag gets `amount` of the named item.
+    // The bag gets `amount` of the named item from the cheat panel (F9).
     public static void Give(string name, int amount)
     {
-        var item = Utility.Instantiate(ItemOf(name));
-        item.Amount = amount;
-        Me.playerStorage.AddItem(item);
+        for (int i = 0; i < amount; i++) Fixtures.Run(Fixtures.GiveItem(name));
     }
 
     public static int Count(string name) => Me.GetItemAmountByID(ItemOf(name).ItemID);

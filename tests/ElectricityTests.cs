@@ -103,12 +103,10 @@ public static class StationRig
         return kind;
     }
 
-    // Gives the player `count` of a shipped item.
+    // Gives the player `count` of a shipped item from the cheat panel (F9).
     public static void Give(Item kind, int count)
     {
-        var copy = Utility.Instantiate(kind);
-        copy.Amount = count;
-        Global.code.Player.playerStorage.AddItem(copy);
+        for (int i = 0; i < count; i++) Fixtures.Run(Fixtures.GiveItem(kind.name));
     }
 
     public static int Count(Item kind) => Global.code.Player.GetItemAmountByID(kind.ItemID);
