@@ -161,24 +161,18 @@ public class ChatSocialTests : GameTest
     [Fact]
     public void PickingALanguageInTheSettingsSwitchesTheGameToIt()
     {
-        ExpectException("UIMicrophoneSelection"); // the settings' microphone slider: issue 16
         Fixtures.NewSaveFolder();
         Player.Boot(System.IO.TextWriter.Null);
-        Fixtures.Run("click btnContinue", "wait 0.5");
-        var settings = Mainframe.code.uiSettings;
-        settings.Open(true);
-        var dropdown = Field<TMP_Dropdown>(settings, "dropdownLanguage");
+        Fixtures.Run("click btnContinue", "wait 0.5", "click UIMenu.ButtonSettings");
+        var dropdown = Field<TMP_Dropdown>(Mainframe.code.uiSettings, "dropdownLanguage");
         Assert.Equal(2, dropdown.options.Count);
         Assert.Equal(0, dropdown.value);
 
-        dropdown.value = 1;
-        Player.Run(0.1f);
+        Fixtures.Run("set UISettings.dropdownLanguage 1", "wait 0.1");
 
         Assert.Equal("zh-Hans", UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocale.Identifier.Code);
         Assert.Equal("zh-Hans", Mainframe.code.SettingManager.LocaleCode);
-        settings.Close();
-        settings.Open(true);
-        Player.Run(0.1f);
+        Fixtures.Run("click UISettings.btnClose", "click UIMenu.ButtonSettings", "wait 0.1");
         Assert.Equal(1, dropdown.value);
     }
 
@@ -198,6 +192,8 @@ public class ChatSocialTests : GameTest
         Fixtures.Run("key K");
         Assert.False(bank.gameObject.activeSelf);
         Fixtures.Run("key K");
+        // The main panel's entry tab while the screen is open.
+        Fixtures.Run("click UIMain.ButtonEntry");
 
         Assert.True(bank.gameObject.activeSelf);
         Assert.Equal(3, Rows());
