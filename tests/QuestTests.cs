@@ -148,8 +148,8 @@ public class QuestTests : GameTest
         EnterWorld();
         var taken = Give(NewQuest<BuildOrCraftQuest>("q.beam", Objective<QuestObjectiveCraftItem>("craftItemEventChannel",
             Global.code.EventChannelManager.CraftItemEventChannel, "targetItem", RM.code.ItemDictionary[CraftingWorld.Beam])));
-        Fixtures.Run(Fixtures.GiveItem("Plank"));
-        Fixtures.Run(Fixtures.GiveItem("Plank"));
+        Fixtures.Run(Fixtures.GiveItem("Wood Plank"));
+        Fixtures.Run(Fixtures.GiveItem("Wood Plank"));
         CraftingWorld.Spawn<Workstation>("Buildings/Crafting/Workbench");
 
         Fixtures.Run("hold F 0.3", "click WorkstationCraftButton.StudyBtn");
