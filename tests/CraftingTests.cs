@@ -84,7 +84,7 @@ public class CraftingTests : GameTest
         CraftingWorld.Give(CraftingWorld.Log, 5);
 
         var plank = Assert.Single(OpenCraftList());
-        Assert.Equal("Plank", plank.item.name);
+        Assert.Equal("Wood Plank", plank.item.name);
         Assert.Equal("5/2", Needed(plank).text);
         Fixtures.Run("click CraftingIcon.Craft");
 

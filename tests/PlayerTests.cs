@@ -307,8 +307,8 @@ public class PlayerTests : GameTest
     public void ADiscardedStackFallsIntoTheWorldAndFTakesItBack()
     {
         Enter();
-        Fixtures.Run(Fixtures.GiveItem("Plank"));
-        Fixtures.Run(Fixtures.GiveItem("Plank"));
+        Fixtures.Run(Fixtures.GiveItem("Wood Plank"));
+        Fixtures.Run(Fixtures.GiveItem("Wood Plank"));
 
         Fixtures.Run("key Tab", "drag BagSlot0 discardZone", "key Tab", "wait 0.2");
         Assert.True(Bag.IsEmpty());
@@ -387,7 +387,7 @@ public class PlayerTests : GameTest
     public void AClickMovesAnItemFromTheBagIntoAnOpenLootChestAndBack()
     {
         Enter();
-        Fixtures.Run(Fixtures.GiveItem("Plank"));
+        Fixtures.Run(Fixtures.GiveItem("Wood Plank"));
         var planks = Bag.GetItemAtIndex(0);
         // A loot chest as the level places it, in front of the player.
         var chest = new GameObject("Chest", typeof(Storage), typeof(Chest), typeof(Interaction));
@@ -663,7 +663,7 @@ public class PlayerTests : GameTest
     {
         for (var i = 0; i < 4; i++)
         {
-            Fixtures.Run(Fixtures.GiveItem("Plank"));
+            Fixtures.Run(Fixtures.GiveItem("Wood Plank"));
         }
         Fixtures.Run("key B", "click UIBuilding.ChangeSpecificType " + (int)BuildType.O_Furniture, "click BuildingIcon.Build", "wait 0.1", "key Mouse0", "key Mouse2");
         var bed = Assert.Single(Global.code.PlayerBuildings).GetComponent<Bed>();

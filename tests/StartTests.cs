@@ -27,7 +27,7 @@ public class StartTests : GameTest
         Fixtures.Run(Fixtures.NewSinglePlayerWorld);
         Assert.Equal("World", SceneManager.GetActiveScene().name);
         Assert.NotNull(Global.code.Player.playerDummy);
-        Fixtures.Run(Fixtures.GiveItem("Plank"));
+        Fixtures.Run(Fixtures.GiveItem("Wood Plank"));
         Fixtures.Run("hold W 1", "hold D 0.5");
         var walked = FPSPlayer.code.transform.position;
         Assert.True(walked.z > 3 && walked.x > 1, walked.ToString());
@@ -42,7 +42,7 @@ public class StartTests : GameTest
         Fixtures.Run(StartSavedWorld);
         Assert.Equal("World", SceneManager.GetActiveScene().name);
         Assert.Equal(walked, FPSPlayer.code.transform.position);
-        Assert.Contains(Global.code.Player.playerStorage.Items, i => i && i.name.StartsWith("Plank"));
+        Assert.Contains(Global.code.Player.playerStorage.Items, i => i && i.name.StartsWith("Wood Plank"));
     }
 
     [Fact]
@@ -53,11 +53,11 @@ public class StartTests : GameTest
         Fixtures.Run("key Escape", "click UIGameMenu.btnTriggerAutoSave", "wait 1");
         var autoSaved = (EnviroSkyMgr.instance.GetCurrentHour(), EnviroSkyMgr.instance.GetCurrentMinute());
         Fixtures.Run("key Escape", "wait 3");
-        Fixtures.Run(Fixtures.GiveItem("Plank"));
+        Fixtures.Run(Fixtures.GiveItem("Wood Plank"));
 
         Fixtures.Run("key Escape", "click UIGameMenu.btnLoadAutoSave", "wait 0.5");
 
         Assert.Equal(autoSaved, (EnviroSkyMgr.instance.GetCurrentHour(), EnviroSkyMgr.instance.GetCurrentMinute()));
-        Assert.DoesNotContain(Global.code.Player.playerStorage.Items, i => i && i.name.StartsWith("Plank"));
+        Assert.DoesNotContain(Global.code.Player.playerStorage.Items, i => i && i.name.StartsWith("Wood Plank"));
     }
 }
