@@ -13,6 +13,9 @@ public class BuildingTests : GameTest
         return Object.FindObjectsOfType<BuildingIcon>().SingleOrDefault(i => i.gameObject.activeInHierarchy && i.M_BuildingPiece.BuildingID == buildingId);
     }
 
+    // The typed line that presses the build button of a piece's entry, which shows the piece, on the open tab.
+    internal static string BuildLine(int buildingId) => "click BuildingIcon:" + RM.code.AllBuildings.First(b => b.BuildingID == buildingId).name.Replace(" ", "") + ".Build";
+
     static string NeededPlanks() => Global.code.uiCombat.NeedMaRoot.GetChild(0).Find("Count").GetComponent<Text>().text;
 
     // B, the floors tab, the floor's entry: its ghost is shown.

@@ -29,12 +29,10 @@ static class CraftingWorld
         Fixtures.Run("wait 0.1");
     }
 
-    // B, the piece's entry on its tab, Mouse0 places it 4 m ahead; a few steps bring it in reach. The tab's entries
-    // have no names that typed input could tell apart, so the entry's own build button is pressed.
+    // B, the piece's entry on its tab, Mouse0 places it 4 m ahead; a few steps bring it in reach.
     public static T Build<T>(BuildType tab, int buildingId) where T : Component
     {
-        Fixtures.Run("key B");
-        BuildingTests.MenuEntry(tab, buildingId).Build();
+        Fixtures.Run("key B", "click UIBuilding.ChangeSpecificType " + (int)tab, BuildingTests.BuildLine(buildingId));
         Fixtures.Run("wait 0.1", "key Mouse0", "key Escape", "hold W 0.6", "wait 5");
         return Global.code.PlayerBuildings.Last(b => b.BuildingID == buildingId).GetComponent<T>();
     }
