@@ -111,17 +111,6 @@ public class DoorsTrapsTests : GameTest
         Assert.False(door.Dynamite.activeSelf);
     }
 
-    // A raider (placed as a level's raid places it) with a body part in the trap's trigger.
-    static GameObject Raider()
-    {
-        var raider = new GameObject("Raider");
-        raider.SetActive(false);
-        raider.AddComponent<Character>();
-        var leg = new GameObject("Leg", typeof(BoxCollider), typeof(DamageableBodyPart));
-        leg.GetComponent<DamageableBodyPart>().mainObj = raider;
-        return leg;
-    }
-
     [Fact]
     public void RaiderTripsTheWallTrapAndAPlankRearmsIt()
     {
@@ -129,9 +118,9 @@ public class DoorsTrapsTests : GameTest
         StationRig.Give(RM.code.WoodPlank, 1);
         var trap = StationRig.Spawn<WallTrapState>(StationRig.Load("WallTrap"));
 
-        typeof(TrapTrigger).GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic)
-            .Invoke(trap.GetComponentInChildren<TrapTrigger>(), new object[] { Raider().GetComponent<BoxCollider>() });
-        EngineHost.Step();
+        // A raider walks into the trap's trigger (placed as a level's raid places it).
+        StationRig.Runner.Spawn(Stage.SoldierPrefab(), trap.GetComponentInChildren<TrapTrigger>().transform.position - Vector3.up);
+        EngineHost.Run(0.2f);
 
         Assert.True(trap.Falling);
         Assert.False(trap.WoodModel.activeSelf);
