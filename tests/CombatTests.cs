@@ -122,17 +122,7 @@ public class CombatTests : GameTest
         Assert.NotEqual(Stage.Runner.LocalPlayer, hmg.ControlledId);
     }
 
-    static Siren SpawnSiren(Vector3 at)
-    {
-        var root = EngineHost.CreatePrefab("Siren", typeof(NetworkObject), typeof(WireComponent), typeof(AudioSource), typeof(Siren));
-        var siren = root.GetComponent<Siren>();
-        siren.WarningLamp = Stage.Child(root.transform, "Lamp", typeof(Animation), typeof(Light)).GetComponent<Animation>();
-        siren.PointLight = Stage.Child(root.transform, "Point", typeof(Light)).GetComponent<Light>();
-        siren.Bar = Stage.Child(root.transform, "Bar", typeof(Animation)).GetComponent<Animation>();
-        siren.WarningAudioSource = root.GetComponent<AudioSource>();
-        EngineHost.SetField(siren, "interaction", Stage.Child(root.transform, "Switch", typeof(Interaction)).GetComponent<Interaction>());
-        return Stage.Runner.Spawn(root, at).GetComponent<Siren>();
-    }
+    static Siren SpawnSiren(Vector3 at) => Stage.Runner.Spawn(StationRig.Load("Siren"), at).GetComponent<Siren>();
 
     // A detector arms the nearest siren once a living raider stands inside its box; a dead one does not.
     [Theory]

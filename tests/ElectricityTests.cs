@@ -90,19 +90,6 @@ public static class StationRig
         EngineHost.Run(frames / 60f);
     }
 
-    // Gives the player `count` of an item kind from RM, stamped with `id` so kinds stay apart.
-    public static Item Give(Item kind, int id, int count = 1)
-    {
-        kind.ItemID = id;
-        if (count > 0)
-        {
-            var copy = Utility.Instantiate(kind);
-            copy.Amount = count;
-            Global.code.Player.playerStorage.AddItem(copy);
-        }
-        return kind;
-    }
-
     // Gives the player `count` of a shipped item from the cheat panel (F9).
     public static void Give(Item kind, int count)
     {
