@@ -11,8 +11,7 @@ public class VehiclesTests : GameTest
     static T Build<T>(BuildType tab, int buildingId) where T : Component
     {
         CraftingWorld.Give(CraftingWorld.Log, 20);
-        var name = RM.code.AllBuildings.Single(b => b.BuildingID == buildingId).name;
-        Fixtures.Run("key B", "click UIBuilding.ChangeSpecificType " + (int)tab, $"click BuildingIcon:{name}.Build", "wait 0.1", "key Mouse0", "wait 0.1", "key Escape", "wait 0.1");
+        Fixtures.Run("key B", "click UIBuilding.ChangeSpecificType " + (int)tab, BuildingTests.BuildLine(buildingId), "wait 0.1", "key Mouse0", "wait 0.1", "key Escape", "wait 0.1");
         return Global.code.PlayerBuildings.Single(b => b.BuildingID == buildingId).GetComponentInChildren<T>();
     }
 
