@@ -5,8 +5,8 @@ using UnityEngine;
 using Xunit;
 using static StationBench;
 
-// Shared by the station tests (cooking, processing, farming, fishing): a shipped station (src/Resources/Buildings/Stations)
-// placed in front of the player, used with the keys its prompt names.
+// Shared by the station tests: a shipped station (src/Resources/Buildings) built from the build menu, used with the keys
+// its prompt names; the player walks (W, A, S, D) to what he uses.
 public static class StationBench
 {
     public static NetworkRunner Runner => Mainframe.code.GlobalNetworkingHelper.InstantiatedNetworkRunner;
@@ -15,37 +15,37 @@ public static class StationBench
     // A serialized (private) field's value.
     public static T Get<T>(object target, string field) => (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
 
-    // The player turns to face the object, so it wins the focus.
-    public static void Aim(Component target)
-    {
-        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
-        cam.rotation = Quaternion.LookRotation(target.transform.position - cam.position);
-        EngineHost.Step(global::Player.FrameTime);
-    }
-
-    // The station as the build menu places it, 1.5 m in front of the player, where the player's focus picks it up.
+    // Built as a user builds it: its materials from the cheat panel, B, its tab and entry; Mouse0 places it 4 m ahead.
+    // The player walks up to 2 m from it; after his look around (every 5 s) it is in focus.
     public static T Place<T>(string station) where T : Component
     {
-        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
-        var no = Runner.Spawn(Resources.LoadAll<NetworkObject>("Buildings/Stations/" + station)[0], cam.position + cam.forward * 1.5f, Quaternion.identity);
-        EngineHost.Step(global::Player.FrameTime);
-        return no.GetComponent<T>();
+        var piece = RM.code.AllBuildings.First(b => b.name == station);
+        foreach (var need in piece.GetComponent<Craftable>().itemRequirements) Give(need.item.name, need.amount);
+        Fixtures.Run("key B", "click UIBuilding.ChangeSpecificType " + (int)piece.M_BuildingType, $"click BuildingIcon:{station}.Build", "wait 0.1", "key Mouse0", "key Escape", "hold W 0.6", "wait 5");
+        return Global.code.PlayerBuildings.Last().GetComponent<T>();
     }
 
-    // A generator placed beside the station, wired to it, fuelled with `fuel` bottles and switched on.
-    public static ElectricGenerator Powered(Component station, int fuel)
+    // A generator built a step right of the station in focus; the player steps back to the station.
+    public static ElectricGenerator Generator()
     {
+        Fixtures.Run("hold S 0.6", "hold D 0.5");
         var generator = Place<ElectricGenerator>("Generator");
-        generator.transform.position = station.transform.position + station.transform.right * 2;
-        StationRig.Connect(generator, station);
-        Give("Bottle Of Fuel", fuel);
-        Aim(generator);
-        for (int i = 0; i < fuel; i++) Key(KeyCode.C);
-        Key(KeyCode.F);
+        Fixtures.Run("hold A 0.5");
         return generator;
     }
 
-    public static T Comp<T>(GameObject parent, string name) where T : Component => Child(parent, name, typeof(T)).GetComponent<T>();
+    // The generator wired as a user wires (C on the station, a step right, Mouse0 on the generator, with a rubber),
+    // fuelled with `fuel` bottles and switched on.
+    public static ElectricGenerator Powered(int fuel)
+    {
+        var generator = Generator();
+        Give("Rubber", 1);
+        Give("Bottle Of Fuel", fuel);
+        Fixtures.Run("key C", "hold D 0.5", "key Mouse0");
+        for (int i = 0; i < fuel; i++) Key(KeyCode.C);
+        Fixtures.Run("key F", "hold A 0.5");
+        return generator;
+    }
 
     public static GameObject Child(GameObject parent, string name, params System.Type[] types)
     {
@@ -66,10 +66,11 @@ public static class StationBench
 
     public static Item ItemOf(string name) => RM.code.allItems.items.Single(t => t.name == name).GetComponent<Item>();
 
-    // The bag gets `amount` of the named item from the cheat panel (F9).
+    // The bag gets `amount` of the named item from the cheat panel (F9), which is closed a moment after.
     public static void Give(string name, int amount)
     {
         for (int i = 0; i < amount; i++) Fixtures.Run(Fixtures.GiveItem(name));
+        Wait(0.1f);
     }
 
     public static int Count(string name) => Me.GetItemAmountByID(ItemOf(name).ItemID);
@@ -102,9 +103,7 @@ public class CookingTests : GameTest
     static Campfire Campfire()
     {
         Give("Wood Plank", 1);
-        var campfire = Place<Campfire>("Campfire");
-        Aim(campfire);
-        return campfire;
+        return Place<Campfire>("Campfire");
     }
 
     // The recipe campfire: C adds wood, F opens the cooking menu, a recipe click spends the raw food; after the
@@ -126,7 +125,8 @@ public class CookingTests : GameTest
 
         Wait(campfire.M_CookBooks[0].CookTime + 1);
         Assert.True(campfire.IsFinished);
-        Aim(campfire.M_FoodTable);
+        // A step right, to the food table.
+        Fixtures.Run("hold D 0.3");
         Key(KeyCode.F);
         Assert.Equal(1, Count("Cooked Fish"));
         Assert.Equal(1, Count("Coal"));
@@ -158,16 +158,9 @@ public class CookingTests : GameTest
     public void WorkstationCampfireCooksWhileFuelledAndGivesTheDish()
     {
         EnterWorld();
-        Give("Log", 3);
         Give("Wood Plank", 2);
         Give("Raw Fish", 1);
-        // B, the food tab, the stove's entry (the tab's last); a click places it, the right button ends placing, B closes the menu.
-        Fixtures.Run("key B", "click UIBuilding.ChangeSpecificType " + (int)BuildType.O_Food, "click BuildingIcon.Build", "wait 0.1", "key Mouse0", "wait 0.1", "key Mouse1", "wait 0.1", "key B", "wait 0.1");
-        var workstation = Assert.Single(Global.code.PlayerBuildings, b => b.GetComponent<CampfireDisplay>()).GetComponent<Workstation>();
-        Assert.Equal(0, Count("Log"));
-        // The player walks up to it.
-        Fixtures.Run("hold W 0.5");
-        Aim(workstation);
+        var workstation = Place<Workstation>("Stove");
         var display = workstation.GetComponent<CampfireDisplay>();
 
         Key(KeyCode.C);

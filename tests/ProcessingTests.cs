@@ -61,9 +61,9 @@ public class ProcessingTests : GameTest
     public void SteelFurnaceTurnsAFullBatchIntoAnIngot()
     {
         EnterWorld();
+        var furnace = Place<SteelFurnace>("SteelFurnace");
         Give("Coal", 1);
         Give("Iron Ingot", 6);
-        var furnace = Place<SteelFurnace>("SteelFurnace");
 
         for (int i = 0; i < furnace.IronIngotRequest; i++) Key(KeyCode.F);
         Assert.Equal(furnace.IronIngotRequest, furnace.IronIngotAmount);
@@ -82,12 +82,11 @@ public class ProcessingTests : GameTest
         Assert.Equal(0, furnace.IronIngotAmount);
     }
 
-    static Sawmill Sawmill(out ElectricGenerator generator)
+    static Sawmill Sawmill()
     {
         Give("Wood Plank", 3);
         var saw = Place<Sawmill>("Sawmill");
-        generator = Powered(saw, 3);
-        Aim(saw);
+        Powered(3);
         return saw;
     }
 
@@ -96,7 +95,7 @@ public class ProcessingTests : GameTest
     public void PoweredSawmillCutsItsPlanks()
     {
         EnterWorld();
-        var saw = Sawmill(out _);
+        var saw = Sawmill();
 
         Key(KeyCode.F);
         Assert.False(saw.IsWorking);
@@ -118,12 +117,11 @@ public class ProcessingTests : GameTest
     public void SawmillRunsOnlyWhilePowered()
     {
         EnterWorld();
-        var saw = Sawmill(out var generator);
+        var saw = Sawmill();
         Key(KeyCode.F);
         Key(KeyCode.F);
         Wait(saw.NeedTime / 2f);
-        Aim(generator);
-        Key(KeyCode.F);
+        Fixtures.Run("hold D 0.5", "key F");
         Wait(saw.NeedTime);
         Assert.False(saw.IsWorking);
         Assert.False(saw.IsFinished);
@@ -143,7 +141,6 @@ public class ProcessingTests : GameTest
         Give("Wood Plank", 2);
         var lab = Place<BioFuelLab>("BioFuelLab");
 
-        Aim(lab);
         for (int i = 0; i < 7; i++) Key(KeyCode.F);
         Assert.Equal(7, lab.IngredientAmount);
         Assert.Equal(0, Count("Chemical Substance"));
@@ -156,8 +153,7 @@ public class ProcessingTests : GameTest
         Assert.Equal(2, lab.IngredientAmount);
         Assert.False(lab.IsProcessing);
         Assert.True(lab.M_OilBarrel.FuelPlane.gameObject.activeSelf);
-        Aim(lab.M_OilBarrel);
-        Key(KeyCode.F);
+        Fixtures.Run("hold D 0.3", "key F");
         Assert.Equal(1, Count("Bottle Of Fuel"));
         Assert.Equal(lab.fuelCapacity - 1, lab.FuelAmount);
     }
@@ -172,16 +168,16 @@ public class ProcessingTests : GameTest
         Give("Empty Water Bottle", 1);
         var distiller = Place<WaterDistriller>("WaterDistriller");
 
-        Aim(distiller.M_WaterExtractor);
+        // The pump is a step left, the bucket a step right.
+        Fixtures.Run("hold A 0.3");
         Hold(KeyCode.F, 2 * distiller.MaxSeaWater + 1);
         Assert.Equal(distiller.MaxSeaWater, distiller.SeawaterAmount);
-        Aim(distiller);
-        Key(KeyCode.C);
+        Fixtures.Run("hold D 0.3", "key C");
         Assert.Equal(1, distiller.Fuel);
         Wait(distiller.TranslateTime * 2 + 1.5f);
         Assert.Equal(2, distiller.WaterAmount);
 
-        Aim(distiller.M_WaterBucket);
+        Fixtures.Run("hold D 0.3");
         var thirst = Me.Thirst = 20;
         Key(KeyCode.F);
         Assert.Equal(thirst + 40, Me.Thirst, 1);
@@ -202,29 +198,27 @@ public class ProcessingTests : GameTest
         Me.playerStorage.AddItem(tank);
         var station = Place<AirFillingStation>("AirFillingStation");
 
-        Aim(station);
         Key(KeyCode.F);
         Assert.True(station.isReady);
         Assert.Equal(20, station.AmountOfAir);
         Assert.Equal(0, Count("Air Tank"));
-        Aim(station.Extractor);
+        // The pump is a step left.
+        Fixtures.Run("hold A 0.3");
         Hold(KeyCode.F, 17);
         Assert.Equal(100, station.AmountOfAir);
 
-        Aim(station);
-        Key(KeyCode.F);
+        Fixtures.Run("hold D 0.3", "key F");
         Assert.False(station.isReady);
         Assert.Equal(100, Me.GetAirTank(true).Condition);
     }
 
-    static BatteryCharger Charger(out ElectricGenerator generator)
+    static BatteryCharger Charger()
     {
         var battery = Utility.Instantiate(ItemOf("Battery"));
         battery.Condition = 10;
         Me.playerStorage.AddItem(battery);
         var charger = Place<BatteryCharger>("BatteryCharger");
-        generator = Powered(charger, 3);
-        Aim(charger);
+        Powered(3);
         return charger;
     }
 
@@ -234,7 +228,7 @@ public class ProcessingTests : GameTest
     public void PoweredChargerChargesTheBattery()
     {
         EnterWorld();
-        var charger = Charger(out _);
+        var charger = Charger();
 
         Key(KeyCode.F);
         Assert.True(charger.IsReady);
@@ -255,11 +249,8 @@ public class ProcessingTests : GameTest
     public void ChargerWithoutPowerDoesNotCharge()
     {
         EnterWorld();
-        var charger = Charger(out var generator);
-        Aim(generator);
-        Key(KeyCode.F);
-        Aim(charger);
-        Key(KeyCode.F);
+        var charger = Charger();
+        Fixtures.Run("hold D 0.5", "key F", "hold A 0.5", "key F");
         Wait(2.5f);
         Assert.Equal(10, charger.AmountOfElectricity);
         Assert.False(charger.IsWorking);
@@ -268,8 +259,7 @@ public class ProcessingTests : GameTest
     static DecomposeTable DecomposeTable()
     {
         var table = Place<DecomposeTable>("DecomposeTable");
-        Powered(table, 3);
-        Aim(table);
+        Powered(3);
         return table;
     }
 

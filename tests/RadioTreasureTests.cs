@@ -1,11 +1,10 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static StationBench;
 
 public class RadioTreasureTests : GameTest
 {
-    static GameObject Shipped(string piece) => Resources.LoadAll<Fusion.NetworkObject>("Buildings/Radio/" + piece)[0].gameObject;
-
     // Saves the world, quits, closes the game, starts it again and plays the saved world.
     internal static void SaveAndPlayAgain()
     {
@@ -17,26 +16,23 @@ public class RadioTreasureTests : GameTest
     [Fact]
     public void TimedBroadcastReachesAPoweredRadioIsReadThereAndIsKeptWithTheWorld()
     {
-        StationRig.Enter();
+        EnterWorld();
         var sky = EnviroSky.instance;
-        StationRig.Spawn<BuildingPiece>(Shipped("Antenna"));
-        var radio = StationRig.Spawn<RadioStation>(Shipped("RadioStation"));
+        // The antenna, and the radio a few steps left of it (within 30 m).
+        Place<BuildingPiece>("Antenna");
+        Fixtures.Run("hold A 1");
+        Place<RadioStation>("RadioStation");
 
         Fixtures.Run("hold F 0.2");
         Assert.False(Global.code.uiRadio.gameObject.activeSelf);
 
-        Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
-        var gen = ElectricityTests.Generator();
-        StationRig.Connect(gen, radio);
-        StationRig.Press(StationRig.C);
-        StationRig.Press(StationRig.F);
+        Powered(1);
         sky.SetTime(sky.GameTime.Years, 1, 19, 59, 59);
         Fixtures.Run("wait 1");
         var received = Assert.Single(Mainframe.code.RadioSystem.RadioMessages);
         Assert.Equal("Mayday", received.name);
         Assert.False(received.IsRead);
 
-        StationRig.Aim(radio);
         Fixtures.Run("hold F 0.2", "wait 0.1");
         Assert.True(Global.code.uiRadio.gameObject.activeSelf);
         Assert.True(received.IsRead);
@@ -62,18 +58,18 @@ public class RadioTreasureTests : GameTest
     [InlineData(false)]
     public void MainConsoleSwitchWorksOnceItsPreconditionIsMet(bool preconditionMet)
     {
-        StationRig.Enter();
-        var prefab = StationRig.Prefab<NullIIndicator>("Console", typeof(MainConsole), typeof(QuestProgressCondition));
+        EnterWorld();
+        var prefab = StationRig.Prefab("Console", typeof(MainConsole), typeof(QuestProgressCondition));
         var console = prefab.GetComponent<MainConsole>();
-        (console.ToggleGroup, console.Switch, console.M_Interaction) = (StationRig.Child(prefab, "Lights"), prefab.AddComponent<Animation>(), prefab.GetComponent<Interaction>());
+        (console.ToggleGroup, console.Switch, console.M_Interaction) = (Child(prefab, "Lights"), prefab.AddComponent<Animation>(), prefab.GetComponent<Interaction>());
         console.ToggleGroup.SetActive(false);
-        var gate = StationRig.Spawn<QuestProgressCondition>(StationRig.Prefab<NullIIndicator>("PowerQuest", typeof(QuestProgressCondition)));
+        var gate = StationRig.Spawn<QuestProgressCondition>(StationRig.Prefab("PowerQuest", typeof(QuestProgressCondition)));
         gate.IsOK = preconditionMet;
         console.M_Precondition = gate;
         console = StationRig.Spawn<MainConsole>(prefab);
         console.M_Precondition = gate;
 
-        StationRig.Press(StationRig.F);
+        Key(KeyCode.F);
 
         Assert.Equal(preconditionMet, console.IsWorking);
         Assert.Equal(preconditionMet, console.ToggleGroup.activeSelf);
@@ -83,28 +79,28 @@ public class RadioTreasureTests : GameTest
     [Fact]
     public void TeleportGateTakesThePlayerInsideAndAnotherBringsThemOut()
     {
-        StationRig.Enter();
+        EnterWorld();
         var rig = FPSPlayer.code;
         var start = rig.transform.position;
 
         TeleportationGate Gate(bool inside)
         {
-            var prefab = StationRig.Prefab<NullIIndicator>(inside ? "GateIn" : "GateOut", typeof(TeleportationGate));
+            var prefab = StationRig.Prefab(inside ? "GateIn" : "GateOut", typeof(TeleportationGate));
             var gate = prefab.GetComponent<TeleportationGate>();
             (gate.GoInside, gate.TargetPos, gate.Forward) = (inside, start + new Vector3(1, -2, 0), Vector3.forward);
-            gate.ToggleGroup.Add(StationRig.Child(prefab, "Interior"));
+            gate.ToggleGroup.Add(Child(prefab, "Interior"));
             return StationRig.Spawn<TeleportationGate>(prefab);
         }
-        var gateIn = Gate(true);
+        Gate(true);
 
-        StationRig.Press(StationRig.F);
+        Key(KeyCode.F);
         Assert.Equal(start + Vector3.right, rig.transform.position);
         Assert.True(WorldScene.code.InTheSpecialScene);
         Assert.Equal(5f, Crest.OceanRenderer.Instance._globalWindSpeed);
         Assert.False(WorldScene.code.WorldEffect.activeSelf);
 
-        StationRig.Aim(Gate(false));
-        StationRig.Press(StationRig.F);
+        Gate(false);
+        Key(KeyCode.F);
         Assert.False(WorldScene.code.InTheSpecialScene);
         Assert.Equal(150f, Crest.OceanRenderer.Instance._globalWindSpeed);
         Assert.True(WorldScene.code.WorldEffect.activeSelf);
@@ -131,7 +127,7 @@ public class RadioTreasureTests : GameTest
     [Fact]
     public void TreasuresAreHiddenAtLocatorsOfDistinctMapsOfTheirLevel()
     {
-        StationRig.Enter();
+        EnterWorld();
         var manager = new GameObject("Treasures").AddComponent<TreasureManagement>();
         manager.treasureGroups = new[] { new TreasureGroup { possibleTreasures = new(), possibleTreasureMaps = new() } };
         var spots = new System.Collections.Generic.List<Vector3>();
