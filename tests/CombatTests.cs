@@ -95,7 +95,7 @@ public class CombatTests : GameTest
     const int HmgBelt = 8101;
 
     [Fact]
-    public void MountedGunTakesTheViewFiresBeltRoundsAtWhatItAimsAndOverheats()
+    public void MountedGunTakesTheViewFiresBeltRoundsAtWhatItAimsOverheatsAndCools()
     {
         Stage.Enter();
         for (int i = 0; i < 4; i++) Fixtures.Run(Fixtures.GiveItem("HMG Bullet"));
@@ -117,12 +117,16 @@ public class CombatTests : GameTest
         Assert.Equal(health - 3 * 20, target.health);
         Assert.True(hmg.HeatGroup.activeSelf);
 
+        // It cools 3 s after the last round, then the last belt round fires.
+        Fixtures.Run("wait 9");
+        Assert.False(hmg.HeatGroup.activeSelf);
+        Fixtures.Run("hold Mouse0 0.5");
+        Assert.Equal(0, Global.code.Player.GetItemAmountByID(HmgBelt));
+
         Fixtures.Run("key C", "wait 0.1");
         Assert.False(Global.code.Player.IsBusy);
         Assert.NotEqual(Stage.Runner.LocalPlayer, hmg.ControlledId);
     }
-
-    static Siren SpawnSiren(Vector3 at) => Stage.Runner.Spawn(StationRig.Load("Siren"), at).GetComponent<Siren>();
 
     // A detector arms the nearest siren once a living raider stands inside its box; a dead one does not.
     [Theory]
@@ -131,12 +135,10 @@ public class CombatTests : GameTest
     public void DetectorArmsTheNearestSirenWhenALivingRaiderIsInside(bool raiderDead, bool armed)
     {
         Stage.Enter();
-        var siren = SpawnSiren(Dummy.transform.position + new Vector3(5, 0, 0));
-        var detector = EngineHost.CreatePrefab("Detector", typeof(NetworkObject), typeof(BuildingPiece), typeof(Detector));
-        detector.GetComponent<Detector>().CheckLayerMask = ~0;
-        EngineHost.SetField(detector.GetComponent<Detector>(), "m_Bounds", new Bounds(Vector3.zero, Vector3.one * 8));
-        Stage.Runner.Spawn(detector, Dummy.transform.position + new Vector3(0, 0, 60));
-        var raider = SpawnSoldier(new Vector3(0, 0, 61));
+        for (int i = 0; i < 3; i++) Fixtures.Run(Fixtures.GiveItem("Copper Ingot"));
+        var siren = CraftingWorld.Build<Siren>(BuildType.O_Defence, 3117);
+        var detector = CraftingWorld.Build<Detector>(BuildType.O_Defence, 3125);
+        var raider = SpawnSoldier(detector.transform.position - Dummy.transform.position);
         EngineHost.Run(0.5f);
         if (raiderDead) raider.IsDead = true;
 

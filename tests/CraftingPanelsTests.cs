@@ -81,7 +81,7 @@ public class CraftingWishlistTests : GameTest
         Global.code.uiCombat.AddWishlist(RM.code.ItemDictionary[CraftingWorld.Beam].GetComponent<Craftable>(), false);
         Fixtures.Run("wait 0.1", "click WishlistIcon.ButtonCraft");
 
-        Assert.Equal(beams, CraftingWorld.Count(CraftingWorld.Beam));
+        Assert.Equal(beams == 1, bench.IsWorking);
         Assert.Equal(1 - beams, Global.code.uiCombat.wishlist.Count);
     }
 }

@@ -116,35 +116,27 @@ public class CraftingWorkstationTests : GameTest
         return CraftingWorld.Build<Workstation>(BuildType.O_Workstation, CraftingWorld.Workbench);
     }
 
+    // The beam takes its craft time: the planks are paid when it is queued, F while the bench works opens nothing,
+    // and once the time has run F takes the beam.
     [Fact]
-    public void WorkbenchCraftsABeamFromPlanks()
+    public void WorkbenchQueuesABeamThatFTakesOnceItsTimeHasRun()
     {
-        EnterWithWorkbench();
+        var bench = EnterWithWorkbench();
         CraftingWorld.Give(CraftingWorld.Plank, 5);
 
         Fixtures.Run("hold F 0.3");
         Assert.True(Global.code.uiWorkstation.gameObject.activeSelf);
         Assert.Equal(CraftingWorld.Beam, Assert.Single(CraftingWorld.Entries(Global.code.uiWorkstation.CraftSeedRoot)).M_Craftable.GetComponent<Item>().ItemID);
         Fixtures.Run("click WorkstationCraftButton.StudyBtn");
-
-        Assert.Equal(1, CraftingWorld.Count(CraftingWorld.Beam));
-        Assert.Equal(3, CraftingWorld.Count(CraftingWorld.Plank));
-    }
-
-    [Fact]
-    public void TimedRecipeIsTakenWithFOnceItsTimeHasRun()
-    {
-        var bench = EnterWithWorkbench();
-        RM.code.ItemDictionary[CraftingWorld.Beam].GetComponent<Craftable>().NeedTime = 3;
-        CraftingWorld.Give(CraftingWorld.Plank, 2);
-
-        Fixtures.Run("hold F 0.3", "click WorkstationCraftButton.StudyBtn");
         Assert.True(bench.IsWorking);
         Assert.False(Global.code.uiWorkstation.gameObject.activeSelf);
-        Assert.Equal(0, CraftingWorld.Count(CraftingWorld.Plank));
+        Assert.Equal(3, CraftingWorld.Count(CraftingWorld.Plank));
+
+        Fixtures.Run("hold F 0.3");
+        Assert.False(Global.code.uiWorkstation.gameObject.activeSelf);
         Assert.Equal(0, CraftingWorld.Count(CraftingWorld.Beam));
 
-        Fixtures.Run("wait 3.5");
+        Fixtures.Run("wait 5");
         Assert.True(bench.IsFinished);
         Fixtures.Run("hold F 0.3");
 

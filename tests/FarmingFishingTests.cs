@@ -32,12 +32,14 @@ public class FarmingFishingTests : GameTest
     }
 
     // Every try interval the trap may catch a fish up to its capacity, held where it was placed, and its prompt
-    // shows the count; F empties it into the bag.
+    // shows the count; the trap and its catch are kept with the world; F empties it into the bag.
     [Fact]
     public void FishTrapCatchesUpToItsCapacityAndGivesTheFish()
     {
         EnterWorld();
-        var trap = Place<FishTrap>("FishTrap");
+        Give("Wood Plank", 3);
+        Give("Rubber", 1);
+        var trap = CraftingWorld.Build<FishTrap>(BuildType.O_ShipUtilities, 3115);
         var placed = trap.transform.position;
         var interval = Get<float>(trap, "tryCatchFishInterval");
         // A lucky spot: every try catches.
@@ -51,9 +53,11 @@ public class FarmingFishingTests : GameTest
         var prompt = Get<UnityEngine.Localization.Components.LocalizeStringEvent>(trap.GetComponent<Interaction>().InteractionIndicator, "localizedStringFishTrap");
         Assert.Equal($"{trap.FishCaughtAmount}/{trap.fishCapacity}", prompt.StringReference["amount"].ToString());
 
-        var caught = trap.FishCaughtAmount;
+        RadioTreasureTests.SaveAndPlayAgain();
+        trap = Object.FindObjectsOfType<FishTrap>().Single();
+        Assert.Equal(2, trap.FishCaughtAmount);
         Key(KeyCode.F);
-        Assert.Equal(caught, Count("Raw Fish"));
+        Assert.Equal(2, Count("Raw Fish"));
         Assert.Equal(0, trap.FishCaughtAmount);
     }
 

@@ -195,13 +195,11 @@ public class PlayerTests : GameTest
         Enter();
         QuestItem announced = null;
         Global.code.EventChannelManager.ObtainQuestItemEventChannel.OnObtainQuestItem += q => announced = q;
-        var item = NewItem(Plank, 1);
-        var quest = item.gameObject.AddComponent<QuestItem>();
 
-        Assert.True(Bag.AddItem(item));
+        Fixtures.Run(Fixtures.GiveItem("Letter"));
 
         Assert.True(Bag.IsEmpty());
-        Assert.Same(quest, announced);
+        Assert.Equal("Letter", announced.QuestItemID);
     }
 
 

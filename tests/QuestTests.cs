@@ -12,13 +12,6 @@ public class QuestTests : GameTest
 
     static QuestManager Quests => Mainframe.code.QuestManager;
 
-    // A reward that counts how often the quest manager handed it out.
-    public sealed class CountingReward : QuestReward
-    {
-        public int Given;
-        public override void GiveReward() => Given++;
-    }
-
     public static T NewQuest<T>(string id, params QuestObjective[] objectives) where T : Quest
     {
         var quest = ScriptableObject.CreateInstance<T>();
@@ -79,12 +72,10 @@ public class QuestTests : GameTest
     }
 
     [Fact]
-    public void ObtainingTheTargetCompletesTheQuestAndGivesItsRewards()
+    public void ObtainingEveryTargetCompletesTheQuestOnce()
     {
         EnterWorld();
-        var reward = ScriptableObject.CreateInstance<CountingReward>();
         var quest = NewQuest<CompleteAllObjectiveQuest>("q.wood", ObtainObjective(Log), ObtainObjective(Plank));
-        EngineHost.SetField(quest, "rewards", new List<QuestReward> { reward });
         var taken = Give(quest);
         var completedActions = 0;
         taken.onQuestCompletedActions.AddListener(() => completedActions++);
@@ -95,7 +86,6 @@ public class QuestTests : GameTest
         Fixtures.Run(Fixtures.GiveItem("Wood Plank"));
 
         Assert.Equal(QuestStatus.Completed, taken.status);
-        Assert.Equal(1, reward.Given);
         Assert.Equal(1, completedActions);
         // The authored objectives stay untouched for the next player who takes the quest.
         Assert.Equal(QuestObjectiveStatus.NotGiven, quest.questObjectives[0].Status);
@@ -140,6 +130,8 @@ public class QuestTests : GameTest
 
         Assert.Equal(QuestObjectiveStatus.Completed, quest.questObjectives[1].Status);
         Assert.Equal(QuestStatus.Completed, quest.status);
+        // Its shipped reward, four logs, is given once.
+        Assert.Equal(4, Global.code.Player.GetItemAmountByID(Log));
     }
 
     [Fact]
@@ -166,7 +158,7 @@ public class QuestTests : GameTest
             Global.code.EventChannelManager.ObtainQuestItemEventChannel, "targetQuestItemItem", letter)));
         // The letter lies in front of the player, where the level places it.
         var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
-        Object.Instantiate(letter.gameObject, cam.position + cam.forward * 1.5f, Quaternion.identity).AddComponent<Interaction>();
+        Object.Instantiate(letter.gameObject, cam.position + cam.forward * 1.5f, Quaternion.identity);
         Player.Run(0.2f);
 
         Fixtures.Run("hold F 0.3");
