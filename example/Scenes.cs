@@ -282,6 +282,18 @@ public static class Scenes
             seed.gameObject.AddComponent<Image>();
         }
         BuildWorldAssets(((Global)global).uiRadio, (GlobalData)globalDataComponent);
+        // The guide panel on the world's canvas: its tabs (each a button, a divider between them) and a page for each tab.
+        var guide = Child<UIGuidePanel>(global, "UIGuidePanel");
+        EngineHost.SetField(guide, "labelRoot", Child(guide, "Labels").transform);
+        EngineHost.SetField(guide, "contentRoot", Child(guide, "Pages").transform);
+        foreach (var tab in new[] { "Tab0", "Divider", "Tab1" })
+        {
+            var label = Child(guide.transform.GetChild(0), tab);
+            if (tab == "Divider") continue;
+            EngineHost.SetField(label.AddComponent<UIBuildingLabel>(), "btnLabel", label.AddComponent<Button>());
+            Placeholders.Fill(label.GetComponent<UIBuildingLabel>(), 1);
+            Child(guide.transform.GetChild(1), "Page" + tab[3]);
+        }
 
         var world = Root("WorldScene");
         EngineHost.SetField(world, "oceanRenderer", ocean);

@@ -59,7 +59,6 @@ public class ChatSocialTests : GameTest
     public void WhileTypingInTheChatTheMenuKeysTypeInsteadOfOpening(bool typing)
     {
         HostWorld();
-        Global.code.UIQuest.gameObject.SetActive(false);
         if (typing) Fixtures.Run("key Return");
 
         Fixtures.Run("key J");
@@ -75,11 +74,9 @@ public class ChatSocialTests : GameTest
     {
         QuestTests.EnterWorld();
         var voice = Global.code.VoiceChatManager.FusionVoiceClient;
-        var settings = Mainframe.code.SettingManager;
-        settings.EnableVoiceChat = voiceOn;
-        settings.EnableVoiceChatPushToTalk = pushToTalk;
 
-        Player.Run(0.1f);
+        Fixtures.Run("key Escape", "click UIGameMenu.ButtonSettings", $"set UISettings.toggleEnableVoiceChat {voiceOn}",
+            $"set UISettings.toggleEnableVoiceChatPushToTalk {pushToTalk}", "wait 0.1");
 
         Assert.Equal(transmits, voice.PrimaryRecorder.TransmitEnabled);
     }
@@ -149,9 +146,9 @@ public class ChatSocialTests : GameTest
 
         var entry = Assert.Single(Object.FindObjectsOfType<SteamFriendInvitationEntry>());
         Assert.Equal("Bo", Field<TextMeshProUGUI>(entry, "tmpUserName").text);
-        Field<UnityEngine.UI.Button>(entry, "btnAccept").onClick.Invoke();
+        Fixtures.Run("click btnAccept");
 
-        Assert.Equal(sameVersion, Mainframe.code.uiLoadingScreen.gameObject.activeSelf);
+        Assert.Equal(!sameVersion, Mainframe.code.uiCharacterSelection.gameObject.activeSelf);
         Assert.Equal(!sameVersion, (bool)Field<UINotification>(entry, "_uiNotification"));
         Player.Run(0.5f);
         // The entry goes once the join has started; a refused one stays for the user to reject.
@@ -202,33 +199,13 @@ public class ChatSocialTests : GameTest
     [Fact]
     public void AGuideTabShowsItsOwnPageEvenPastChildrenThatAreNoTabs()
     {
-        var panel = new GameObject("UIGuidePanel");
-        panel.SetActive(false);
-        var labels = new GameObject("Labels").transform;
-        var pages = new GameObject("Pages").transform;
-        labels.SetParent(panel.transform, false);
-        pages.SetParent(panel.transform, false);
-        var tabs = new System.Collections.Generic.List<UIBuildingLabel>();
-        foreach (var name in new[] { "Basics", "Divider", "Boats" })
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(labels, false);
-            if (name == "Divider") continue;
-            var tab = child.AddComponent<UIBuildingLabel>();
-            Placeholders.Fill(tab, 1, false, "Button", "GameObject");
-            tabs.Add(tab);
-        }
-        for (var i = 0; i < 2; i++) new GameObject("Page" + i).transform.SetParent(pages, false);
-        EngineHost.SetField(panel.AddComponent<UIGuidePanel>(), "labelRoot", labels);
-        EngineHost.SetField(panel.GetComponent<UIGuidePanel>(), "contentRoot", pages);
-        panel.SetActive(true);
+        QuestTests.EnterWorld();
+        var guide = Object.FindObjectOfType<UIGuidePanel>();
 
-        Field<UnityEngine.UI.Button>(tabs[1], "btnLabel").onClick.Invoke();
+        Fixtures.Run("click Tab1");
 
-        Assert.False(pages.GetChild(0).gameObject.activeSelf);
-        Assert.True(pages.GetChild(1).gameObject.activeSelf);
-        Assert.True(Field<GameObject>(tabs[1], "selectionIndicator").activeSelf);
-        Assert.False(Field<GameObject>(tabs[0], "selectionIndicator").activeSelf);
+        Assert.Equal(new[] { false, true }, Field<Transform>(guide, "contentRoot").Cast<Transform>().Select(p => p.gameObject.activeSelf));
+        Assert.Equal(new[] { false, true }, Field<Transform>(guide, "labelRoot").GetComponentsInChildren<UIBuildingLabel>().Select(t => Field<GameObject>(t, "selectionIndicator").activeSelf));
     }
 
     [Theory]

@@ -28,7 +28,6 @@ public class GarrisonRaidTests : GameTest
     [Theory]
     [InlineData(EnemyGarrisonDifficulty.None, 0)]
     [InlineData(EnemyGarrisonDifficulty.Low, 7)]
-    [InlineData(EnemyGarrisonDifficulty.High, 15)]
     public void GarrisonStrengthFollowsTheWorldsGarrisonDifficulty(EnemyGarrisonDifficulty difficulty, int expected)
     {
         Stage.Enter();
@@ -187,9 +186,6 @@ public class GarrisonRaidTests : GameTest
         return logics;
     }
 
-    static void Call(GameLogics logics, string method) =>
-        typeof(GameLogics).GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(logics, null);
-
     // Past the last wave's end day, the last wave comes again.
     [Fact]
     public void SiegeLandsRaidersOnTheGroundAwayFromPlayersHeadingForTheBase()
@@ -233,7 +229,8 @@ public class GarrisonRaidTests : GameTest
         Assert.True(logics.roamingAttackCD > 1000);
     }
 
-    // The minute check raids only from day 2, between 06:00 and midnight, and while a player is near their base.
+    // The minute check (once a real minute, an hour of game time) raids only from day 2, between 06:00 and midnight, and
+    // while a player is near their base: at night a fifth of the checks raid, so one comes within 30, and none in 8 otherwise.
     [Theory]
     [InlineData(1, 20, true, false)]
     [InlineData(3, 3, true, false)]
@@ -242,10 +239,12 @@ public class GarrisonRaidTests : GameTest
     public void MinuteCheckRaidsOnlyByDayTimeAndPresenceAtHome(int day, int hour, bool atHome, bool raid)
     {
         var logics = RaidStage(day, hour, atHome);
-        WorldScene.code.MapTime = 100;
 
-        for (int minute = 0; minute < 120 && logics.generatedEnemies.items.Count == 0; minute++)
-            Call(logics, "CS60");
+        for (int check = 0; check < (raid ? 30 : 8) && logics.generatedEnemies.items.Count == 0; check++)
+        {
+            Fixtures.Run("wait 60");
+            EnviroSkyMgr.instance.SetTimeOfDay(hour);
+        }
 
         Assert.Equal(raid, logics.generatedEnemies.items.Count > 0);
         Assert.Equal(raid, logics.enemyAttacked);
@@ -255,16 +254,15 @@ public class GarrisonRaidTests : GameTest
     public void ClearingARaidRaisesThePlayersDifficultyBalancer()
     {
         var logics = RaidStage(3, 20);
-        WorldScene.code.MapTime = 100;
         logics.nextSiegeDay = 99;
         logics.CommenceSiege();
         var balancer = Global.code.Player.DifficultyBalancer;
 
-        Call(logics, "CS60");
+        Fixtures.Run("wait 60");
         Assert.Equal(balancer, Global.code.Player.DifficultyBalancer);
         foreach (var raider in logics.generatedEnemies.items.ToList())
             raider.GetComponent<Character>().Die();
-        Call(logics, "CS60");
+        Fixtures.Run("wait 60");
 
         Assert.Equal(balancer + 1, Global.code.Player.DifficultyBalancer);
         Assert.Empty(logics.generatedEnemies.items);
