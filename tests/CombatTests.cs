@@ -8,10 +8,10 @@ public class CombatTests : GameTest
     static PlayerDummy Dummy => Global.code.Player.playerDummy;
 
     // A soldier standing at the offset from the player, facing them.
-    static Character SpawnSoldier(Vector3 offset, float damage = 10, WeaponType type = WeaponType.Rifle)
+    static Character SpawnSoldier(Vector3 offset, float damage = 10, WeaponRaycast weapon = null)
     {
         var at = Dummy.transform.position + offset;
-        var c = Stage.Runner.Spawn(Stage.SoldierPrefab(damage, type).GetComponent<NetworkObject>(), at,
+        var c = Stage.Runner.Spawn(Stage.SoldierPrefab(damage, weapon).GetComponent<NetworkObject>(), at,
             Quaternion.LookRotation(-new Vector3(offset.x, 0, offset.z))).GetComponent<Character>();
         return c;
     }
@@ -30,24 +30,26 @@ public class CombatTests : GameTest
     }
 
     // A hit zone passes its zone to the owner: head shots count three times; a soldier's bullet never hurts
-    // another soldier, and a hit without damage is dropped.
+    // another soldier, and a hit without damage is dropped before the owner sees who hit it.
     [Theory]
-    [InlineData(false, DamageableBodyPartType.Head, 10f, 30f)]
-    [InlineData(false, DamageableBodyPartType.Body, 10f, 10f)]
-    [InlineData(true, DamageableBodyPartType.Body, 10f, 0f)]
-    [InlineData(false, DamageableBodyPartType.Body, 0f, 0f)]
-    public void HitZoneForwardsDamageByZoneAndBlocksFriendlyFire(bool bySoldier, DamageableBodyPartType zone, float damage, float loss)
+    [InlineData(false, DamageableBodyPartType.Head, 30f)]
+    [InlineData(false, DamageableBodyPartType.Body, 10f)]
+    [InlineData(true, DamageableBodyPartType.Body, 0f)]
+    public void HitZoneForwardsDamageByZoneAndBlocksFriendlyFire(bool bySoldier, DamageableBodyPartType zone, float loss)
     {
         Stage.Enter();
         var soldier = SpawnSoldier(new Vector3(0, 0, 40));
         var other = SpawnSoldier(new Vector3(3, 0, 40));
         EngineHost.Run(1.2f);
         var part = Stage.BodyPart(soldier.transform, zone, new Vector3(0, 1.7f, 0));
-        var before = soldier.health;
+        var (before, by) = (soldier.health, bySoldier ? other.transform : Global.code.Player.transform);
 
-        part.ApplyDamage(new DamageInfo(damage, bySoldier ? other.transform : Global.code.Player.transform));
+        part.ApplyDamage(new DamageInfo(0, by));
+        Assert.Null(soldier.damageSource);
+        part.ApplyDamage(new DamageInfo(10, by));
 
         Assert.Equal(before - loss, soldier.health);
+        Assert.Equal(bySoldier ? null : by, soldier.damageSource);
     }
 
     [Fact]
@@ -159,26 +161,18 @@ public class CombatTests : GameTest
         return crate;
     }
 
-    static PlayerMeleeWeaponProcessor Tool(bool blade, bool pickaxe)
-    {
-        var tool = EngineHost.CreatePrefab("Tool", typeof(PlayerMeleeWeaponProcessor)).GetComponent<PlayerMeleeWeaponProcessor>();
-        tool.isBlade = blade;
-        tool.isPickaxe = pickaxe;
-        return tool;
-    }
-
-    // A blow counts only with a tool the object accepts; one that accepts both takes any tool.
+    // A blow of the shipped pickaxe counts only where a pickaxe is accepted (a blade's blow: the next test).
     [Theory]
-    [InlineData(true, false, true, false, 30f)]
-    [InlineData(false, true, true, false, 50f)]
-    [InlineData(false, true, false, true, 30f)]
-    [InlineData(false, false, true, true, 30f)]
-    public void ChopCountsOnlyWithAnAcceptedTool(bool blade, bool pickaxe, bool acceptBlade, bool acceptPickaxe, float left)
+    [InlineData(true, false, 50f)]
+    [InlineData(false, true, 40f)]
+    public void ChopCountsOnlyWithAnAcceptedTool(bool acceptBlade, bool acceptPickaxe, float left)
     {
         Stage.Enter();
         var crate = PlaceCrate(acceptBlade, acceptPickaxe);
+        Fixtures.Run(Fixtures.GiveItem("Pickaxe"));
+        Fixtures.Run("key Tab", "drag BagSlot0 QuickSlot0", "key Tab", "key Alpha1");
 
-        crate.Chop(20, crate.transform.position, Tool(blade, pickaxe));
+        Fixtures.Run("hold Mouse0 0.3");
 
         Assert.Equal(left, crate.health);
     }
@@ -207,7 +201,7 @@ public class CombatTests : GameTest
     public void MeleeSwingHurtsThePlayerOnceButNeverAnotherSoldier(bool hitsPlayer)
     {
         Stage.Enter();
-        var brute = SpawnSoldier(new Vector3(0, 0, 1.5f), damage: 12, type: WeaponType.Melee);
+        var brute = SpawnSoldier(new Vector3(0, 0, 1.5f), 12, Stage.Blade());
         var other = SpawnSoldier(new Vector3(1.5f, 0, 1.5f));
         EngineHost.Run(1.2f);
         var blade = brute.rGrip.GetComponentInChildren<WeaponRaycast>();

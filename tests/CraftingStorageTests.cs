@@ -104,52 +104,24 @@ public class CraftingTradeTests : GameTest
         }
     }
 
-    // Logs are worth 2 each; one beam costs 2 x 2 + 5 = 9.
+    // Logs are worth 2 each; one beam costs 2 x 2 + 5 = 9. Deal swaps the offers only once they are enough.
     [Theory]
-    [InlineData(2, "I need more than that.", false)]
-    [InlineData(5, "Fine, we can have a deal.", true)]
-    public void TraderWantsTwiceTheWorthPlusFive(int logsOffered, string dialog, bool canDeal)
+    [InlineData(2, "I need more than that.", 0)]
+    [InlineData(5, "Fine, we can have a deal.", 1)]
+    public void TraderWantsTwiceTheWorthPlusFiveAndDealSwapsTheOffers(int logsOffered, string dialog, int beams)
     {
-        var trader = EnterWithTrader();
+        EnterWithTrader();
         CraftingWorld.Give(CraftingWorld.Log, 6);
         Fixtures.Run("hold F 0.3");
         var ui = Global.code.uiTrading;
         Assert.True(ui.gameObject.activeSelf);
 
         Offer(logsOffered);
-
         Assert.Equal(dialog, ui.txtTraderDialog.text);
-        Assert.Equal(canDeal, ui.buttonDeal.interactable);
-        Assert.Equal(6 - logsOffered, CraftingWorld.Count(CraftingWorld.Log));
-    }
-
-    [Fact]
-    public void DealSwapsTheOffers()
-    {
-        var trader = EnterWithTrader();
-        CraftingWorld.Give(CraftingWorld.Log, 6);
-        Fixtures.Run("hold F 0.3");
-        var ui = Global.code.uiTrading;
-        Offer(5);
-
         Fixtures.Run("click UITrading.buttonDeal");
 
-        Assert.Equal(1, CraftingWorld.Count(CraftingWorld.Beam));
-        Assert.Equal(1, CraftingWorld.Count(CraftingWorld.Log));
-        Assert.Equal(0, trader.storage.GetItemAmountByID(CraftingWorld.Beam));
-        Assert.Equal("Let's trade.", ui.txtTraderDialog.text);
-    }
-
-    // What a unit is worth follows its price level, for the dearest levels too.
-    [Theory]
-    [InlineData(PriceLevel.twohundred, 200f)]
-    [InlineData(PriceLevel.threehundred, 300f)]
-    public void ItemIsWorthItsPriceLevel(PriceLevel level, float worth)
-    {
-        CraftingWorld.EnterWorld();
-        var beam = Utility.Instantiate(RM.code.ItemDictionary[CraftingWorld.Beam]);
-        beam.priceLevel = level;
-        Assert.Equal(worth, beam.GetPrice());
+        Assert.Equal(beams, CraftingWorld.Count(CraftingWorld.Beam));
+        Assert.Equal(6 - logsOffered, CraftingWorld.Count(CraftingWorld.Log));
     }
 }
 

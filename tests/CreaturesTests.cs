@@ -27,6 +27,7 @@ public class CreaturesTests : GameTest
         return Stage.Runner.Spawn(prefab, at).GetComponent<T>();
     }
 
+    // The bite lands only on a player inside attackDistance and attackAngle of the animal's facing.
     [Fact]
     public void AnimalChargesBitesDiesAndIsLooted()
     {
@@ -41,6 +42,10 @@ public class CreaturesTests : GameTest
         Assert.True(Vector3.Distance(wolf.transform.position, PlayerBody.position) < 3);
         wolf.DealDamage();
         Assert.True(Global.code.Player.Health < health);
+        health = Global.code.Player.Health;
+        wolf.transform.SetPositionAndRotation(PlayerBody.position + Vector3.forward * 2, Quaternion.identity);
+        wolf.DealDamage();
+        Assert.Equal(health, Global.code.Player.Health);
 
         wolf.TakeDamage(new DamageInfo(150, PlayerBody));
         EngineHost.Run(0.1f);
@@ -50,23 +55,6 @@ public class CreaturesTests : GameTest
         Fixtures.Run("hold F 1");
         Assert.Equal(2, Global.code.Player.playerStorage.GetItemAmountByID(Loot));
         Assert.False(wolf);
-    }
-
-    // The bite lands only on a player inside attackDistance and attackAngle of the animal's facing.
-    [Fact]
-    public void AnimalBiteMissesAPlayerBehindIt()
-    {
-        Stage.Enter();
-        var wolf = SpawnCreature<Animal>(PlayerBody.position + new Vector3(0, 0, 2));
-        wolf.attackDistance = 3;
-        wolf.attackAngle = 30;
-        wolf.target = PlayerBody;
-        wolf.transform.rotation = Quaternion.identity;
-        var health = Global.code.Player.Health;
-
-        wolf.DealDamage();
-
-        Assert.Equal(health, Global.code.Player.Health);
     }
 
     [Fact]
@@ -311,8 +299,9 @@ static class Stage
         return part;
     }
 
-    // An enemy soldier prefab as the game's would be built: loot chest, buoyancy, grip, eye and a ranged weapon.
-    public static Character SoldierPrefab(float damage = 10, WeaponType weaponType = WeaponType.Rifle)
+    // An enemy soldier prefab as the game's would be built: loot chest, buoyancy, grip, eye, a trained aim and the shipped rifle
+    // (or the weapon given).
+    public static Character SoldierPrefab(float damage = 10, WeaponRaycast weapon = null)
     {
         var root = EngineHost.CreatePrefab("Soldier", typeof(NetworkObject), typeof(Animator), typeof(NavMeshAgent), typeof(NetworkTransform), typeof(Character));
         var c = root.GetComponent<Character>();
@@ -322,9 +311,10 @@ static class Stage
         c.eye = Child(root.transform, "Eye").transform;
         c.eye.localPosition = new Vector3(0, 1.6f, 0);
         c.maxHealth = 100;
+        c.skill = 80;
         c.damage = damage;
         c.sndBanditBattlecry = c.sndBanditHit = c.sndBanditDie = new AudioClip[0];
-        c.weapon = Gun(weaponType);
+        c.weapon = weapon ?? Resources.LoadAll<WeaponRaycast>("Items/Weapons/Rifle")[0];
         var spine = BodyPart(root.transform, DamageableBodyPartType.Body, new Vector3(0, 1, 0)).gameObject;
         spine.AddComponent<Rigidbody>();
         Impact(spine);
@@ -332,23 +322,13 @@ static class Stage
         return c;
     }
 
-    public static WeaponRaycast Gun(WeaponType weaponType = WeaponType.Rifle)
+    // A brute's blade (the shipped machete is the player's): its edge is a trigger that the swing switches on.
+    public static WeaponRaycast Blade()
     {
-        var gun = EngineHost.CreatePrefab("Rifle", typeof(Ballistics.Weapon), typeof(WeaponRaycast));
-        var w = gun.GetComponent<Ballistics.Weapon>();
-        w.bulletInfo = ScriptableObject.CreateInstance<Ballistics.BulletInfo>();
-        w.bulletSpawnPoint = Child(gun.transform, "Muzzle").transform;
-        var wr = gun.GetComponent<WeaponRaycast>();
-        wr.weaponType = weaponType;
-        wr.magSize = 30;
-        wr.firingSounds = new AudioClip[0];
-        if (weaponType == WeaponType.Melee)
-        {
-            // The blade's edge: a trigger that the swing switches on.
-            var edge = gun.AddComponent<BoxCollider>();
-            (edge.isTrigger, edge.enabled) = (true, false);
-            EngineHost.SetField(wr, "meleeWeaponCollider", edge);
-        }
+        var blade = EngineHost.CreatePrefab("Blade", typeof(BoxCollider), typeof(WeaponRaycast));
+        var (edge, wr) = (blade.GetComponent<BoxCollider>(), blade.GetComponent<WeaponRaycast>());
+        (edge.isTrigger, edge.enabled, wr.weaponType, wr.firingSounds) = (true, false, WeaponType.Melee, new AudioClip[0]);
+        EngineHost.SetField(wr, "meleeWeaponCollider", edge);
         return wr;
     }
 

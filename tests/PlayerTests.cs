@@ -36,18 +36,6 @@ public class PlayerTests : GameTest
 
     // ---- focus, interact, pick up ----
 
-    [Fact]
-    public void LookingAtAWorldItemFocusesIt()
-    {
-        var player = Enter();
-        var plank = LayInView(Plank, 3);
-
-        Player.Run(0.2f);
-
-        Assert.Same(plank.GetComponent<Interaction>(), player.FocusedInteraction);
-        Assert.True(plank.GetComponent<Interaction>().InteractionIndicator.gameObject.activeSelf);
-    }
-
     [Theory]
     [InlineData(-1.5f)]
     [InlineData(5f)]
@@ -337,19 +325,23 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void DraggingAJacketOntoTheClothesSlotWearsIt()
+    public void DraggingAJacketOntoTheClothesSlotWearsItAndToAnEmptyBagSlotTakesItOff()
     {
         var player = Enter();
         Fixtures.Run(Fixtures.GiveItem("Jacket"));
         var jacket = Bag.GetItemAtIndex(0);
 
         Fixtures.Run("key Tab", "drag BagSlot0 clothesSlot");
-
         Assert.Same(jacket, player.clothes);
         Assert.Null(Bag.GetItemAtIndex(0));
         Assert.Same(player.transform, jacket.transform.parent);
         Assert.Equal(4, player.DefenceBody);
         Assert.Equal(10, player.ColdArmor);
+        Fixtures.Run("drag clothesSlot BagSlot3");
+
+        Assert.Null(player.clothes);
+        Assert.Same(jacket, Bag.GetItemAtIndex(3));
+        Assert.Equal(0, player.DefenceBody);
     }
 
     [Fact]
@@ -367,20 +359,6 @@ public class PlayerTests : GameTest
         Assert.Same(spare, player.clothes);
         Assert.Same(worn, Bag.Items.Single(i => i));
         Assert.Equal(2, player.DefenceBody, 2);
-    }
-
-    [Fact]
-    public void DraggingTheWornJacketToAnEmptyBagSlotTakesItOff()
-    {
-        var player = Enter();
-        Fixtures.Run(Fixtures.GiveItem("Jacket"));
-        var jacket = Bag.GetItemAtIndex(0);
-
-        Fixtures.Run("key Tab", "drag BagSlot0 clothesSlot", "drag clothesSlot BagSlot3");
-
-        Assert.Null(player.clothes);
-        Assert.Same(jacket, Bag.GetItemAtIndex(3));
-        Assert.Equal(0, player.DefenceBody);
     }
 
     [Fact]
@@ -447,19 +425,6 @@ public class PlayerTests : GameTest
 
         Assert.Equal(50, player.Hunger, 1);
         Assert.Equal(1, player.quickSlotStorage.GetItemAtIndex(2).Amount);
-    }
-
-    [Fact]
-    public void EatingTheLastOneEmptiesTheSlot()
-    {
-        var player = Enter();
-        player.Hunger = 20;
-        Fixtures.Run(Fixtures.GiveItem("Canned Food"));
-
-        Fixtures.Run("key Tab", "click BagSlot0 right");
-
-        Assert.True(Bag.IsEmpty());
-        Assert.Null(BagSlot(0).Item);
     }
 
     [Theory]

@@ -313,7 +313,7 @@ public class QuestTests : GameTest
         Assert.Equal("GatherWood", done.Quest.ID);
         Assert.False(((GameObject)Member(panel, "questDisplayRoot")).activeSelf);
 
-        ((UnityEngine.UI.Button)typeof(UIBuildingLabel).GetField("btnLabel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(done)).onClick.Invoke();
+        Fixtures.Run("click UIQuestLabel:GatherWood.btnLabel");
 
         Assert.True(((GameObject)Member(panel, "questDisplayRoot")).activeSelf);
     }

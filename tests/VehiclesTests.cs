@@ -18,30 +18,15 @@ public class VehiclesTests : GameTest
     static int Fuel => Global.code.Player.GetItemAmountByID(RM.code.bottleOfFuel.ItemID);
 
     [Fact]
-    public void FuelBottlesPouredIntoABoatsTankAreThereWhenTheWorldIsLoadedAgain()
+    public void PlayerFuelsABoatBoardsDrivesItStepsOffWhereItWasAndTheTankIsKeptWithTheWorld()
     {
         Fixtures.EnterWorld();
         for (int i = 0; i < 3; i++) Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
         var boat = Build<Boat>(BuildType.B_Boat, 3201);
-
         Fixtures.Run("hold F 0.2", "hold F 0.2");
-        Assert.Equal(7109, RM.code.bottleOfFuel.ItemID);
         Assert.Equal(2f, boat.M_Tank.FuelAmount);
         Assert.Equal(1, Fuel);
-
-        RadioTreasureTests.SaveAndPlayAgain();
-        boat = Global.code.PlayerBuildings.Single(b => b.BuildingID == 3201).GetComponent<Boat>();
-        Assert.Equal(2f, boat.M_Tank.FuelAmount);
-        Assert.Equal(1, Fuel);
-    }
-
-    [Fact]
-    public void PlayerBoardsAFuelledBoatDrivesItAndStepsOffWhereItWas()
-    {
-        Fixtures.EnterWorld();
-        Fixtures.Run(Fixtures.GiveItem("Bottle Of Fuel"));
-        var boat = Build<Boat>(BuildType.B_Boat, 3201);
-        Fixtures.Run("hold F 0.2", "hold W 0.4");
+        Fixtures.Run("hold W 0.4");
 
         Fixtures.Run("hold F 0.2");
         Assert.Same(boat, Global.code.Player.drivingObject);
@@ -50,13 +35,19 @@ public class VehiclesTests : GameTest
 
         Fixtures.Run("hold W 1.1");
         Assert.True(Vector3.Dot(boat.Rigid.velocity, boat.transform.forward) > 0);
-        Assert.True(boat.M_Tank.FuelAmount < 1f);
+        Assert.True(boat.M_Tank.FuelAmount < 2f);
 
         Fixtures.Run("key C", "wait 0.1");
         Assert.Null(Global.code.Player.drivingObject);
         Assert.Null(FPSPlayer.code.transform.parent);
         Assert.Equal(boat.StayPos, FPSPlayer.code.transform.position);
         Assert.False(boat.EngineOn);
+
+        var fuel = boat.M_Tank.FuelAmount;
+        RadioTreasureTests.SaveAndPlayAgain();
+        boat = Global.code.PlayerBuildings.Single(b => b.BuildingID == 3201).GetComponent<Boat>();
+        Assert.Equal(fuel, boat.M_Tank.FuelAmount);
+        Assert.Equal(1, Fuel);
     }
 
     [Fact]
