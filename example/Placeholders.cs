@@ -15,7 +15,7 @@ public static class Placeholders
 
     // Objects created while filling an asset holder (such as RM) are prefabs: outside the scene, never active.
     static bool s_assets;
-    static readonly System.Collections.Generic.Dictionary<Type, ScriptableObject> s_sharedAssets = new();
+    static readonly System.Collections.Generic.Dictionary<(Type, string), ScriptableObject> s_sharedAssets = new();
 
     public static void Reset() => s_sharedAssets.Clear();
     static string[] s_also;
@@ -131,13 +131,14 @@ public static class Placeholders
         }
         if (typeof(ScriptableObject).IsAssignableFrom(type))
         {
-            // One asset of each kind, shared by every scene that refers to it: the one the project ships, else a blank one.
-            if (!s_sharedAssets.TryGetValue(type, out var asset))
+            // One asset of each kind, shared by every scene that refers to it: the one the project ships, else a blank one
+            // for each field name (a holder's default and current profiles are two assets).
+            if (!s_sharedAssets.TryGetValue((type, name), out var asset))
             {
-                asset = s_sharedAssets[type] = Resources.LoadAll("", type).FirstOrDefault(a => a.GetType() == type) as ScriptableObject;
+                asset = s_sharedAssets[(type, name)] = Resources.LoadAll("", type).FirstOrDefault(a => a.GetType() == type) as ScriptableObject;
                 if (asset == null)
                 {
-                    asset = s_sharedAssets[type] = ScriptableObject.CreateInstance(type);
+                    asset = s_sharedAssets[(type, name)] = ScriptableObject.CreateInstance(type);
                     asset.name = name;
                 }
                 FillFields(asset, depth - 1);

@@ -62,6 +62,12 @@ public static class Scenes
         micLevel.fillRect = (RectTransform)new GameObject("Fill", typeof(RectTransform), typeof(Image)).transform;
         micLevel.fillRect.SetParent(micLevel.transform, false);
         var keybinding = (GameObject)typeof(UISettings).GetField("panelKeybinding", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(settings);
+        // The tab toggles are one group: turning one on turns the others off.
+        var tabs = (ToggleGroup)typeof(UISettings).GetField("panelToggleGroup", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(settings);
+        foreach (var tab in typeof(UISettings).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.Name.StartsWith("togglePanel")))
+        {
+            ((Toggle)tab.GetValue(settings)).group = tabs;
+        }
         foreach (var key in DefaultKeys.Split(", ").Select(k => k.Split(' ')[0]))
         {
             var group = key.StartsWith("Boat") ? "Boat" : key.StartsWith("BuildingSelect") ? "Building" : "Player";
@@ -282,6 +288,11 @@ public static class Scenes
             seed.gameObject.AddComponent<Image>();
         }
         BuildWorldAssets(((Global)global).uiRadio, (GlobalData)globalDataComponent);
+        // The map holds the island (the sand's square), a map unit for every two metres.
+        var map = ((Global)global).UIMap;
+        EngineHost.SetField(map, "worldSize", new Vector2(4000, 4000));
+        EngineHost.SetField(map, "worldSouthWestCorner", new Vector3(-2000, 0, -2000));
+        ((RectTransform)typeof(UIMap).GetField("mapDragRoot", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(map)).sizeDelta = new Vector2(2000, 2000);
 
         var world = Root("WorldScene");
         EngineHost.SetField(world, "oceanRenderer", ocean);
@@ -333,6 +344,8 @@ public static class Scenes
         combat.MaPrefab = material.transform;
         var wish = Entry<WishlistIcon>("wishlistIcon");
         wish.buttonCraft.gameObject.AddComponent<Image>();
+        // The craft button calls its own entry (in each copy, the copy).
+        EngineHost.AddPersistentListener(wish.buttonCraft.onClick, wish.ButtonCraft);
         combat.wishlistIcon = wish.transform;
         var buff = EngineHost.CreatePrefab("buffHint", typeof(RectTransform), typeof(Image));
         Child<Text>(buff.transform, "Text");
@@ -448,6 +461,10 @@ public static class Scenes
         var prefab = EngineHost.CreatePrefab(name, typeof(Fusion.NetworkObject), typeof(Fusion.NetworkTransform), typeof(Animator), Game.GetType("PlayerDummy"));
         // The body's model, which a seat moves to the seat's place.
         Child(prefab.transform, "Inside");
+        // The eye, at eye height in the body, where others see from and look at.
+        var eye = Child(prefab.transform, "Eye").transform;
+        eye.localPosition = new Vector3(0, 1.6f, 0);
+        ((PlayerDummy)prefab.GetComponent(Game.GetType("PlayerDummy"))).eye = eye;
         var dummy = Placeholders.Fill(prefab.GetComponent(Game.GetType("PlayerDummy")), 2, true);
         // The weapon in the body's hands is the drawn item, given at run time: empty in the prefab.
         UnityEngine.Object.DestroyImmediate(((PlayerDummy)dummy).weaponInHand.gameObject);

@@ -20,6 +20,8 @@ public class CombatTests : GameTest
     public void SoldierWhoSeesThePlayerShootsAndTheBulletHurtsThem()
     {
         Stage.Enter();
+        // Away from the origin: the soldier sees the player's eye where the player is.
+        Fixtures.Run("hold W 10");
         var soldier = SpawnSoldier(new Vector3(0, 0, 15));
         var health = Global.code.Player.Health;
 

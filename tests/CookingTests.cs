@@ -15,12 +15,12 @@ public static class StationBench
     // A serialized (private) field's value.
     public static T Get<T>(object target, string field) => (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
 
-    // The player turns to face the object, so it wins the focus.
+    // The player turns with the mouse to face the object, so it wins the focus.
     public static void Aim(Component target)
     {
         var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
-        cam.rotation = Quaternion.LookRotation(target.transform.position - cam.position);
-        EngineHost.Step(global::Player.FrameTime);
+        var to = Quaternion.LookRotation(target.transform.position - cam.position).eulerAngles;
+        global::Player.Execute(System.FormattableString.Invariant($"mouse {Mathf.DeltaAngle(cam.eulerAngles.y, to.y)} {Mathf.DeltaAngle(to.x, cam.eulerAngles.x)}"));
     }
 
     // The station as the build menu places it, 1.5 m in front of the player, where the player's focus picks it up.

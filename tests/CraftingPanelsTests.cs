@@ -6,16 +6,40 @@ using Xunit;
 // The map (M) and the squad panel of the inventory.
 public class CraftingPanelsTests : GameTest
 {
+    static Vector2 PlayersIcon() => Global.code.UIMap.GetComponentsInChildren<UIMapIcon>().Single(icon => icon.name == "").GetComponent<RectTransform>().anchoredPosition;
+
+    // The player's icon stands where the player does, a map unit for every two metres.
     [Fact]
-    public void MKeyOpensAndClosesTheMapWithThePlayersIcon()
+    public void MKeyOpensAndClosesTheMapWithThePlayersIconWhereThePlayerIs()
     {
         Fixtures.EnterWorld();
 
         Fixtures.Run("key M", "wait 0.2");
         Assert.True(Global.code.UIMap.gameObject.activeSelf);
-        Assert.Single(Global.code.UIMap.GetComponentsInChildren<UIMapIcon>(), icon => icon.name == "");
+        var (icon, at) = (PlayersIcon(), Global.code.Player.transform.position);
+        Fixtures.Run("key M", "mouse 90 0", "hold W 2", "key M", "wait 0.2");
+
+        var walked = Global.code.Player.transform.position - at;
+        Assert.True(walked.x > 5);
+        Assert.Equal(walked.x / 2, PlayersIcon().x - icon.x, 3);
+        Assert.Equal(walked.z / 2, PlayersIcon().y - icon.y, 3);
         Player.Execute("key M");
         Assert.False(Global.code.UIMap.gameObject.activeSelf);
+    }
+
+    // At night (the cold shakes the view) the player still focuses the station in front of them and uses it.
+    [Fact]
+    public void AtNightFOnTheStationInFrontOpensIt()
+    {
+        CraftingWorld.EnterWorld();
+        CraftingWorld.Give(CraftingWorld.Log, 2);
+        CraftingWorld.Build<Workstation>(BuildType.O_Workstation, CraftingWorld.ResearchTable);
+        EnviroSkyMgr.instance.SetTimeOfDay(21);
+
+        Fixtures.Run("wait 60", "hold F 0.3");
+
+        Assert.Equal(22, EnviroSkyMgr.instance.GetCurrentHour());
+        Assert.True(Global.code.uiWorkstation.gameObject.activeSelf);
     }
 
     // A squad needs a name: the Build button makes the player its leader, with the capacity chosen.
@@ -25,14 +49,8 @@ public class CraftingPanelsTests : GameTest
     public void SquadIsBuiltOnlyWithAName(string name, bool built)
     {
         CraftingWorld.EnterWorld();
-        Player.Execute("key Tab");
-        Player.Click("UIInventory.ShowSquadPenalBtn");
-        // A legacy input field (the start's "type" fills only text-mesh fields): typing, then leaving the field.
-        var field = CraftingWorld.Field<InputField>(Global.code.uiInventory, "SquadNameTxt");
-        field.text = name;
-        field.onEndEdit.Invoke(name);
-        CraftingWorld.Field<Slider>(Global.code.uiInventory, "SquadCapacitySlider").value = 3;
-        Player.Click("UIInventory.SquadBtn");
+        Fixtures.Run("key Tab", "click UIInventory.ShowSquadPenalBtn", "type UIInventory.SquadNameTxt " + name,
+            "set UIInventory.SquadCapacitySlider 3", "click UIInventory.SquadBtn");
 
         var data = Mainframe.code.M_GlobalData;
         Assert.Equal(built, data.IsSqaudLeader);
@@ -52,34 +70,38 @@ public class CraftingWishlistTests : GameTest
 {
     static WishlistIcon Shown() => Global.code.uiCombat.wishlistGroup.GetComponentsInChildren<WishlistIcon>().Single(i => i);
 
-    [Fact]
-    public void WishedPlankIsCraftedFromTheHud()
+    // Without the materials the button is off and makes nothing.
+    [Theory]
+    [InlineData(2, 2)]
+    [InlineData(1, 0)]
+    public void WishedPlankIsCraftedFromTheHud(int logs, int planks)
     {
         CraftingWorld.EnterWorld();
-        CraftingWorld.Give(CraftingWorld.Log, 2);
+        CraftingWorld.Give(CraftingWorld.Log, logs);
 
         Fixtures.Run("key Tab", "click materials", "click CraftingIcon.AddWishlist", "key Tab");
-        var shown = Shown();
-        Assert.Equal("2/2", shown.NeedMaRoot.GetChild(0).GetComponent<RequiredItemIcon>().CountTxt.text);
-        Assert.True(shown.buttonCraft.interactable);
-        Fixtures.Run("click WishlistIcon.ButtonCraft");
+        Assert.Equal(logs + "/2", Shown().NeedMaRoot.GetChild(0).GetComponent<RequiredItemIcon>().CountTxt.text);
+        Fixtures.Run("click buttonCraft");
 
-        Assert.Equal(2, CraftingWorld.Count(CraftingWorld.Plank));
-        Assert.Empty(Global.code.uiCombat.wishlist);
+        Assert.Equal(planks, CraftingWorld.Count(CraftingWorld.Plank));
+        Assert.Equal(logs - planks, CraftingWorld.Count(CraftingWorld.Log));
+        Assert.Equal(1 - planks / 2, Global.code.uiCombat.wishlist.Count);
     }
 
+    // The beam is pinned from the workbench's list (research set free in the game menu), then made from the HUD where
+    // the player stands.
     [Theory]
-    [InlineData(2f, 1)]
-    [InlineData(8f, 0)]
-    public void WishedBeamNeedsAWorkbenchWithinFiveMetres(float distance, int beams)
+    [InlineData("wait 0", 1)]
+    [InlineData("hold S 1.5", 0)]
+    public void WishedBeamNeedsAWorkbenchWithinFiveMetres(string step, int beams)
     {
         CraftingWorld.EnterWorld();
-        var bench = CraftingWorld.Spawn<Workstation>("Buildings/Crafting/Workbench");
-        bench.transform.position = Global.code.Player.transform.position + Vector3.forward * distance;
+        Fixtures.Run("key Escape", "click UIGameMenu.CheatFreeResearch");
+        CraftingWorld.Give(CraftingWorld.Log, 3);
+        CraftingWorld.Build<Workstation>(BuildType.O_Workstation, CraftingWorld.Workbench);
         CraftingWorld.Give(CraftingWorld.Plank, 2);
 
-        Global.code.uiCombat.AddWishlist(RM.code.ItemDictionary[CraftingWorld.Beam].GetComponent<Craftable>(), false);
-        Fixtures.Run("wait 0.1", "click WishlistIcon.ButtonCraft");
+        Fixtures.Run("hold F 0.3", "click WorkstationCraftButton.AddWishlist", "key Escape", step, "click buttonCraft");
 
         Assert.Equal(beams, CraftingWorld.Count(CraftingWorld.Beam));
         Assert.Equal(1 - beams, Global.code.uiCombat.wishlist.Count);

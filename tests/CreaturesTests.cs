@@ -195,6 +195,7 @@ public class CreaturesTests : GameTest
         EngineHost.Run(0.1f);
         Assert.True(shark.IsDead);
         Assert.DoesNotContain(WorldScene.code.fishes.items, t => t == shark.transform);
+        StationBench.Aim(shark);
         Fixtures.Run("hold F 0.3");
         Assert.Equal(3, Global.code.Player.playerStorage.GetItemAmountByID(Loot));
         Assert.False(shark);

@@ -222,10 +222,10 @@ public class QuestTests : GameTest
         return EngineHost.CreatePrefab(name, new[] { typeof(Fusion.NetworkObject), typeof(Interaction) }.Concat(types).ToArray());
     }
 
-    // F on the piece in view, and time for it to move; turning round, as the mouse turns the view.
+    // F on the piece in view, and time for it to move; turning round with the mouse.
     static readonly string[] PressF = { "wait 0.2", "hold F 0.1", "wait 1.5" };
 
-    static void TurnRound() => Crest.OceanRenderer.Instance.ViewCamera.transform.Rotate(0, 180, 0);
+    static void TurnRound() => Player.Execute("mouse 180 0");
 
     [Fact]
     public void TheMainConsoleSwitchOpensTheGatedDoorAndLightsTheGatedLamp()

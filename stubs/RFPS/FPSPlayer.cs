@@ -1,4 +1,4 @@
-// Stand-in for the Realistic FPS Prefab kit's player classes (FPSPlayer, FPSRigidBodyWalker, MouseLook) with the members the game added (static code, SwimmerMove, stopOnTheBuilding, SetDirction/ResetDirtion...). Plain: holds state, and walks the player by the game's move input at walking or sprinting speed (no physics). Not the real kit.
+// Stand-in for the Realistic FPS Prefab kit's player classes (FPSPlayer, FPSRigidBodyWalker, MouseLook) with the members the game added (static code, SwimmerMove, stopOnTheBuilding, SetDirction/ResetDirtion...). Plain: holds state, walks the player by the game's move input at walking or sprinting speed (no physics), and turns the view by the mouse. Not the real kit.
 using System;
 using UnityEngine;
 
@@ -87,11 +87,26 @@ public class MouseLook : MonoBehaviour
 {
     public Quaternion lookBase = Quaternion.identity;
     public bool directionSet;
+    // Degrees of turn for a unit of mouse movement.
+    public float sensitivity = 1f;
+    float yaw, pitch;
+
+    // Each frame the view is set from the look so far plus the mouse's movement ("Mouse X" right, "Mouse Y" up), so a
+    // shake of the camera lasts one frame. Looking freely, the mouse turns the body (the camera's parent) round.
+    void Update()
+    {
+        var x = Input.GetAxisRaw("Mouse X") * sensitivity;
+        pitch = Mathf.Clamp(pitch + Input.GetAxisRaw("Mouse Y") * sensitivity, -89f, 89f);
+        if (directionSet || transform.parent == null) yaw += x;
+        else transform.parent.Rotate(0f, x, 0f);
+        transform.localRotation = lookBase * Quaternion.Euler(-pitch, yaw, 0f);
+    }
 
     // Takes the camera's current facing as the base of looking (used when the player takes a seat or vehicle).
     public void SetDirction()
     {
-        lookBase = transform.rotation;
+        lookBase = transform.localRotation;
+        yaw = pitch = 0f;
         directionSet = true;
     }
 
@@ -99,6 +114,7 @@ public class MouseLook : MonoBehaviour
     public void ResetDirtion()
     {
         lookBase = Quaternion.identity;
+        yaw = pitch = 0f;
         directionSet = false;
     }
 }

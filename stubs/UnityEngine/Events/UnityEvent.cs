@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Events (Unity engine): UnityEvent/UnityAction with code-added listeners only. Not the real engine.
+// Stand-in for UnityEngine.Events (Unity engine): UnityEvent/UnityAction with code-added listeners, and calls the host binds as the inspector would. Not the real engine.
 using System;
 using System.Collections.Generic;
 
@@ -21,12 +21,27 @@ namespace UnityEngine.Events
         public void RemoveAllListeners() => listeners.Clear();
     }
 
+    // A call bound in the inspector: a method of an object, by name, so that Instantiate points a copy's call at the copied object.
+    [Serializable]
+    internal class PersistentCall
+    {
+        public Object target;
+        public string method;
+    }
+
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
+        private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        internal void AddPersistent(UnityAction call) => m_PersistentCalls.Add(new PersistentCall { target = (Object)call.Target, method = call.Method.Name });
         public void AddListener(UnityAction call) => Add(call);
         public void RemoveListener(UnityAction call) => Remove(call);
-        public void Invoke() { foreach (var d in Snapshot()) ((UnityAction)d)(); }
+        public void Invoke()
+        {
+            foreach (var c in m_PersistentCalls.ToArray()) ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), c.target, c.method))();
+            foreach (var d in Snapshot()) ((UnityAction)d)();
+        }
     }
 
     [Serializable]
