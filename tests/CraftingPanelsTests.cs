@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The map (M) and the squad panel of the inventory.
+// The map (M), the view at night, and the squad panel of the inventory.
 public class CraftingPanelsTests : GameTest
 {
     static Vector2 PlayersIcon() => Global.code.UIMap.GetComponentsInChildren<UIMapIcon>().Single(icon => icon.name == "").GetComponent<RectTransform>().anchoredPosition;
@@ -27,7 +27,8 @@ public class CraftingPanelsTests : GameTest
         Assert.False(Global.code.UIMap.gameObject.activeSelf);
     }
 
-    // At night (the cold shakes the view) the player still focuses the station in front of them and uses it.
+    // At night (the cold shakes the view) the player still focuses the station in front of them and uses it; the clock
+    // starts at 21:00, as a saved world's would.
     [Fact]
     public void AtNightFOnTheStationInFrontOpensIt()
     {
