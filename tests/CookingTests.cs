@@ -15,6 +15,14 @@ public static class StationBench
     // A serialized (private) field's value.
     public static T Get<T>(object target, string field) => (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
 
+    // The player turns with the mouse to face the object, so it wins the focus.
+    public static void Aim(Component target)
+    {
+        var cam = Crest.OceanRenderer.Instance.ViewCamera.transform;
+        var to = Quaternion.LookRotation(target.transform.position - cam.position).eulerAngles;
+        global::Player.Execute(System.FormattableString.Invariant($"mouse {Mathf.DeltaAngle(cam.eulerAngles.y, to.y)} {Mathf.DeltaAngle(to.x, cam.eulerAngles.x)}"));
+    }
+
     // Built as a user builds it: its materials from the cheat panel, B, its tab and entry; Mouse0 places it 4 m ahead.
     // The player walks up to 2 m from it; after his look around (every 5 s) it is in focus.
     public static T Place<T>(string station) where T : Component
