@@ -99,7 +99,7 @@ public class CraftingWishlistTests : GameTest
         CraftingWorld.EnterWorld();
         Fixtures.Run("key Escape", "click UIGameMenu.CheatFreeResearch");
         CraftingWorld.Give(CraftingWorld.Log, 3);
-        CraftingWorld.Build<Workstation>(BuildType.O_Workstation, CraftingWorld.Workbench);
+        var bench = CraftingWorld.Build<Workstation>(BuildType.O_Workstation, CraftingWorld.Workbench);
         CraftingWorld.Give(CraftingWorld.Plank, 2);
 
         Fixtures.Run("hold F 0.3", "click WorkstationCraftButton.AddWishlist", "key Escape", step, "click buttonCraft");
