@@ -29,8 +29,7 @@ public static class StationBench
     {
         var piece = RM.code.AllBuildings.First(b => b.name == station);
         foreach (var need in piece.GetComponent<Craftable>().itemRequirements) Give(need.item.name, need.amount);
-        Fixtures.Run("key B", "click UIBuilding.ChangeSpecificType " + (int)piece.M_BuildingType, $"click BuildingIcon:{station}.Build", "wait 0.1", "key Mouse0", "key Escape", "hold W 0.6", "wait 5");
-        return Global.code.PlayerBuildings.Last().GetComponent<T>();
+        return CraftingWorld.Build<T>(piece.M_BuildingType, piece.BuildingID);
     }
 
     // A generator built a step right of the station in focus; the player steps back to the station.

@@ -8,9 +8,6 @@ using static StationBench;
 // World content a level places (gates, consoles, quest steps): a prefab spawned in front of the player, who turns to it.
 public static class StationRig
 {
-    // A shipped station's prefab (src/Resources/Buildings/Stations).
-    public static GameObject Load(string station) => Resources.LoadAll<NetworkObject>("Buildings/Stations/" + station)[0].gameObject;
-
     // A prefab: NetworkObject, the given behaviours and an Interaction rooted at itself, with a blank prompt.
     public static GameObject Prefab(string name, params Type[] types)
     {

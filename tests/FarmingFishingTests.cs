@@ -37,9 +37,7 @@ public class FarmingFishingTests : GameTest
     public void FishTrapCatchesUpToItsCapacityAndGivesTheFish()
     {
         EnterWorld();
-        Give("Wood Plank", 3);
-        Give("Rubber", 1);
-        var trap = CraftingWorld.Build<FishTrap>(BuildType.O_ShipUtilities, 3115);
+        var trap = Place<FishTrap>("FishTrap");
         var placed = trap.transform.position;
         var interval = Get<float>(trap, "tryCatchFishInterval");
         // A lucky spot: every try catches.
