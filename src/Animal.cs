@@ -189,7 +189,7 @@ public partial class Animal : NetworkBehaviour, IDamageable
     }
     [Rpc(RpcSources.All, RpcTargets.All)]
     public void RPC_Destroy(){
-        Destroy(gameObject);
+        if(HasStateAuthority) Runner.Despawn(Object);
         if(sndSkinning){
             PlayAudioAtPos.PlayClipAt(sndSkinning, myTransform.position, 1.0f, 1f, 5, 15, 2);
         }
