@@ -177,7 +177,8 @@ public sealed class Army : NetworkBehaviour
             spawnPoints = StaticFunction.ArrayToList(GetComponentsInChildren<UnitSpawnPoint>());
             if (spawnPoints.Count != 0)
             {
-                while (generatedCharacters.items.Count < unitsAmount)
+                int attempts = unitsAmount - generatedCharacters.items.Count;
+                while (attempts-- > 0 && spawnPoints.Count > 0 && generatedCharacters.items.Count < unitsAmount)
                 {
                     GenerateOneCharacter();
                 }
