@@ -97,7 +97,7 @@ public class BatteryCharger : NetworkBehaviour
         }
     }
 
-    [Rpc(RpcSources.Proxies | RpcSources.InputAuthority, RpcTargets.StateAuthority)]
+    [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
     public void RPC_IfCharge(PlayerRef playerRef, float cur, float max)
     {
         bool pass = false;
@@ -126,7 +126,7 @@ public class BatteryCharger : NetworkBehaviour
         }
     }
 
-    [Rpc(RpcSources.Proxies | RpcSources.InputAuthority, RpcTargets.StateAuthority)]
+    [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
     public void RPC_TakeBattery(PlayerRef player)
     {
         bool pass = false;
