@@ -188,11 +188,14 @@ public partial class Boar : NetworkBehaviour, IDamageable
             return;
         }
 
+        dist = Mathf.Infinity;
+
         if (dist > 5)
         {
             if (UnityEngine.Random.Range(0, 100) < roamingChance)
             {
                 ChangeState(AnimalState.NoTarget);
+                agent.speed = NomalSpeed;
                 SetTargetPos(myTransform.position + new Vector3(UnityEngine.Random.Range(-roamingDistance, roamingDistance), 0, UnityEngine.Random.Range(-roamingDistance, roamingDistance)));
             }
             else
@@ -305,7 +308,7 @@ public partial class Boar : NetworkBehaviour, IDamageable
 
         if (Object.HasStateAuthority)
         {
-            if (Vector3.Distance(AttackPoint.position, target.position) < attackEffectDistance)
+            if (target && Vector3.Distance(AttackPoint.position, target.position) < attackEffectDistance)
             {
                 if (Vector3.Angle(target.position - myTransform.position, myTransform.forward) < attackAngle)
                 {
