@@ -484,10 +484,6 @@ public sealed partial class Boat : NetworkBehaviour
 		{
 			Rigid.isKinematic = true;
 		}
-		if (Global.code.OnGUI)
-		{
-			return;
-		}
 		if (Object.HasStateAuthority && GetInput<BoatNetworkInput>(out var networkInput))
 		{
 			ApplyInput(networkInput);
@@ -495,6 +491,10 @@ public sealed partial class Boat : NetworkBehaviour
 		if (Object.HasStateAuthority)
 		{
 			Speed = Rigid.velocity.magnitude;
+		}
+		if (Global.code.OnGUI)
+		{
+			return;
 		}
 		foreach (ParticleSystem wake in fxWakes)
 		{
@@ -808,6 +808,8 @@ public sealed partial class Boat : NetworkBehaviour
 				}
 				StayPos = transform.position;
 				ControllerID = (PlayerRef)(-99);
+				EngineOn = false;
+				MoveState = 0;
 				Object.RemoveInputAuthority();
 			}
 		}
