@@ -75,7 +75,7 @@ public class BuildingHolder : MonoBehaviour
         M_Bounds.size = M_AreaNavBaker.Surface.size;
 
 
-        for (int i = 0; i < Global.code.BuildingHolders.Count - 1; i++)
+        for (int i = 0; i < Global.code.BuildingHolders.Count; i++)
         {
             if ((Global.code.BuildingHolders[i] != this && !Global.code.BuildingHolders[i].CantInteract()) && M_Bounds.Intersects(Global.code.BuildingHolders[i].M_Bounds))
             {
