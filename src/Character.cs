@@ -318,7 +318,7 @@ public sealed partial class Character : NetworkBehaviour, IDamageable
             }
         }
 
-        if (weaponIntance.weaponType == WeaponType.Melee)
+        if (weaponIntance && weaponIntance.weaponType == WeaponType.Melee)
         {
             if (buildingNearby)
             {
@@ -780,7 +780,7 @@ public sealed partial class Character : NetworkBehaviour, IDamageable
             {
                 alert += 6;
 
-                if (weaponIntance.weaponType != WeaponType.Melee)
+                if (!weaponIntance || weaponIntance.weaponType != WeaponType.Melee)
                 {
                     if (dice < 10)
                     {
@@ -925,7 +925,7 @@ public sealed partial class Character : NetworkBehaviour, IDamageable
         {
             int dice = Random.Range(0, 100);
 
-            if (weaponIntance.weaponType == WeaponType.Melee)
+            if (weaponIntance && weaponIntance.weaponType == WeaponType.Melee)
             {
                 if (dice < 10)
                 {
@@ -1486,7 +1486,7 @@ public sealed partial class Character : NetworkBehaviour, IDamageable
 
             if (Random.Range(0, 100) < 80)
             {
-                if (weaponIntance.weaponType == WeaponType.Melee)
+                if (weaponIntance && weaponIntance.weaponType == WeaponType.Melee)
                 {
                     if (WeaponIndex == 10)
                     {
