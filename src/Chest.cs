@@ -227,7 +227,7 @@ public sealed class Chest : MonoBehaviour
             if (emptyModel)
                 emptyModel.SetActive(true);
             Mainframe.code.CreateGlobalEventDestroyWorldObject(transform);
-            Invoke("Explode", 0.1f);
+            Invoke("ExplodeAfterClose", 0.1f);
         }
     }
     public void Reset()
@@ -259,6 +259,11 @@ public sealed class Chest : MonoBehaviour
             }
         }
         else DestroyEntity();
+    }
+
+    private void ExplodeAfterClose()
+    {
+        Explode(explodeAfterEmpty);
     }
 
     private void DestroyEntity()
