@@ -145,8 +145,8 @@ public sealed class CollectableContinuingInteraction : MonoBehaviour
 		generatedDropItems.Shuffle();
 		
 		// Drops are spaced evenly over the interaction time: 10 s with 4 items gives drops at 2.5,
-		// 5, 7.5 and 10 s. If every roll fails the count is zero, and the division gives infinity.
-		nextItemDropTime = InteractionDuration / generatedDropItems.Count * (nextItemIndex + 1);
+		// 5, 7.5 and 10 s. If every roll fails the count is zero, and the first check falls at full duration.
+		nextItemDropTime = InteractionDuration / Mathf.Max(1, generatedDropItems.Count) * (nextItemIndex + 1);
 	}
 
 	void OnDestroy()
