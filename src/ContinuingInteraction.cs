@@ -82,7 +82,7 @@ public class ContinuingInteraction : NetworkBehaviour
     [Rpc(RpcSources.All, RpcTargets.All)]
     public void RPC_StopInteract()
     {
-        if(Object.HasInputAuthority)
+        if(Object.HasStateAuthority)
             InteractionPeopleID = -99;
         TotalInteractionTime -= InteractingItmeOnce * (MaxCollectCount - CollectCount);
         NextTime = InteractingItmeOnce;
