@@ -56,7 +56,7 @@ public partial class EnemyBoat : MonoBehaviour
 
     void Disembark()
     {
-        if (!navmeshLinkGroup.activeSelf)
+        if (!navmeshLinkGroup || !navmeshLinkGroup.activeSelf)
         {
             foreach (var item in enemiesOnBoat)
             {
@@ -67,7 +67,9 @@ public partial class EnemyBoat : MonoBehaviour
                 }
             }
 
-            navmeshLinkGroup.SetActive(true);
+            if (navmeshLinkGroup)
+                navmeshLinkGroup.SetActive(true);
+            enemiesOnBoat.Clear();
         }
     }
 
