@@ -822,7 +822,7 @@ public partial class Wolf : MonoBehaviour, IDamageable
     void Idle()
     {
         //如果在警戒范围内，将状态改为攻击状态
-        if (Vector3.Distance(transform.position, mTargetTransform.position) <= SightRange)
+        if (mTargetTransform && Vector3.Distance(transform.position, mTargetTransform.position) <= SightRange)
         {
             State = EnermyState.Attack;
         }
