@@ -37,7 +37,7 @@ public sealed partial class GlobalData : NetworkBehaviour
                 }
                 else
                 {
-                    MaxSleepCoolingTime = (SleepHour - GlobalHour) * 60 + GlobalMinute - SleepMinute;
+                    MaxSleepCoolingTime = (SleepHour - GlobalHour) * 60 + SleepMinute - GlobalMinute;
                 }
             }
 
