@@ -172,7 +172,7 @@ public class Gridiron : NetworkBehaviour
     {
         //检查条件
         bool pass = false;
-        if ((IsCooking && waterAmount == 0) || (RawFood > 0))//水试剂不能加入烹饪中的 水也不能加入原料
+        if ((IsCooking && waterAmount == 0) || (RawFood > 0) || (ItemInProduction > 0))//水试剂不能加入烹饪中的 水也不能加入原料
         {
             pass = false;
         }
