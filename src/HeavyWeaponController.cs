@@ -238,7 +238,7 @@ public partial class HeavyWeaponController : NetworkBehaviour
         {
             if (StartCooling)
             {
-                Heat -= CoolingRate;
+                Heat -= CoolingRate * Time.deltaTime * 60f;
                 if (Heat <= 0)
                 {
                     Heat = 0;
