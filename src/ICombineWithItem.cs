@@ -29,8 +29,8 @@ public interface ICombineWithItem
 
             if (!value)
             {
-                // Clearing removes every property on the item, not only the combined flag.
-                ThisItem.itemProperties.Clear();
+                // Removes only the combined flag, leaving other properties on the item.
+                ThisItem.itemProperties.Remove((int)CombineWithItemItemPropertyKey.IsCombinedWithItem);
             }
             else
             {
