@@ -324,7 +324,7 @@ public sealed class InputManager : MonoBehaviour
     /// <summary>
     /// The order of the early returns decides what stays live. Escape and the cheat key still work
     /// while the settings UI is open. Push-to-talk still works while text chat has focus.
-    /// Everything after a return keeps the value it had on the last frame that reached it.
+    /// Everything after the settings or chat return is cleared while that return is taken.
     /// </summary>
     private void CalculateInputInWorldScene()
     {
@@ -355,10 +355,15 @@ public sealed class InputManager : MonoBehaviour
 
         CheatMenuPress = Input.GetKeyDown(CheatMenuKeyAction.keyCode);
 
-        // With settings open, every flag below this point keeps the value it had on the last frame
-        // that got past this check.
+        // With settings open, every flag below this point is cleared so nothing stays held or
+        // pressed.
         if (Mainframe.code.uiSettings.gameObject.activeSelf)
+        {
+            ShowMouseHold = false;
+            VoiceChatPushToTalkPressed = VoiceChatPushToTalkHold = VoiceChatPushToTalkUp = false;
+            ClearWorldInput();
             return;
+        }
 
         ShowMouseHold = Input.GetKey(ShowMouseKeyAction.keyCode);
 
@@ -369,7 +374,11 @@ public sealed class InputManager : MonoBehaviour
 
         // Typing in chat must not open menus or move the character, so the return comes after
         // push-to-talk but before the menu keys and movement.
-        if (Global.code.uiCombat.UIInGameTextChat.IsChatInputActive) return;
+        if (Global.code.uiCombat.UIInGameTextChat.IsChatInputActive)
+        {
+            ClearWorldInput();
+            return;
+        }
 
         // 地图
         MapPress = Input.GetKeyDown(MapMenuKeyAction.keyCode) ||
@@ -391,11 +400,15 @@ public sealed class InputManager : MonoBehaviour
         EntryPress = Input.GetKeyDown(EntryMenuKeyAction.keyCode);
 
         // Opposite keys held together cancel to 0 instead of one side winning.
-        if (LeftHold && !RightHold)
+        bool leftKey = Input.GetKey(MoveLeftKeyAction.keyCode);
+        bool rightKey = Input.GetKey(MoveRightKeyAction.keyCode);
+        bool forwardKey = Input.GetKey(MoveForwardKeyAction.keyCode);
+        bool backKey = Input.GetKey(MoveBackwardKeyAction.keyCode);
+        if (leftKey && !rightKey)
         {
             MoveXButton = -1;
         }
-        else if (RightHold && !LeftHold)
+        else if (rightKey && !leftKey)
         {
             MoveXButton = 1;
         }
@@ -404,11 +417,11 @@ public sealed class InputManager : MonoBehaviour
             MoveXButton = 0;
         }
 
-        if (ForwardHold && !BackHold)
+        if (forwardKey && !backKey)
         {
             MoveYButton = 1;
         }
-        else if (BackHold && !ForwardHold)
+        else if (backKey && !forwardKey)
         {
             MoveYButton = -1;
         }
@@ -565,6 +578,21 @@ public sealed class InputManager : MonoBehaviour
         BoatSailRotateRightHold = Input.GetKey(BoatSailRotateRightKeyAction.keyCode);
         BuildingSelectNextItemPressed = Input.GetKeyDown(BuildingSelectNextItemKeyAction.keyCode);
         BuildingSelectPreviousItemPressed = Input.GetKeyDown(BuildingSelectPreviousItemKeyAction.keyCode);
+    }
+
+    private void ClearWorldInput()
+    {
+        MapPress = BuildingPress = InventoryPress = QuestPress = EntryPress = false;
+        MoveX = MoveY = LookX = LookY = 0;
+        ForwardHold = BackHold = LeftHold = RightHold = false;
+        FirePressed = FireHold = ZoomPress = ZoomHold = ReloadPressed = false;
+        JumpHold = JumpPressed = CrouchHold = SprintHold = FireModePressed = false;
+        InteractPressed = InteractHold = InteractUp = false;
+        InteractSecondaryPressed = InteractSecondaryHold = InteractSecondaryUp = LightPressed = false;
+        QuickSlot1Press = QuickSlot2Press = QuickSlot3Press = QuickSlot4Press = false;
+        QuickSlot5Press = QuickSlot6Press = QuickSlot7Press = QuickSlot8Press = false;
+        BoatBoostHold = BoatSailControlPressed = BoatSailRotateLeftHold = BoatSailRotateRightHold = false;
+        BuildingSelectNextItemPressed = BuildingSelectPreviousItemPressed = false;
     }
 
     /// <summary>
