@@ -164,7 +164,10 @@ public sealed partial class InteractableIndicatorFurnace : InteractionIndicator
         float maskWidth = scrollView.sizeDelta.x;
         // No scrolling is needed while everything fits inside the mask.
         if (contentWidth < maskWidth)
+        {
+            scrollViewContentRoot.localPosition = new Vector3(0, scrollViewContentRoot.localPosition.y, scrollViewContentRoot.localPosition.z);
             return;
+        }
 
         Vector3 localPos = scrollViewContentRoot.localPosition;
         float newContentXPos = 0;
