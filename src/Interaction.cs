@@ -113,7 +113,7 @@ public sealed class Interaction : MonoBehaviour
         if (WorldScene.code)
             WorldScene.code.interactableItems.RemoveItem(myTransform);
         // Clears the player's focus so it never points at a disabled interaction.
-        if (Global.code.Player.FocusedInteraction && Global.code.Player.FocusedInteraction == this)
+        if (Global.code && Global.code.Player && Global.code.Player.FocusedInteraction && Global.code.Player.FocusedInteraction == this)
             Global.code.Player.FocusedInteraction = null;
         // The indicator lives under the UI root and not under this object, so it must be destroyed
         // explicitly.
