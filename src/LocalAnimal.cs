@@ -212,8 +212,9 @@ public partial class LocalAnimal : MonoBehaviour, IDamageable
     {
         anim.SetTrigger("hit");
 
+        bool wasAlive = Health > 1;
         Health -= damageInfo.Damage;
-        if (Health <= 1)
+        if (wasAlive && Health <= 1)
         {
             Die();
         }
