@@ -18,7 +18,7 @@ public class MainConsole : NetworkBehaviour
     {
         if (Object.HasStateAuthority)
         {
-            IsWorking = false;
+            IsWorking = _IsWorking;
         }
         Condition = GetComponent<QuestProgressCondition>();
     }
