@@ -27,7 +27,7 @@ public class MoveLoop : MonoBehaviour
                 timer = 0;
                 gargeValue = -gargeValue;
             }
-            transform.Translate(transform.right.normalized * gargeValue * Time.deltaTime);
+            transform.Translate(transform.right.normalized * gargeValue * Time.deltaTime, Space.World);
         }
     }
 }

@@ -116,7 +116,8 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
 
-        public void Translate(Vector3 t) => position += TransformDirection(t);
+        public void Translate(Vector3 t) => Translate(t, Space.Self);
+        public void Translate(Vector3 t, Space relativeTo) => position += relativeTo == Space.Self ? TransformDirection(t) : t;
         public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
 
         public void Rotate(Vector3 euler, Space relativeTo)
