@@ -78,9 +78,9 @@ public sealed class NetworkGame : NetworkBehaviour, IPlayerJoined, IPlayerLeft
         }
         var networkManager = WorldSpawnPlayer(playerRef, runner);
         runner.SetPlayerObject(playerRef, networkManager);
-        Debug.Log("player  " + networkManager.Id);
         if (networkManager)
         {
+            Debug.Log("player  " + networkManager.Id);
             runner.SetPlayerAlwaysInterested(playerRef, networkManager, true);
             // Only a successfully spawned object becomes pending and always-interested.
             _pendingPlayers[playerRef] = networkManager;
@@ -116,6 +116,7 @@ public sealed class NetworkGame : NetworkBehaviour, IPlayerJoined, IPlayerLeft
         {
             Runner.Despawn(networkObject);
             SpawnedDummys.Remove(player);
+            _pendingPlayers.Remove(player);
         } 
     }
     void OnSceneLoadDown(NetworkRunner networkRunner)
