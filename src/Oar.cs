@@ -117,14 +117,20 @@ public class Oar : NetworkBehaviour
     {
         if (changed.Behaviour.ControllerId == (PlayerRef)(-99))
         {
-            Global.code.Player.IsBusy = false;
-            FPSPlayer.code.FPSWalkerComponent.stopOnTheBuilding = true;
-            changed.Behaviour.OarCamera.gameObject.SetActive(false);
-            changed.Behaviour.OarCamera.GetComponent<SteeringWheelCamera>().ResetRotation();
-            RPGCamera.code.cam.enabled = true;
-            RPGCamera.code.cam.GetComponent<AudioListener>().enabled = true;
-            Crest.OceanRenderer.Instance.ViewCamera = RPGCamera.code.cam;
-            Global.code.uiCombat.HideVehicleTips();
+            changed.LoadOld();
+            bool wasLocalController = changed.Behaviour.ControllerId == changed.Behaviour.Runner.LocalPlayer;
+            changed.LoadNew();
+            if (wasLocalController)
+            {
+                Global.code.Player.IsBusy = false;
+                FPSPlayer.code.FPSWalkerComponent.stopOnTheBuilding = true;
+                changed.Behaviour.OarCamera.gameObject.SetActive(false);
+                changed.Behaviour.OarCamera.GetComponent<SteeringWheelCamera>().ResetRotation();
+                RPGCamera.code.cam.enabled = true;
+                RPGCamera.code.cam.GetComponent<AudioListener>().enabled = true;
+                Crest.OceanRenderer.Instance.ViewCamera = RPGCamera.code.cam;
+                Global.code.uiCombat.HideVehicleTips();
+            }
             changed.Behaviour.OarAnim.Stop();
         }
         else if (changed.Behaviour.ControllerId == changed.Behaviour.Runner.LocalPlayer)
