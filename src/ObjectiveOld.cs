@@ -60,6 +60,7 @@ public class ObjectiveOld : MonoBehaviour
             objectiveTextPrefab = Instantiate(Global.code.uiCombat.objectivePrefab);
             objectiveTextPrefab.SetParent(Global.code.uiCombat.objectiveGroup);
             objectiveTextPrefab.localScale = Vector3.one;
+            objectiveTextPrefab.GetChild(0).GetComponent<Text>().text = description[0];
         }
         
         InvokeRepeating("CS",1,1);
