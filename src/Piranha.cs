@@ -370,7 +370,7 @@ public partial class Piranha : NetworkBehaviour, IDamageable
             return;
         }
 
-        if (CurState == AnimalState.NoTarget)
+        if (CurState != AnimalState.NoTarget)
         {
             return;
         }
