@@ -52,7 +52,7 @@ public sealed class PlayerStatusData
     public PlayerStatusData(PlayerDefaultStatus defaultStatus)
     {
         health = defaultStatus.Health;
-        targetHealth = defaultStatus.Health;
+        targetHealth = defaultStatus.TargetHealth;
         hunger = defaultStatus.Hunger;
         thirst = defaultStatus.Thirst;
         bodyTemperature = defaultStatus.BodyTemperature;
