@@ -228,6 +228,9 @@ namespace QuestSystem
                 Debug.LogError($"Cannot find quest {quest} in progress");
                 return;
             }
+
+            if (quest.status == QuestStatus.Completed)
+                return;
     
             BrideBexLogger.LogSuccess(this, $"Complete Quest <color=yellow>{quest.name}</color>");
             
