@@ -64,14 +64,14 @@ namespace QuestSystem
         }
 
         /// <summary>
-        /// Writes to Arguments[0] directly, so the generic strings need an argument slot set up in
-        /// advance.
+        /// Sets the item name as argument 0 of the generic strings, creating the argument list each
+        /// time.
         /// </summary>
         private void RefreshGenericLocalizedDisplay()
         {
-            genericLocalizedDisplayName.Arguments[0] = targetItem.DisplayName;
+            genericLocalizedDisplayName.Arguments = new object[] { targetItem.DisplayName };
             genericLocalizedDisplayName.RefreshString();
-            genericLocalizedDescription.Arguments[0] = targetItem.DisplayName;
+            genericLocalizedDescription.Arguments = new object[] { targetItem.DisplayName };
             genericLocalizedDescription.RefreshString();
         }
 
