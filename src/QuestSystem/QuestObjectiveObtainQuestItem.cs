@@ -64,13 +64,14 @@ namespace QuestSystem
         }
 
         /// <summary>
-        /// Writes to Arguments[0] directly, so an argument slot must already exist.
+        /// Sets the quest item name as argument 0 of the generic strings, creating the argument list
+        /// each time.
         /// </summary>
         private void RefreshGenericLocalizedDisplay()
         {
-            genericLocalizedDisplayName.Arguments[0] = targetQuestItemItem.DisplayName;
+            genericLocalizedDisplayName.Arguments = new object[] { targetQuestItemItem.DisplayName };
             genericLocalizedDisplayName.RefreshString();
-            genericLocalizedDescription.Arguments[0] = targetQuestItemItem.DisplayName;
+            genericLocalizedDescription.Arguments = new object[] { targetQuestItemItem.DisplayName };
             genericLocalizedDescription.RefreshString();
         }
 
