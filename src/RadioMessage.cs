@@ -41,9 +41,8 @@ public sealed class RadioMessage : ScriptableObject, System.IEquatable<RadioMess
 
     public override int GetHashCode()
     {
-        // The hash includes the base identity hash and mutable fields, which Equals does not use,
-        // so equal messages can hash differently.
-        return System.HashCode.Combine(base.GetHashCode(), senderName, message, onReadEvent, ReceivedDay, IsRead);
+        // The hash uses the same fields as Equals.
+        return System.HashCode.Combine(name, senderName, message);
     }
 }
 
