@@ -42,12 +42,13 @@ public sealed class RadioMessageUI : MonoBehaviour
         var messageRectTransform = (RectTransform)tmpMessage.transform;
 
         messageRectTransform.GetWorldCorners(_messageRectTransformCorners);
-        var contentGroupRect = contentGroupRectTransform.rect;
         contentGroupRectTransform.GetWorldCorners(_contentGroupRectTransformCorners);
-        // Corner 0 is the bottom-left corner, so this rect starts there and spans the content
-        // root's width and height.
+        // Corner 0 is the bottom-left corner and corner 2 the top-right, so this rect spans the
+        // content root in world units.
         var effectiveContentGroupRect = new Rect(_contentGroupRectTransformCorners[0].x,
-            _contentGroupRectTransformCorners[0].y, contentGroupRect.width, contentGroupRect.height);
+            _contentGroupRectTransformCorners[0].y,
+            _contentGroupRectTransformCorners[2].x - _contentGroupRectTransformCorners[0].x,
+            _contentGroupRectTransformCorners[2].y - _contentGroupRectTransformCorners[0].y);
 
         foreach (var worldCorner in _messageRectTransformCorners)
         {
