@@ -19,8 +19,8 @@ public class RepairObject : NetworkBehaviour
 
     public override void Spawned()
     {
-        GoodModel.SetActive(false);
-        BrokenModel.SetActive(true);
+        GoodModel.SetActive(IsFixed);
+        BrokenModel.SetActive(!IsFixed);
 
         Condition = GetComponent<QuestProgressCondition>();
 
