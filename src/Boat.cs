@@ -748,9 +748,9 @@ public sealed partial class Boat : NetworkBehaviour
 	[Rpc(RpcSources.StateAuthority, RpcTargets.InputAuthority)]
 	public void RPC_ShipUtilitiesAddForce(float _ProvidedForce)
 	{
-		Rigid.AddForce(_ProvidedForce * engineForward.forward * Time.deltaTime * 100f);
+		Rigid.AddForce(_ProvidedForce * engineForward.forward * Runner.DeltaTime * 100f);
 		float selfTorque = Rigid.velocity.magnitude / SelfTorqueRadio;
-		Rigid.AddTorque(selfTorque * engineForward.up * Time.deltaTime * 100f);
+		Rigid.AddTorque(selfTorque * engineForward.up * Runner.DeltaTime * 100f);
 	}
 
 	public void AddForce(int index)

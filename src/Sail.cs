@@ -60,6 +60,13 @@ public class Sail : NetworkBehaviour
         SailObj.localScale =new Vector3( SailObj.localScale.x, 1, SailObj.localScale.z);
         SailMeshRenderer.materials[1].SetFloat("_AnimationGlobal", 0); 
     }
+    public override void FixedUpdateNetwork()
+    {
+        if (IsOn && M_Boat.HasInputAuthority && Runner.IsForward)
+        {
+            AddForce(tempForce * ForceRadio);
+        }
+    }
     void Update()
     {
         if (!Object) return;
@@ -83,7 +90,6 @@ public class Sail : NetworkBehaviour
 
         if (IsOn)
         {
-            AddForce(tempForce * ForceRadio);
             if (inputManager.BoatSailRotateLeftHold)
             {
                 RotateSail(-1);

@@ -51,6 +51,7 @@ namespace Fusion
         public GameMode GameMode { get; private set; }
         public States State { get; private set; } = States.Shutdown;
         public bool IsRunning => State == States.Running;
+        public bool IsForward => IsRunning;
         public bool IsServer => IsRunning && (GameMode == GameMode.Single || GameMode == GameMode.Host || GameMode == GameMode.Server);
         public bool IsClient => IsRunning && !IsServer;
         public bool IsSinglePlayer => IsRunning && GameMode == GameMode.Single;
