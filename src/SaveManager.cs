@@ -3919,6 +3919,7 @@ public sealed class SaveManager : MonoBehaviour
                 _tempBuildPiece.Clear();
                 BuildingsDic.Clear();
                 var loadedDatas = ES3.Load<List<BuildingData>>("Buildings", es3Settings);
+                var spawnedDatas = new List<BuildingData>();
                 // The sort inside GetMaxID reorders loadedDatas in place by PieceID. From here on,
                 // index i refers to the sorted order and no longer to the order the entries were
                 // written in. buildingIndex starts at the highest saved PieceID, so any id
@@ -3991,6 +3992,7 @@ public sealed class SaveManager : MonoBehaviour
                         
                     }
                     _tempBuildPiece.Add(temp);
+                    spawnedDatas.Add(loadedDatas[i]);
                     // Two saved pieces can share a PieceID. The later one gets a fresh id above
                     // the saved maximum so that BuildingsDic.Add does not throw. For example, with
                     // saved ids 1, 2, 2 and a maximum of 2, the second piece with id 2 becomes 3.
@@ -4219,10 +4221,9 @@ public sealed class SaveManager : MonoBehaviour
                 for (var tempBuildPieceCount = 0; tempBuildPieceCount < _tempBuildPiece.Count; tempBuildPieceCount++)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
-                    // The data for each spawned piece is taken by position in loadedDatas. This
-                    // only lines up while no saved entry was skipped by the continue in the first
-                    // loop.
-                    var tempData = loadedDatas[tempBuildPieceCount];
+                    // The data for each spawned piece is taken by position in spawnedDatas, which
+                    // holds only the saved entries that produced a piece in the first loop.
+                    var tempData = spawnedDatas[tempBuildPieceCount];
                     foreach (var item in tempData.SocketOccupyInfos)
                     {
                         if (item.Value.Count > 0 && _tempBuildPiece[tempBuildPieceCount].transform.Find(item.Key))
