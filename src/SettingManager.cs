@@ -757,6 +757,7 @@ public sealed class SettingManager : SingletonScriptableObject
         void ResetMouseInputSettingsToDefault()
         {
             MouseSensitivity = defaultSettingProfile.mouseInputSetting.mouseSensitivity;
+            MouseSensitivityADS = defaultSettingProfile.mouseInputSetting.mouseSensitivityADS;
             InvertMouseAxisX = defaultSettingProfile.mouseInputSetting.invertMouseAxisX;
             InvertMouseAxisY = defaultSettingProfile.mouseInputSetting.invertMouseAxisY;
         }
