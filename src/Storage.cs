@@ -369,7 +369,7 @@ public sealed class Storage : MonoBehaviour
             var existingItem = Items[index];
             if (!existingItem)
             {
-                if (amountToAdd >= itemStackAmount)
+                if (amountToAdd > itemStackAmount)
                 {
                     // Stack all available amount in the slot until no enough amount to stack
                     amountToAdd -= itemStackAmount;
@@ -747,8 +747,8 @@ public sealed class Storage : MonoBehaviour
 
     public StorageSaveData GetStorageSaveData()
     {
-        // each player storage has 50 slots
-        var itemSaveDataArray = new ItemSaveData[50];
+        // each player storage saves at least 50 slots
+        var itemSaveDataArray = new ItemSaveData[Math.Max(50, Items.Count)];
         for (var i = 0; i < Items.Count; i++)
         {
             ItemSaveData itemSaveData = null;
@@ -818,7 +818,7 @@ public sealed class Storage : MonoBehaviour
                 }
 
                 var newItem = Item.GetNewItem(newItemData);
-                RemoveItemAtIndex(i);
+                RemoveItemAtIndex(i, true);
                 AddItemToIndex(newItem, i);
             }
         }
