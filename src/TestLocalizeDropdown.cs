@@ -52,6 +52,7 @@ public sealed class TestLocalizeDropdown : MonoBehaviour
         
         // Replaces each key with its translation. After this the option texts are no longer keys.
         _tmpDropdown.Localize();
+        _currentLocale = LocalizationSettings.SelectedLocale;
     }
 
     private void OnDropdownValueChanged(int arg0)
@@ -62,6 +63,7 @@ public sealed class TestLocalizeDropdown : MonoBehaviour
     private void UpdateDropdownOptions(Locale locale)
     {
         // Note: The locale here is the new locale
+        _currentLocale = locale;
         SubstituteOptionsTextWithLocalizeKeys();
         
         _tmpDropdown.Localize();
