@@ -320,8 +320,8 @@ public sealed partial class UIMap : MonoBehaviour, ISunkenlandUI, IScrollHandler
         var positionX01 = anchoredPosition.x / pivot.x;
         var positionZ01 = anchoredPosition.y / pivot.y;
 
-        var tempX = (positionX01 * rect.width) / pivot.x;
-        var tempY = (positionZ01 * rect.height) / pivot.y;
+        var tempX = (positionX01 * pivot.x) / rect.width;
+        var tempY = (positionZ01 * pivot.y) / rect.height;
 
         var positionX = tempX * this.worldSize.x + this.worldSouthWestCorner.x;
         var positionZ = tempY * this.worldSize.y + this.worldSouthWestCorner.z;
