@@ -102,6 +102,8 @@ public sealed class UIMicrophoneSelection : VoiceComponent
             return;
         }
 
+        if (!sliderMicrophoneLevel.gameObject.activeSelf)
+            sliderMicrophoneLevel.gameObject.SetActive(true);
         // Visualize basic microphone levels
         sliderMicrophoneLevel.value = Recorder.LevelMeter.CurrentPeakAmp;
         // Green while the Recorder is transmitting, otherwise the colour the fill image had at
