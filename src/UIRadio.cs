@@ -44,6 +44,11 @@ public class UIRadio : MonoBehaviour
         Mainframe.code.RadioSystem.OnRadioMessageAdded += Refresh;
     }
 
+    private void OnDestroy()
+    {
+        Mainframe.code.RadioSystem.OnRadioMessageAdded -= Refresh;
+    }
+
     /// <summary>
     /// Also runs whenever a message is added, so an open window picks up new broadcasts at once.
     /// </summary>
