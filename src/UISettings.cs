@@ -329,6 +329,7 @@ public sealed class UISettings : MonoBehaviour
 
         RefreshLanguageDropdown();
         sliderMouseSensitivity.value = Mainframe.code.SettingManager.MouseSensitivity;
+        sliderMouseSensitivityADS.value = Mainframe.code.SettingManager.MouseSensitivityADS;
         // Selector option 1 means the axis is inverted and 0 means normal, matching the value > 0
         // test in the change handlers.
         selectorInvertMouseAxisX.ChangeDisplayedOption(Mainframe.code.SettingManager.InvertMouseAxisX ? 1 : 0);
