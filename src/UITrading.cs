@@ -30,7 +30,7 @@ public class UITrading : MonoBehaviour
 
     public void Close()
     {
-        if (balance != 0)
+        if (trader)
         {
             ButtonResetTrading();
         }
