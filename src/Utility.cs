@@ -391,7 +391,7 @@ public static class Utility
             if (piece)
             {
                 float curDist = Vector3.Distance(piece.transform.position, origin.position);
-                if (curDist < dist && piece != origin)
+                if (curDist < dist && piece.transform != origin)
                 {
                     nearest = piece.transform;
                     dist = curDist;
