@@ -75,11 +75,12 @@ public sealed class VoiceChatManagerMinimum : MonoBehaviour, IConnectionCallback
     {
         if (!Mainframe.code.SettingManager.EnableVoiceChatPushToTalk)
         {
+            recorder.TransmitEnabled = true;
             return;
         }
 
-        // Transmits only while the key is held. Turning the setting off leaves the last value in
-        // place.
+        // Transmits only while the key is held. Turning the setting off restores always-on
+        // transmission.
         recorder.TransmitEnabled = InputManager.Instance.VoiceChatPushToTalkHold;
     }
 
