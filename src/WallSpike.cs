@@ -10,11 +10,19 @@ public sealed class WallSpike : MonoBehaviour
     public BoxCollider M_Bounds;
     [SerializeField] private BuildingPiece buildingPiece;
     List<IDamageable> damageables = new List<IDamageable>();
+    private bool started;
 
     private void Start()
     {
         buildingPiece = GetComponentInParent<BuildingPiece>();
         InvokeRepeating(nameof(TakerDamage), 1, DamageSameDamageableCooldown);
+        started = true;
+    }
+
+    private void OnEnable()
+    {
+        if (started)
+            InvokeRepeating(nameof(TakerDamage), 1, DamageSameDamageableCooldown);
     }
 
     void TakerDamage()
@@ -28,7 +36,7 @@ public sealed class WallSpike : MonoBehaviour
         // Each character is hurt once a cooldown, however many of its parts touch the spikes.
         damageables.Clear();
 
-        Collider[] cols = Physics.OverlapBox(transform.position + M_Bounds.center, M_Bounds.size, transform.rotation,
+        Collider[] cols = Physics.OverlapBox(transform.position + M_Bounds.center, M_Bounds.size * 0.5f, transform.rotation,
             CheckMask);
 
         for (int i = 0; i < cols.Length; i++)
