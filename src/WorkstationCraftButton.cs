@@ -129,9 +129,10 @@ public class WorkstationCraftButton : MonoBehaviour
         }
         else
         {
-            // Unlike the display loop, this does not skip Debris entries with a null item.
+            // Like the display loop, this skips Debris entries with a null item.
             foreach (var i in craftable.Debris)
             {
+                if (i.item == null) continue;
                 if (Global.code.Player.GetItemAmountByID(i.item.GetComponent<Item>().ItemID) < i.amount)
                     return false;
             }
