@@ -258,8 +258,8 @@ public sealed class WorldScene : MonoBehaviour
         // Layer mask 1024 is bit 10, so only colliders on layer 10 are hit.
         int layerMask = 1024;
         RaycastHit vHit = new RaycastHit();
-        // Ray starts at height 2, so ground above y = 2 is never found from this method.
-        pos.y = 2;
+        // Casting from y = 10000 down finds the top of layer 10 ground even on high terrain.
+        pos.y = 10000;
 
         //Fire a raycast downwards against Ground layer only and return the collided point (if any)
         if (Physics.Raycast(pos, Vector3.down, out vHit, 300000, layerMask))
