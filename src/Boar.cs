@@ -294,7 +294,7 @@ public partial class Boar : NetworkBehaviour, IDamageable
 
         if (sndSkinning)
             PlayAudioAtPos.PlayClipAt(sndSkinning, myTransform.position, 1, 1, 5, 15, 2);
-        Destroy(gameObject);
+        if (HasStateAuthority) Runner.Despawn(Object);
 
 
     }

@@ -159,7 +159,7 @@ public partial class Piranha : NetworkBehaviour, IDamageable
     [Rpc(sources: RpcSources.All, targets: RpcTargets.All, Channel = RpcChannel.Reliable)]
     public void RPC_DestroyFish()
     {
-        Destroy(gameObject);
+        if (HasStateAuthority) Runner.Despawn(Object);
     }
     
 
