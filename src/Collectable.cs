@@ -74,7 +74,7 @@ public sealed partial class Collectable : NetworkBehaviour
         }
     }
 
-    [Rpc(RpcSources.Proxies | RpcSources.InputAuthority, RpcTargets.StateAuthority)]
+    [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
     public void RPC_Destroy()
     {
         CanPickUp = false;
