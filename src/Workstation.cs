@@ -512,6 +512,7 @@ public class Workstation : NetworkBehaviour
         }
         foreach (CraftingItemRequirement i in _Craftable.Debris)
         {
+            if (i.item == null) continue;
             Global.code.Player.ConsumeItem(i.item.GetComponent<Item>().ItemID, i.amount);
         }
         Global.code.uiCombat.RemoveWishlistByName(craftItem.gameObject);
