@@ -196,6 +196,10 @@ public partial class GridironIndicator : InteractionIndicator
             float newContentXPos = contentRectTransform.sizeDelta.x * (-1f * _foodBtnIndex / (P_ButtonGroup.Buttons.Count - 1));
             contentRectTransform.localPosition = new Vector3(newContentXPos, localPos.y, localPos.z);
         }
+        else
+        {
+            contentRectTransform.localPosition = new Vector3(0, contentRectTransform.localPosition.y, contentRectTransform.localPosition.z);
+        }
 
         Debug.Log("foodBtnIndex " + _foodBtnIndex.ToString());
         P_ButtonGroup.ClickButtonByIndex(_foodBtnIndex);

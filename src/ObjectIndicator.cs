@@ -470,8 +470,8 @@ public sealed partial class ObjectIndicator : MonoBehaviour
         }
 
         var viewport = P_ButtonGroup.GetComponent<RectTransform>();
-        // The content is only moved when it is wider than the visible scroll area; otherwise every
-        // button is already in view.
+        // The content is only scrolled when it is wider than the visible scroll area; otherwise it
+        // goes back to the start, where every button is in view.
         if (viewport.rect.width > potScrollView.sizeDelta.x)
         {
             Vector3 temp = viewport.localPosition;
@@ -479,6 +479,10 @@ public sealed partial class ObjectIndicator : MonoBehaviour
             // of 800, index 2 gives 800 * (-2 / 4) = -400, index 0 gives 0 and index 4 gives -800.
             var x = viewport.sizeDelta.x * (-1f * _foodBtnIndex / (P_ButtonGroup.Buttons.Count - 1));
             viewport.localPosition = new Vector3(x, temp.y, temp.z);
+        }
+        else
+        {
+            viewport.localPosition = new Vector3(0, viewport.localPosition.y, viewport.localPosition.z);
         }
 
         // Clicking through the button group keeps its own selection in step with _foodBtnIndex.
@@ -720,6 +724,7 @@ public sealed partial class ObjectIndicator : MonoBehaviour
         // If all entries fit in the viewport, the content is not scrolled.
         if (contentWidth < viewportWidth)
         {
+            furnaceScrollViewContentRoot.localPosition = new Vector3(0, furnaceScrollViewContentRoot.localPosition.y, furnaceScrollViewContentRoot.localPosition.z);
             return;
         }
 
@@ -828,6 +833,7 @@ public sealed partial class ObjectIndicator : MonoBehaviour
         // Scrolling is skipped when all seeds fit in the viewport.
         if (contentWidth < viewportWidth)
         {
+            planterContent.localPosition = new Vector3(0, planterContent.localPosition.y, planterContent.localPosition.z);
             return;
         }
 

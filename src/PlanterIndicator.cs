@@ -165,10 +165,11 @@ public sealed class PlanterIndicator : InteractionIndicator
 
         var contentWidth = planterContent.rect.width;
         var scrollViewWidth = planterScrollView.sizeDelta.x;
-        // When all entries fit inside the view there is no scrolling and the position is left
-        // alone.
+        // When all entries fit inside the view there is no scrolling and the content goes back to
+        // the start.
         if (contentWidth < scrollViewWidth)
         {
+            planterContent.localPosition = new Vector3(0, planterContent.localPosition.y, planterContent.localPosition.z);
             return;
         }
 
