@@ -117,6 +117,14 @@ public sealed partial class UIMap : MonoBehaviour, ISunkenlandUI, IScrollHandler
         Refresh();
     }
 
+    private void OnDestroy()
+    {
+        Mainframe.code.NetworkRunnerCallbackManager.PlayerLeft -= OnPlayerChanged;
+        Mainframe.code.NetworkRunnerCallbackManager.PlayerJoined -= OnPlayerChanged;
+        Mainframe.code.QuestManager.OnUpdateInProgressQuests -= Refresh;
+        Mainframe.code.QuestManager.OnUpdateCurrentTrackingQuest -= RefreshMap;
+    }
+
     private void Update()
     {
         UpdatePlayerPositionCoordinates();

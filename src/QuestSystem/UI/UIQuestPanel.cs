@@ -49,6 +49,11 @@ namespace QuestSystem.UI
             RefreshPanel();
         }
 
+        private void OnDestroy()
+        {
+            questManager.OnUpdateInProgressQuests -= RefreshPanel;
+        }
+
         #endregion
 
         #region Switch UI
