@@ -66,6 +66,22 @@ public class ChatSocialTests : GameTest
         Assert.Equal(!typing, Global.code.UIQuest.gameObject.activeSelf);
     }
 
+    [Fact]
+    public void OpeningTheChatWhileWalkingStopsThePlayer()
+    {
+        HostWorld();
+        Input.HostSetKey(KeyCode.W, true);
+        Fixtures.Run("wait 0.5", "key Return");
+        Input.HostSetKey(KeyCode.W, false);
+        var at = FPSPlayer.code.myTransform.position;
+
+        Fixtures.Run("wait 1");
+
+        Assert.True(Global.code.uiCombat.UIInGameTextChat.IsChatInputActive);
+        Assert.Equal(0, InputManager.Instance.MoveY);
+        Assert.Equal(at, FPSPlayer.code.myTransform.position);
+    }
+
     [Theory]
     [InlineData(false, false, false)]
     [InlineData(true, false, true)]

@@ -54,6 +54,22 @@ public class CombatTests : GameTest
         Assert.Equal(bySoldier ? null : by, soldier.damageSource);
     }
 
+    // Before it draws its weapon (its first second) a soldier dies of its wounds as well.
+    [Fact]
+    public void SoldierKilledBeforeItDrawsItsWeaponDies()
+    {
+        Stage.Enter();
+        var soldier = SpawnSoldier(new Vector3(0, 0, 40));
+        EngineHost.Run(0.1f);
+        var part = soldier.bones[0].GetComponent<DamageableBodyPart>();
+
+        for (int i = 0; i < 5; i++) part.ApplyDamage(new DamageInfo(30, Global.code.Player.transform));
+        EngineHost.Run(0.1f);
+
+        Assert.True(soldier.IsDead);
+        Assert.True(soldier.CompareTag("D"));
+    }
+
     [Fact]
     public void ThrownGrenadeExplodesOnItsFuseAndHurtsOnlySoldiersInsideItsRadius()
     {

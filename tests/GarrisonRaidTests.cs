@@ -60,6 +60,20 @@ public class GarrisonRaidTests : GameTest
         Assert.DoesNotContain(army.generatedCharacters.items, t => t);
     }
 
+    // High difficulty raises the garrison to 4 units, one more than its spawn points: a fill takes each point once, and
+    // the next fill brings the last unit.
+    [Fact]
+    public void GarrisonWithMoreUnitsThanSpawnPointsFillsUpOverItsChecks()
+    {
+        Stage.Enter();
+        var army = SpawnArmy(new Vector3(0, 0, 100), 3, 3, EnemyGarrisonDifficulty.High);
+
+        EngineHost.Run(14);
+
+        Assert.Equal(4, army.generatedCharacters.items.Count);
+        Assert.All(Object.FindObjectsOfType<Character>(), c => Assert.Same(army, c.Army));
+    }
+
     [Fact]
     public void GarrisonUnitThatDiesLowersTheArmysStrength()
     {
