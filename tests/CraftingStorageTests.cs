@@ -39,7 +39,7 @@ public class CraftingChestTests : GameTest
         Assert.Equal(3, CraftingWorld.Count(CraftingWorld.Log));
     }
 
-    // A loot chest rolls its loot the first time it is opened, and only then; emptied, it is done with.
+    // A loot chest rolls its loot the first time it is opened, and only then; emptied, it is done with and put away.
     [Fact]
     public void LootChestRollsItsLootOnce()
     {
@@ -62,6 +62,8 @@ public class CraftingChestTests : GameTest
         Assert.Equal(2, CraftingWorld.Count(CraftingWorld.Log));
         Fixtures.Run("key Tab");
         Assert.False(chest.GetComponent<Interaction>().enabled);
+        Fixtures.Run("wait 0.2");
+        Assert.False(chest.gameObject.activeSelf);
     }
 
     // C on a chest opens the rename box; confirming names the chest for everyone.
@@ -123,6 +125,26 @@ public class CraftingTradeTests : GameTest
         Assert.Equal(beams, CraftingWorld.Count(CraftingWorld.Beam));
         Assert.Equal(6 - logsOffered, CraftingWorld.Count(CraftingWorld.Log));
     }
+
+    // Planks are worth 1 each (a craft makes 2): 9 of them for the beam balance out exactly, and Escape
+    // still gives each side its offer back.
+    [Fact]
+    public void ClosingTheTradeGivesBackTheOffers()
+    {
+        var trader = EnterWithTrader();
+        CraftingWorld.Give(CraftingWorld.Plank, 9);
+        Fixtures.Run("hold F 0.3");
+        var ui = Global.code.uiTrading;
+
+        Offer(9);
+        Assert.Equal("Fine, we can have a deal.", ui.txtTraderDialog.text);
+        Fixtures.Run("key Escape");
+
+        Assert.False(ui.gameObject.activeSelf);
+        Assert.Equal(9, CraftingWorld.Count(CraftingWorld.Plank));
+        Assert.Equal(1, trader.storage.GetItemAmountByID(CraftingWorld.Beam));
+        Assert.All(ui.tradingStorageLeft.Items.Concat(ui.tradingStorageRight.Items), i => Assert.True(i == null));
+    }
 }
 
 // Gathering: F on a collectable (driftwood here) rolls its drops into the bag and takes it out of the world.
@@ -142,6 +164,24 @@ public class CraftingGatherTests : GameTest
         Fixtures.Run("hold F 0.3");
         Assert.Equal(2, CraftingWorld.Count(CraftingWorld.Log));
         Assert.True(driftwood == null);
+    }
+
+    // A shelf searched for 2 s (left standing once searched) is counted among the world's taken objects after
+    // the full time, even when none of its drops is rolled.
+    [Fact]
+    public void SearchFinishesTheObjectWhenNothingDrops()
+    {
+        CraftingWorld.EnterWorld();
+        var shelf = new GameObject("Shelf", typeof(Interaction), typeof(CollectableContinuingInteraction)).GetComponent<CollectableContinuingInteraction>();
+        shelf.transform.position = Vector3.forward * 2;
+        shelf.GetComponent<Interaction>().InteractionTime = 2;
+        shelf.dontExplode = true;
+        shelf.possibleItems.Add(new PossibleItem { item = RM.code.ItemDictionary[CraftingWorld.Log].transform, minCount = 1, maxCount = 1, probability = 0 });
+        Fixtures.Run("wait 5");
+
+        Fixtures.Run("hold F 2.5");
+        Assert.Equal(0, CraftingWorld.Count(CraftingWorld.Log));
+        Assert.Contains(ES3Internal.ES3ReferenceMgrBase.Current.Get(shelf.transform), Mainframe.code.M_GlobalData.DestroyObjects);
     }
 }
 
