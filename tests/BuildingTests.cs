@@ -129,4 +129,24 @@ public class BuildingTests : GameTest
         Assert.Equal(1, Global.code.Player.playerStorage.Items.Count(i => i && i.GetComponent<BuildingPiece>()?.BuildingID == CraftingWorld.Stool));
         Assert.DoesNotContain(Global.code.PlayerBuildings, b => b && b.BuildingID == CraftingWorld.Stool);
     }
+
+    // A world saved with a log pile, then a floor with a second floor in its socket, comes back after the log pile
+    // stopped being shipped: the floor's socket still holds the floor placed in it.
+    [Fact]
+    public void SocketKeepsItsPieceWhenAnEarlierPieceIsNoLongerShipped()
+    {
+        CraftingWorld.EnterWorld();
+        new GameObject("Socket", typeof(Socket)).transform.SetParent(RM.code.AllBuildingDic[CraftingWorld.WoodFloor].transform, false);
+        CraftingWorld.Give(CraftingWorld.Plank, 6);
+        CraftingWorld.Build<BuildingPiece>(BuildType.O_Furniture, 3005);
+        SelectFloor();
+        Fixtures.Run("key Mouse0", "wait 0.1", "key Mouse0", "wait 0.1", "key Escape",
+            "key Escape", "click UIGameMenu.btnSaveGame", "wait 1", "click UIGameMenu.btnQuitAndSave", "click UIConfirmation.btnConfirm", "wait 2");
+
+        Object.DestroyImmediate(Resources.LoadAll<BuildingPiece>("Buildings").Single(b => b.BuildingID == 3005).gameObject);
+        Fixtures.Run("click UIMenu.ButtonNewGame", "wait 0.5", "click btnSinglePlayer", "wait 0.5", "click btnStartGame", "wait 3");
+
+        var floors = Global.code.PlayerBuildings.Where(b => b.BuildingID == CraftingWorld.WoodFloor).OrderBy(b => b.PieceID).ToList();
+        Assert.Equal(floors[1], Assert.Single(floors[0].Sockets.Single().m_OccupiedPieces));
+    }
 }
