@@ -153,6 +153,28 @@ public class DoorsTrapsTests : GameTest
             EngineHost.Run(0.2f);
         }
         Assert.Equal(raider.maxHealth - 2 * hit, raider.health);
+
+        // Spikes switched off and on again keep hurting it.
+        spikes.gameObject.SetActive(false);
+        spikes.gameObject.SetActive(true);
+        for (float t = 0; t < cooldown; t += 0.2f)
+        {
+            raider.transform.position = spot;
+            EngineHost.Run(0.2f);
+        }
+        Assert.Equal(raider.maxHealth - 3 * hit, raider.health);
+    }
+
+    [Fact]
+    public void SpikesSpareACharacterJustOutsideThem()
+    {
+        EnterWorld();
+        var spikes = Place<WallSpike>("WallSpike");
+        var raider = Runner.Spawn(Stage.SoldierPrefab(), spikes.transform.position - Vector3.up + Vector3.right * 1.5f).GetComponent<Character>();
+
+        Wait(Get<float>(spikes, "DamageSameDamageableCooldown"));
+
+        Assert.Equal(raider.maxHealth, raider.health);
     }
 
     [Fact]

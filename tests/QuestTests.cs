@@ -130,7 +130,8 @@ public class QuestTests : GameTest
 
         Assert.Equal(QuestObjectiveStatus.Completed, quest.questObjectives[1].Status);
         Assert.Equal(QuestStatus.Completed, quest.status);
-        // Its shipped reward, four logs, is given once.
+        // Its shipped reward, four logs, is given once, however often its completion is reached.
+        Quests.CompleteQuest(quest);
         Assert.Equal(4, Global.code.Player.GetItemAmountByID(Log));
     }
 
