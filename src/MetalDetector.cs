@@ -38,10 +38,7 @@ public class MetalDetector : MonoBehaviour
     
     private float remainPower;
     
-    /// <summary>
-    /// Despite the name, this holds a plain distance, not a squared one (see GetNearestObject).
-    /// </summary>
-    public float nearestDistanceSqr;
+    public float nearestDistance;
 
     public bool Working
     {
@@ -57,7 +54,7 @@ public class MetalDetector : MonoBehaviour
     {
         _light          = M_Light.GetComponent<Light>();
         _light.enabled  = false;
-        nearestDistanceSqr = float.PositiveInfinity;
+        nearestDistance = float.PositiveInfinity;
         TypeTxt.text    = CurType.ToString();
     }
 
@@ -137,20 +134,20 @@ public class MetalDetector : MonoBehaviour
                     // Within 200 units the lamp lights; at 30 or less the beep interval is
                     // distance/20, else distance/10, clamped to 0.3–5 s. At 100 units it beeps
                     // every 10 s, clamped to 5; at 20 units every 1 s.
-                    if (nearestDistanceSqr <= 200)
+                    if (nearestDistance <= 200)
                     {
                         if (!_light.enabled)
                         {
                             _light.enabled = true;
                         }
 
-                        if (nearestDistanceSqr <= 30)
+                        if (nearestDistance <= 30)
                         {
-                            gargeTime = nearestDistanceSqr / 20;
+                            gargeTime = nearestDistance / 20;
                         }
                         else
                         {
-                            gargeTime = nearestDistanceSqr / 10;
+                            gargeTime = nearestDistance / 10;
                         }
 
                         gargeTime = Mathf.Clamp(gargeTime, 0.3f, 5);
@@ -163,7 +160,7 @@ public class MetalDetector : MonoBehaviour
                             M_Light.Play();
                         }
 
-                        DistanceTxt.text = nearestDistanceSqr.ToString("f1");
+                        DistanceTxt.text = nearestDistance.ToString("f1");
                     }
                     else
                     {
@@ -223,15 +220,15 @@ public class MetalDetector : MonoBehaviour
     public void GetNearestObject()
     {
         choppables         = WorldScene.code.choppables.FindAll(t => t.M_ChoppableType == CurType);
-        nearestDistanceSqr = float.PositiveInfinity;
+        nearestDistance    = float.PositiveInfinity;
         foreach (var t in choppables)
         {
             if (t)
             {
                 float distance = Vector3.Distance(t.transform.position, transform.position);
-                if (distance < nearestDistanceSqr)
+                if (distance < nearestDistance)
                 {
-                    nearestDistanceSqr = distance;
+                    nearestDistance = distance;
                 }
             }
         }
