@@ -1050,16 +1050,16 @@ public sealed class UICombat : MonoBehaviour
     }
 
     /// <summary>
-    /// radio is the fill ratio, expected in the 0–1 range.
+    /// ratio is the bar's fill, expected in the 0–1 range.
     /// </summary>
-    public void ShowInteractionBar(float radio, string interactText = "")
+    public void ShowInteractionBar(float ratio, string interactText = "")
     {
         if (!InteractBarRoot.gameObject.activeSelf)
         {
             InteractBarRoot.gameObject.SetActive(true);
         }
 
-        InteractBar.fillAmount = radio;
+        InteractBar.fillAmount = ratio;
         textInteract.text = interactText;
     }
 
