@@ -1030,11 +1030,11 @@ public sealed partial class GlobalData : NetworkBehaviour
 
 
     [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
-    public void RPC_ResetWorldObjects(float radio)
+    public void RPC_ResetWorldObjects(float ratio)
     {
         for (int i = 0; i < WorldScene.code.locationsList.Count; i++)
         {
-            WorldScene.code.locationsList[i].ReactivateLoots(radio);
+            WorldScene.code.locationsList[i].ReactivateLoots(ratio);
         }
     }
 
