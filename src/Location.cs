@@ -410,14 +410,14 @@ public sealed class Location : MonoBehaviour
         return power;
     }
 
-    public void ReactivateLoots(float radio)
+    public void ReactivateLoots(float ratio)
     {
         tempCount = 0;
         templist.Clear();
 
-        // Radio is a fraction of all loot children; 0.5 with 20 children gives 10. Because the
+        // Ratio is a fraction of all loot children; 0.5 with 20 children gives 10. Because the
         // check is "<= amount", up to amount + 1 inactive children are reset.
-        int amount = (int)(radio * scavengeableRoot.childCount);
+        int amount = (int)(ratio * scavengeableRoot.childCount);
 
         for (var i = 0; i < scavengeableRoot.childCount; i++)
         {
