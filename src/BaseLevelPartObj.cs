@@ -39,7 +39,7 @@ public class BaseLevelPartObj : MonoBehaviour
         button.onClick.AddListener(OnClick);
     }
 
-    public void HasSubObj()
+    public void MarkHasSubObj()
     {
         _hasSubObj = true;
         if (subObjMark)

@@ -49,7 +49,7 @@ public class UIDataBank : MonoBehaviour
             // Throws KeyNotFoundException if an entry's DataType has no layer.
             var targetParentObj = dataLayerDict[dataInstances[i].DataType];
             // Called once per entry, so a parent is marked for every child it gets.
-            targetParentObj.HasSubObj();
+            targetParentObj.MarkHasSubObj();
 
             part.Init(dataInstances[i].DisplayName, targetParentObj, PartsLevel.Second, dataInstances[i]);
             Instances.Add(part.gameObject);
