@@ -3330,12 +3330,12 @@ public sealed class PlayerCharacter : MonoBehaviour
         if (canGenerateSoundAlert)
         {
             canGenerateSoundAlert = false;
-            CancelInvoke(nameof(CanGenerateSoundAlert));
-            Invoke(nameof(CanGenerateSoundAlert), 5);
+            CancelInvoke(nameof(AllowSoundAlert));
+            Invoke(nameof(AllowSoundAlert), 5);
         }
     }
 
-    private void CanGenerateSoundAlert()
+    private void AllowSoundAlert()
     {
         canGenerateSoundAlert = true;
     }
