@@ -219,59 +219,59 @@ public sealed class PlayerDummy : NetworkBehaviour, IDamageable
             {
                 RPC_ChangeIndex(DummyNetworkedPropertiesIndex.SkinIndex, Mainframe.code.SaveManager.CharacterCustomization.SkinIndex);
             }
-            int ClothesIndex1 = Global.code.Player.clothes ? Global.code.Player.clothes.itemIndex : -1;
+            int currentClothesIndex = Global.code.Player.clothes ? Global.code.Player.clothes.itemIndex : -1;
 
-            if (ClothesIndex1 != ClothesIndex)
+            if (currentClothesIndex != ClothesIndex)
             {
-                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.ClothesIndex, ClothesIndex1);
+                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.ClothesIndex, currentClothesIndex);
             }
-            int HelmetIndex1 = Global.code.Player.helmet ? Global.code.Player.helmet.itemIndex : -1;
+            int currentHelmetIndex = Global.code.Player.helmet ? Global.code.Player.helmet.itemIndex : -1;
 
-            if (HelmetIndex1 != HelmetIndex)
+            if (currentHelmetIndex != HelmetIndex)
             {
-                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.HelmetIndex, HelmetIndex1);
+                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.HelmetIndex, currentHelmetIndex);
             }
-            int ArmorIndex1 = Global.code.Player.armor ? Global.code.Player.armor.itemIndex : -1;
+            int currentArmorIndex = Global.code.Player.armor ? Global.code.Player.armor.itemIndex : -1;
 
-            if (ArmorIndex1 != ArmorIndex)
+            if (currentArmorIndex != ArmorIndex)
             {
-                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.ArmorIndex, ArmorIndex1);
+                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.ArmorIndex, currentArmorIndex);
             }
-            int BackpackIndex1 = Global.code.Player.backpack ? Global.code.Player.backpack.itemIndex : -1;
+            int currentBackpackIndex = Global.code.Player.backpack ? Global.code.Player.backpack.itemIndex : -1;
 
-            if (BackpackIndex1 != BackpackIndex)
+            if (currentBackpackIndex != BackpackIndex)
             {
-                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.BackpackIndex, BackpackIndex1);
+                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.BackpackIndex, currentBackpackIndex);
             }
-            int MaskIndex1 = Global.code.Player.mask ? Global.code.Player.mask.itemIndex : -1;
+            int currentMaskIndex = Global.code.Player.mask ? Global.code.Player.mask.itemIndex : -1;
 
-            if (MaskIndex1 != MaskIndex)
+            if (currentMaskIndex != MaskIndex)
             {
-                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.MaskIndex, MaskIndex1);
+                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.MaskIndex, currentMaskIndex);
             }
-            int PantsIndex1 = Global.code.Player.pants ? Global.code.Player.pants.itemIndex : -1;
+            int currentPantsIndex = Global.code.Player.pants ? Global.code.Player.pants.itemIndex : -1;
 
-            if (PantsIndex1 != PantsIndex)
+            if (currentPantsIndex != PantsIndex)
             {
-                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.PantsIndex, PantsIndex1);
+                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.PantsIndex, currentPantsIndex);
             }
-            int ShoesIndex1 = Global.code.Player.shoes ? Global.code.Player.shoes.itemIndex : -1;
+            int currentShoesIndex = Global.code.Player.shoes ? Global.code.Player.shoes.itemIndex : -1;
 
-            if (ShoesIndex1 != ShoesIndex)
+            if (currentShoesIndex != ShoesIndex)
             {
-                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.ShoesIndex, ShoesIndex1);
+                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.ShoesIndex, currentShoesIndex);
             }
-            int GlovesIndex1 = Global.code.Player.gloves ? Global.code.Player.gloves.itemIndex : -1;
+            int currentGlovesIndex = Global.code.Player.gloves ? Global.code.Player.gloves.itemIndex : -1;
 
-            if (GlovesIndex1 != GlovesIndex)
+            if (currentGlovesIndex != GlovesIndex)
             {
-                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.GlovesIndex, GlovesIndex1);
+                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.GlovesIndex, currentGlovesIndex);
             }
 
-            int VehicleIndex1 = (!Global.code.Player.seatObject && !Global.code.Player.CurHelicopter && !Global.code.Player.drivingObject) ? 0 : 1;
-            if (VehicleIndex1 != VehicleIndex)
+            int currentVehicleIndex = (!Global.code.Player.seatObject && !Global.code.Player.CurHelicopter && !Global.code.Player.drivingObject) ? 0 : 1;
+            if (currentVehicleIndex != VehicleIndex)
             {
-                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.VehicleIndex, VehicleIndex1);
+                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.VehicleIndex, currentVehicleIndex);
             }
 
             if (HairColor != Mainframe.code.SaveManager.CharacterCustomization.HairColor)
@@ -325,11 +325,11 @@ public sealed class PlayerDummy : NetworkBehaviour, IDamageable
                 RPC_ChangeIndex(DummyNetworkedPropertiesIndex.WeaponIndex, 0);
             }
 
-            int WeaponInHandIndex1 = Global.code.Player.weaponInHand ? Global.code.Player.weaponInHand.GetComponent<Item>().itemIndex : -1;
+            int currentWeaponInHandIndex = Global.code.Player.weaponInHand ? Global.code.Player.weaponInHand.GetComponent<Item>().itemIndex : -1;
 
-            if (WeaponInHandIndex1 != WeaponInHandIndex)
+            if (currentWeaponInHandIndex != WeaponInHandIndex)
             {
-                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.WeaponInHandIndex, WeaponInHandIndex1);
+                RPC_ChangeIndex(DummyNetworkedPropertiesIndex.WeaponInHandIndex, currentWeaponInHandIndex);
             }
         }
     }
