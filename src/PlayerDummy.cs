@@ -66,7 +66,7 @@ public sealed class PlayerDummy : NetworkBehaviour, IDamageable
     public GameObject HeadLight;
     #endregion
 
-    private static readonly int Color1 = Shader.PropertyToID("_Color");
+    private static readonly int ColorPropertyId = Shader.PropertyToID("_Color");
 
     public bool IsSeverControl;
 
@@ -992,7 +992,7 @@ public sealed class PlayerDummy : NetworkBehaviour, IDamageable
         {
             foreach (Material m in r.materials)
             {
-                m.SetColor(Color1, hairColor);
+                m.SetColor(ColorPropertyId, hairColor);
             }
         }
         playerDummy.tempClothes.AddItem(trans);
