@@ -253,37 +253,37 @@ public sealed class InputManager : MonoBehaviour
     /// </summary>
     public void RefreshKeyActions()
     {
-        if (TryGetKeyAction(moveForwardKeyActionName, out KeyAction keyAction)) MoveForwardKeyAction = keyAction;
-        if (TryGetKeyAction(moveBackKeyActionName, out KeyAction keyAction2)) MoveBackwardKeyAction = keyAction2;
-        if (TryGetKeyAction(moveLeftKeyActionName, out KeyAction keyAction3)) MoveLeftKeyAction = keyAction3;
-        if (TryGetKeyAction(moveRightKeyActionName, out KeyAction keyAction4)) MoveRightKeyAction = keyAction4;
+        if (TryGetKeyAction(moveForwardKeyActionName, out KeyAction moveForward)) MoveForwardKeyAction = moveForward;
+        if (TryGetKeyAction(moveBackKeyActionName, out KeyAction moveBack)) MoveBackwardKeyAction = moveBack;
+        if (TryGetKeyAction(moveLeftKeyActionName, out KeyAction moveLeft)) MoveLeftKeyAction = moveLeft;
+        if (TryGetKeyAction(moveRightKeyActionName, out KeyAction moveRight)) MoveRightKeyAction = moveRight;
 
-        if (TryGetKeyAction(jumpKeyActionName, out KeyAction keyAction5)) JumpKeyAction = keyAction5;
-        if (TryGetKeyAction(crouchKeyActionName, out KeyAction keyAction6)) CrouchKeyAction = keyAction6;
-        if (TryGetKeyAction(sprintKeyActionName, out KeyAction keyAction7)) SprintKeyAction = keyAction7;
+        if (TryGetKeyAction(jumpKeyActionName, out KeyAction jump)) JumpKeyAction = jump;
+        if (TryGetKeyAction(crouchKeyActionName, out KeyAction crouch)) CrouchKeyAction = crouch;
+        if (TryGetKeyAction(sprintKeyActionName, out KeyAction sprint)) SprintKeyAction = sprint;
 
-        if (TryGetKeyAction(fireKeyActionName, out KeyAction keyAction8)) FireKeyAction = keyAction8;
-        if (TryGetKeyAction(aimKeyActionName, out KeyAction keyAction10)) AimKeyAction = keyAction10;
-        if (TryGetKeyAction(reloadKeyActionName, out KeyAction keyAction11)) ReloadKeyAction = keyAction11;
-        if (TryGetKeyAction(switchFireModeKeyActionName, out KeyAction keyAction14)) SwitchFireModeKeyAction = keyAction14;
+        if (TryGetKeyAction(fireKeyActionName, out KeyAction fire)) FireKeyAction = fire;
+        if (TryGetKeyAction(aimKeyActionName, out KeyAction aim)) AimKeyAction = aim;
+        if (TryGetKeyAction(reloadKeyActionName, out KeyAction reload)) ReloadKeyAction = reload;
+        if (TryGetKeyAction(switchFireModeKeyActionName, out KeyAction switchFireMode)) SwitchFireModeKeyAction = switchFireMode;
 
-        if (TryGetKeyAction(interactKeyActionName, out KeyAction keyAction13)) InteractKeyAction = keyAction13;
+        if (TryGetKeyAction(interactKeyActionName, out KeyAction interact)) InteractKeyAction = interact;
         if (TryGetKeyAction(interactSecondaryKeyActionName, out KeyAction interactSecondary)) InteractSecondaryKeyAction = interactSecondary;
 
         if (TryGetKeyAction(LIGHT_KEY_ACTION_NAME, out KeyAction light)) LightKeyAction = light;
         
-        if (TryGetKeyAction(quickSlot1KeyActionName, out KeyAction keyAction15)) QuickSlot1KeyAction = keyAction15;
-        if (TryGetKeyAction(quickSlot2KeyActionName, out KeyAction keyAction16)) QuickSlot2KeyAction = keyAction16;
-        if (TryGetKeyAction(quickSlot3KeyActionName, out KeyAction keyAction17)) QuickSlot3KeyAction = keyAction17;
-        if (TryGetKeyAction(quickSlot4KeyActionName, out KeyAction keyAction18)) QuickSlot4KeyAction = keyAction18;
-        if (TryGetKeyAction(quickSlot5KeyActionName, out KeyAction keyAction19)) QuickSlot5KeyAction = keyAction19;
-        if (TryGetKeyAction(quickSlot6KeyActionName, out KeyAction keyAction20)) QuickSlot6KeyAction = keyAction20;
-        if (TryGetKeyAction(quickSlot7KeyActionName, out KeyAction keyAction21)) QuickSlot7KeyAction = keyAction21;
-        if (TryGetKeyAction(quickSlot8KeyActionName, out KeyAction keyAction22)) QuickSlot8KeyAction = keyAction22;
+        if (TryGetKeyAction(quickSlot1KeyActionName, out KeyAction quickSlot1)) QuickSlot1KeyAction = quickSlot1;
+        if (TryGetKeyAction(quickSlot2KeyActionName, out KeyAction quickSlot2)) QuickSlot2KeyAction = quickSlot2;
+        if (TryGetKeyAction(quickSlot3KeyActionName, out KeyAction quickSlot3)) QuickSlot3KeyAction = quickSlot3;
+        if (TryGetKeyAction(quickSlot4KeyActionName, out KeyAction quickSlot4)) QuickSlot4KeyAction = quickSlot4;
+        if (TryGetKeyAction(quickSlot5KeyActionName, out KeyAction quickSlot5)) QuickSlot5KeyAction = quickSlot5;
+        if (TryGetKeyAction(quickSlot6KeyActionName, out KeyAction quickSlot6)) QuickSlot6KeyAction = quickSlot6;
+        if (TryGetKeyAction(quickSlot7KeyActionName, out KeyAction quickSlot7)) QuickSlot7KeyAction = quickSlot7;
+        if (TryGetKeyAction(quickSlot8KeyActionName, out KeyAction quickSlot8)) QuickSlot8KeyAction = quickSlot8;
 
-        if (TryGetKeyAction(SHOW_MOUSE_KEY_ACTION_NAME, out KeyAction keyAction23)) ShowMouseKeyAction = keyAction23;
+        if (TryGetKeyAction(SHOW_MOUSE_KEY_ACTION_NAME, out KeyAction showMouse)) ShowMouseKeyAction = showMouse;
 
-        if (TryGetKeyAction(cheatMenuKeyActionName, out KeyAction keyAction36)) CheatMenuKeyAction = keyAction36;
+        if (TryGetKeyAction(cheatMenuKeyActionName, out KeyAction cheatMenu)) CheatMenuKeyAction = cheatMenu;
 
         if (TryGetKeyAction(inventoryMenuKeyActionName, out KeyAction inventoryMenu)) InventoryMenuKeyAction = inventoryMenu;
         if (TryGetKeyAction(buildingMenuKeyActionName, out KeyAction buildingMenu)) BuildingMenuKeyAction = buildingMenu;
