@@ -66,137 +66,137 @@ public sealed class PlayerSkill : MonoBehaviour
 
     private void CalculateSkillLevelUp()
     {
-        var skill = _skillDict[PlayerSkillType.Constitution];
+        var constitution = _skillDict[PlayerSkillType.Constitution];
         // Level goes up by at most one per call and leftover experience is discarded; at level 3
         // more than 11 experience is needed.
-        if (skill.skillExp > 5 + skill.skillLevel * 2)
+        if (constitution.skillExp > 5 + constitution.skillLevel * 2)
         {
-            skill.skillExp = 0;
-            skill.skillLevel += 1;
+            constitution.skillExp = 0;
+            constitution.skillLevel += 1;
         }
 
-        var skill1 = _skillDict[PlayerSkillType.LungCapacity];
-        if (skill1.skillExp > 5 + skill1.skillLevel * 2)
+        var lungCapacity = _skillDict[PlayerSkillType.LungCapacity];
+        if (lungCapacity.skillExp > 5 + lungCapacity.skillLevel * 2)
         {
-            skill1.skillExp = 0;
-            skill1.skillLevel += 1;
+            lungCapacity.skillExp = 0;
+            lungCapacity.skillLevel += 1;
         }
 
-        var skill23 = _skillDict[PlayerSkillType.Swimming];
-        if (skill23.skillExp > 5 + skill23.skillLevel * 2)
+        var swimming = _skillDict[PlayerSkillType.Swimming];
+        if (swimming.skillExp > 5 + swimming.skillLevel * 2)
         {
-            skill23.skillExp = 0;
-            skill23.skillLevel += 1;
+            swimming.skillExp = 0;
+            swimming.skillLevel += 1;
         }
 
-        var skill2 = _skillDict[PlayerSkillType.Running];
-        if (skill2.skillExp > 5 + skill2.skillLevel * 2)
+        var running = _skillDict[PlayerSkillType.Running];
+        if (running.skillExp > 5 + running.skillLevel * 2)
         {
-            skill2.skillExp = 0;
-            skill2.skillLevel += 1;
+            running.skillExp = 0;
+            running.skillLevel += 1;
         }
 
-        var skill3 = _skillDict[PlayerSkillType.Jumping];
-        if (skill3.skillExp > 5 + skill3.skillLevel * 2)
+        var jumping = _skillDict[PlayerSkillType.Jumping];
+        if (jumping.skillExp > 5 + jumping.skillLevel * 2)
         {
-            skill3.skillExp = 0;
-            skill3.skillLevel += 1;
+            jumping.skillExp = 0;
+            jumping.skillLevel += 1;
         }
 
-        var skill6 = _skillDict[PlayerSkillType.Stamina];
-        if (skill6.skillExp > 5 + skill6.skillLevel * 2)
+        var stamina = _skillDict[PlayerSkillType.Stamina];
+        if (stamina.skillExp > 5 + stamina.skillLevel * 2)
         {
-            skill6.skillExp = 0;
-            skill6.skillLevel += 1;
+            stamina.skillExp = 0;
+            stamina.skillLevel += 1;
         }
 
-        var skill12 = _skillDict[PlayerSkillType.Scavenging];
+        var scavenging = _skillDict[PlayerSkillType.Scavenging];
         // Scavenging needs more than 20 plus 3 per level: at level 0, 21 experience.
-        if (skill12.skillExp > 20 + skill12.skillLevel * 3)
+        if (scavenging.skillExp > 20 + scavenging.skillLevel * 3)
         {
-            skill12.skillExp = 0;
-            skill12.skillLevel += 1;
+            scavenging.skillExp = 0;
+            scavenging.skillLevel += 1;
         }
 
-        var skill4 = _skillDict[PlayerSkillType.Trading];
+        var trading = _skillDict[PlayerSkillType.Trading];
         // Trading needs more than 50 plus 6 per level: at level 2, 63 experience.
-        if (skill4.skillExp > 50 + skill4.skillLevel * 6)
+        if (trading.skillExp > 50 + trading.skillLevel * 6)
         {
-            skill4.skillExp = 0;
-            skill4.skillLevel += 1;
+            trading.skillExp = 0;
+            trading.skillLevel += 1;
         }
 
-        var skill5 = _skillDict[PlayerSkillType.Survival];
+        var survival = _skillDict[PlayerSkillType.Survival];
         // Survival needs more than 60 plus 10 per level: at level 1, 71 experience.
-        if (skill5.skillExp > 60 + skill5.skillLevel * 10)
+        if (survival.skillExp > 60 + survival.skillLevel * 10)
         {
-            skill5.skillExp = 0;
-            skill5.skillLevel += 1;
+            survival.skillExp = 0;
+            survival.skillLevel += 1;
         }
 
-        var skill13 = _skillDict[PlayerSkillType.Archery];
-        if (skill13.skillExp > 5 + skill13.skillLevel * 2)
+        var archery = _skillDict[PlayerSkillType.Archery];
+        if (archery.skillExp > 5 + archery.skillLevel * 2)
         {
-            skill13.skillExp = 0;
-            skill13.skillLevel += 1;
+            archery.skillExp = 0;
+            archery.skillLevel += 1;
         }
 
       
-        var skill24 = _skillDict[PlayerSkillType.Pistol];
-        if (skill24.skillExp > 5 + skill24.skillLevel * 2)
+        var pistol = _skillDict[PlayerSkillType.Pistol];
+        if (pistol.skillExp > 5 + pistol.skillLevel * 2)
         {
-            skill24.skillExp = 0;
-            skill24.skillLevel += 1;
+            pistol.skillExp = 0;
+            pistol.skillLevel += 1;
         }
 
-        var skill25 = _skillDict[PlayerSkillType.Shotgun];
-        if (skill25.skillExp > 5 + skill25.skillLevel * 2)
+        var shotgun = _skillDict[PlayerSkillType.Shotgun];
+        if (shotgun.skillExp > 5 + shotgun.skillLevel * 2)
         {
-            skill25.skillExp = 0;
-            skill25.skillLevel += 1;
+            shotgun.skillExp = 0;
+            shotgun.skillLevel += 1;
         }
 
-        var skill26 = _skillDict[PlayerSkillType.SubmachineGun];
-        if (skill26.skillExp > 5 + skill26.skillLevel * 2)
+        var submachineGun = _skillDict[PlayerSkillType.SubmachineGun];
+        if (submachineGun.skillExp > 5 + submachineGun.skillLevel * 2)
         {
-            skill26.skillExp = 0;
-            skill26.skillLevel += 1;
+            submachineGun.skillExp = 0;
+            submachineGun.skillLevel += 1;
         }
 
-        var skill27 = _skillDict[PlayerSkillType.Rifle];
-        if (skill27.skillExp > 5 + skill27.skillLevel * 2)
+        var rifle = _skillDict[PlayerSkillType.Rifle];
+        if (rifle.skillExp > 5 + rifle.skillLevel * 2)
         {
-            skill27.skillExp = 0;
-            skill27.skillLevel += 1;
+            rifle.skillExp = 0;
+            rifle.skillLevel += 1;
         }
 
-        var skill28 = _skillDict[PlayerSkillType.Sniper];
-        if (skill28.skillExp > 5 + skill28.skillLevel * 2)
+        var sniper = _skillDict[PlayerSkillType.Sniper];
+        if (sniper.skillExp > 5 + sniper.skillLevel * 2)
         {
-            skill28.skillExp = 0;
-            skill28.skillLevel += 1;
+            sniper.skillExp = 0;
+            sniper.skillLevel += 1;
         }
 
-        var skill29 = _skillDict[PlayerSkillType.Melee];
+        var melee = _skillDict[PlayerSkillType.Melee];
         // Melee grows by 1 per level instead of 2: at level 4, 11 experience.
-        if (skill29.skillExp > 6 + skill29.skillLevel)
+        if (melee.skillExp > 6 + melee.skillLevel)
         {
-            skill29.skillExp = 0;
-            skill29.skillLevel += 1;
+            melee.skillExp = 0;
+            melee.skillLevel += 1;
         }
 
-        var skill30 = _skillDict[PlayerSkillType.Explosives];
-        if (skill30.skillExp > 5 + skill30.skillLevel * 2)
+        var explosives = _skillDict[PlayerSkillType.Explosives];
+        if (explosives.skillExp > 5 + explosives.skillLevel * 2)
         {
-            skill30.skillExp = 0;
-            skill30.skillLevel += 1;
+            explosives.skillExp = 0;
+            explosives.skillLevel += 1;
         }
 
-        var skill31 = _skillDict[PlayerSkillType.Armor];
-        if (skill31.skillExp > 5 + skill31.skillLevel * 2)
+        var armor = _skillDict[PlayerSkillType.Armor];
+        if (armor.skillExp > 5 + armor.skillLevel * 2)
         {
-            skill31.skillExp = 0;
-            skill31.skillLevel += 1;
+            armor.skillExp = 0;
+            armor.skillLevel += 1;
         }
 
         for (var i = 0; i < skills.Length; i++)
