@@ -33,26 +33,26 @@ public class BuildingItem : MonoBehaviour
 
 	private void OnItemCreated()
 	{
-		if (!M_Item.itemProperties.TryGetValue(0, out var value) || !M_Item.itemProperties.TryGetValue(1, out var value2))
+		if (!M_Item.itemProperties.TryGetValue(0, out var typeProperty) || !M_Item.itemProperties.TryGetValue(1, out var idProperty))
 		{
 			return;
 		}
-		M_BuildingItemType = (BuildingItemType)(int)value;
-		BuildingID = (int)value2;
+		M_BuildingItemType = (BuildingItemType)(int)typeProperty;
+		BuildingID = (int)idProperty;
 		if (M_BuildingItemType == BuildingItemType.BuildingPiece)
 		{
-			if (RM.code.AllBuildingDic.TryGetValue(BuildingID, out var value3))
+			if (RM.code.AllBuildingDic.TryGetValue(BuildingID, out var buildingPiece))
 			{
-				M_BuildingPiece = value3;
+				M_BuildingPiece = buildingPiece;
 				M_Item.localizedItemName = M_BuildingPiece.localizedBuildingName;
 				M_Item.icon = M_BuildingPiece.icon;
 			}
 		}
-		else if (RM.code.ItemDictionary.TryGetValue(BuildingID, out var value4))
+		else if (RM.code.ItemDictionary.TryGetValue(BuildingID, out var itemPrefab))
 		{
-			M_BuildingPiece = value4.GetComponent<BuildingPiece>();
-			M_Item.localizedItemName = value4.localizedItemName;
-			M_Item.icon = value4.icon;
+			M_BuildingPiece = itemPrefab.GetComponent<BuildingPiece>();
+			M_Item.localizedItemName = itemPrefab.localizedItemName;
+			M_Item.icon = itemPrefab.icon;
 		}
 	}
 
