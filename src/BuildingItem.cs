@@ -33,7 +33,7 @@ public class BuildingItem : MonoBehaviour
 
 	private void OnItemCreated()
 	{
-		if (!M_Item.itemProperties.TryGetValue(0, out var typeProperty) || !M_Item.itemProperties.TryGetValue(1, out var idProperty))
+		if (!M_Item.itemProperties.TryGetValue((int)BuildingItemPropertyKey.Type, out var typeProperty) || !M_Item.itemProperties.TryGetValue((int)BuildingItemPropertyKey.ID, out var idProperty))
 		{
 			return;
 		}
@@ -74,8 +74,8 @@ public class BuildingItem : MonoBehaviour
 			M_BuildingPiece = RM.code.AllBuildingDic[BuildingID];
 			M_BuildingItemType = BuildingItemType.BuildingPiece;
 		}
-		M_Item.itemProperties.Add(0, (int)M_BuildingItemType);
-		M_Item.itemProperties.Add(1, BuildingID);
+		M_Item.itemProperties.Add((int)BuildingItemPropertyKey.Type, (int)M_BuildingItemType);
+		M_Item.itemProperties.Add((int)BuildingItemPropertyKey.ID, BuildingID);
 	}
 
 	public BuildingPiece GetBuildPiece()
