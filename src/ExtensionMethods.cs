@@ -93,11 +93,8 @@ public static class ExtensionMethods
 			// needs.
 			int k = UnityEngine.Random.Range(0, n+1);
 			T value = list[k];
-			T value2 = list[n];
-			T value3 = value2;
-			list[k] = value3;
-			value3 = value;
-			list[n] = value3;
+			list[k] = list[n];
+			list[n] = value;
 		}
 	}
 
