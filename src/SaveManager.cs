@@ -4540,9 +4540,8 @@ public sealed class SaveManager : MonoBehaviour
             if (ES3.KeyExists(SaveKeyKeyActions, SettingSaveFilePath))
             {
                 var keyActions = ES3.Load<KeyAction[]>(SaveKeyKeyActions, SettingSaveFilePath);
-                foreach (var t in keyActions)
+                foreach (var keyAction in keyActions)
                 {
-                    var keyAction = t;
                     // Saved bindings are matched by keyName. Saved names with no match are
                     // skipped, and actions with no saved entry keep their current key.
                     var targetKeyAction = InputManager.Instance.keyActions.FirstOrDefault(x => x.keyName == keyAction.keyName);
