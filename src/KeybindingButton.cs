@@ -18,7 +18,6 @@ public sealed class KeybindingButton : MonoBehaviour
     // Start is called before the first frame update
     public void Start()
     {
-        Transform transform = base.transform;
         // The GameObject name is the lookup key, so it must equal a KeyAction.keyName exactly,
         // case included.
         keyName = transform.name;
