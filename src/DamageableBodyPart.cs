@@ -32,9 +32,8 @@ public sealed class DamageableBodyPart : MonoBehaviour
         if (mainObj.TryGetComponent<IDamageable>(out var damageable))
         {
 
-            IDamageable damageable2 = damageable;
             // The copy carries the hit zone's type; the caller's DamageInfo is left unchanged.
-            damageable2.TakeDamage(damageInfo with
+            damageable.TakeDamage(damageInfo with
             {
                 BodyPartType = crashtype
             });
