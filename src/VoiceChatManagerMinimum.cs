@@ -16,7 +16,7 @@ public sealed class VoiceChatManagerMinimum : MonoBehaviour, IConnectionCallback
 
     public Recorder Recorder => recorder;
     public UnityVoiceClient VoiceConnection => voiceConnection;
-    public bool IsConnected => ((VoiceConnection) voiceConnection).Client.IsConnected;
+    public bool IsConnected => voiceConnection.Client.IsConnected;
 
     [System.NonSerialized] public bool ClientVoiceChatRegionUpdated;
 
@@ -25,7 +25,7 @@ public sealed class VoiceChatManagerMinimum : MonoBehaviour, IConnectionCallback
         ClientVoiceChatRegionUpdated = false;
 
         // Voice
-        ((VoiceConnection) voiceConnection).Client.AddCallbackTarget(this);
+        voiceConnection.Client.AddCallbackTarget(this);
         // Transmission is always on when enabled. Push-to-talk overrides it each frame only while
         // that setting is on.
         recorder.TransmitEnabled = true;
@@ -50,7 +50,7 @@ public sealed class VoiceChatManagerMinimum : MonoBehaviour, IConnectionCallback
     private void OnDisable()
     {
         // Voice
-        ((VoiceConnection) voiceConnection).Client.RemoveCallbackTarget(this);
+        voiceConnection.Client.RemoveCallbackTarget(this);
         recorder.TransmitEnabled = false;
     }
 
