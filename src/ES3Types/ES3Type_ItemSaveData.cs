@@ -40,16 +40,16 @@ namespace ES3Types
 				switch (property)
 				{
 				case "itemID":
-					itemSaveData = (ItemSaveData)(object)reader.SetPrivateField("itemID", reader.Read<int>(), (object)itemSaveData);
+					itemSaveData = (ItemSaveData)reader.SetPrivateField("itemID", reader.Read<int>(), itemSaveData);
 					break;
 				case "amount":
-					itemSaveData = (ItemSaveData)(object)reader.SetPrivateField("amount", reader.Read<int>(), (object)itemSaveData);
+					itemSaveData = (ItemSaveData)reader.SetPrivateField("amount", reader.Read<int>(), itemSaveData);
 					break;
 				case "condition":
-					itemSaveData = (ItemSaveData)(object)reader.SetPrivateField("condition", reader.Read<float>(), (object)itemSaveData);
+					itemSaveData = (ItemSaveData)reader.SetPrivateField("condition", reader.Read<float>(), itemSaveData);
 					break;
 				case "itemProperties":
-					itemSaveData = (ItemSaveData)(object)reader.SetPrivateField("itemProperties", reader.Read<Dictionary<int, ItemProperty>>(), (object)itemSaveData);
+					itemSaveData = (ItemSaveData)reader.SetPrivateField("itemProperties", reader.Read<Dictionary<int, ItemProperty>>(), itemSaveData);
 					break;
 				// This key is read but never written by WriteObject. When true, it becomes
 				// property 0 after the loop.
@@ -66,14 +66,14 @@ namespace ES3Types
 			// stored in.
 			if (flag)
 			{
-				itemSaveData.ItemProperties.Add(0, (ItemProperty)true);
+				itemSaveData.ItemProperties.Add(0, true);
 			}
 		}
 
 		protected override object ReadObject<T>(ES3Reader reader)
 		{
 			ItemSaveData itemSaveData = new ItemSaveData();
-			ReadObject<T>(reader, (object)itemSaveData);
+			ReadObject<T>(reader, itemSaveData);
 			return itemSaveData;
 		}
 	}
