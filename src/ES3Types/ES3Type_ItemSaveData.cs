@@ -34,7 +34,7 @@ namespace ES3Types
 		protected override void ReadObject<T>(ES3Reader reader, object obj)
 		{
 			ItemSaveData itemSaveData = (ItemSaveData)obj;
-			bool flag = false;
+			bool isCombinedWithItem = false;
 			foreach (string property in reader.Properties)
 			{
 				switch (property)
@@ -54,7 +54,7 @@ namespace ES3Types
 				// This key is read but never written by WriteObject. When true, it becomes
 				// property 0 after the loop.
 				case "isCombinedWithItem":
-					flag = reader.Read<bool>();
+					isCombinedWithItem = reader.Read<bool>();
 					break;
 				// Unknown keys are skipped so the remaining properties still read.
 				default:
@@ -64,7 +64,7 @@ namespace ES3Types
 			}
 			// Applied after the loop, so it holds whichever order itemProperties and this key were
 			// stored in.
-			if (flag)
+			if (isCombinedWithItem)
 			{
 				itemSaveData.ItemProperties.Add(0, true);
 			}
