@@ -104,7 +104,7 @@ public partial class Animal : NetworkBehaviour, IDamageable
 				if (dist < 5){
 					agent.SetDestination(target.position);
 				}else if (dist < 10){
-					agent.SetDestination(target.position + new Vector3((float)UnityEngine.Random.Range(-3,3),0,(float)UnityEngine.Random.Range(-3,3)));
+					agent.SetDestination(target.position + new Vector3(UnityEngine.Random.Range(-3,3),0,UnityEngine.Random.Range(-3,3)));
 				}
 			}
 			else{
