@@ -208,11 +208,11 @@ public sealed class UIInventory : MonoBehaviour
 			}
 		}
 		_chestSlots.Clear();
-		foreach (Transform slot2 in chestItemIconGroup)
+		foreach (Transform chestSlot in chestItemIconGroup)
 		{
-			if (slot2.TryGetComponent(out UIInventoryStorageSlot component2))
+			if (chestSlot.TryGetComponent(out UIInventoryStorageSlot storageSlot))
 			{
-				_chestSlots.Add(component2);
+				_chestSlots.Add(storageSlot);
 			}
 			else
 			{
