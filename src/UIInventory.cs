@@ -773,48 +773,48 @@ public sealed class UIInventory : MonoBehaviour
 
 	public void Craft(Transform itemTransform)
 	{
-		if (!itemTransform.TryGetComponent(out Craftable component))
+		if (!itemTransform.TryGetComponent(out Craftable craftable))
 		{
 			BrideBexLogger.LogError(this, "Crafted item has no Craftable component!");
 			return;
 		}
 		// A positive timer means crafting this item is still cooling down, so nothing is made or
 		// used up.
-		if (component.timer > 0)
+		if (craftable.timer > 0)
 		{
 			return;
 		}
 		// The copy is made before the requirements are checked. If it has no Item component, the
 		// method returns and leaves the copy in place.
-		Transform obj = Utility.Instantiate(itemTransform);
-		if (!obj.TryGetComponent(out Item component2))
+		Transform craftedTransform = Utility.Instantiate(itemTransform);
+		if (!craftedTransform.TryGetComponent(out Item craftedItem))
 		{
 			BrideBexLogger.LogError(this, "Crafted item has no Item component!");
 			return;
 		}
-		foreach (CraftingItemRequirement itemRequirement in component.itemRequirements)
+		foreach (CraftingItemRequirement itemRequirement in craftable.itemRequirements)
 		{
 			if (!itemRequirement.item)
 			{
 				BrideBexLogger.LogError(this, "Crafting item requirement is null!");
 				continue;
 			}
-			if (!itemRequirement.item.TryGetComponent(out Item component3))
+			if (!itemRequirement.item.TryGetComponent(out Item requiredItem))
 			{
 				BrideBexLogger.LogError(this, "Crafting item requirement has no Item component!");
 				continue;
 			}
 			// The required items are used up without checking that the player has them. Any check
 			// must happen before this method is called.
-			Global.code.Player.ConsumeItem(component3.ItemID, itemRequirement.amount);
+			Global.code.Player.ConsumeItem(requiredItem.ItemID, itemRequirement.amount);
 		}
 		// The new stack size is taken from the item's craftAmount, not from the prefab's Amount.
-		component2.Amount = component2.craftAmount;
-		Global.code.Player.playerStorage.AddItem(component2, placeInEmptySlot: false);
-		Global.code.uiCombat.RemoveWishlistByName(obj.gameObject);
+		craftedItem.Amount = craftedItem.craftAmount;
+		Global.code.Player.playerStorage.AddItem(craftedItem, placeInEmptySlot: false);
+		Global.code.uiCombat.RemoveWishlistByName(craftedTransform.gameObject);
 		Global.code.uiInventory.Refresh();
 		RM.code.PlayOneShot(RM.code.sndCraftedItem);
-		craftItemEventChannel.Raise(component2);
+		craftItemEventChannel.Raise(craftedItem);
 	}
 
 	public void ShowSplitPenal(Item itemToSplit)
