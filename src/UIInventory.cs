@@ -272,7 +272,7 @@ public sealed class UIInventory : MonoBehaviour
 		}
 		_currentOperatingChest = chestStorage;
 		Storage storage = chestStorage.Storage;
-		if ((bool)storage)
+		if (storage)
 		{
 			_currentOperatingChestStorage = storage;
 			Open(storage);
@@ -281,7 +281,7 @@ public sealed class UIInventory : MonoBehaviour
 
 	public void Open(Storage storage)
 	{
-		if ((bool)storage)
+		if (storage)
 		{
 			_currentOperatingChestStorage = storage;
 			chestGroup.SetActive(true);
@@ -313,7 +313,7 @@ public sealed class UIInventory : MonoBehaviour
 
 	private void RefreshDecomposeTable()
 	{
-		if ((bool)_decomposeTableStorage)
+		if (_decomposeTableStorage)
 		{
 			decomposingSlot.Init(_decomposeTableStorage, 0);
 			// Refresh runs Init again on every call, so listeners added here pile up. Each later
@@ -339,7 +339,7 @@ public sealed class UIInventory : MonoBehaviour
 		SquadPenal.gameObject.SetActive(false);
 		_itemToSplit = null;
 		SplitPenal.gameObject.SetActive(false);
-		if ((bool)M_DecomposeTable)
+		if (M_DecomposeTable)
 		{
 			M_DecomposeTable.ResetStorage();
 			M_DecomposeTable = null;
@@ -349,11 +349,11 @@ public sealed class UIInventory : MonoBehaviour
 			Global.code.uiCombat.HideNewBlueprintHint();
 		}
 		Global.code.uiMain.Close();
-		if ((bool)_currentOperatingChestStorage && _currentOperatingChestStorage.TryGetComponent(out Chest component))
+		if (_currentOperatingChestStorage && _currentOperatingChestStorage.TryGetComponent(out Chest component))
 		{
 			component.CloseChest();
 		}
-		if ((bool)_currentOperatingChest)
+		if (_currentOperatingChest)
 		{
 			_currentOperatingChest.CloseChest();
 			_currentOperatingChest = null;
@@ -373,7 +373,7 @@ public sealed class UIInventory : MonoBehaviour
 		}
 		// While a decompose table is set, the chest slots are not bound, even when a chest storage
 		// is also set.
-		if ((bool)M_DecomposeTable)
+		if (M_DecomposeTable)
 		{
 			return;
 		}
@@ -395,7 +395,7 @@ public sealed class UIInventory : MonoBehaviour
 
 	private void RightClickOnChestSlot(PointerEventData eventData, Item itemInSlot)
 	{
-		if ((bool)itemInSlot && itemInSlot.TryGetComponent(out Food component))
+		if (itemInSlot && itemInSlot.TryGetComponent(out Food component))
 		{
 			Global.code.Player.UseItem(itemInSlot);
 		}
@@ -448,7 +448,7 @@ public sealed class UIInventory : MonoBehaviour
 	{
 		// A click moves items only while a chest storage is open. With just the backpack open, a
 		// left click does nothing.
-		if ((bool)itemInSlot && (bool)_currentOperatingChestStorage && TryMoveItemToOtherStoragePlayerInteracting(itemInSlot))
+		if (itemInSlot && _currentOperatingChestStorage && TryMoveItemToOtherStoragePlayerInteracting(itemInSlot))
 		{
 			Refresh();
 		}
@@ -469,7 +469,7 @@ public sealed class UIInventory : MonoBehaviour
 		{
 			// _currentOperatingChest is set only by Open(ChestStorage); a Storage opened directly
 			// (a loot chest) takes what is put in.
-			if ((bool)_currentOperatingChest && !_currentOperatingChest.IsPutItemAllowed)
+			if (_currentOperatingChest && !_currentOperatingChest.IsPutItemAllowed)
 			{
 				return false;
 			}
@@ -489,7 +489,7 @@ public sealed class UIInventory : MonoBehaviour
 
 	private void RightClickOnBackpackSlot(PointerEventData eventData, Item itemInSlot)
 	{
-		if ((bool)itemInSlot)
+		if (itemInSlot)
 		{
 			Global.code.Player.UseItem(itemInSlot);
 		}
@@ -498,7 +498,7 @@ public sealed class UIInventory : MonoBehaviour
 	private void RefreshSplitItem(PointerEventData eventData, Item itemInSlot)
 	{
 		// Splitting needs at least 2 in the stack, so there is something left on each side.
-		ShowSplitPenalBtn.SetActive((bool)itemInSlot && itemInSlot.Amount > 1);
+		ShowSplitPenalBtn.SetActive(itemInSlot && itemInSlot.Amount > 1);
 	}
 
 	public void RefreshSeparateCombinedItem(PointerEventData eventData, Item itemInSlot)
@@ -507,7 +507,7 @@ public sealed class UIInventory : MonoBehaviour
 		{
 			separateCombinedItemDropArea.SetActive(false);
 		}
-		if ((bool)itemInSlot && itemInSlot.TryGetComponent(out ICombineWithItem component) && component.IsCombinedWithItem)
+		if (itemInSlot && itemInSlot.TryGetComponent(out ICombineWithItem component) && component.IsCombinedWithItem)
 		{
 			separateCombinedItemDropArea.SetActive(true);
 		}
@@ -569,7 +569,7 @@ public sealed class UIInventory : MonoBehaviour
 	private void RefreshCraftingGroup()
 	{
 		// With a chest open the crafting list is left as it is, because its group is hidden.
-		if ((bool)_currentOperatingChestStorage)
+		if (_currentOperatingChestStorage)
 		{
 			return;
 		}
@@ -637,7 +637,7 @@ public sealed class UIInventory : MonoBehaviour
 
 	private void UpdateDecomposeTable()
 	{
-		if ((bool)M_DecomposeTable)
+		if (M_DecomposeTable)
 		{
 			// The button is enabled only when slot 0 of the table holds an item, since a Unity
 			// object converts to bool.
@@ -656,7 +656,7 @@ public sealed class UIInventory : MonoBehaviour
 		for (int i = 0; i < _currentOperatingChestStorage.Items.Count; i++)
 		{
 			Item item = _currentOperatingChestStorage.Items[i];
-			if ((bool)item)
+			if (item)
 			{
 				_currentOperatingChestStorage.RemoveItemAtIndex(i);
 				// stackOnly is true here. Whether items that cannot stack are kept depends on
@@ -764,7 +764,7 @@ public sealed class UIInventory : MonoBehaviour
 
 	public void ButtonSortChest()
 	{
-		if ((bool)_currentOperatingChestStorage)
+		if (_currentOperatingChestStorage)
 		{
 			_currentOperatingChestStorage.SortItems();
 			Refresh();
@@ -869,7 +869,7 @@ public sealed class UIInventory : MonoBehaviour
 		_itemToSplit.Amount -= _amountToSplit;
 		Item item = Utility.Instantiate(_itemToSplit);
 		item.Amount = _amountToSplit;
-		if ((bool)_itemToSplit.StorageBelongTo)
+		if (_itemToSplit.StorageBelongTo)
 		{
 			// stackOnly is false so the new stack takes its own slot and does not merge back into
 			// the source stack.
