@@ -107,11 +107,10 @@ public class UIWorkstation : MonoBehaviour
         {
             ResearchPart.SetActive(true);
             CraftPart.SetActive(false);
-            foreach (Craftable b in RM.code.AllCraftables)
+            foreach (Craftable craftable in RM.code.AllCraftables)
             {
-                if (!(bool)b)
+                if (!(bool)craftable)
                     continue;
-                Craftable craftable = b;
                 // A required level of 0 counts as level 1, so those craftables are listed under
                 // the first tab.
                 if (craftable.NeedResearchTableLevel == 0)
@@ -121,27 +120,27 @@ public class UIWorkstation : MonoBehaviour
                 if (tempValue == index)
                 {
                     int id = 0;
-                    if (b.TryGetComponent<Item>(out var component))
+                    if (craftable.TryGetComponent<Item>(out var item))
                     {
-                        id = component.ItemID;
+                        id = item.ItemID;
                         // Only craftables with debris that are still locked are listed for
                         // research. Item craftables always go to the right column.
                         if ((bool)craftable && craftable.Debris.Length > 0 &&
                             !Mainframe.code.M_GlobalData.IfUnlockItem(id))
-                            RightShowList.Add(b.transform);
+                            RightShowList.Add(craftable.transform);
                         continue;
                     }
-                    if (!b.TryGetComponent<BuildingPiece>(out var component2))
+                    if (!craftable.TryGetComponent<BuildingPiece>(out var piece))
                         continue;
                     {
-                        id = component2.BuildingID;
+                        id = piece.BuildingID;
                         if ((bool)craftable && craftable.Debris.Length > 0 &&
                             !Mainframe.code.M_GlobalData.IfUnlockItem(id))
                         {
                             if (craftable.RightDisplay)
-                                RightShowList.Add(b.transform);
+                                RightShowList.Add(craftable.transform);
                             else
-                                LeftShowList.Add(b.transform);
+                                LeftShowList.Add(craftable.transform);
                         }
                     }
                 }
