@@ -150,29 +150,28 @@ public class UIWorkstation : MonoBehaviour
         {
             ResearchPart.SetActive(false);
             CraftPart.SetActive(true);
-            foreach (Craftable craftable2 in RM.code.AllCraftables)
+            foreach (Craftable craftable in RM.code.AllCraftables)
             {
-                if ((bool)craftable2)
+                if ((bool)craftable)
                 {
-                    Craftable craftable3 = craftable2;
-                    if ((bool)craftable3)
+                    if ((bool)craftable)
                     {
                         bool flag = true;
-                        if (craftable3.neededWorkstationType != M_Workstation.workstationType)
+                        if (craftable.neededWorkstationType != M_Workstation.workstationType)
                         {
                             flag = false;
                         }
 
                         // Crafting needs a station level above the required research level. At
                         // level 3, craftables needing up to 2 are shown.
-                        if (craftable3.NeedResearchTableLevel > M_Workstation.Level - 1)
+                        if (craftable.NeedResearchTableLevel > M_Workstation.Level - 1)
                         {
                             flag = false;
                         }
 
-                        if (flag && craftable2.GetComponent<Craftable>().IsAvailable())
+                        if (flag && craftable.GetComponent<Craftable>().IsAvailable())
                         {
-                            ShowList.Add(craftable2.transform);
+                            ShowList.Add(craftable.transform);
                         }
                     }
                 }
