@@ -156,20 +156,20 @@ public class UIWorkstation : MonoBehaviour
                 {
                     if ((bool)craftable)
                     {
-                        bool flag = true;
+                        bool fitsWorkstation = true;
                         if (craftable.neededWorkstationType != M_Workstation.workstationType)
                         {
-                            flag = false;
+                            fitsWorkstation = false;
                         }
 
                         // Crafting needs a station level above the required research level. At
                         // level 3, craftables needing up to 2 are shown.
                         if (craftable.NeedResearchTableLevel > M_Workstation.Level - 1)
                         {
-                            flag = false;
+                            fitsWorkstation = false;
                         }
 
-                        if (flag && craftable.GetComponent<Craftable>().IsAvailable())
+                        if (fitsWorkstation && craftable.GetComponent<Craftable>().IsAvailable())
                         {
                             ShowList.Add(craftable.transform);
                         }
