@@ -109,7 +109,7 @@ public class UIWorkstation : MonoBehaviour
             CraftPart.SetActive(false);
             foreach (Craftable craftable in RM.code.AllCraftables)
             {
-                if (!(bool)craftable)
+                if (!craftable)
                     continue;
                 // A required level of 0 counts as level 1, so those craftables are listed under
                 // the first tab.
@@ -125,7 +125,7 @@ public class UIWorkstation : MonoBehaviour
                         id = item.ItemID;
                         // Only craftables with debris that are still locked are listed for
                         // research. Item craftables always go to the right column.
-                        if ((bool)craftable && craftable.Debris.Length > 0 &&
+                        if (craftable && craftable.Debris.Length > 0 &&
                             !Mainframe.code.M_GlobalData.IfUnlockItem(id))
                             RightShowList.Add(craftable.transform);
                         continue;
@@ -134,7 +134,7 @@ public class UIWorkstation : MonoBehaviour
                         continue;
                     {
                         id = piece.BuildingID;
-                        if ((bool)craftable && craftable.Debris.Length > 0 &&
+                        if (craftable && craftable.Debris.Length > 0 &&
                             !Mainframe.code.M_GlobalData.IfUnlockItem(id))
                         {
                             if (craftable.RightDisplay)
@@ -152,9 +152,9 @@ public class UIWorkstation : MonoBehaviour
             CraftPart.SetActive(true);
             foreach (Craftable craftable in RM.code.AllCraftables)
             {
-                if ((bool)craftable)
+                if (craftable)
                 {
-                    if ((bool)craftable)
+                    if (craftable)
                     {
                         bool fitsWorkstation = true;
                         if (craftable.neededWorkstationType != M_Workstation.workstationType)
