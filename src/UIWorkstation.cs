@@ -190,22 +190,22 @@ public class UIWorkstation : MonoBehaviour
 
         if (M_Workstation.workstationType == WorkstationType.researchTable)
         {
-            foreach (Transform transform in ResearchSeedRoot)
+            foreach (Transform child in ResearchSeedRoot)
             {
-                Destroy(transform.gameObject);
+                Destroy(child.gameObject);
             }
             // The button is enabled first and disabled below when the level cannot be bought yet.
             if (M_Workstation.Level < index)
             {
                 LevelUpBtn.interactable = true;
                 DisablePenal.SetActive(true);
-                foreach (Transform transform in LevelUpMaterialRoot)
+                foreach (Transform child in LevelUpMaterialRoot)
                 {
-                    Destroy(transform.gameObject);
+                    Destroy(child.gameObject);
                 }
-                foreach (Transform transform2 in LevelUpMaterialBGRoot)
+                foreach (Transform child in LevelUpMaterialBGRoot)
                 {
-                    Destroy(transform2.gameObject);
+                    Destroy(child.gameObject);
                 }
                 passIndex = 0;
                 pass = false;
@@ -276,9 +276,9 @@ public class UIWorkstation : MonoBehaviour
         }
         else
         {
-            foreach (Transform transform3 in CraftSeedRoot)
+            foreach (Transform child in CraftSeedRoot)
             {
-                Destroy(transform3.gameObject);
+                Destroy(child.gameObject);
             }
             for (int l = 0; l < ShowList.Count; l++)
             {
