@@ -118,15 +118,15 @@ public class DecomposeTable : NetworkBehaviour
 			ResetStorage();
 			return false;
 		}
-		int num = storage.Items[0].Amount / storage.Items[0].craftAmount;
-		if (num < 1)
+		int piles = storage.Items[0].Amount / storage.Items[0].craftAmount;
+		if (piles < 1)
 		{
 			Global.code.uiCombat.AddHint(storage.Items[0].DisplayName + CanNotBeDecomposedHint.GetLocalizedString(), Color.red);
 			ResetStorage();
 			return false;
 		}
 		RPC_Setinteraction(-99);
-		RPC_StartDecomposing(storage.Items[0].ItemID, num);
+		RPC_StartDecomposing(storage.Items[0].ItemID, piles);
 		UnityEngine.Object.DestroyImmediate(storage.Items[0].gameObject);
 		return true;
 	}
