@@ -175,19 +175,19 @@ public class DecomposeTable : NetworkBehaviour
 	[Rpc(RpcSources.StateAuthority, RpcTargets.All)]
 	public void RPC_OnConfirmTakeItem(PlayerRef playerRef, bool pass, int itemId, int piles)
 	{
-		if (pass && playerRef == base.Runner.LocalPlayer && RM.code.ItemDictionary.TryGetValue(itemId, out var value))
+		if (pass && playerRef == base.Runner.LocalPlayer && RM.code.ItemDictionary.TryGetValue(itemId, out var itemPrefab))
 		{
-			Craftable component = value.GetComponent<Craftable>();
-			for (int i = 0; i < component.itemRequirements.Length; i++)
+			Craftable craftable = itemPrefab.GetComponent<Craftable>();
+			for (int i = 0; i < craftable.itemRequirements.Length; i++)
 			{
-				int num = component.itemRequirements[i].amount / 2;
-				if (num == 0)
+				int amountPerPile = craftable.itemRequirements[i].amount / 2;
+				if (amountPerPile == 0)
 				{
-					num = 1;
+					amountPerPile = 1;
 				}
-				Transform transform = Utility.Instantiate(component.itemRequirements[i].item.transform);
-				transform.GetComponent<Item>().Amount = num * piles;
-				Global.code.Player.playerStorage.AddItem(transform);
+				Transform returnedItem = Utility.Instantiate(craftable.itemRequirements[i].item.transform);
+				returnedItem.GetComponent<Item>().Amount = amountPerPile * piles;
+				Global.code.Player.playerStorage.AddItem(returnedItem);
 			}
 			RM.code.PlayOneShot(RM.code.sndLootCorpse, Random.Range(0.9f, 1.1f));
 		}
