@@ -185,7 +185,7 @@ public class DecomposeTable : NetworkBehaviour
 				{
 					amountPerPile = 1;
 				}
-				Transform returnedItem = Utility.Instantiate(craftable.itemRequirements[i].item.transform);
+				Transform returnedItem = Utility.Instantiate(craftable.itemRequirements[i].item);
 				returnedItem.GetComponent<Item>().Amount = amountPerPile * piles;
 				Global.code.Player.playerStorage.AddItem(returnedItem);
 			}
