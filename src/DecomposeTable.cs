@@ -202,7 +202,7 @@ public class DecomposeTable : NetworkBehaviour
 	[Preserve]
 	private static void OnIsWorkingChanged(Changed<DecomposeTable> changed)
 	{
-		if ((bool)changed.Behaviour.M_WireComponent)
+		if (changed.Behaviour.M_WireComponent)
 		{
 			changed.Behaviour.M_WireComponent.IsWorking = changed.Behaviour.IsWorking;
 		}
@@ -225,7 +225,7 @@ public class DecomposeTable : NetworkBehaviour
 
 	public void ResetStorage()
 	{
-		if ((bool)storage.Items[0])
+		if (storage.Items[0])
 		{
 			Global.code.Player.playerStorage.AddItem(storage.Items[0], showHint: false);
 			storage.RemoveItemAtIndex(0, destroyItem: false);
@@ -234,7 +234,7 @@ public class DecomposeTable : NetworkBehaviour
 
 	private bool CheckPowerSource()
 	{
-		if (M_WireComponent.connections.Count > 0 && (bool)M_WireComponent.connections[0].M_ElectricGenerator && M_WireComponent.connections[0].M_ElectricGenerator.isOn)
+		if (M_WireComponent.connections.Count > 0 && M_WireComponent.connections[0].M_ElectricGenerator && M_WireComponent.connections[0].M_ElectricGenerator.isOn)
 		{
 			return true;
 		}
