@@ -114,7 +114,7 @@ public sealed class BuildController : MonoBehaviour
                 Global.code.Player.DecorationPiece = 0;
             }
 
-            if ((bool)Global.code.Player.CurBuildingItem)
+            if (Global.code.Player.CurBuildingItem)
             {
                 Global.code.Player.CurBuildingItem = null;
             }                
@@ -166,7 +166,7 @@ public sealed class BuildController : MonoBehaviour
 
         // A held building item is consumed as one item instead of the recipe, and the selection
         // ends.
-        if ((bool)Global.code.Player.CurBuildingItem)
+        if (Global.code.Player.CurBuildingItem)
         {
             m_BuildingHelpers.PlacePiece (false);
             Global.code.Player.ConsumeSpecificItem(Global.code.Player.CurBuildingItem.M_Item);
@@ -210,7 +210,7 @@ public sealed class BuildController : MonoBehaviour
     {
         foreach (var Requirement in M_SelectedPiece.M_Craftable.itemRequirements)
         {
-            if ((bool)Requirement.item)
+            if (Requirement.item)
             {
                 // Expects a child of NeedMaRoot named after each required item, holding a "Count"
                 // child with a Text.
