@@ -96,9 +96,9 @@ public partial class Wire : MonoBehaviour
                     else 
                     {
                         Points.Add(hit.point);
-                        Transform transform = Instantiate(NodeModel, this.transform).transform;
-                        transform.transform.position = hit.point;
-                        transform.transform.rotation = Quaternion.identity;
+                        Transform node = Instantiate(NodeModel, transform).transform;
+                        node.position = hit.point;
+                        node.rotation = Quaternion.identity;
                     }
                 }
             }
@@ -156,9 +156,9 @@ public partial class Wire : MonoBehaviour
         {
             if (i != 0 && i != vector3s.Length - 1)
             {
-                Transform transform = Instantiate(NodeModel, this.transform).transform;
-                transform.transform.position = vector3s[i];
-                transform.transform.rotation = Quaternion.identity;
+                Transform node = Instantiate(NodeModel, transform).transform;
+                node.position = vector3s[i];
+                node.rotation = Quaternion.identity;
             }
         }
     }
