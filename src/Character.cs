@@ -223,7 +223,7 @@ public sealed partial class Character : NetworkBehaviour, IDamageable
             onFire -= 1;
             if (!effectBodyFire)
                 effectBodyFire = Instantiate(RM.code.fxFireOnBody).gameObject;
-            effectBodyFire.transform.SetParent(transform.transform);
+            effectBodyFire.transform.SetParent(transform);
             effectBodyFire.transform.localPosition = Vector3.zero;
             effectBodyFire.transform.localEulerAngles = Vector3.zero;
             effectBodyFire.SetActive(true);
