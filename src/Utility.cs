@@ -13,8 +13,8 @@ public static class Utility
     {
         // Raycasting Layers that will be ignored when we check visibility
         int trackigLayers = 1 << LayerMask.NameToLayer("Weapon");
-        int trackigLayers2 = 1 << LayerMask.NameToLayer("Incubation");
-        int trackigLayers3 = 1 << LayerMask.NameToLayer("Claymore");
+        int incubationLayer = 1 << LayerMask.NameToLayer("Incubation");
+        int claymoreLayer = 1 << LayerMask.NameToLayer("Claymore");
         int zombieDetectSphereLayer = 1 << LayerMask.NameToLayer("ZombieDetectSphere");
         int VegetationLayer = 1 << LayerMask.NameToLayer("S_Vegetation");
         int VegetationLayer2 = 1 << LayerMask.NameToLayer("S_Vegetation_Big");
@@ -22,7 +22,7 @@ public static class Utility
         int TransparentFX = 1 << LayerMask.NameToLayer("TransparentFX");
         // Inverted so the linecast is blocked by every layer except these, which sight sees
         // through.
-        trackigLayers = ~(trackigLayers | trackigLayers2 | trackigLayers3 | zombieDetectSphereLayer | VegetationLayer | VegetationLayer2 | TransparentFX | ItemLayer | TransparentFX);
+        trackigLayers = ~(trackigLayers | incubationLayer | claymoreLayer | zombieDetectSphereLayer | VegetationLayer | VegetationLayer2 | TransparentFX | ItemLayer | TransparentFX);
         if (!origin)
         {
             return false;
