@@ -154,25 +154,22 @@ public class UIWorkstation : MonoBehaviour
             {
                 if (craftable)
                 {
-                    if (craftable)
+                    bool fitsWorkstation = true;
+                    if (craftable.neededWorkstationType != M_Workstation.workstationType)
                     {
-                        bool fitsWorkstation = true;
-                        if (craftable.neededWorkstationType != M_Workstation.workstationType)
-                        {
-                            fitsWorkstation = false;
-                        }
+                        fitsWorkstation = false;
+                    }
 
-                        // Crafting needs a station level above the required research level. At
-                        // level 3, craftables needing up to 2 are shown.
-                        if (craftable.NeedResearchTableLevel > M_Workstation.Level - 1)
-                        {
-                            fitsWorkstation = false;
-                        }
+                    // Crafting needs a station level above the required research level. At
+                    // level 3, craftables needing up to 2 are shown.
+                    if (craftable.NeedResearchTableLevel > M_Workstation.Level - 1)
+                    {
+                        fitsWorkstation = false;
+                    }
 
-                        if (fitsWorkstation && craftable.GetComponent<Craftable>().IsAvailable())
-                        {
-                            ShowList.Add(craftable.transform);
-                        }
+                    if (fitsWorkstation && craftable.GetComponent<Craftable>().IsAvailable())
+                    {
+                        ShowList.Add(craftable.transform);
                     }
                 }
             }
