@@ -104,7 +104,7 @@ public partial class Animal : NetworkBehaviour, IDamageable
 				if (dist < 5){
 					agent.SetDestination(target.position);
 				}else if (dist < 10){
-					agent.SetDestination(target.position + new Vector3((float)UnityEngine.Random.Range(-3,3),0,(float)UnityEngine.Random.Range(-3,3)));
+					agent.SetDestination(target.position + new Vector3(UnityEngine.Random.Range(-3,3),0,UnityEngine.Random.Range(-3,3)));
 				}
 			}
 			else{
@@ -189,7 +189,7 @@ public partial class Animal : NetworkBehaviour, IDamageable
     }
     [Rpc(RpcSources.All, RpcTargets.All)]
     public void RPC_Destroy(){
-        Destroy(gameObject);
+        if(HasStateAuthority) Runner.Despawn(Object);
         if(sndSkinning){
             PlayAudioAtPos.PlayClipAt(sndSkinning, myTransform.position, 1.0f, 1f, 5, 15, 2);
         }

@@ -484,10 +484,6 @@ public sealed partial class Boat : NetworkBehaviour
 		{
 			Rigid.isKinematic = true;
 		}
-		if (Global.code.OnGUI)
-		{
-			return;
-		}
 		if (Object.HasStateAuthority && GetInput<BoatNetworkInput>(out var networkInput))
 		{
 			ApplyInput(networkInput);
@@ -495,6 +491,10 @@ public sealed partial class Boat : NetworkBehaviour
 		if (Object.HasStateAuthority)
 		{
 			Speed = Rigid.velocity.magnitude;
+		}
+		if (Global.code.OnGUI)
+		{
+			return;
 		}
 		foreach (ParticleSystem wake in fxWakes)
 		{
@@ -748,9 +748,9 @@ public sealed partial class Boat : NetworkBehaviour
 	[Rpc(RpcSources.StateAuthority, RpcTargets.InputAuthority)]
 	public void RPC_ShipUtilitiesAddForce(float _ProvidedForce)
 	{
-		Rigid.AddForce(_ProvidedForce * engineForward.forward * Time.deltaTime * 100f);
+		Rigid.AddForce(_ProvidedForce * engineForward.forward * Runner.DeltaTime * 100f);
 		float selfTorque = Rigid.velocity.magnitude / SelfTorqueRadio;
-		Rigid.AddTorque(selfTorque * engineForward.up * Time.deltaTime * 100f);
+		Rigid.AddTorque(selfTorque * engineForward.up * Runner.DeltaTime * 100f);
 	}
 
 	public void AddForce(int index)
@@ -808,6 +808,8 @@ public sealed partial class Boat : NetworkBehaviour
 				}
 				StayPos = transform.position;
 				ControllerID = (PlayerRef)(-99);
+				EngineOn = false;
+				MoveState = 0;
 				Object.RemoveInputAuthority();
 			}
 		}

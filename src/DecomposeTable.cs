@@ -118,15 +118,15 @@ public class DecomposeTable : NetworkBehaviour
 			ResetStorage();
 			return false;
 		}
-		int num = storage.Items[0].Amount / storage.Items[0].craftAmount;
-		if (num < 1)
+		int piles = storage.Items[0].Amount / storage.Items[0].craftAmount;
+		if (piles < 1)
 		{
 			Global.code.uiCombat.AddHint(storage.Items[0].DisplayName + CanNotBeDecomposedHint.GetLocalizedString(), Color.red);
 			ResetStorage();
 			return false;
 		}
 		RPC_Setinteraction(-99);
-		RPC_StartDecomposing(storage.Items[0].ItemID, num);
+		RPC_StartDecomposing(storage.Items[0].ItemID, piles);
 		UnityEngine.Object.DestroyImmediate(storage.Items[0].gameObject);
 		return true;
 	}
@@ -175,19 +175,19 @@ public class DecomposeTable : NetworkBehaviour
 	[Rpc(RpcSources.StateAuthority, RpcTargets.All)]
 	public void RPC_OnConfirmTakeItem(PlayerRef playerRef, bool pass, int itemId, int piles)
 	{
-		if (pass && playerRef == base.Runner.LocalPlayer && RM.code.ItemDictionary.TryGetValue(itemId, out var value))
+		if (pass && playerRef == base.Runner.LocalPlayer && RM.code.ItemDictionary.TryGetValue(itemId, out var itemPrefab))
 		{
-			Craftable component = value.GetComponent<Craftable>();
-			for (int i = 0; i < component.itemRequirements.Length; i++)
+			Craftable craftable = itemPrefab.GetComponent<Craftable>();
+			for (int i = 0; i < craftable.itemRequirements.Length; i++)
 			{
-				int num = component.itemRequirements[i].amount / 2;
-				if (num == 0)
+				int amountPerPile = craftable.itemRequirements[i].amount / 2;
+				if (amountPerPile == 0)
 				{
-					num = 1;
+					amountPerPile = 1;
 				}
-				Transform transform = Utility.Instantiate(component.itemRequirements[i].item.transform);
-				transform.GetComponent<Item>().Amount = num * piles;
-				Global.code.Player.playerStorage.AddItem(transform);
+				Transform returnedItem = Utility.Instantiate(craftable.itemRequirements[i].item);
+				returnedItem.GetComponent<Item>().Amount = amountPerPile * piles;
+				Global.code.Player.playerStorage.AddItem(returnedItem);
 			}
 			RM.code.PlayOneShot(RM.code.sndLootCorpse, Random.Range(0.9f, 1.1f));
 		}
@@ -202,7 +202,7 @@ public class DecomposeTable : NetworkBehaviour
 	[Preserve]
 	private static void OnIsWorkingChanged(Changed<DecomposeTable> changed)
 	{
-		if ((bool)changed.Behaviour.M_WireComponent)
+		if (changed.Behaviour.M_WireComponent)
 		{
 			changed.Behaviour.M_WireComponent.IsWorking = changed.Behaviour.IsWorking;
 		}
@@ -225,7 +225,7 @@ public class DecomposeTable : NetworkBehaviour
 
 	public void ResetStorage()
 	{
-		if ((bool)storage.Items[0])
+		if (storage.Items[0])
 		{
 			Global.code.Player.playerStorage.AddItem(storage.Items[0], showHint: false);
 			storage.RemoveItemAtIndex(0, destroyItem: false);
@@ -234,7 +234,7 @@ public class DecomposeTable : NetworkBehaviour
 
 	private bool CheckPowerSource()
 	{
-		if (M_WireComponent.connections.Count > 0 && (bool)M_WireComponent.connections[0].M_ElectricGenerator && M_WireComponent.connections[0].M_ElectricGenerator.isOn)
+		if (M_WireComponent.connections.Count > 0 && M_WireComponent.connections[0].M_ElectricGenerator && M_WireComponent.connections[0].M_ElectricGenerator.isOn)
 		{
 			return true;
 		}

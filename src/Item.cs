@@ -1,131 +1,472 @@
-using Fusion;
-using System;
+using System.Collections.Generic;
 using UnityEngine;
+using System;
+using System.Linq;
+using UnityEngine.UI;
+using TMPro;
+using Random = System.Random;
+using Fusion;
+using UnityEngine.SceneManagement;
 using UnityEngine.Events;
+using UnityEngine.Serialization;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
-using UnityEngine.Serialization;
+using Ballistics;
 
 /// <summary>
-/// Wraps an item property value. Only int and string are supported, and a bool is stored as the int
-/// 1 or 0.
+/// An inventory item: stack amount, condition, price, localized texts and properties keyed by int.
 /// </summary>
-[Serializable]
-public sealed class ItemProperty
+public sealed class Item : MonoBehaviour
 {
-	[SerializeField]
-	private object value;
+    [Header("Localization")]
+    public LocalizedString localizedItemName;
+    public LocalizedString localizedItemDescription;
 
-	public ItemProperty()
-	{
+    public int ItemID;
+    WeaponRaycast _weaponRaycast;
+    [Header("Unity Event")]
+    public UnityEvent onDragItem;
+    public UnityEvent onDropItem;
+    [SerializeField]
+    UnityEvent onObtainItem;
+    public UnityEvent OnObtainItem { get => onObtainItem; }
 
-	}
+    public PriceLevel priceLevel;
 
-	public ItemProperty(object value)
-	{
-		this.value = value;
-	}
+    public Dictionary<int, ItemProperty> itemProperties = new Dictionary<int, ItemProperty>();
 
-	public object PropertyValue => value;
+    [Header("Item Attributes")]
+    public int level = 0;
+    public bool rare;
+    public bool trophy;
+    public bool canBeSold;
+    public bool showCondition = false;
+    int _amount = 1;
+    /// <summary>
+    /// Any positive value is stored without checking stackAmount. Zero removes the item from its
+    /// storage slot and destroys the GameObject at once. Negative values are ignored.
+    /// </summary>
+    public int Amount
+    {
+        get => _amount;
+        set
+        {
+            int nextAmount = value; //Catch the value
+            if (nextAmount > 0)
+            {
+                _amount = value;
+            }
+            else if (nextAmount == 0)
+            {
+                if (StorageBelongTo) //If it has irregular storage parent, remove this item from the storage
+                {
+                    StorageBelongTo.RemoveItemAtIndex(SlotIndex);
+                }
 
-	/// <summary>
-	/// Throws if the value is null, for example after the parameterless constructor.
-	/// </summary>
-	public Type PropertyType => value.GetType();
+                DestroyImmediate(gameObject); //Destroy the item
+            }
+        }
+    }
+    public int stackAmount = 10; //Amount allowed
+    public int craftAmount = 1;
+    /// <summary>
+    /// Goes negative if Amount has been set above stackAmount.
+    /// </summary>
+    public int AvailableStackAmount => stackAmount - Amount;
 
-	public bool IsInt => value is int;
+
+    [SerializeField]
+    float condition = 100; //Percentage
+    public float MaxCondition = 100; //Percentage
+    public float Condition
+    {
+        get => condition;
+        // Values more than 0.01 above MaxCondition are clamped down to MaxCondition. There is no
+        // lower clamp. Listeners are notified on every set, even when the value does not change.
+        set
+        {
+            float nextCondition = value; //Catch the value
+            if (nextCondition - MaxCondition > 0.01f)
+            {
+                condition = MaxCondition;
+            }
+            else
+            {
+                condition = nextCondition;
+            }
+
+            onConditionChanged?.Invoke(this);
+        }
+    }
+    public float ConditionPercentage => Condition / MaxCondition;
+    public float AvailableCondition => MaxCondition - Condition;
+    public UnityEvent<Item> onConditionChanged;
+    public DataInstance dataInstance;
+
+    [FormerlySerializedAs("slotType")]
+    public EquipmentSlotType equipmentSlotType;
+    
+
+    public Texture2D icon = null;
+    public AudioClip sndPickup = null;
+    public AudioClip sndUse = null;
+
+    public bool notStudyMaterial;
+
+    public event Action OnItemCreated;
 
     /// <summary>
-    /// These conversions throw InvalidCastException when the stored type does not match, so a bool
-    /// must be read from an int property.
+    /// Returns null for null or invalid data or an unknown ItemID. Otherwise it clones the prefab
+    /// and restores amount, condition and properties from the save data.
     /// </summary>
-    public static implicit operator int(ItemProperty itemProperty)
+    public static Item GetNewItem(ItemSaveData itemSaveData)
     {
-        if (itemProperty.value is int val)
+        //Check if the data is correct: not null, not null ID, ID > 0
+        if (itemSaveData == null)
         {
-            return val;
+            return null;
         }
-        throw new InvalidCastException();
+        else
+        {
+            if (itemSaveData.IsInvalid)
+            {
+                return null;
+            }
+        }
+
+        //Find the prefab in the dictionary
+        bool b = RM.code.ItemDictionary.TryGetValue(itemSaveData.ItemID, out Item prefab);
+        if (!b)
+        {
+            return null;
+        }
+
+        //Creat a new item and return to the handle
+        Item instance;
+        instance = Utility.Instantiate<Item>(prefab);
+        // A saved amount of 0 destroys the new instance right away.
+        instance.Amount = itemSaveData.Amount;
+        instance.Condition = itemSaveData.Condition;
+
+        //Restore Item Properties
+        instance.itemProperties.Clear();
+        // Add throws if the save data contains a duplicate key.
+        foreach(var itemPropKV in itemSaveData.ItemProperties)
+        {
+            instance.itemProperties.Add(itemPropKV.Key, itemPropKV.Value);
+        }
+       
+        //If there are events register
+        instance.OnItemCreated?.Invoke();
+
+        return instance;
     }
 
-	public static implicit operator ItemProperty(int v)
-	{
-		return new ItemProperty { value = v };
-	}
+    public static Item GetNewItem(ItemSaveDataNetworkStruct itemSaveData)
+    {
+        //Check if the data is correct: not null, not null ID, ID > 0
+        if (itemSaveData.IsInvalid)
+        {
+            return null;
+        }
 
-	public bool IsString => value is string;
+        //Find the prefab in the dictionary
+        bool b = RM.code.ItemDictionary.TryGetValue(itemSaveData.ItemID, out Item prefab);
+        if (!b)
+        {
+            return null;
+        }
 
-	public static implicit operator string(ItemProperty itemProperty)
-	{
-		if (itemProperty.value is string val)
-		{
-			return val;
-		}
-		throw new InvalidCastException();
-	}
+        //Creat a new item and return to the handle
+        Item instance;
+        instance = Utility.Instantiate<Item>(prefab);
+        instance.Amount = itemSaveData.Amount;
+        instance.Condition = itemSaveData.Condition;
 
-	public static implicit operator ItemProperty(string v)
-	{
-		return new ItemProperty { value = v };
-	}
+        //Restore Item Properties
+        instance.itemProperties.Clear();
+        foreach (var itemPropKV in itemSaveData.ItemProperties)
+        {
+            // Int values are unwrapped from the network struct. Any other value stores the struct
+            // itself as the property value.
+            instance.itemProperties.Add(itemPropKV.Key, new ItemProperty(itemPropKV.Value.IsInt ? (object)itemPropKV.Value.intValue : itemPropKV.Value));
+        }
 
-	public static implicit operator ItemProperty(bool b)
-	{
-		return new ItemProperty { value = b ? 1 : 0 };
-	}
+        //If there are events register
+        instance.OnItemCreated?.Invoke();
 
-	public void Set(bool b)
-	{
-        value = b ? 1 : 0;
-	}
-
-	public static implicit operator bool(ItemProperty itemProperty)
-	{
-		if (itemProperty.value is int val)
-		{
-			return val != 0;
-		}
-		throw new InvalidCastException();
-	}
-
-	public static bool Support(object obj)
-	{
-		return obj is int || obj is string;
+        return instance;
     }
 
-	public static ItemProperty Convert(object obj)
-	{
-		if(obj is int val)
-		{
-			return val;
-		}
-		else if(obj is string val2)
-		{
-			return val2;
-		}
-        throw new ArgumentException("Invalid Object type, not supported.");
-	}
-}
+    public static string GetItemDisplayNameByID(int itemID)
+    {
+        // Returns null for an unknown ID.
+        bool b = RM.code.ItemDictionary.TryGetValue(itemID, out Item prefab);
+        if (!b)
+        {
+            return null;
+        }
 
-/// <summary>
-/// Network form of an ItemProperty. Only int values carry over; for a string, IsInt is false and
-/// intValue is 0.
-/// </summary>
-[Serializable]
-public struct ItemPropertyNetworkStruct : INetworkStruct
-{
-	[Networked]
-	public bool IsInt { get; set; }
-	public int intValue { get; set; }
+        return prefab.GetDisplayName();
+    }
 
-	public ItemPropertyNetworkStruct(ItemProperty itemProperty)
-	{
-		IsInt = false;
-		intValue = 0;
-		if(itemProperty.IsInt)
-		{
-			IsInt = true;
-			intValue = itemProperty;
-		}
-	}
+    public int SlotIndex { get; private set; }
+
+    public PlayerEquipmentSlotType? CurrentPlayerEquipmentSlotType { get; set; } = null;
+    Storage _storageBelongTo;
+    public Storage StorageBelongTo
+    {
+        get => _storageBelongTo;
+        private set
+        {
+            _storageBelongTo = value;
+        }
+    }
+    /// <summary>
+    /// Called by a Storage to record which slot holds this item. Destroying the item, or setting
+    /// its amount to 0, removes it from that slot.
+    /// </summary>
+    public void InitAsStorageItem(Storage storage, int index)
+    {
+        StorageBelongTo = storage;
+        SlotIndex = index;
+    }
+    /// <summary>
+    /// Only the storage the item currently belongs to can detach it. A SlotIndex of -1 stops
+    /// OnDestroy from removing the slot again.
+    /// </summary>
+    public void DeactivateFromStorage(Storage fromStorage)
+    {
+        if(StorageBelongTo != fromStorage)
+        {
+            return;
+        }
+
+        StorageBelongTo = null;
+        SlotIndex = -1;
+    }
+
+    private void Awake()
+    {
+        GetCurrentLocaleAndRefresh();
+    }
+
+    /// <summary>
+    /// The subscription exists only while the item is enabled. Awake fills the texts once, so
+    /// disabled items still have them.
+    /// </summary>
+    private void OnEnable()
+    {
+        LocalizationSettings.SelectedLocaleChanged += RefreshLocale;
+    }
+
+    private void OnDisable()
+    {
+        LocalizationSettings.SelectedLocaleChanged -= RefreshLocale;
+    }
+
+    private void OnDestroy()
+    {
+        onConditionChanged.RemoveAllListeners();
+        LocalizationSettings.SelectedLocaleChanged -= RefreshLocale;
+        if(StorageBelongTo && SlotIndex >= 0)
+        {
+            StorageBelongTo.RemoveItemAtIndex(SlotIndex);
+        }
+    }
+
+    public bool IsSameItem(Item item)
+    {
+        if(!item)
+        {
+            return false;
+        }
+
+        return item.ItemID == ItemID;
+    }
+
+    string _displayName;
+    /// <summary>
+    /// Re-reads the localized string on every access. If the LocalizedString is empty, the last
+    /// value is kept, which may be null.
+    /// </summary>
+    public string DisplayName
+    {
+        get
+        {
+            GetCurrentLocaleAndRefresh();
+            return _displayName;
+        }
+        private set
+        {
+            _displayName = value;
+        }
+    }
+    string _displayDescription;
+    public string DisplayDescription
+    {
+        get
+        {
+            GetCurrentLocaleAndRefresh();
+            return _displayDescription;
+        }
+        private set
+        {
+            _displayDescription = value;
+        }
+    }
+
+    void GetCurrentLocaleAndRefresh()
+    {
+        RefreshLocale(LocalizationSettings.SelectedLocale);
+    }
+    void RefreshLocale(Locale locale)
+    {
+        if(!localizedItemName.IsEmpty)
+        {
+            DisplayName = localizedItemName.GetLocalizedString(locale);
+        }
+
+        if (!localizedItemDescription.IsEmpty)
+        {
+            DisplayDescription = localizedItemDescription.GetLocalizedString(locale);
+        }
+    }
+
+    public string GetDisplayName()
+    {
+        GetCurrentLocaleAndRefresh();
+        return DisplayName;
+    }
+
+    /// <summary>
+    /// An item with no localized description builds one from its Equipment, WeaponRaycast or Food
+    /// stats, checked in that order. The first component found wins. Lines are joined without
+    /// separators, except the ammo name, which goes on a new line.
+    /// </summary>
+    public string GetDisplayDescription()
+    {
+        GetCurrentLocaleAndRefresh();
+        string desc = string.Empty;
+        if (localizedItemDescription.IsEmpty)
+        {
+            if (TryGetComponent(out Equipment equip))
+            {
+               
+                if (equip.armor > 0)
+                {
+                    desc += LocalizationSettings.StringDatabase.GetLocalizedString( "ItemDescriptionDisplay_Armor") + " +" + equip.armor;
+                }
+                if (equip.inventorySlotBoost > 0)
+                {
+                    desc +=  LocalizationSettings.StringDatabase.GetLocalizedString("ItemDescriptionDisplay_Inventory") + " +" + equip.inventorySlotBoost;
+                }
+                if (equip.swimSpeedBoost > 0)
+                {
+                    desc +=  LocalizationSettings.StringDatabase.GetLocalizedString("ItemDescriptionDisplay_SwimSpeed") + " +" + equip.swimSpeedBoost;
+                }
+                if (equip.walkSpeedBoost > 0)
+                {
+                    desc +=  LocalizationSettings.StringDatabase.GetLocalizedString("ItemDescriptionDisplay_MovementSpeed") + " +" + equip.walkSpeedBoost;
+
+                   
+                }
+                return desc;
+            }
+
+            if (TryGetComponent(out WeaponRaycast weapon))
+            {
+                desc =  LocalizationSettings.StringDatabase.GetLocalizedString("ItemDescriptionDisplay_Damage") + " +" + weapon.damage;
+
+                if (weapon.ammoPrefab)
+                {
+                    desc += "\n" + weapon.ammoPrefab.GetComponent<Item>().DisplayName;
+                }
+               
+                return desc;
+            }
+            if (TryGetComponent(out Food food))
+            {
+                if (food.foodAmount > 0)
+                {
+                    desc +=  LocalizationSettings.StringDatabase.GetLocalizedString("ItemDescriptionDisplay_Hunger") +" +" + food.foodAmount;
+                }
+                if (food.waterAmount > 0)
+                {
+                    desc +=  LocalizationSettings.StringDatabase.GetLocalizedString("ItemDescriptionDisplay_Thirst") + " +" + food.waterAmount;
+                }
+                if (food.healthAmount > 0)
+                {
+                    desc +=  LocalizationSettings.StringDatabase.GetLocalizedString("ItemDescriptionDisplay_Health") + " +" + food.healthAmount;
+                }
+                if (food.energyAmount > 0)
+                {
+                    desc +=  LocalizationSettings.StringDatabase.GetLocalizedString("ItemDescriptionDisplay_Energy") + " +" + food.energyAmount;
+                }
+                if (food.bleedAmount > 0)
+                {
+                    desc +=  LocalizationSettings.StringDatabase.GetLocalizedString("ItemDescriptionDisplay_Bleeding") + " -" + food.bleedAmount;
+                }
+                return desc;
+            }
+        }
+
+        desc = DisplayDescription;
+        return desc;
+    }
+
+    /// <summary>
+    /// Price is the unit price for the level multiplied by Amount and divided by craftAmount. For
+    /// example, twenty with Amount 3 and craftAmount 2 gives 30.
+    /// </summary>
+    public float GetPrice()
+    {
+        // Guards against dividing by zero by writing 1 back to the field.
+        if(craftAmount <= 0)
+        {
+            craftAmount = 1;
+        }
+        float p = 0;
+        switch (priceLevel)
+        {
+            case PriceLevel.two:
+                p = 2;
+                break;
+            case PriceLevel.five:
+                p = 5;
+                break;
+            case PriceLevel.ten:
+                p = 10;
+                break;
+            case PriceLevel.fifteen:
+                p = 15;
+                break;
+            case PriceLevel.twenty:
+                p = 20;
+                break;
+            case PriceLevel.thirty:
+                p = 30;
+                break;
+            case PriceLevel.fifty:
+                p = 50;
+                break;
+            case PriceLevel.hundred:
+                p = 100;
+                break;
+            case PriceLevel.hundredfifty:
+                p = 150;
+                break;
+            case PriceLevel.twohundred:
+                p = 200;
+                break;
+            case PriceLevel.threehundred:
+                p = 300;
+                break;
+        }
+        p *= Amount;
+        p /= craftAmount;
+        return p;
+    }
+
+    public int itemIndex = 0;
 }

@@ -117,6 +117,14 @@ public sealed partial class UIMap : MonoBehaviour, ISunkenlandUI, IScrollHandler
         Refresh();
     }
 
+    private void OnDestroy()
+    {
+        Mainframe.code.NetworkRunnerCallbackManager.PlayerLeft -= OnPlayerChanged;
+        Mainframe.code.NetworkRunnerCallbackManager.PlayerJoined -= OnPlayerChanged;
+        Mainframe.code.QuestManager.OnUpdateInProgressQuests -= Refresh;
+        Mainframe.code.QuestManager.OnUpdateCurrentTrackingQuest -= RefreshMap;
+    }
+
     private void Update()
     {
         UpdatePlayerPositionCoordinates();
@@ -320,8 +328,8 @@ public sealed partial class UIMap : MonoBehaviour, ISunkenlandUI, IScrollHandler
         var positionX01 = anchoredPosition.x / pivot.x;
         var positionZ01 = anchoredPosition.y / pivot.y;
 
-        var tempX = (positionX01 * rect.width) / pivot.x;
-        var tempY = (positionZ01 * rect.height) / pivot.y;
+        var tempX = (positionX01 * pivot.x) / rect.width;
+        var tempY = (positionZ01 * pivot.y) / rect.height;
 
         var positionX = tempX * this.worldSize.x + this.worldSouthWestCorner.x;
         var positionZ = tempY * this.worldSize.y + this.worldSouthWestCorner.z;

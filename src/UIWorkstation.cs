@@ -107,11 +107,10 @@ public class UIWorkstation : MonoBehaviour
         {
             ResearchPart.SetActive(true);
             CraftPart.SetActive(false);
-            foreach (Craftable b in RM.code.AllCraftables)
+            foreach (Craftable craftable in RM.code.AllCraftables)
             {
-                if (!(bool)b)
+                if (!craftable)
                     continue;
-                Craftable craftable = b;
                 // A required level of 0 counts as level 1, so those craftables are listed under
                 // the first tab.
                 if (craftable.NeedResearchTableLevel == 0)
@@ -121,27 +120,27 @@ public class UIWorkstation : MonoBehaviour
                 if (tempValue == index)
                 {
                     int id = 0;
-                    if (b.TryGetComponent<Item>(out var component))
+                    if (craftable.TryGetComponent<Item>(out var item))
                     {
-                        id = component.ItemID;
+                        id = item.ItemID;
                         // Only craftables with debris that are still locked are listed for
                         // research. Item craftables always go to the right column.
-                        if ((bool)craftable && craftable.Debris.Length > 0 &&
+                        if (craftable && craftable.Debris.Length > 0 &&
                             !Mainframe.code.M_GlobalData.IfUnlockItem(id))
-                            RightShowList.Add(b.transform);
+                            RightShowList.Add(craftable.transform);
                         continue;
                     }
-                    if (!b.TryGetComponent<BuildingPiece>(out var component2))
+                    if (!craftable.TryGetComponent<BuildingPiece>(out var piece))
                         continue;
                     {
-                        id = component2.BuildingID;
-                        if ((bool)craftable && craftable.Debris.Length > 0 &&
+                        id = piece.BuildingID;
+                        if (craftable && craftable.Debris.Length > 0 &&
                             !Mainframe.code.M_GlobalData.IfUnlockItem(id))
                         {
                             if (craftable.RightDisplay)
-                                RightShowList.Add(b.transform);
+                                RightShowList.Add(craftable.transform);
                             else
-                                LeftShowList.Add(b.transform);
+                                LeftShowList.Add(craftable.transform);
                         }
                     }
                 }
@@ -151,30 +150,26 @@ public class UIWorkstation : MonoBehaviour
         {
             ResearchPart.SetActive(false);
             CraftPart.SetActive(true);
-            foreach (Craftable craftable2 in RM.code.AllCraftables)
+            foreach (Craftable craftable in RM.code.AllCraftables)
             {
-                if ((bool)craftable2)
+                if (craftable)
                 {
-                    Craftable craftable3 = craftable2;
-                    if ((bool)craftable3)
+                    bool fitsWorkstation = true;
+                    if (craftable.neededWorkstationType != M_Workstation.workstationType)
                     {
-                        bool flag = true;
-                        if (craftable3.neededWorkstationType != M_Workstation.workstationType)
-                        {
-                            flag = false;
-                        }
+                        fitsWorkstation = false;
+                    }
 
-                        // Crafting needs a station level above the required research level. At
-                        // level 3, craftables needing up to 2 are shown.
-                        if (craftable3.NeedResearchTableLevel > M_Workstation.Level - 1)
-                        {
-                            flag = false;
-                        }
+                    // Crafting needs a station level above the required research level. At
+                    // level 3, craftables needing up to 2 are shown.
+                    if (craftable.NeedResearchTableLevel > M_Workstation.Level - 1)
+                    {
+                        fitsWorkstation = false;
+                    }
 
-                        if (flag && craftable2.GetComponent<Craftable>().IsAvailable())
-                        {
-                            ShowList.Add(craftable2.transform);
-                        }
+                    if (fitsWorkstation && craftable.GetComponent<Craftable>().IsAvailable())
+                    {
+                        ShowList.Add(craftable.transform);
                     }
                 }
             }
@@ -192,22 +187,22 @@ public class UIWorkstation : MonoBehaviour
 
         if (M_Workstation.workstationType == WorkstationType.researchTable)
         {
-            foreach (Transform transform in ResearchSeedRoot)
+            foreach (Transform child in ResearchSeedRoot)
             {
-                Destroy(transform.gameObject);
+                Destroy(child.gameObject);
             }
             // The button is enabled first and disabled below when the level cannot be bought yet.
             if (M_Workstation.Level < index)
             {
                 LevelUpBtn.interactable = true;
                 DisablePenal.SetActive(true);
-                foreach (Transform transform in LevelUpMaterialRoot)
+                foreach (Transform child in LevelUpMaterialRoot)
                 {
-                    Destroy(transform.gameObject);
+                    Destroy(child.gameObject);
                 }
-                foreach (Transform transform2 in LevelUpMaterialBGRoot)
+                foreach (Transform child in LevelUpMaterialBGRoot)
                 {
-                    Destroy(transform2.gameObject);
+                    Destroy(child.gameObject);
                 }
                 passIndex = 0;
                 pass = false;
@@ -278,9 +273,9 @@ public class UIWorkstation : MonoBehaviour
         }
         else
         {
-            foreach (Transform transform3 in CraftSeedRoot)
+            foreach (Transform child in CraftSeedRoot)
             {
-                Destroy(transform3.gameObject);
+                Destroy(child.gameObject);
             }
             for (int l = 0; l < ShowList.Count; l++)
             {

@@ -16,7 +16,7 @@ public sealed class VoiceChatManagerMinimum : MonoBehaviour, IConnectionCallback
 
     public Recorder Recorder => recorder;
     public UnityVoiceClient VoiceConnection => voiceConnection;
-    public bool IsConnected => ((VoiceConnection) voiceConnection).Client.IsConnected;
+    public bool IsConnected => voiceConnection.Client.IsConnected;
 
     [System.NonSerialized] public bool ClientVoiceChatRegionUpdated;
 
@@ -25,7 +25,7 @@ public sealed class VoiceChatManagerMinimum : MonoBehaviour, IConnectionCallback
         ClientVoiceChatRegionUpdated = false;
 
         // Voice
-        ((VoiceConnection) voiceConnection).Client.AddCallbackTarget(this);
+        voiceConnection.Client.AddCallbackTarget(this);
         // Transmission is always on when enabled. Push-to-talk overrides it each frame only while
         // that setting is on.
         recorder.TransmitEnabled = true;
@@ -50,7 +50,7 @@ public sealed class VoiceChatManagerMinimum : MonoBehaviour, IConnectionCallback
     private void OnDisable()
     {
         // Voice
-        ((VoiceConnection) voiceConnection).Client.RemoveCallbackTarget(this);
+        voiceConnection.Client.RemoveCallbackTarget(this);
         recorder.TransmitEnabled = false;
     }
 
@@ -75,11 +75,12 @@ public sealed class VoiceChatManagerMinimum : MonoBehaviour, IConnectionCallback
     {
         if (!Mainframe.code.SettingManager.EnableVoiceChatPushToTalk)
         {
+            recorder.TransmitEnabled = true;
             return;
         }
 
-        // Transmits only while the key is held. Turning the setting off leaves the last value in
-        // place.
+        // Transmits only while the key is held. Turning the setting off restores always-on
+        // transmission.
         recorder.TransmitEnabled = InputManager.Instance.VoiceChatPushToTalkHold;
     }
 

@@ -34,27 +34,27 @@ namespace ES3Types
 		protected override void ReadObject<T>(ES3Reader reader, object obj)
 		{
 			ItemSaveData itemSaveData = (ItemSaveData)obj;
-			bool flag = false;
+			bool isCombinedWithItem = false;
 			foreach (string property in reader.Properties)
 			{
 				switch (property)
 				{
 				case "itemID":
-					itemSaveData = (ItemSaveData)(object)reader.SetPrivateField("itemID", reader.Read<int>(), (object)itemSaveData);
+					itemSaveData = (ItemSaveData)reader.SetPrivateField("itemID", reader.Read<int>(), itemSaveData);
 					break;
 				case "amount":
-					itemSaveData = (ItemSaveData)(object)reader.SetPrivateField("amount", reader.Read<int>(), (object)itemSaveData);
+					itemSaveData = (ItemSaveData)reader.SetPrivateField("amount", reader.Read<int>(), itemSaveData);
 					break;
 				case "condition":
-					itemSaveData = (ItemSaveData)(object)reader.SetPrivateField("condition", reader.Read<float>(), (object)itemSaveData);
+					itemSaveData = (ItemSaveData)reader.SetPrivateField("condition", reader.Read<float>(), itemSaveData);
 					break;
 				case "itemProperties":
-					itemSaveData = (ItemSaveData)(object)reader.SetPrivateField("itemProperties", reader.Read<Dictionary<int, ItemProperty>>(), (object)itemSaveData);
+					itemSaveData = (ItemSaveData)reader.SetPrivateField("itemProperties", reader.Read<Dictionary<int, ItemProperty>>(), itemSaveData);
 					break;
 				// This key is read but never written by WriteObject. When true, it becomes
 				// property 0 after the loop.
 				case "isCombinedWithItem":
-					flag = reader.Read<bool>();
+					isCombinedWithItem = reader.Read<bool>();
 					break;
 				// Unknown keys are skipped so the remaining properties still read.
 				default:
@@ -64,16 +64,16 @@ namespace ES3Types
 			}
 			// Applied after the loop, so it holds whichever order itemProperties and this key were
 			// stored in.
-			if (flag)
+			if (isCombinedWithItem)
 			{
-				itemSaveData.ItemProperties.Add(0, (ItemProperty)true);
+				itemSaveData.ItemProperties.Add(0, true);
 			}
 		}
 
 		protected override object ReadObject<T>(ES3Reader reader)
 		{
 			ItemSaveData itemSaveData = new ItemSaveData();
-			ReadObject<T>(reader, (object)itemSaveData);
+			ReadObject<T>(reader, itemSaveData);
 			return itemSaveData;
 		}
 	}
