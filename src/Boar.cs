@@ -188,20 +188,15 @@ public partial class Boar : NetworkBehaviour, IDamageable
             return;
         }
 
-        dist = Mathf.Infinity;
-
-        if (dist > 5)
+        if (UnityEngine.Random.Range(0, 100) < roamingChance)
         {
-            if (UnityEngine.Random.Range(0, 100) < roamingChance)
-            {
-                ChangeState(AnimalState.NoTarget);
-                agent.speed = NomalSpeed;
-                SetTargetPos(myTransform.position + new Vector3(UnityEngine.Random.Range(-roamingDistance, roamingDistance), 0, UnityEngine.Random.Range(-roamingDistance, roamingDistance)));
-            }
-            else
-            {
-                agent.speed = 0;
-            }
+            ChangeState(AnimalState.NoTarget);
+            agent.speed = NomalSpeed;
+            SetTargetPos(myTransform.position + new Vector3(UnityEngine.Random.Range(-roamingDistance, roamingDistance), 0, UnityEngine.Random.Range(-roamingDistance, roamingDistance)));
+        }
+        else
+        {
+            agent.speed = 0;
         }
 
         if (Vector3.Distance(myTransform.position, originalPos) > maxRoamDistance)
