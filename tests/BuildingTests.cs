@@ -140,11 +140,11 @@ public class BuildingTests : GameTest
         CraftingWorld.Give(CraftingWorld.Plank, 6);
         CraftingWorld.Build<BuildingPiece>(BuildType.O_Furniture, 3005);
         SelectFloor();
-        Fixtures.Run("key Mouse0", "wait 0.1", "key Mouse0", "wait 0.1", "key Escape",
-            "key Escape", "click UIGameMenu.btnSaveGame", "wait 1", "click UIGameMenu.btnQuitAndSave", "click UIConfirmation.btnConfirm", "wait 2");
+        Fixtures.Run("key Mouse0", "wait 0.1", "key Mouse0", "wait 0.1", "key Escape");
+        Fixtures.Run(Fixtures.SaveAndQuit);
 
         Object.DestroyImmediate(Resources.LoadAll<BuildingPiece>("Buildings").Single(b => b.BuildingID == 3005).gameObject);
-        Fixtures.Run("click UIMenu.ButtonNewGame", "wait 0.5", "click btnSinglePlayer", "wait 0.5", "click btnStartGame", "wait 3");
+        Fixtures.Run(Fixtures.StartSavedWorld);
 
         var floors = Global.code.PlayerBuildings.Where(b => b.BuildingID == CraftingWorld.WoodFloor).OrderBy(b => b.PieceID).ToList();
         Assert.Equal(floors[1], Assert.Single(floors[0].Sockets.Single().m_OccupiedPieces));

@@ -20,6 +20,16 @@ public static class Fixtures
         "click UIWorldCreation.btnConfirm", "wait 0.5", "click btnStartGame", "wait 3",
     };
 
+    public static readonly string[] SaveAndQuit =
+    {
+        "key Escape", "click UIGameMenu.btnSaveGame", "wait 1", "click UIGameMenu.btnQuitAndSave", "click UIConfirmation.btnConfirm", "wait 2",
+    };
+
+    public static readonly string[] StartSavedWorld =
+    {
+        "click UIMenu.ButtonNewGame", "wait 0.5", "click btnSinglePlayer", "wait 0.5", "click btnStartGame", "wait 3",
+    };
+
     // A fresh save folder for each test, so no test sees another's files.
     public static string NewSaveFolder()
     {

@@ -100,8 +100,8 @@ public class QuestTests : GameTest
         Fixtures.Run(CraftPlanks);
         var before = Taken("FirstFloor");
 
-        Fixtures.Run("key Escape", "click UIGameMenu.btnSaveGame", "wait 1", "click UIGameMenu.btnQuitAndSave", "click UIConfirmation.btnConfirm", "wait 2",
-            "click UIMenu.ButtonNewGame", "wait 0.5", "click btnSinglePlayer", "wait 0.5", "click btnStartGame", "wait 3");
+        Fixtures.Run(Fixtures.SaveAndQuit);
+        Fixtures.Run(Fixtures.StartSavedWorld);
 
         Assert.Equal(2, Quests.AllQuests.Count);
         Assert.Equal(QuestStatus.Completed, Taken("GatherWood").status);

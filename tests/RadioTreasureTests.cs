@@ -8,9 +8,10 @@ public class RadioTreasureTests : GameTest
     // Saves the world, quits, closes the game, starts it again and plays the saved world.
     internal static void SaveAndPlayAgain()
     {
-        Fixtures.Run("key Escape", "click UIGameMenu.btnSaveGame", "wait 1", "click UIGameMenu.btnQuitAndSave", "click UIConfirmation.btnConfirm", "wait 2");
+        Fixtures.Run(Fixtures.SaveAndQuit);
         Player.Boot(System.IO.TextWriter.Null);
-        Fixtures.Run("click btnContinue", "wait 0.5", "click UIMenu.ButtonNewGame", "wait 0.5", "click btnSinglePlayer", "wait 0.5", "click btnStartGame", "wait 3");
+        Fixtures.Run("click btnContinue", "wait 0.5");
+        Fixtures.Run(Fixtures.StartSavedWorld);
     }
 
     [Fact]

@@ -6,16 +6,6 @@ using Xunit;
 
 public class StartTests : GameTest
 {
-    static readonly string[] SaveAndQuit =
-    {
-        "key Escape", "click UIGameMenu.btnSaveGame", "wait 1", "click UIGameMenu.btnQuitAndSave", "click UIConfirmation.btnConfirm", "wait 2",
-    };
-
-    static readonly string[] StartSavedWorld =
-    {
-        "click UIMenu.ButtonNewGame", "wait 0.5", "click btnSinglePlayer", "wait 0.5", "click btnStartGame", "wait 3",
-    };
-
     [Fact]
     public void NewUserReachesAWorldSavesQuitsAndComesBackToWhatWasSaved()
     {
@@ -33,13 +23,13 @@ public class StartTests : GameTest
         Assert.True(walked.z > 3 && walked.x > 1, walked.ToString());
         Assert.True(Mainframe.code.M_GlobalData.CanSleep);
 
-        Fixtures.Run(SaveAndQuit);
+        Fixtures.Run(Fixtures.SaveAndQuit);
         Assert.Equal("Menu", SceneManager.GetActiveScene().name);
         var world = Directory.GetFiles(Path.Combine(saves, "Worlds"), "World.json", SearchOption.AllDirectories).Single();
         Assert.True(ES3.Load<bool>("CanSleep", world));
         Assert.Equal(2, Directory.GetFiles(Path.Combine(saves, "Characters"), "*.json", SearchOption.AllDirectories).Length);
 
-        Fixtures.Run(StartSavedWorld);
+        Fixtures.Run(Fixtures.StartSavedWorld);
         Assert.Equal("World", SceneManager.GetActiveScene().name);
         Assert.Equal(walked, FPSPlayer.code.transform.position);
         Assert.Contains(Global.code.Player.playerStorage.Items, i => i && i.name.StartsWith("Wood Plank"));
