@@ -257,8 +257,8 @@ public class Welding : MonoBehaviour
             ItemWeling.Condition -= Time.deltaTime * PowerConsumingRate;
             if (PlayerWeapons.code.StartWithQuickSlot)
                 Global.code.uiCombat.RefreshQuickSlot();
-            // Repair is applied as negative damage, RepairSpeed once per frame while working.
-            currentLookingAtBuildingPiece.TakeDamage(new DamageInfo(-RepairSpeed, Global.code.Player.transform, true));
+            // Repair is applied as negative damage, RepairSpeed per second while working.
+            currentLookingAtBuildingPiece.TakeDamage(new DamageInfo(-RepairSpeed * Time.deltaTime, Global.code.Player.transform, true));
         }
     }
     /// <summary>

@@ -217,7 +217,7 @@ public class DoorsTrapsTests : GameTest
     }
 
     // The welder from the cheat panel, drawn from quick slot 1 and held (Mouse0) on a damaged wall, restores its
-    // durability and drains its charge; it stops when let go.
+    // durability at its repair speed a second and drains its charge; it stops when let go.
     [Fact]
     public void WelderHeldOnADamagedWallRestoresItsDurabilityAndDrainsItsCharge()
     {
@@ -230,7 +230,7 @@ public class DoorsTrapsTests : GameTest
 
         Fixtures.Run("hold Mouse0 1");
 
-        Assert.InRange(piece.Durability, 51, 100);
+        Assert.InRange(piece.Durability, 59, 60);
         Assert.True(tool.Condition < 100);
         Assert.False(tool.GetComponentInChildren<Welding>(true).Working);
     }
