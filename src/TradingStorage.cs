@@ -27,7 +27,7 @@ public sealed class TradingStorage : MonoBehaviour
 
     /// <summary>
     /// Tops up the first same-ID stack below stackAmount by exactly one, whatever addItem.Amount
-    /// is, and leaves addItem unparented; false when all 50 slots are full.
+    /// is, and destroys addItem; false when all 50 slots are full.
     /// </summary>
     public bool AddItem(Item addItem)
     {
@@ -36,6 +36,7 @@ public sealed class TradingStorage : MonoBehaviour
             if (Items[i] && Items[i].ItemID == addItem.ItemID && Items[i].Amount < Items[i].stackAmount)
             {
                 Items[i].Amount++;
+                Destroy(addItem.gameObject);
                 return true;
             }
 

@@ -142,6 +142,7 @@ public class CraftingTradeTests : GameTest
 
         Assert.False(ui.gameObject.activeSelf);
         Assert.Equal(9, CraftingWorld.Count(CraftingWorld.Plank));
+        Assert.Equal(9, Object.FindObjectsOfType<Item>(true).Where(i => i.ItemID == CraftingWorld.Plank).Sum(i => i.Amount));
         Assert.Equal(1, trader.storage.GetItemAmountByID(CraftingWorld.Beam));
         Assert.All(ui.tradingStorageLeft.Items.Concat(ui.tradingStorageRight.Items), i => Assert.True(i == null));
     }
