@@ -3592,7 +3592,7 @@ public sealed class PlayerCharacter : MonoBehaviour
                 totalDefence += equipment2.armor;
             }
 
-            return defenceAmount / totalDefence;
+            return totalDefence > 0 ? defenceAmount / totalDefence : 0;
         }
         else
         {
@@ -3656,7 +3656,7 @@ public sealed class PlayerCharacter : MonoBehaviour
                 totalDefence += equipment10.armor;
             }
 
-            return defenceAmount / totalDefence;
+            return totalDefence > 0 ? defenceAmount / totalDefence : 0;
         }
     }
 

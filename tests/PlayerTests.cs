@@ -340,6 +340,7 @@ public class PlayerTests : GameTest
         Assert.Null(player.clothes);
         Assert.Same(jacket, Bag.GetItemAtIndex(3));
         Assert.Equal(0, player.DefenceBody);
+        Assert.Equal(0, Global.code.uiCombat.DefenceBodyIcon.fillAmount);
     }
 
     [Fact]
