@@ -99,18 +99,14 @@ namespace QuestSystem
         }
 
         /// <summary>
-        /// Mixes the ID with the base hash, the rewards, the completion actions and the current
-        /// status. The result changes whenever status changes.
+        /// Hashes the ID alone, as Equals compares it, so equal quests hash alike whatever their
+        /// status.
         /// </summary>
         public override int GetHashCode()
         {
             var hashCode = new HashCode();
 
-            hashCode.Add(base.GetHashCode());
             hashCode.Add(id);
-            hashCode.Add(rewards);
-            hashCode.Add(onQuestCompletedActions);
-            hashCode.Add((int)status);
 
             return hashCode.ToHashCode();
         }
