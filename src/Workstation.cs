@@ -293,6 +293,7 @@ public class Workstation : NetworkBehaviour
     public void SetCraftableItem(int itemId, float time)
     {
         RPC_SetCraftableItem(itemId, time);
+        Global.code.uiWorkstation.Close(false);
     }
     [Rpc(RpcSources.All, RpcTargets.All)]
     public void RPC_SetCraftableItem(int itemId, float time)
@@ -312,7 +313,6 @@ public class Workstation : NetworkBehaviour
                 IsWorking = true;
             }
         }
-        Global.code.uiWorkstation.Close(false);
     }
 
     public void CS()
