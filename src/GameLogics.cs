@@ -347,8 +347,8 @@ public partial class GameLogics : MonoBehaviour
                 count += Spawner[j].maxUnitsAmount;
             }
             attackingWave = new Wave(enemys.ToArray(), count);
+            StartCustomWave(attackingWave, attackingLocation.transform.position);
         }
-        StartCustomWave(attackingWave, attackingLocation.transform.position);
 
     }
     //攻击自己领地 比较近
@@ -387,7 +387,7 @@ public partial class GameLogics : MonoBehaviour
         // players.
         foreach (var player in WorldScene.code.allPlayerDummies.items)
         {
-            if (Vector3.Distance(player.position, targetPos) < 70)
+            if (player && Vector3.Distance(player.position, targetPos) < 70)
             {
                 b = true;
                 break;
