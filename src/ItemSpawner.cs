@@ -349,8 +349,8 @@ public sealed partial class ItemSpawner : MonoBehaviour
                 target.position = spawnPos;
             }
             
-            // This sets a random yaw and overwrites any normal alignment applied just above.
-            target.eulerAngles = new Vector3(0, Random.Range(-180, 180),
+            // A random yaw about the up set above, so a normal alignment is kept.
+            target.rotation = Quaternion.FromToRotation(Vector3.up, target.up) * Quaternion.Euler(0, Random.Range(-180, 180),
                 0);
 
             target.SetParent(transform);
