@@ -381,8 +381,7 @@ public sealed class UIInventory : MonoBehaviour
 		{
 			UIInventoryStorageSlot uIInventoryStorageSlot = _chestSlots[i];
 			uIInventoryStorageSlot.Init(_currentOperatingChestStorage, i);
-			// These AddListener calls also run on every Refresh, so the same handler can fire
-			// several times for one click.
+			// Init clears the slot's listeners first, so each Refresh binds every handler once.
 			uIInventoryStorageSlot.onBeginDragEvent.AddListener(UIItemSlotHelper.HolsterPlayerWeaponIfItemIsDragged);
 			uIInventoryStorageSlot.onEndDragEvent.AddListener(delegate
 			{
