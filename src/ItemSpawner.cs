@@ -350,8 +350,7 @@ public sealed partial class ItemSpawner : MonoBehaviour
             }
             
             // A random yaw about the up set above, so a normal alignment is kept.
-            target.rotation = Quaternion.FromToRotation(Vector3.up, target.up) * Quaternion.Euler(0, Random.Range(-180, 180),
-                0);
+            target.Rotate(0, Random.Range(-180, 180), 0);
 
             target.SetParent(transform);
             if (target)

@@ -264,7 +264,7 @@ public partial class LocalSpawner : MonoBehaviour //attach in root in empty obje
 
 
             spawnObj.position = spawnPos;
-            spawnObj.rotation = Quaternion.FromToRotation(Vector3.up, spawnObj.up) * Quaternion.Euler(0, Random.Range(-180, 180), 0);
+            spawnObj.Rotate(0, Random.Range(-180, 180), 0);
             spawnObj.SetParent(transform);
             if (spawnObj)
             {
